@@ -1,0 +1,23 @@
+using TMPro;
+using UnityEngine;
+
+public class DisplayTextScript : MonoBehaviour
+{
+    private TextMeshProUGUI display_text; // Reference to the Text component
+    
+    private void Start()
+    {
+        // Find the Text component on the GameObject
+        display_text = GetComponent<TextMeshProUGUI>();
+    }
+
+    public void SetDisplayText(string text)
+    {
+        // Check if the Text component is found
+        if (display_text != null)
+        {
+            // Display the text in the Text component
+            display_text.text = text;
+        }
+    }
+}

@@ -1,0 +1,52 @@
+namespace DrainPlan {
+    /// <summary>
+    /// Values are implicit and sequential, so an unset field holds MH_Square_Filled, not None. None
+    /// is 43, and inserting any member shifts every later value.
+    /// </summary>
+    public enum DrainStyle {
+        MH_Square_Filled,
+        MH_Circle_Filled,
+        MH_Triangle_Filled,
+        MH_Square_Outline,
+        MH_Circle_Outline,
+        MH_Triangle_Outline,
+        IC_Square_Filled,
+        IC_Circle_Filled,
+        IC_Rect_Filled,
+        IC_Square_Outline,
+        IC_Circle_Outline,
+        IC_Rect_Outline,
+        Gully,
+        RWP,
+        SVP,
+        SinkGully,
+        SK,
+        WC,
+        Outfall,
+        Channel,
+        RoddingEye,
+        HydroBrake,
+        Interceptor,
+        SepticTank,
+        Soakaway,
+        Point,
+        Node,
+        MH_Ringed_Filled,
+        MH_Ringed_Outline,
+        Sink,
+        Toilet,
+        YardGully,
+        Attenuation,
+        ControlChamber,
+        PenstockChamber,
+        NoneReturnValve,
+        OilSeperator,
+        GreaseTrap,
+        CatchPit,
+        SiltTrap,
+        Bath,
+        Shower,
+        Lamphole,
+        None
+    }
+}
