@@ -4,12 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Diagnostics;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static ActionManager;
 using static ChamberProperties;
-using static DrainPlan;
+using DrainPlan;
 using static DrainPlan.DrainConfig;
 
 public class ChamberPropertiesManager : MonoBehaviour

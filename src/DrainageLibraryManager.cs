@@ -80,7 +80,7 @@ public class DrainageLibraryManager : MonoBehaviour
 
     private LibraryMode libraryMode = LibraryMode.Place;
     private DrainPlan.DrainStyle currentStyle = DrainPlan.DrainStyle.None;
-    private DrainPlan.DrainCategory currentCategory = DrainPlan.DrainCategory.None;
+    private DrainPlan.DrainCategory currentCategory = DrainPlan.DrainCategory.MH;
     private DrainPlan.DrainCategory lastCategoryBeforeSearch;
     private bool pinned;
     private bool isOutlineMode = false;
@@ -195,7 +195,7 @@ public class DrainageLibraryManager : MonoBehaviour
         if (searchField != null)
             searchField.text = "";
 
-        if (currentCategory == DrainPlan.DrainCategory.None)
+        if (currentCategory == DrainPlan.DrainCategory.MH)
         {
             SetCategory(DrainPlan.DrainCategory.MH);
         }
@@ -385,7 +385,7 @@ public class DrainageLibraryManager : MonoBehaviour
             if (button == null)
                 continue;
 
-            bool shouldStayDisabled = category == activeCategory && activeCategory != DrainPlan.DrainCategory.None;
+            bool shouldStayDisabled = category == activeCategory && activeCategory != DrainPlan.DrainCategory.MH;
             button.interactable = !shouldStayDisabled;
         }
     }
@@ -565,7 +565,7 @@ public class DrainageLibraryManager : MonoBehaviour
 
         // Saved only while a query is active and a category is set, so repeated keystrokes keep
         // the category from before the search began.
-        if (hasQuery && currentCategory != DrainPlan.DrainCategory.None)
+        if (hasQuery && currentCategory != DrainPlan.DrainCategory.MH)
             lastCategoryBeforeSearch = currentCategory;
 
         searchPanel.SetActive(hasQuery);
@@ -592,7 +592,7 @@ public class DrainageLibraryManager : MonoBehaviour
 
             // Falls back to MH when no category was ever saved, since the field's default value is
             // treated as None here.
-            DrainPlan.DrainCategory restoreCategory = lastCategoryBeforeSearch != DrainPlan.DrainCategory.None
+            DrainPlan.DrainCategory restoreCategory = lastCategoryBeforeSearch != DrainPlan.DrainCategory.MH
                 ? lastCategoryBeforeSearch
                 : DrainPlan.DrainCategory.MH;
             SetCategory(restoreCategory);

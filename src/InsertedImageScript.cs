@@ -114,7 +114,7 @@ public class InsertedImageScript : MonoBehaviour
     {
         if (!CanInteract()) return;
         if (app.selectionManager == null) return;
-        if (app.selectionManager.currentMode != SelectionManager.SelectMode.Object)
+        if (app.selectionManager.currentMode != SelectionManager.Mode.Select)
             return;
 
         selected = true;
@@ -195,7 +195,7 @@ public class InsertedImageScript : MonoBehaviour
         isHovering = true;
 
         if (app.selectionManager != null &&
-            app.selectionManager.currentMode == SelectionManager.SelectMode.Object &&
+            app.selectionManager.currentMode == SelectionManager.Mode.Select &&
             app.helpText != null &&
             !selected)
         {
@@ -249,7 +249,7 @@ public class InsertedImageScript : MonoBehaviour
             app.tb.EditPrompt.gameObject.activeSelf)
             return;
 
-        if (app.selectionManager == null || app.selectionManager.currentMode != SelectionManager.SelectMode.Object)
+        if (app.selectionManager == null || app.selectionManager.currentMode != SelectionManager.Mode.Select)
             return;
 
         app.cursor.SetGridCursor(
@@ -676,7 +676,7 @@ public class InsertedImageScript : MonoBehaviour
 
         // Interaction is blocked while the drainage tool is in any placement type other than
         // DrainFilter.
-        if (app.drainageTool != null && app.drainageTool.placementType != DrainageManager.Placement.DrainFilter)
+        if (app.drainageTool != null && app.drainageTool.placementType != DrainPlan.PlacementType.None)
             return false;
 
         if (app.tb != null &&

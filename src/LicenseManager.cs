@@ -295,7 +295,7 @@ public class LicenseManager : MonoBehaviour
         SaveMachineTrialFlag();
         UpdateTrialPill();
 
-        prompt?.SendPrompt("28-Day Trial Activated!", sendError: false);
+        prompt?.SendPrompt("28-Day Trial Activated!", overrideCurrent: false);
         UnlockSoftware();
     }
 
@@ -532,7 +532,7 @@ public class LicenseManager : MonoBehaviour
             LicenseStore.Save(_license);
 
             UpdateLicensePillState(LicenseStatus.Valid, "Licensed", "", nextValidationString);
-            prompt?.SendPrompt("License data refreshed successfully.", sendError: false);
+            prompt?.SendPrompt("License data refreshed successfully.", overrideCurrent: false);
             Debug.Log("[LicenseManager] License data refreshed successfully.");
 
             UnlockSoftware();
@@ -875,7 +875,7 @@ public class LicenseManager : MonoBehaviour
             }
 
             UpdateLicensePillState(LicenseStatus.Valid, "Licensed", "", nextValidationDate.ToString("dd/MM/yy", invariantCulture));
-            prompt?.SendPrompt($"License checked successfully. Next validation: {nextValidationDate:dd/MM/yy}", sendError: false);
+            prompt?.SendPrompt($"License checked successfully. Next validation: {nextValidationDate:dd/MM/yy}", overrideCurrent: false);
         }
         else
         {
@@ -1070,7 +1070,7 @@ public class LicenseManager : MonoBehaviour
         LicenseStore.Save(_license);
 
         UpdateLicensePillState(LicenseStatus.Valid, "Licensed", "", nextValidationDate.ToString("dd/MM/yy", invariantCulture));
-        prompt?.SendPrompt("License Key Activated!", sendError: false);
+        prompt?.SendPrompt("License Key Activated!", overrideCurrent: false);
 
         UnlockSoftware();
     }

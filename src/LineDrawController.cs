@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using System.Collections;
-using Michsky.UI.Reach;
 
 
 public class LineDrawController : MonoBehaviour
@@ -38,6 +37,7 @@ public class LineDrawController : MonoBehaviour
 
     [HideInInspector] public bool isSelected;
     [HideInInspector] public bool isHovered;
+    [HideInInspector] public LineSegmentScript currentLineSegment; // segment of the old segment-button design (LineSegmentScript)
     [HideInInspector] public string prevLineShapeData;
     ShapeTool shapetool;
     GridManager grid;
@@ -366,9 +366,9 @@ public class LineDrawController : MonoBehaviour
         cursorManager.SetGridCursor(
           CursorManager.Mode.None,
           100f,
-          hideOriginal: true,
-          hideTarget: true,
-          follow: CursorManager.FollowMode.Snapped
+          true,
+          true,
+          CursorManager.FollowMode.Snapped
             );
         grid?.SnapToSquareMode();
 

@@ -8,7 +8,6 @@ using TriangleNet.Geometry;
 using TriangleNet.Meshing;
 using TriangleNet.Topology;
 using SaveBuildManagerNamespace; 
-using Ookii.Dialogs;
 
 #if UNITY_EDITOR
 using UnityEditor; 

@@ -50,7 +50,7 @@ public class LineSegmentScript : MonoBehaviour
     {
         // Selection is ignored outside Normal mode, while adding points, and while the shape tool
         // draws.
-        if (selectionManager.currentMode != SelectionManager.SelectionMode.Normal) return;
+        if (selectionManager.currentMode != SelectionManager.Mode.Select) return;
         if ((lineDrawController != null && lineDrawController.addMode) || shapetool.DrawMode)
             return;
         if (menuManager != null)
@@ -144,7 +144,7 @@ public class LineSegmentScript : MonoBehaviour
     {
         if (shapetool.DrawMode)
             return;
-        if (selectionManager.currentMode != SelectionManager.SelectionMode.Normal) return;
+        if (selectionManager.currentMode != SelectionManager.Mode.Select) return;
         if (lineDrawController != null)
         {
             // Stores the shape before the drag so the edit can be recorded against it.
@@ -223,7 +223,7 @@ public class LineSegmentScript : MonoBehaviour
     }
     public void SetAllButtons(bool ishightlight)
     {
-        if (selectionManager.currentMode != SelectionManager.SelectionMode.Normal) return;
+        if (selectionManager.currentMode != SelectionManager.Mode.Select) return;
 
         // Iterates all siblings, so every one must have a LineSegmentScript or this throws.
         foreach (Transform t in transform.parent.transform)

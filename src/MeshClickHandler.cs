@@ -114,7 +114,7 @@ public class MeshClickHandler : MonoBehaviour
         }
 
         // Only allow plot selection in select mode.
-        if (selectionManager.currentMode == SelectionManager.SelectMode.Select && !plottool.isPlotToolActive && !plottool.PlotInteractOverride)
+        if (selectionManager.currentMode == SelectionManager.Mode.Select && !plottool.isPlotToolActive && !plottool.PlotInteractOverride)
         {
             Vector3 worldMousePos = GetWorldMousePosition();
 
@@ -423,7 +423,7 @@ public class MeshClickHandler : MonoBehaviour
             return;
 
         // Only allow drag in select mode
-        if (selectionManager.currentMode != SelectionManager.SelectMode.Select || plottool.isPlotToolActive)
+        if (selectionManager.currentMode != SelectionManager.Mode.Select || plottool.isPlotToolActive)
             return;
 
         // Check if the mouse is within the bounds of the mesh

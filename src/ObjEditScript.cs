@@ -51,7 +51,7 @@ public class ObjEditScript : MonoBehaviour
     {
         // Selection only happens in object-select mode and when the asset tool is not placing new
         // objects.
-        if (!assetTool.isInCreateMode && selectionManager.currentMode == SelectionManager.SelectionMode.ObjSelect)
+        if (!assetTool.isInCreateMode && selectionManager.currentMode == SelectionManager.Mode.Select)
         {
             iselected = true;
             objectSelectManager.Selected = this.gameObject;
@@ -78,7 +78,7 @@ public class ObjEditScript : MonoBehaviour
     }
     public void Drag()
     {
-        if (selectionManager.currentMode == SelectionManager.SelectionMode.ObjSelect)
+        if (selectionManager.currentMode == SelectionManager.Mode.Select)
         {
             // Claiming InteractingObj marks this object as the one the pan script is interacting
             // with for the whole drag.

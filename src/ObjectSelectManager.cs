@@ -1,7 +1,6 @@
 using System.IO;
 using SaveBuildManagerNamespace;
 using TMPro;
-using Unity.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -322,7 +322,7 @@ public class OverlayLine : MonoBehaviour
 
         // Selection for the properties panel happens only with no placement active and the
         // selection manager in Edit mode.
-        if (tool.placementType == DrainPlan.PlacementType.None && app.selectionManager.currentMode == SelectionManager.DrainSelectionMode.Edit)
+        if (tool.placementType == DrainPlan.PlacementType.None && app.selectionManager.currentMode == SelectionManager.Mode.Select)
         {
             app.menuManager.DeselectObjectsExcept(this.gameObject);
 
@@ -663,7 +663,7 @@ public class OverlayLine : MonoBehaviour
         {
             Unhighlight();
 
-            app.cursor.SetGridCursor(CursorManager.Mode.Add, follow: CursorManager.FollowMode.Snapped);
+            app.cursor.SetGridCursor(CursorManager.Mode.Add, modeFollow: CursorManager.FollowMode.Snapped);
             app.drainagePreviewHandler.ToggleChamberPreview(true);
             app.drainToolbar.ConnectPipeHelpPrompts(tool.connectFrom != null, false);
             app.interfaceManager?.UpdateConnectPipeBar(tool.connectFrom, null);
@@ -675,7 +675,7 @@ public class OverlayLine : MonoBehaviour
         if (tool.placementType != DrainPlan.PlacementType.None)
         {
             app.cursor.HideVisual();
-            app.cursor.SetGridCursor(CursorManager.Mode.None, follow: CursorManager.FollowMode.Snapped);
+            app.cursor.SetGridCursor(CursorManager.Mode.None, modeFollow: CursorManager.FollowMode.Snapped);
             app.drainagePreviewHandler.ToggleChamberPreview(true);
 
             // Drainage prompts are restored only when leaving a line other than the one being
@@ -1085,7 +1085,7 @@ public class OverlayLine : MonoBehaviour
             app.drainageTool.wasConnectPipeBeforeBlind = false;
 
             app.drainageTool.placementType = DrainPlan.PlacementType.ConnectPipe;
-            app.cursor.SetGridCursor(CursorManager.Mode.None, follow: CursorManager.FollowMode.Snapped);
+            app.cursor.SetGridCursor(CursorManager.Mode.None, modeFollow: CursorManager.FollowMode.Snapped);
             return;
         }
             // Reached only when the blind was not started from connect-pipe mode; that path

@@ -259,7 +259,7 @@ public class PanScript : MonoBehaviour
 
     if (AllowPanOverride || !app.tb.EditPrompt.activeSelf)
     {
-      if (app.selectionManager.currentMode == SelectionManager.SelectionMode.None)
+      if (app.selectionManager.currentMode == SelectionManager.Mode.Select)
       {
         if (InteractingObj == null && !isObjectDragging)
         {
@@ -308,8 +308,8 @@ public class PanScript : MonoBehaviour
     {
       if (Input.GetMouseButtonUp(0) || Input.GetMouseButtonUp(2))
       {
-        // The grid cursor is restored unless the drainage tool is marking high points.
-        bool returnToGridCursor = app.drainageTool != null && app.drainageTool.placementType != DrainageTool.PlacementType.MarkHigh;
+        // The grid cursor is restored while the drainage tool is placing something.
+        bool returnToGridCursor = app.drainageTool != null && app.drainageTool.placementType != DrainPlan.PlacementType.None;
                 
         app.cursor.HideVisual();
         app.selectionManager.SelectTool(true);
@@ -491,7 +491,7 @@ public class PanScript : MonoBehaviour
 
     if (InteractingObj == null || InteractingObj.CompareTag("Plot"))
     {
-      if (!app.drainageTool.NodeHovering || app.drainageTool.placementType != DrainageTool.PlacementType.MarkHigh)
+      if (!app.drainageTool.NodeHovering || app.drainageTool.placementType != DrainPlan.PlacementType.None)
       {
         if (Input.GetMouseButton(2) || Input.GetMouseButton(0))
         {
@@ -513,7 +513,7 @@ public class PanScript : MonoBehaviour
             {
               isDragging = true;
 
-              if (app.drainageTool.placementType == DrainageTool.PlacementType.MarkHigh && app.cursor.currentMode != CursorManager.Mode.Pan)
+              if (app.drainageTool.placementType == DrainPlan.PlacementType.None && app.cursor.currentMode != CursorManager.Mode.Pan)
                 app.cursor.Pan();
 
               if (!app.tb.EditPrompt.activeSelf || AllowPanOverride)

@@ -157,7 +157,7 @@ public class PropertiesScript : MonoBehaviour
         if (isDragging)
         {
             if (selectionManager != null &&
-                selectionManager.currentMode != SelectionMode.Normal)
+                selectionManager.currentMode != SelectionManager.Mode.Select)
             {
                 return;
             }
@@ -228,7 +228,7 @@ public class PropertiesScript : MonoBehaviour
     public void RefInputSelect()
     {
         if (selectionManager != null &&
-            selectionManager.currentMode != SelectionMode.Normal)
+            selectionManager.currentMode != SelectionManager.Mode.Select)
         {
             return;
         }
@@ -308,7 +308,7 @@ public class PropertiesScript : MonoBehaviour
     public void ILInputSelect()
     {
         if (selectionManager != null &&
-            selectionManager.currentMode != SelectionMode.Normal)
+            selectionManager.currentMode != SelectionManager.Mode.Select)
         {
             return;
         }
@@ -435,7 +435,7 @@ public class PropertiesScript : MonoBehaviour
     public void OnInputSelectWhileFocused()
     {
         if (selectionManager != null &&
-            selectionManager.currentMode != SelectionMode.Normal)
+            selectionManager.currentMode != SelectionManager.Mode.Select)
         {
             return;
         }
@@ -563,7 +563,7 @@ public class PropertiesScript : MonoBehaviour
     public void BoxClick()
     {
         if (selectionManager != null &&
-            selectionManager.currentMode != SelectionMode.Normal)
+            selectionManager.currentMode != SelectionManager.Mode.Select)
         {
             return;
         }
@@ -636,7 +636,7 @@ public class PropertiesScript : MonoBehaviour
     public void Drag()
     {
         if (selectionManager != null &&
-            selectionManager.currentMode != SelectionMode.Normal)
+            selectionManager.currentMode != SelectionManager.Mode.Select)
         {
             return;
         }
@@ -750,7 +750,7 @@ public class PropertiesScript : MonoBehaviour
     public void Hover()
     {
         if (selectionManager != null &&
-            selectionManager.currentMode != SelectionMode.Normal)
+            selectionManager.currentMode != SelectionManager.Mode.Select)
         {
             return;
         }
@@ -801,7 +801,7 @@ public class PropertiesScript : MonoBehaviour
     public void PotentialDragEvent()
     {
         if (selectionManager != null &&
-            selectionManager.currentMode != SelectionMode.Normal)
+            selectionManager.currentMode != SelectionManager.Mode.Select)
         {
             return;
         }
@@ -1124,7 +1124,7 @@ public class PropertiesScript : MonoBehaviour
     public void SentToPM()
     {
         if (selectionManager != null &&
-            selectionManager.currentMode != SelectionMode.Normal)
+            selectionManager.currentMode != SelectionManager.Mode.Select)
         {
             return;
         }
@@ -1141,7 +1141,7 @@ public class PropertiesScript : MonoBehaviour
     public void SendTextToEditor(TMP_InputField inputfield)
     {
         if (selectionManager != null &&
-            selectionManager.currentMode != SelectionMode.Normal)
+            selectionManager.currentMode != SelectionManager.Mode.Select)
         {
             return;
         }

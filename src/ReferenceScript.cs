@@ -126,7 +126,7 @@ public class ReferenceScript : MonoBehaviour
         {
             // While another selection mode is active the box stays where it is, and the button
             // release is not handled here, so dragging stays on.
-            if (selectionmanager.currentMode != SelectionManager.Mode.Normal)
+            if (selectionmanager.currentMode != SelectionManager.Mode.Select)
                 return;
 
             if (Input.GetMouseButtonUp(0))
@@ -147,7 +147,7 @@ public class ReferenceScript : MonoBehaviour
     public void Drag()
     {
         if (!HasReference()) return;
-        if (selectionmanager.currentMode != SelectionManager.Mode.Normal)
+        if (selectionmanager.currentMode != SelectionManager.Mode.Select)
             return;
 
         // The baseline is taken before the hit test, so a press outside the box still moves the
@@ -190,7 +190,7 @@ public class ReferenceScript : MonoBehaviour
     public void OnClick()
     {
         if (!HasReference()) return;
-        if (selectionmanager.currentMode != SelectionManager.Mode.Normal)
+        if (selectionmanager.currentMode != SelectionManager.Mode.Select)
             return;
         isSelected = true;
         PipeReference.enabled = true;

@@ -91,7 +91,7 @@ public class RoadScript : MonoBehaviour
     {
         // Precedence makes this (Edit mode and not placing a road) or the edit prompt being open;
         // while the prompt is active a drag starts in any mode.
-        if (app.selectionManager.currentMode == SelectionManager.Mode.Edit && !app.roadTool.isPlacingRoad || app.tb.EditPrompt.gameObject.activeSelf)
+        if (app.selectionManager.currentMode == SelectionManager.Mode.Select && !app.roadTool.isPlacingRoad || app.tb.EditPrompt.gameObject.activeSelf)
         {
             app.roadTool.RoadObj = this.gameObject;
             if (Input.GetMouseButton(0) && !app.shapeTool.DrawMode)
@@ -167,8 +167,8 @@ public class RoadScript : MonoBehaviour
         }
 
         // Only allow selection when in Edit mode
-        if (app.selectionManager != null && app.selectionManager.currentMode == SelectionManager.Mode.Edit &&
-            !app.shapeTool.DrawMode && app.drainageTool.placementType == DrainageTool.PlacementType.None
+        if (app.selectionManager != null && app.selectionManager.currentMode == SelectionManager.Mode.Select &&
+            !app.shapeTool.DrawMode && app.drainageTool.placementType == DrainPlan.PlacementType.None
             && !app.roadTool.isPlacingRoad && !app.tb.EditPrompt.gameObject.activeSelf)
         {
 
@@ -227,7 +227,7 @@ public class RoadScript : MonoBehaviour
     public void Hover()
     {
         // The road-placing check appears twice; both need to be false for hover help to show.
-        if (app.selectionManager != null && !app.roadTool.isPlacingRoad && !app.tb.EditPrompt.gameObject.activeSelf && app.selectionManager.currentMode == SelectionManager.Mode.Edit && app.helpText != null && !selected && !app.roadTool.isPlacingRoad)
+        if (app.selectionManager != null && !app.roadTool.isPlacingRoad && !app.tb.EditPrompt.gameObject.activeSelf && app.selectionManager.currentMode == SelectionManager.Mode.Select && app.helpText != null && !selected && !app.roadTool.isPlacingRoad)
         {
             // Show appropriate help text for sprite-based road
             app.helpText.AddHelpText(new[]

@@ -96,7 +96,7 @@ public class ScalePointScaler : MonoBehaviour
     {
         // Shapes get a minimum size of 7.2 units and everything else 3.6.
         minScale = this.gameObject.tag == "Shape" ? 60 * 0.12f : 60 * 0.06f;
-        if (cursorManager != null && cursorManager.currentMode == CursorManager.CursorMode.Default && dimensiontool.isDimensionTool == false)
+        if (cursorManager != null && cursorManager.currentMode == CursorManager.Mode.None && dimensiontool.isDimensionTool == false)
         {
             cursorManager.ScaleCursor(currentangle);
         }
@@ -179,7 +179,7 @@ public class ScalePointScaler : MonoBehaviour
     }
     public void OnTopLeftDrag()
     {
-        if (selectionmanager.currentMode != SelectionManager.SelectionMode.Object) return;
+        if (selectionmanager.currentMode != SelectionManager.Mode.Select) return;
         TopLeftDragging = true;
         TopDragging = false;
         TopRightDragging = false;
@@ -192,7 +192,7 @@ public class ScalePointScaler : MonoBehaviour
     }
     public void OnTopDrag()
     {
-        if (selectionmanager.currentMode != SelectionManager.SelectionMode.Object) return;
+        if (selectionmanager.currentMode != SelectionManager.Mode.Select) return;
         TopLeftDragging = false;
         TopDragging = true;
         TopRightDragging = false;
@@ -205,7 +205,7 @@ public class ScalePointScaler : MonoBehaviour
     }
     public void OnTopRightDrag()
     {
-        if (selectionmanager.currentMode != SelectionManager.SelectionMode.Object) return;
+        if (selectionmanager.currentMode != SelectionManager.Mode.Select) return;
         TopLeftDragging = false;
         TopDragging = false;
         TopRightDragging = true;
@@ -218,7 +218,7 @@ public class ScalePointScaler : MonoBehaviour
     }
     public void OnRightDrag()
     {
-        if (selectionmanager.currentMode != SelectionManager.SelectionMode.Object) return;
+        if (selectionmanager.currentMode != SelectionManager.Mode.Select) return;
         TopLeftDragging = false;
         TopDragging = false;
         TopRightDragging = false;
@@ -231,7 +231,7 @@ public class ScalePointScaler : MonoBehaviour
     }
     public void OnBottomRightDrag()
     {
-        if (selectionmanager.currentMode != SelectionManager.SelectionMode.Object) return;
+        if (selectionmanager.currentMode != SelectionManager.Mode.Select) return;
         TopLeftDragging = false;
         TopDragging = false;
         TopRightDragging = false;
@@ -244,7 +244,7 @@ public class ScalePointScaler : MonoBehaviour
     }
     public void OnBottomDrag()
     {
-        if (selectionmanager.currentMode != SelectionManager.SelectionMode.Object) return;
+        if (selectionmanager.currentMode != SelectionManager.Mode.Select) return;
         TopLeftDragging = false;
         TopDragging = false;
         TopRightDragging = false;
@@ -257,7 +257,7 @@ public class ScalePointScaler : MonoBehaviour
     }
     public void OnBottomLeftDrag()
     {
-        if (selectionmanager.currentMode != SelectionManager.SelectionMode.Object) return;
+        if (selectionmanager.currentMode != SelectionManager.Mode.Select) return;
         TopLeftDragging = false;
         TopDragging = false;
         TopRightDragging = false;
@@ -270,7 +270,7 @@ public class ScalePointScaler : MonoBehaviour
     }
     public void OnLeftDrag()
     {
-        if (selectionmanager.currentMode != SelectionManager.SelectionMode.Object) return;
+        if (selectionmanager.currentMode != SelectionManager.Mode.Select) return;
         TopLeftDragging = false;
         TopDragging = false;
         TopRightDragging = false;

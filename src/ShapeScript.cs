@@ -1,14 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Nobi.UiRoundedCorners;
 using System;
 using System.Text;
 using System.Linq;
 using System.Collections.Generic;
-using static ShowSourceCodeTest;
-using static StartPlanScript;
-using Ookii.Dialogs;
-using static TriangleNet.Mesh;
 using SaveBuildManagerNamespace;
 
 public class ShapeScript : MonoBehaviour
@@ -177,7 +172,7 @@ public class ShapeScript : MonoBehaviour
             }
             else
                 app.cursor.SetGridCursor(CursorManager.Mode.Move, 100, true, false, CursorManager.FollowMode.Snapped);
-            if (app.selectionManager.currentMode == SelectionMode.Select && app.shapeTool.DrawMode == false)
+            if (app.selectionManager.currentMode == SelectionManager.Mode.Select && app.shapeTool.DrawMode == false)
             {
                 // Claiming InteractingObj makes other shapes' Drag and pointHover return early
                 // until this shape releases it in NoDrag or Deselect.
@@ -254,7 +249,7 @@ public class ShapeScript : MonoBehaviour
             return;
         }
 
-        if (app.selectionManager != null && app.selectionManager.currentMode == SelectionMode.Select)
+        if (app.selectionManager != null && app.selectionManager.currentMode == SelectionManager.Mode.Select)
         {
             app.interfaceManager.ExitMenu(false);
             this.selected = true;
@@ -337,7 +332,7 @@ public class ShapeScript : MonoBehaviour
         }
         isHovering = true;
         app.shapeTool.ishovering = true;
-        if (app.selectionManager != null && app.selectionManager.currentMode == SelectionMode.Select)
+        if (app.selectionManager != null && app.selectionManager.currentMode == SelectionManager.Mode.Select)
         {
             if (app.helpText != null && !selected && !selected && app.shapeTool.DrawMode == false)
             {

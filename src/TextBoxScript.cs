@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Coffee.UIExtensions;
-using Nobi.UiRoundedCorners;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UIElements;
-using static DrainPlan.CapBuilderRoot;
 using static LegendScript;
 
 namespace DataModels

@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using DataModels;
-using static MeshClickHandler;
 
 namespace SaveBuildManagerNamespace
 {

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The main menu panel.
+/// </summary>
+public class MenuScript : MonoBehaviour
+{
+}

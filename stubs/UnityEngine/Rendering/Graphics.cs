@@ -1,0 +1,59 @@
+// Stand-in for Unity's Graphics and Gizmos (no renderer here): Blit and the Gizmos calls draw
+// nothing; CopyTexture copies pixels between textures of the same size.
+using System;
+
+namespace UnityEngine
+{
+    public static class Graphics
+    {
+        public static void Blit(Texture source, RenderTexture dest) { }
+        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
+        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
+        public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { }
+        public static void Blit(Texture source, Material mat) { }
+
+        public static void CopyTexture(Texture src, Texture dst)
+        {
+            if (src == null) throw new ArgumentNullException(nameof(src));
+            if (dst == null) throw new ArgumentNullException(nameof(dst));
+            if (src.width != dst.width || src.height != dst.height)
+                throw new ArgumentException("Graphics.CopyTexture: source and destination sizes differ");
+            CopyTexture(src, 0, 0, 0, 0, src.width, src.height, dst, 0, 0, 0, 0);
+        }
+
+        public static void CopyTexture(Texture src, int srcElement, int srcMip, int srcX, int srcY, int srcWidth, int srcHeight,
+                                       Texture dst, int dstElement, int dstMip, int dstX, int dstY)
+        {
+            if (src == null) throw new ArgumentNullException(nameof(src));
+            if (dst == null) throw new ArgumentNullException(nameof(dst));
+            for (int y = 0; y < srcHeight; y++)
+            {
+                int sy = srcY + y, ty = dstY + y;
+                if (sy < 0 || sy >= src.height || ty < 0 || ty >= dst.height) continue;
+                for (int x = 0; x < srcWidth; x++)
+                {
+                    int sx = srcX + x, tx = dstX + x;
+                    if (sx < 0 || sx >= src.width || tx < 0 || tx >= dst.width) continue;
+                    Color32 c = src.ReadTexel(sx, sy);
+                    if (dst is Texture2D t2) t2.RawPixels[ty * t2.width + tx] = c;
+                    else if (dst is RenderTexture rt) rt.WriteTexel(tx, ty, c);
+                }
+            }
+        }
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
+
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawRay(Vector3 from, Vector3 direction) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+        public static void DrawCube(Vector3 center, Vector3 size) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
+        public static void DrawWireMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
+        public static void DrawIcon(Vector3 center, string name) { }
+    }
+}
