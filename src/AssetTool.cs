@@ -69,6 +69,7 @@ public class AssetTool : MonoBehaviour
         ResetPreview();
         currentAsset = AssetType.Bush;
         isInCreateMode = true;
+        cursorManager.SetGridCursor(CursorManager.Mode.None, 100f, true, true, CursorManager.FollowMode.Snapped);
     }
 
     public void AddTree()
@@ -76,6 +77,7 @@ public class AssetTool : MonoBehaviour
         ResetPreview();
         currentAsset = AssetType.Tree;
         isInCreateMode = true;
+        cursorManager.SetGridCursor(CursorManager.Mode.None, 100f, true, true, CursorManager.FollowMode.Snapped);
     }
 
     void Update()
@@ -149,6 +151,7 @@ public class AssetTool : MonoBehaviour
         ResetPreview();
         currentAsset = AssetType.None;
         isInCreateMode = false;
+        cursorManager.Default();
         interfaceManager.ExitEditMode();
     }
 

@@ -64,81 +64,363 @@ public class ChamberProperties : MonoBehaviour
     [HideInInspector]
     public ActionManager.RunAwareEditPayload prevRunAwareEdit;
 
-    // ── Chamber behaviour (issue #4) ──────────────────────────────────────
+    // ── Chamber behaviour ─────────────────────────────────────────────────
 
+    /// <summary>World units per millimetre: the drawing has 14.4 units to the metre.</summary>
+    private const float UnitsPerMM = 14.4f / 1000f;
+
+    /// <summary>
+    /// Applies a style: the symbol, colour, scale mode, node position and, unless the current size
+    /// is kept, the style's size. A missing config (a style the library does not hold, such as
+    /// None) gives a plain black connection point. The sewer type is left as it is.
+    /// </summary>
     public void SetChamberStyle(DrainPlan.DrainConfig config, bool keepCurrentSize)
     {
-        throw new System.NotImplementedException("#4");
+        if (config == null)
+        {
+            config = new DrainPlan.DrainConfig
+            {
+                drainStyle = DrainPlan.DrainStyle.None,
+                styleColor = Color.black,
+                styleSizeMM = new Vector2(200f, 200f),
+                scaleMode = DrainPlan.ScaleMode.Fixed
+            };
+        }
+
+        drainStyle = config.drainStyle;
+        scaleMode = config.scaleMode;
+
+        Color colour = config.styleColor;
+        if (colour.a <= 0f) colour = Color.black;
+        chamberColor = colour;
+
+        if (ChamberImage != null) ChamberImage.color = colour;
+        if (VisualGraphic != null && VisualGraphic != ChamberImage) VisualGraphic.color = colour;
+        if (shapeRenderer != null) shapeRenderer.OutlineColor = colour;
+        if (chamberButton != null)
+        {
+            ColorBlock colours = chamberButton.colors;
+            colours.normalColor = colour;
+            chamberButton.colors = colours;
+        }
+
+        // A plain point is an invisible connection; every other style shows its symbol.
+        bool plainPoint = drainStyle == DrainPlan.DrainStyle.None;
+        if (ChamberImage != null)
+        {
+            ChamberImage.enabled = !plainPoint;
+            ChamberImage.raycastTarget = !plainPoint;
+        }
+        if (eventTrigger != null && plainPoint) eventTrigger.enabled = false;
+
+        if (!keepCurrentSize || chamberSize == Vector2.zero)
+        {
+            Vector2 size = config.styleSizeMM != Vector2.zero ? config.styleSizeMM : new Vector2(200f, 200f);
+            ApplyChamberSize(size);
+        }
+
+        if (node != null)
+            node.transform.localPosition = config.useCustomNodePosition ? (Vector3)config.nodeLocalPosition : Vector3.zero;
+
+        if (config.routingMode == DrainPlan.ChamberRoutingMode.LinearPorts)
+        {
+            float half = chamberSize.x * UnitsPerMM * 0.5f;
+            if (AttachPointA != null) AttachPointA.transform.localPosition = new Vector3(-half, 0f, 0f);
+            if (AttachPointB != null) AttachPointB.transform.localPosition = new Vector3(half, 0f, 0f);
+        }
+
+        RepositionReferenceText();
     }
 
+    /// <summary>Stores the size in millimetres and sizes the symbol to match (14.4 units a metre).</summary>
     public void ApplyChamberSize(Vector2 sizeMM)
     {
-        throw new System.NotImplementedException("#4");
+        chamberSize = sizeMM;
+
+        RectTransform rect = GetComponent<RectTransform>();
+        if (rect != null) rect.sizeDelta = sizeMM * UnitsPerMM;
+
+        if (selectedBox != null)
+        {
+            RectTransform box = selectedBox.GetComponent<RectTransform>();
+            if (box != null) box.sizeDelta = sizeMM * UnitsPerMM;
+        }
+
+        if (shapeRenderer != null) shapeRenderer.rectTransform.sizeDelta = sizeMM * UnitsPerMM;
+
+        RepositionReferenceText();
+
+        foreach (lineController lc in LineControllers)
+        {
+            if (lc != null) lc.RebuildOverlays();
+        }
     }
 
+    /// <summary>Shows or hides the selection box around the symbol, in the selected colour.</summary>
     public void SetDrainHighlight(bool highlight)
     {
-        throw new System.NotImplementedException("#4");
+        if (selectedBox == null) return;
+
+        selectedBox.SetActive(highlight);
+        if (highlight && ChamberSelectedColor.a > 0f)
+        {
+            Image box = selectedBox.GetComponent<Image>();
+            if (box != null) box.color = ChamberSelectedColor;
+        }
     }
 
+    /// <summary>Hides the label's edit borders, and the label itself while it holds no text.</summary>
     public void HideRefs()
     {
-        throw new System.NotImplementedException("#4");
+        if (Borders != null) Borders.SetActive(false);
+
+        if (ReferenceText != null)
+        {
+            bool hasContent = (ReferenceInputField != null && !string.IsNullOrEmpty(ReferenceInputField.text))
+                           || (ILInputField != null && !string.IsNullOrEmpty(ILInputField.text));
+            if (!hasContent) ReferenceText.SetActive(false);
+        }
     }
 
+    /// <summary>
+    /// Clears the selection state and highlight. A silent deselect leaves the label as it is.
+    /// </summary>
     public void Deselect(bool silent = false)
     {
-        throw new System.NotImplementedException("#4");
+        isSelected = false;
+        isdragging = false;
+        SetDrainHighlight(false);
+
+        if (!silent) HideRefs();
     }
 
+    /// <summary>
+    /// Removes the chamber: each run lets go of it (a run left with fewer than two chambers goes,
+    /// together with a blind point it ended on), and the chamber's root (the channel wrapper for a
+    /// channel point) is destroyed. Recorded for undo with the runs it sat on.
+    /// </summary>
     public void DeleteChamber(bool recordAction = true)
     {
-        throw new System.NotImplementedException("#4");
+        if (recordAction && ActionManager.Instance != null && SaveBuildManagerNamespace.SaveBuildManager.Instance != null)
+        {
+            ActionManager.RunAwareDotPayload payload = new ActionManager.RunAwareDotPayload
+            {
+                dotJson = SaveBuildManagerNamespace.SaveBuildManager.Instance.SaveDotToJson(gameObject, false)
+            };
+
+            foreach (lineController lc in LineControllers)
+            {
+                if (lc == null) continue;
+
+                string json = SaveBuildManagerNamespace.SaveBuildManager.Instance.SaveLineToJson(lc);
+                if (payload.lineJsons.Contains(json)) continue;
+
+                payload.lineJsons.Add(json);
+                Transform run = lc.transform.parent;
+                payload.lineRunNames.Add(run != null ? run.name : string.Empty);
+                payload.lineRunTypes.Add(sewerType);
+                if (payload.lineRunNames.Count == 1 && run != null) payload.runContainerLocalPosition = run.localPosition;
+            }
+
+            bool isChannel = GetComponentInParent<AcoScript>() != null;
+            ActionManager.Instance.AddAction(isChannel ? "[Aco] Deleted" : "[Chamber] Deleted", ActionManager.ActionType.Delete,
+                JsonUtility.ToJson(payload), isChannel ? "Aco" : "Chamber");
+        }
+
+        foreach (lineController lc in LineControllers.ToArray())
+        {
+            if (lc == null) continue;
+
+            lc.dots.Remove(this);
+            if (lc.dots.Count < 2)
+                lc.RemoveLineSegment(lc.gameObject, false);
+            else
+                lc.RebuildOverlays();
+        }
+
+        LineControllers.Clear();
+        line = null;
+
+        UIServiceHub app = FindFirstObjectByType<UIServiceHub>();
+        if (app != null && app.saveManager != null) app.saveManager.hasUnsavedChanges = true;
+
+        AcoScript aco = GetComponentInParent<AcoScript>();
+        GameObject root = aco != null ? aco.gameObject : gameObject;
+        Destroy(root);
     }
 
+    /// <summary>
+    /// The chamber's button: with no placement under way and the select tool on, a click selects
+    /// the chamber and opens the chamber panel beside it.
+    /// </summary>
+    public void OnChamberClick()
+    {
+        UIServiceHub app = FindFirstObjectByType<UIServiceHub>();
+        if (app == null || app.chamberPropertiesManager == null) return;
+        if (app.drainageTool != null && app.drainageTool.placementType != DrainPlan.PlacementType.None) return;
+        if (app.selectionManager != null && app.selectionManager.currentMode != SelectionManager.Mode.Select) return;
+
+        if (app.menuManager != null) app.menuManager.DeselectObjectsExcept(gameObject);
+        isSelected = true;
+        app.chamberPropertiesManager.InitChamberProperties(this);
+    }
+
+    /// <summary>Deselects without touching the properties panel, which is closing itself.</summary>
     public void SilentDeselectFromProperties()
     {
-        throw new System.NotImplementedException("#4");
+        Deselect(true);
+        HideRefs();
     }
 
+    /// <summary>Puts the label just beyond the symbol's top-right corner, upright.</summary>
     public void RepositionReferenceText()
     {
-        throw new System.NotImplementedException("#4");
+        if (ReferenceText == null) return;
+
+        RectTransform rect = GetComponent<RectTransform>();
+        Vector2 half = rect != null ? rect.sizeDelta * 0.5f : Vector2.zero;
+
+        RectTransform label = ReferenceText.GetComponent<RectTransform>();
+        if (label == null) return;
+
+        label.localPosition = new Vector3(half.x + 2f, half.y + 2f, 0f);
+        label.localRotation = Quaternion.Inverse(transform.localRotation);
     }
 
+    /// <summary>Gives both label lines the drawing's global text style.</summary>
     public void ApplyGlobalReferenceTextPreset()
     {
-        throw new System.NotImplementedException("#4");
+        GlobalTextSettings global = FindFirstObjectByType<GlobalTextSettings>();
+        if (global == null) return;
+
+        foreach (TMP_InputField field in new[] { ReferenceInputField, ILInputField })
+        {
+            if (field == null || field.textComponent == null) continue;
+
+            TMP_Text text = field.textComponent;
+            text.fontSize = global.GetGlobalFontSize();
+
+            FontStyles styles = FontStyles.Normal;
+            if (global.GlobalIsBold) styles |= FontStyles.Bold;
+            if (global.GlobalIsItalic) styles |= FontStyles.Italic;
+            if (global.GlobalIsUnderline) styles |= FontStyles.Underline;
+            text.fontStyle = styles;
+            text.color = global.GlobalTextColor;
+        }
+
+        if (TextSelected != null)
+        {
+            TextSelected.SetActive(global.GlobalIsHighlight);
+            Image img = TextSelected.GetComponent<Image>();
+            if (img != null) img.color = global.GlobalHighlightColor;
+        }
     }
 
+    /// <summary>The global text style is given only to a label that holds no text yet.</summary>
     public void ApplyGlobalReferenceTextPresetIfEmpty()
     {
-        throw new System.NotImplementedException("#4");
+        bool empty = (ReferenceInputField == null || string.IsNullOrEmpty(ReferenceInputField.text))
+                  && (ILInputField == null || string.IsNullOrEmpty(ILInputField.text));
+        if (empty) ApplyGlobalReferenceTextPreset();
     }
 
+    /// <summary>The chamber and the runs it sits on, as the "before" of a run-aware edit.</summary>
     public ActionManager.RunAwareEditPayload CaptureRunAwareEditState()
     {
-        throw new System.NotImplementedException("#4");
+        ActionManager.RunAwareEditPayload payload = new ActionManager.RunAwareEditPayload();
+        SaveBuildManagerNamespace.SaveBuildManager sbm = SaveBuildManagerNamespace.SaveBuildManager.Instance;
+        if (sbm == null) return payload;
+
+        payload.oldDotJson = sbm.SaveDotToJson(gameObject, false);
+
+        foreach (lineController lc in LineControllers)
+        {
+            if (lc == null) continue;
+
+            string json = sbm.SaveLineToJson(lc);
+            if (payload.lineJsons.Contains(json)) continue;
+
+            payload.lineJsons.Add(json);
+            Transform run = lc.transform.parent;
+            payload.lineRunNames.Add(run != null ? run.name : string.Empty);
+            payload.lineRunTypes.Add(sewerType);
+            if (payload.lineRunNames.Count == 1 && run != null) payload.runContainerLocalPosition = run.localPosition;
+        }
+
+        return payload;
     }
 
+    /// <summary>
+    /// Records the edit against the captured "before" state, unless suppressed, nothing was
+    /// captured or nothing changed. The capture is used up.
+    /// </summary>
     public void RecordRunAwareEdit(string actionName)
     {
-        throw new System.NotImplementedException("#4");
+        if (suppressRunAwareEdit) return;
+        if (prevRunAwareEdit == null || string.IsNullOrEmpty(prevRunAwareEdit.oldDotJson)) return;
+
+        SaveBuildManagerNamespace.SaveBuildManager sbm = SaveBuildManagerNamespace.SaveBuildManager.Instance;
+        if (sbm == null || ActionManager.Instance == null) return;
+
+        ActionManager.RunAwareEditPayload payload = prevRunAwareEdit;
+        prevRunAwareEdit = null;
+
+        payload.newDotJson = sbm.SaveDotToJson(gameObject, false);
+        if (payload.newDotJson == payload.oldDotJson) return;
+
+        ActionManager.Instance.AddAction(actionName, ActionManager.ActionType.Edit, JsonUtility.ToJson(payload), "Chamber");
     }
 
+    /// <summary>
+    /// Chooses the main run: the one named by linecode if the chamber is on it, else the first
+    /// run it is on. linecode follows the choice.
+    /// </summary>
     public void SetPrimaryLine()
     {
-        throw new System.NotImplementedException("#4");
+        lineController chosen = null;
+
+        foreach (lineController lc in LineControllers)
+        {
+            if (lc != null && lc.code == linecode && lc.dots.Contains(this)) { chosen = lc; break; }
+        }
+
+        if (chosen == null)
+        {
+            foreach (lineController lc in LineControllers)
+            {
+                if (lc != null && lc.dots.Contains(this)) { chosen = lc; break; }
+            }
+        }
+
+        line = chosen;
+        if (chosen != null) linecode = chosen.code;
     }
 
+    /// <summary>Turns the chamber (or its channel) to z degrees, keeping its label upright.</summary>
     public void SetRotationPreserveReference(float zRotation)
     {
-        throw new System.NotImplementedException("#4");
+        AcoScript aco = GetComponentInParent<AcoScript>();
+        Transform root = aco != null ? aco.transform : transform;
+        root.localRotation = Quaternion.Euler(0f, 0f, zRotation);
+
+        if (ReferenceText != null)
+            ReferenceText.transform.rotation = Quaternion.identity;
+
+        foreach (lineController lc in LineControllers)
+        {
+            if (lc != null) lc.RebuildOverlays();
+        }
     }
 
+    /// <summary>Redraws the runs of this chamber once the frame's moves have landed.</summary>
     public IEnumerator populateOverlaysAfterFrame()
     {
-        throw new System.NotImplementedException("#4");
+        yield return new WaitForEndOfFrame();
+
+        foreach (lineController lc in LineControllers)
+        {
+            if (lc != null) lc.RebuildOverlays();
+        }
     }
 
     // ── Identity and lookups ──────────────────────────────────────────────

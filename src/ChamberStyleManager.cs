@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -5,11 +6,38 @@ using UnityEngine;
 /// </summary>
 public class ChamberStyleManager : MonoBehaviour
 {
+    /// <summary>
+    /// One style's sprites: the symbol drawn on the plan, and the icon shown in the UI (library
+    /// tiles, search results). A style without its own UI icon shows its chamber sprite.
+    /// </summary>
+    [System.Serializable]
+    public class StyleSprite
+    {
+        public DrainPlan.DrainStyle style;
+        public Sprite chamberSprite;
+        public Sprite uiSprite;
+    }
+
+    [Header("Style Sprites")]
+    public List<StyleSprite> styleSprites = new List<StyleSprite>();
+
     [Header("UI Sprites")]
     public Sprite UI_Outfall;
 
     public Sprite GetSpriteForStyle(DrainPlan.DrainStyle style, bool isChamberSprite = true)
     {
-        throw new System.NotImplementedException("#5");
+        // The first entry for a style wins; a style with no entry has no sprite, which callers
+        // treat as "keep the current one".
+        foreach (var entry in styleSprites)
+        {
+            if (entry == null || entry.style != style) continue;
+
+            if (isChamberSprite || entry.uiSprite == null)
+                return entry.chamberSprite;
+
+            return entry.uiSprite;
+        }
+
+        return null;
     }
 }

@@ -1,5 +1,7 @@
+using System.Collections;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The shared colour picker. It is open while its GameObject is active; owners read selectedCol
@@ -14,6 +16,18 @@ public class ColorSelector : MonoBehaviour
     public TMP_InputField currentInputField;
     public GameObject currentTarget;
 
+    [Header("Picker Panel")]
+    public Image colorPreview;
+    public TMP_InputField hexInput;
+
+    [Header("Drainage Swatches")]
+    public Image foulSwatch;
+    public Image combinedSwatch;
+    public Image stormSwatch;
+
+    // The colour the picker was opened with, which Cancel goes back to.
+    private Color openedCol = Color.white;
+
     /// <summary>
     /// Opens the picker at a position (screen pixels, which is world space on the overlay canvas,
     /// or the local position when local is set) starting from the given colour.
@@ -24,6 +38,7 @@ public class ColorSelector : MonoBehaviour
         else transform.position = position;
         gameObject.SetActive(true);
         SetColor(color, false);
+        openedCol = color;
     }
 
     public void CloseColorPicker()
@@ -34,12 +49,83 @@ public class ColorSelector : MonoBehaviour
     public void SetColor(Color color, bool notify)
     {
         selectedCol = color;
+        if (colorPreview != null) colorPreview.color = color;
+        if (hexInput != null) hexInput.SetTextWithoutNotify(ColorUtility.ToHtmlStringRGB(color));
     }
 
     // ── Picker panel (issue #5) ───────────────────────────────────────────
 
+    private void Start()
+    {
+        if (hexInput != null) hexInput.onEndEdit.AddListener(OnHexEndEdit);
+        ApplyDrainageColors();
+    }
+
+    /// <summary>
+    /// A typed hex colour (with or without '#') is picked; anything else puts the field back to
+    /// the current colour. The alpha of the current colour is kept.
+    /// </summary>
+    public void OnHexEndEdit(string hex)
+    {
+        string clean = string.IsNullOrEmpty(hex) ? "" : hex.Trim();
+        if (!clean.StartsWith("#")) clean = "#" + clean;
+
+        if (clean.Length == 7 && ColorUtility.TryParseHtmlString(clean, out Color color))
+        {
+            color.a = selectedCol.a;
+            SetColor(color, true);
+        }
+        else
+        {
+            SetColor(selectedCol, false);
+        }
+    }
+
+    /// <summary>Picks the colour of a swatch (the drainage swatches or any other).</summary>
+    public void PickSwatch(Image swatch)
+    {
+        if (swatch == null) return;
+        SetColor(swatch.color, true);
+    }
+
+    /// <summary>
+    /// Goes back to the colour the picker was opened with. The owners copy selectedCol only while
+    /// the picker is open, so it closes at the end of the frame, after they have read it.
+    /// </summary>
+    public void CancelColorPicker()
+    {
+        SetColor(openedCol, true);
+        if (gameObject.activeInHierarchy) StartCoroutine(CloseAtEndOfFrame());
+        else CloseColorPicker();
+    }
+
+    private IEnumerator CloseAtEndOfFrame()
+    {
+        yield return new WaitForEndOfFrame();
+        CloseColorPicker();
+    }
+
+    /// <summary>
+    /// The drainage swatches show the saved foul, combined and storm colours (LineOptions keeps
+    /// them in PlayerPrefs as RGBA hex without '#'), else the drainage tool's current ones.
+    /// </summary>
     public void ApplyDrainageColors()
     {
-        throw new System.NotImplementedException("#5");
+        DrainageTool tool = FindFirstObjectByType<DrainageTool>();
+
+        SetSwatch(foulSwatch, "FoulColor", tool != null ? tool.FoulColour : Color.black);
+        SetSwatch(combinedSwatch, "CombinedColor", tool != null ? tool.CombinedColour : Color.black);
+        SetSwatch(stormSwatch, "StormColor", tool != null ? tool.StormColour : Color.black);
+    }
+
+    private static void SetSwatch(Image swatch, string key, Color fallback)
+    {
+        if (swatch == null) return;
+
+        Color color = fallback;
+        if (PlayerPrefs.HasKey(key) && ColorUtility.TryParseHtmlString("#" + PlayerPrefs.GetString(key), out Color saved))
+            color = saved;
+
+        swatch.color = color;
     }
 }

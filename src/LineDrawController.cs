@@ -225,7 +225,7 @@ public class LineDrawController : MonoBehaviour
     /// </summary>
     public void SelectLine()
     {
-        if (selectionManager != null && selectionManager.currentMode != SelectionManager.Mode.None)
+        if (selectionManager != null && selectionManager.currentMode != SelectionManager.Mode.Select)
             return;
 
         if (addMode || shapetool.DrawMode)
@@ -279,7 +279,7 @@ public class LineDrawController : MonoBehaviour
         if (active || shapetool.DrawMode) return;
 
 
-        if(selectionManager != null && selectionManager.currentMode != SelectionManager.Mode.None) return;
+        if(selectionManager != null && selectionManager.currentMode != SelectionManager.Mode.Select) return;
 
         if (panScript.isDragging) return;
 
@@ -314,7 +314,7 @@ public class LineDrawController : MonoBehaviour
     {
         if (active || shapetool.DrawMode) return;
 
-        if(selectionManager != null && selectionManager.currentMode != SelectionManager.Mode.None) return;
+        if(selectionManager != null && selectionManager.currentMode != SelectionManager.Mode.Select) return;
 
         if (panScript.isDragging) return;
 

@@ -269,11 +269,10 @@ public class LineOptions : MonoBehaviour
     #region Content methods
     public void ApplyToProject()
     {
-        // Assumes every child of lineparent carries a lineController; lines of other sewer types
-        // are left unchanged.
-        foreach (Transform child in app.drainageTool.lineparent.transform)
+        // Runs sit in run containers under lineparent; lines of other sewer types are left
+        // unchanged.
+        foreach (lineController lc in app.drainageTool.lineparent.GetComponentsInChildren<lineController>(true))
         {
-            lineController lc        = child.GetComponent<lineController>();
             DrainPlan.SewerType type = lc.sewerType;
 
             if (type == DrainPlan.SewerType.Foul)
@@ -293,8 +292,8 @@ public class LineOptions : MonoBehaviour
     private void SetLineColour(lineController lc, Color col)
     {
         if (lc == null || lc.lineRenderer == null) return;
-        lc.lineRenderer.startColor = col;
-        lc.lineRenderer.endColor   = col;
+        // Stored on the run as well, which its overlay eases the drawn colour back to.
+        lc.SetColor(col);
     }
     #endregion
 }

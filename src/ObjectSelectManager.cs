@@ -33,8 +33,20 @@ public class ObjectSelectManager : MonoBehaviour {
     }
     private UIServiceHub app;
 
+    private PenCanvas penCanvas;
+
     void Start() {
         app = FindFirstObjectByType<UIServiceHub>();
+
+        // A click on the empty canvas deselects every object (each listens for it), so the single
+        // selection is dropped with it; otherwise Ctrl+D would copy a deselected object and the
+        // canvas would not pan.
+        penCanvas = app != null && app.penCanvas != null ? app.penCanvas : FindFirstObjectByType<PenCanvas>();
+        if (penCanvas != null) penCanvas.OnPenCanvasLeftClickEvent += ClearSelectedReference;
+    }
+
+    void OnDestroy() {
+        if (penCanvas != null) penCanvas.OnPenCanvasLeftClickEvent -= ClearSelectedReference;
     }
 
     public void SetTarget(GameObject target)
@@ -313,7 +325,7 @@ public class ObjectSelectManager : MonoBehaviour {
 
         if (duplicate == null) return;
 
-        // Only the listed tags are recorded. A Road copy is positioned but gets no action.
+        // Only the listed tags are recorded.
         switch (duplicate.tag)
         {
             case "Shape":
@@ -393,6 +405,18 @@ public class ObjectSelectManager : MonoBehaviour {
                         JsonUtility.ToJson(payload),
                         "Aco"
                     );
+                }
+                break;
+
+            case "Road":
+                // The copy carries the original's code, so it gets its own before it is recorded.
+                RoadScript road = duplicate.GetComponent<RoadScript>();
+                if (road == null) return;
+                road.code = road.GenerateRandomCode("Road");
+                road.prevRoadState = road.saveRoadData();
+                if (ActionManager.Instance != null)
+                {
+                    ActionManager.Instance.AddAction("[Road] Duplicate Created", ActionManager.ActionType.Create, road.prevRoadState, "Road");
                 }
                 break;
 

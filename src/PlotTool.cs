@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 /// <summary>
 /// Drawing mode for new plots. A left click adds a point, a right click removes the last one and
@@ -64,6 +65,30 @@ public class PlotTool : MonoBehaviour
 
         sortingManager = app.sortingManager;
         interfaceManager = app.interfaceManager;
+    }
+
+    /// <summary>
+    /// Starts drawing a new plot (the plot button on the toolbar). The plot object itself is made
+    /// by the first click.
+    /// </summary>
+    public void BeginPlotTool()
+    {
+        if (PlotCreate)
+        {
+            return;
+        }
+
+        PlotCreate = true;
+        isPlotToolActive = true;
+        currentline = null;
+
+        interfaceManager.EnterEditMode("Drawing Plot", false, false, false);
+        helperTextScript.ClearHelpTexts(true);
+        helperTextScript.AddHelpText(
+            new KeyValuePair<Sprite, string>(helperTextScript.LeftMouseButton, "[Add Point]"),
+            new KeyValuePair<Sprite, string>(helperTextScript.RightMouseButton, "[Remove Point]"),
+            new KeyValuePair<Sprite, string>(helperTextScript.EnterKey, "[Finish Plot]"));
+        cursor.SetGridCursor(CursorManager.Mode.Add, 100f, true, true, CursorManager.FollowMode.Snapped);
     }
 
     public void CreatePlotBase()

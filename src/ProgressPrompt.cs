@@ -1,4 +1,6 @@
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The progress bar popup of long jobs (PDF export and import). The Safe* calls do nothing when
@@ -8,9 +10,25 @@ public class ProgressPrompt : MonoBehaviour
 {
     public static ProgressPrompt Instance { get; private set; }
 
+    [Header("Prompt")]
+    public GameObject promptWindow;
+    public TextMeshProUGUI messageText;
+    public TextMeshProUGUI detailText;
+    public Image progressFill;
+
+    /// <summary>
+    /// The progress last shown, 0 to 1.
+    /// </summary>
+    public float progress;
+
     private void Awake()
     {
         Instance = this;
+
+        if (promptWindow != null)
+        {
+            promptWindow.SetActive(false);
+        }
     }
 
     public static void SafeShow(string message, float progress, string detail)
@@ -39,16 +57,39 @@ public class ProgressPrompt : MonoBehaviour
 
     public void Show(string message, float progress, string detail)
     {
-        throw new System.NotImplementedException("#10");
+        if (messageText != null)
+        {
+            messageText.text = message;
+        }
+
+        if (promptWindow != null)
+        {
+            promptWindow.SetActive(true);
+        }
+
+        UpdateProgress(progress, detail);
     }
 
     public void UpdateProgress(float progress, string detail)
     {
-        throw new System.NotImplementedException("#10");
+        this.progress = Mathf.Clamp01(progress);
+
+        if (progressFill != null)
+        {
+            progressFill.fillAmount = this.progress;
+        }
+
+        if (detailText != null)
+        {
+            detailText.text = detail;
+        }
     }
 
     public void Hide()
     {
-        throw new System.NotImplementedException("#10");
+        if (promptWindow != null)
+        {
+            promptWindow.SetActive(false);
+        }
     }
 }

@@ -1192,8 +1192,9 @@ public class SelectionManager : MonoBehaviour
                     Destroy(obj.transform.parent.gameObject);
                 }
             }
-            else if (obj.CompareTag("Shape"))
+            else if (obj.CompareTag("Shape") || obj.CompareTag("Asset"))
             {
+                // Bushes and trees carry a ShapeScript too, which records their delete as "Asset".
                 ShapeScript shape = obj.GetComponent<ShapeScript>();
                 shape?.HandleDelete(true);
             }
@@ -1202,6 +1203,13 @@ public class SelectionManager : MonoBehaviour
                 LineDrawController line = obj.GetComponent<LineDrawController>();
                 if (line != null)
                 {
+                    // The marquee selected the line's points too; they are released first, or each
+                    // would take the same Delete key press and record the line's delete again.
+                    foreach (GameObject point in line.Points)
+                    {
+                        LinePointScript pointScript = point != null ? point.GetComponent<LinePointScript>() : null;
+                        if (pointScript != null) pointScript.Deselect();
+                    }
                     line.handleDelete();
                 }
             }

@@ -125,45 +125,311 @@ public class lineController : MonoBehaviour
         }
     }
 
-    // ── Building the run (issue #4) ───────────────────────────────────────
+    // ── Building the run ──────────────────────────────────────────────────
 
+    /// <summary>Stores the pipe thickness and applies it to the centre line and every lane.</summary>
     public void SetLineThickness(float thickness)
     {
-        throw new System.NotImplementedException("#4");
+        lineThickness = thickness;
+        foreach (LineRenderer lr in GetRenderers())
+        {
+            lr.startWidth = thickness;
+            lr.endWidth = thickness;
+        }
     }
 
+    /// <summary>
+    /// Stores the pipe type on the target run. Dashed, dotted and hybrid pipes tile their texture
+    /// along the line; a default pipe stretches it.
+    /// </summary>
     public void SetLineType(DrainPlan.LineType type, lineController target)
     {
-        throw new System.NotImplementedException("#4");
+        if (target == null) target = this;
+
+        target.lineType = type;
+        LineTextureMode mode = type == DrainPlan.LineType.Default ? LineTextureMode.Stretch : LineTextureMode.Tile;
+        foreach (LineRenderer lr in target.GetRenderers())
+        {
+            lr.textureMode = mode;
+        }
     }
 
+    /// <summary>Stores the number of pipes (at least one) and rebuilds the lanes.</summary>
     public void SetLineCount(int count)
     {
-        throw new System.NotImplementedException("#4");
+        lineCount = Mathf.Max(1, count);
+        UpdateLinePositions();
+        RebuildParallelLines();
     }
 
+    /// <summary>
+    /// The lines that are drawn: the centre line for a single pipe, or one lane per pipe.
+    /// </summary>
     public List<LineRenderer> GetAllActiveLines()
     {
-        throw new System.NotImplementedException("#4");
+        List<LineRenderer> active = new List<LineRenderer>();
+
+        if (lineCount > 1 && parallelLines.Count > 0)
+        {
+            foreach (LineRenderer lane in parallelLines)
+            {
+                if (lane != null) active.Add(lane);
+            }
+            return active;
+        }
+
+        if (lineRenderer != null) active.Add(lineRenderer);
+        return active;
     }
 
+    /// <summary>
+    /// Puts the centre line on the chambers, rebuilds the lanes and, unless suppressed, the
+    /// overlay strip, pipe label and arrows.
+    /// </summary>
     public void RebuildOverlays()
     {
-        throw new System.NotImplementedException("#4");
+        UpdateLinePositions();
+        RebuildParallelLines();
+
+        if (suppressOverlayRebuild) return;
+
+        AddOverlayToLineRenderer creator = GetComponentInChildren<AddOverlayToLineRenderer>(true);
+        if (creator != null) creator.UpdateLineOverlays();
+
+        if (arrowlinerenderer != null && !arrowlinerenderer.suppressUpdates)
+        {
+            arrowlinerenderer.RefreshLineReference();
+            arrowlinerenderer.arrowDirection = direction;
+            arrowlinerenderer.UpdateArrows();
+        }
     }
 
+    /// <summary>
+    /// Removes the run the segment belongs to: the chambers let go of it, the run container goes
+    /// when it is left empty, and the delete is recorded for undo.
+    /// </summary>
     public void RemoveLineSegment(GameObject segment, bool recordAction)
     {
-        throw new System.NotImplementedException("#4");
+        Transform run = transform.parent;
+
+        if (recordAction && ActionManager.Instance != null && SaveBuildManagerNamespace.SaveBuildManager.Instance != null)
+        {
+            ActionManager.LineDeletePayload payload = new ActionManager.LineDeletePayload
+            {
+                lineJson = SaveBuildManagerNamespace.SaveBuildManager.Instance.SaveLineToJson(this),
+                runContainerName = IsRunContainer(run) ? run.name : string.Empty,
+                runContainerLocalPosition = IsRunContainer(run) ? run.localPosition : Vector3.zero,
+                runType = sewerType
+            };
+
+            foreach (ChamberProperties dot in dots)
+            {
+                if (dot == null) continue;
+                payload.dotCodes.Add(dot.code);
+                payload.dotWasMain.Add(dot.line == this);
+            }
+
+            ActionManager.Instance.AddAction("[Line] Delete Segment", ActionManager.ActionType.Delete, JsonUtility.ToJson(payload), "Line");
+        }
+
+        foreach (ChamberProperties dot in dots.ToArray())
+        {
+            if (dot == null) continue;
+
+            dot.LineControllers.Remove(this);
+            if (dot.line == this)
+            {
+                dot.line = null;
+                dot.SetPrimaryLine();
+            }
+        }
+
+        // Blind points that ended this run have nothing left to connect and go with it.
+        foreach (ChamberProperties dot in dots.ToArray())
+        {
+            if (dot != null && dot.ChamberBlind && dot.blindlinecode == code)
+                dot.DeleteChamber(false);
+        }
+
+        if (arrowlinerenderer != null) arrowlinerenderer.ClearArrows();
+
+        transform.SetParent(null, false);
+        gameObject.SetActive(false);
+        Destroy(gameObject);
+
+        if (IsRunContainer(run) && run.GetComponentsInChildren<lineController>(true).Length == 0)
+            Destroy(run.gameObject);
     }
 
+    /// <summary>
+    /// The chamber that is index-th nearest to the point (0 the nearest, 1 the next), or null when
+    /// the run has fewer chambers.
+    /// </summary>
     public GameObject FindNearByDotsByPoint(GameObject point, int index)
     {
-        throw new System.NotImplementedException("#4");
+        if (point == null || index < 0) return null;
+
+        Vector3 from = point.transform.position;
+        List<ChamberProperties> sorted = new List<ChamberProperties>();
+        foreach (ChamberProperties dot in dots)
+        {
+            if (dot != null && !dot.ChamberBlind) sorted.Add(dot);
+        }
+
+        sorted.Sort((a, b) => Vector3.Distance(from, a.transform.position).CompareTo(Vector3.Distance(from, b.transform.position)));
+        return index < sorted.Count ? sorted[index].gameObject : null;
     }
 
+    /// <summary>
+    /// Projects a world point onto the nearest lane (the centre line for a single pipe). The
+    /// visual position lies on that lane; the logical position is the matching point of the
+    /// centre line.
+    /// </summary>
     public bool TryGetClosestParallelLaneProjection(Vector3 worldPoint, out ParallelLaneProjection projection)
     {
-        throw new System.NotImplementedException("#4");
+        projection = new ParallelLaneProjection { laneIndex = -1 };
+        worldPoint.z = 0f;
+
+        List<LineRenderer> lanes = GetAllActiveLines();
+        float best = float.MaxValue;
+        float bestT = 0f;
+
+        for (int lane = 0; lane < lanes.Count; lane++)
+        {
+            LineRenderer lr = lanes[lane];
+            if (lr == null || lr.positionCount < 2) continue;
+
+            for (int i = 0; i < lr.positionCount - 1; i++)
+            {
+                Vector3 a = lr.GetPosition(i);
+                Vector3 b = lr.GetPosition(i + 1);
+                a.z = 0f;
+                b.z = 0f;
+
+                Vector3 ab = b - a;
+                float lenSq = ab.sqrMagnitude;
+                float t = lenSq <= Mathf.Epsilon ? 0f : Mathf.Clamp01(Vector3.Dot(worldPoint - a, ab) / lenSq);
+                Vector3 candidate = a + ab * t;
+                float dist = Vector3.Distance(worldPoint, candidate);
+
+                if (dist < best)
+                {
+                    best = dist;
+                    bestT = t;
+                    projection.laneIndex = lane;
+                    projection.laneSegmentIndex = i;
+                    projection.visualPosition = candidate;
+                }
+            }
+        }
+
+        if (projection.laneIndex < 0) return false;
+
+        projection.logicalPosition = projection.visualPosition;
+        if (lineCount > 1 && lineRenderer != null && projection.laneSegmentIndex + 1 < lineRenderer.positionCount)
+        {
+            Vector3 a = lineRenderer.GetPosition(projection.laneSegmentIndex);
+            Vector3 b = lineRenderer.GetPosition(projection.laneSegmentIndex + 1);
+            Vector3 logical = Vector3.Lerp(a, b, bestT);
+            logical.z = 0f;
+            projection.logicalPosition = logical;
+        }
+
+        return true;
+    }
+
+    // ── Helpers ───────────────────────────────────────────────────────────
+
+    /// <summary>
+    /// One centre-line point per chamber: a blind point on a multi-pipe run sits on a lane, so
+    /// the centre line passes through its logical position instead.
+    /// </summary>
+    private void UpdateLinePositions()
+    {
+        if (lineRenderer == null) return;
+
+        lineRenderer.positionCount = dots.Count;
+        for (int i = 0; i < dots.Count; i++)
+        {
+            ChamberProperties dot = dots[i];
+            if (dot == null) continue;
+
+            Vector3 p = dot.node != null ? dot.node.transform.position : dot.transform.position;
+            if (dot.ChamberBlind && dot.blindTargetLane >= 0 && lineCount > 1 && dot.linecode == code)
+                p = dot.blindLogicalPosition;
+            p.z = 0f;
+            lineRenderer.SetPosition(i, p);
+        }
+    }
+
+    /// <summary>Makes one lane per pipe beside the centre line (ParallelLineMath); none for one pipe.</summary>
+    private void RebuildParallelLines()
+    {
+        if (lineRenderer == null) return;
+
+        if (lineCount <= 1 || lineRenderer.positionCount < 2)
+        {
+            foreach (LineRenderer lane in parallelLines)
+            {
+                if (lane != null) Destroy(lane.gameObject);
+            }
+            parallelLines.Clear();
+            lineRenderer.enabled = true;
+            return;
+        }
+
+        List<Vector3> centre = new List<Vector3>();
+        for (int i = 0; i < lineRenderer.positionCount; i++) centre.Add(lineRenderer.GetPosition(i));
+
+        List<List<Vector3>> offsets = ParallelLineMath.BuildParallelLines(centre, lineCount, lineSpacing, lineThickness * 1.5f, ParallelLineMath.Quality.Final);
+
+        while (parallelLines.Count > offsets.Count)
+        {
+            LineRenderer extra = parallelLines[parallelLines.Count - 1];
+            if (extra != null) Destroy(extra.gameObject);
+            parallelLines.RemoveAt(parallelLines.Count - 1);
+        }
+
+        for (int lane = 0; lane < offsets.Count; lane++)
+        {
+            if (lane >= parallelLines.Count || parallelLines[lane] == null)
+            {
+                GameObject laneObj = new GameObject("Lane" + (lane + 1));
+                laneObj.transform.SetParent(transform, false);
+                LineRenderer created = laneObj.AddComponent<LineRenderer>();
+                if (lane >= parallelLines.Count) parallelLines.Add(created);
+                else parallelLines[lane] = created;
+            }
+
+            LineRenderer lr = parallelLines[lane];
+            lr.useWorldSpace = lineRenderer.useWorldSpace;
+            lr.sharedMaterial = lineRenderer.sharedMaterial;
+            lr.startWidth = lineThickness;
+            lr.endWidth = lineThickness;
+            lr.startColor = LineColor;
+            lr.endColor = LineColor;
+            lr.textureMode = lineRenderer.textureMode;
+            lr.positionCount = offsets[lane].Count;
+            lr.SetPositions(offsets[lane].ToArray());
+        }
+
+        lineRenderer.enabled = false;
+    }
+
+    private IEnumerable<LineRenderer> GetRenderers()
+    {
+        if (lineRenderer != null) yield return lineRenderer;
+        foreach (LineRenderer lane in parallelLines)
+        {
+            if (lane != null) yield return lane;
+        }
+    }
+
+    /// <summary>A run container is an object directly under the drawing's line parent.</summary>
+    private bool IsRunContainer(Transform t)
+    {
+        SaveManager saveManager = FindFirstObjectByType<SaveManager>();
+        return t != null && saveManager != null && saveManager.LineParent != null
+            && t != saveManager.LineParent && t.parent == saveManager.LineParent;
     }
 }

@@ -449,8 +449,10 @@ namespace SaveBuildManagerNamespace
 				drainTool.MakeNodeConnectionPoint(cp);
 			}
 
-			// This replaces the saved objectName set earlier. GenerateObjectName also counts this
-			// chamber, because it is already parented.
+			// This replaces the saved objectName set earlier. That name is cleared first, so that
+			// GenerateObjectName counts only the chambers before this one, as DrainageTool numbers a
+			// new chamber (a file's MH01 loads as MH01).
+			dot.name = string.Empty;
 			dot.name = GenerateObjectName(dot.transform.parent, cp.drainStyle);
             
 			return dot;
@@ -768,7 +770,15 @@ namespace SaveBuildManagerNamespace
 			if (lineObj == null || info.RefOverlays == null || info.RefOverlays.Count == 0) return;
 
 			var catalogOverlays = FilterLegacyRefOverlays(info.RefOverlays, info.Line_Name);
-			if (catalogOverlays == null || catalogOverlays.Count == 0) return;
+			if (catalogOverlays == null || catalogOverlays.Count == 0)
+			{
+				// A blank reference has no saved layout to apply: it is placed as the program
+				// places a blank reference, so a saved and reloaded run saves the same again.
+				OverlayLine blankOverlay = lineObj.GetComponentInChildren<OverlayLine>(true);
+				ReferenceScript blankRef = blankOverlay != null && blankOverlay.BindedRef != null ? blankOverlay.BindedRef.GetComponent<ReferenceScript>() : null;
+				if (blankRef != null) blankRef.UpdateOverlay();
+				return;
+			}
 
 			DataModels.RefOverlayInfo overlayToApply = catalogOverlays[0];
 			OverlayLine mathOverlay = lineObj.GetComponentInChildren<OverlayLine>(true);

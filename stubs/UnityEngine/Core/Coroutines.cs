@@ -124,6 +124,9 @@ namespace UnityEngine
         internal int m_YieldFrame;
         internal long m_YieldStamp;
         internal double m_ResumeTime;
+        // The wait is measured as the scripts measure it (float Time.time minus the float start), so a script
+        // that checks Time.time - start >= seconds after the wait finds it true.
+        internal float m_WaitStart, m_WaitSeconds;
         internal Coroutine m_WaitCoroutine;
         internal AsyncOperation m_WaitAsync;
 
@@ -148,7 +151,7 @@ namespace UnityEngine
             {
                 case WaitKind.EndOfFrame: return endOfFrame;
                 case WaitKind.NextFrame: return !endOfFrame && m_YieldFrame < Time.frameCount;
-                case WaitKind.Seconds: return !endOfFrame && m_YieldFrame < Time.frameCount && Time.s_Time >= m_ResumeTime - 1e-6;
+                case WaitKind.Seconds: return !endOfFrame && m_YieldFrame < Time.frameCount && Time.time - m_WaitStart >= m_WaitSeconds;
                 case WaitKind.Coroutine: return !endOfFrame && (m_WaitCoroutine == null || m_WaitCoroutine.m_Done);
                 case WaitKind.Async: return !endOfFrame && (m_WaitAsync == null || m_WaitAsync.isDone);
                 default: return !endOfFrame;
@@ -185,7 +188,8 @@ namespace UnityEngine
                     case null:
                         m_Wait = WaitKind.NextFrame; return;
                     case WaitForSeconds w:
-                        m_Wait = WaitKind.Seconds; m_ResumeTime = Time.s_Time + w.m_Seconds; return;
+                        m_Wait = WaitKind.Seconds; m_ResumeTime = Time.s_Time + w.m_Seconds;
+                        m_WaitStart = Time.time; m_WaitSeconds = w.m_Seconds; return;
                     case WaitForEndOfFrame _:
                         m_Wait = WaitKind.EndOfFrame; return;
                     case Coroutine c:

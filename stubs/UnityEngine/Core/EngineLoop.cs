@@ -78,6 +78,11 @@ namespace UnityEngine
             Time.BeginFrame();
             Input.BeginFrame();
 
+            // As in Unity, objects made during the last frame get Start before any Update of this
+            // frame, the EventSystem's (pointer events) included.
+            FlushPending();
+            RunStarts();
+
             var pe = PointerEvents;
             if (pe != null)
                 foreach (Action h in pe.GetInvocationList())
@@ -592,7 +597,8 @@ namespace UnityEngine
                 g.m_Destroyed = true;
             }
             var t = root.m_Transform;
-            if (t != null && !ReferenceEquals(t.m_Parent, null)) RemoveRef(t.m_Parent.m_Children, t);
+            // The transform is already marked destroyed here, so it is tested by reference.
+            if (!ReferenceEquals(t, null) && !ReferenceEquals(t.m_Parent, null)) RemoveRef(t.m_Parent.m_Children, t);
             s_AnyDestroyed = true;
         }
 

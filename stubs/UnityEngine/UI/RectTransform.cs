@@ -368,6 +368,8 @@ namespace UnityEngine
             Rect r = rect.rect;
             float xMin = r.x + offset.x, yMin = r.y + offset.y;
             float xMax = r.x + r.width - offset.z, yMax = r.y + r.height - offset.w;
+            // As Rect.Contains in Unity: a rect of no width or height contains no point.
+            if (xMax <= xMin || yMax <= yMin) return false;
             return local.x >= xMin && local.x <= xMax && local.y >= yMin && local.y <= yMax;
         }
 

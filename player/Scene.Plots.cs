@@ -1,0 +1,371 @@
+// The plots, bushes and trees, roads and inserted pictures part of the scene (issue #7): the plot base and its corner
+// points, the bush/tree asset, the 15 road pieces with their snap points, the inserted picture, the plot lock/delete
+// prompts, the road picker (RoadToolSelector) and the road style panel (StyleEditor + RoadStyleEditor).
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public partial class Scene
+{
+    static partial void BuildPlots(Scene s)
+    {
+        var ctx = s.DrawingPrefab.GetComponent<WorkspaceContext>();
+        // Run-time state: the plot's current fill object and its preview line (found from the parent in Awake), the
+        // plot being edited, the road being restyled.
+        KeepEmpty(typeof(LineGenerator), "meshObject", "ghostlinerenderer");
+        KeepEmpty(typeof(PlotManager), "currentplot");
+        KeepEmpty(typeof(RoadStyleEditor), "targetRoad");
+        var save = s.DrawingPrefab.GetComponent<SaveManager>();
+
+        // ---- plots: the parent holds the preview line (LineGenerator's ghost line) ----
+        var plotParent = save.PlotParent != null ? save.PlotParent : s.DrawingParent("PlotParent");
+        save.PlotParent = plotParent;
+        var ghost = plotParent.GetComponent<LineRenderer>() ?? plotParent.gameObject.AddComponent<LineRenderer>();
+        ghost.positionCount = 0;
+
+        var point = PlotPointPrefab(s);
+        var plot = PlotPrefab(s);
+        var plotTool = ctx.plotTool;
+        plotTool.ParentPlots = plotParent;
+        plotTool.PointPrefab = point;
+        plotTool.PlotPrefab = plot;
+        save.PlotBasePrefab = plot;
+        save.PointPrefab = point;
+
+        PlotPrompts(s);
+
+        // ---- bushes and trees ----
+        var foliage = save.FoliageParent != null ? save.FoliageParent : s.DrawingParent("FoliageParent");
+        save.FoliageParent = foliage;
+        var asset = AssetPrefab(s);
+        var assetTool = ctx.assetTool;
+        assetTool.AssetPrefab = asset;
+        assetTool.foliageParent = foliage;
+        assetTool.Bush = BlankSprite("Bush");
+        assetTool.Tree = BlankSprite("Tree");
+        assetTool.shadowcol = new Color(0f, 0f, 0f, 0.4f);
+        save.AssetPrefab = asset;
+        save.BushSprite = assetTool.Bush;
+        save.TreeSprite = assetTool.Tree;
+
+        // ---- roads ----
+        var roadParent = save.RoadParent != null ? save.RoadParent : s.DrawingParent("RoadParent");
+        save.RoadParent = roadParent;
+        var roadTool = ctx.roadTool;
+        roadTool.RoadParent = roadParent;
+        roadTool.Straight_Road_T = RoadPrefab(s, "Road_Straight_T", RoadPiece.Straight);
+        roadTool.Bend_90_Road_T = RoadPrefab(s, "Road_bend_90_T", RoadPiece.Bend90);
+        roadTool.Bend_45_Road_T = RoadPrefab(s, "Road_bend_45_T", RoadPiece.Bend45);
+        roadTool.T_Junction_Road_T = RoadPrefab(s, "Road_T_Junction_T", RoadPiece.TJunction);
+        roadTool.Cross_Intersection_Road_T = RoadPrefab(s, "Cross_Intersection_Road_T", RoadPiece.Cross);
+        roadTool.Straight_Road_D = RoadPrefab(s, "Road_Straight_D", RoadPiece.Straight);
+        roadTool.Bend_90_Road_D = RoadPrefab(s, "Road_bend_90_D", RoadPiece.Bend90);
+        roadTool.Bend_45_Road_D = RoadPrefab(s, "Road_bend_45_D", RoadPiece.Bend45);
+        roadTool.T_Junction_Road_D = RoadPrefab(s, "Road_T_Junction_D", RoadPiece.TJunction);
+        roadTool.Cross_Intersection_Road_D = RoadPrefab(s, "Cross_Intersection_Road_D", RoadPiece.Cross);
+        roadTool.Straight_Road_B = RoadPrefab(s, "Road_Straight_B", RoadPiece.Straight);
+        roadTool.Bend_90_Road_B = RoadPrefab(s, "Road_bend_90_B", RoadPiece.Bend90);
+        roadTool.Bend_45_Road_B = RoadPrefab(s, "Road_bend_45_B", RoadPiece.Bend45);
+        roadTool.T_Junction_Road_B = RoadPrefab(s, "Road_T_Junction_B", RoadPiece.TJunction);
+        roadTool.Cross_Intersection_Road_B = RoadPrefab(s, "Cross_Intersection_Road_B", RoadPiece.Cross);
+        // The state slots start empty; the wiring must not fill them.
+        roadTool.RoadObj = null;
+
+        RoadSelector(s);
+        RoadStylePanel(s);
+
+        // ---- inserted pictures ----
+        var imageTool = ctx.insertImageTool;
+        imageTool.insertedImageParent = s.DrawingParent("InsertedImageParent");
+        imageTool.insertedImagePrefab = InsertedImagePrefab(s);
+    }
+
+    // ------------------------------------------------------------------ helpers
+
+    /// <summary>An EventTrigger entry calling target.method (no argument unless mode says so).</summary>
+    static void PlotsTrigger(GameObject go, EventTriggerType type, UnityEngine.Object target, string method,
+        PersistentListenerMode mode = PersistentListenerMode.Void, object arg = null)
+    {
+        var et = go.GetComponent<EventTrigger>() ?? go.AddComponent<EventTrigger>();
+        var entry = new EventTrigger.Entry { eventID = type };
+        entry.callback.AddPersistentListener(target, method, mode, arg);
+        et.triggers.Add(entry);
+    }
+
+    static GameObject PlotsImage(string name, Transform parent, Vector2 size, bool raycast, params Type[] more)
+    {
+        var go = Ui(name, parent, typeof(Image));
+        foreach (var t in more) go.AddComponent(t);
+        ((RectTransform)go.transform).sizeDelta = size;
+        go.GetComponent<Image>().raycastTarget = raycast;
+        return go;
+    }
+
+    static GameObject PlotsButton(string name, Transform parent, UnityEngine.Object target, string method,
+        PersistentListenerMode mode = PersistentListenerMode.Void, object arg = null)
+    {
+        var go = PlotsImage(name, parent, new Vector2(120f, 30f), true, typeof(Button));
+        var b = go.GetComponent<Button>();
+        b.targetGraphic = go.GetComponent<Image>();
+        if (target != null) b.onClick.AddPersistentListener(target, method, mode, arg);
+        return go;
+    }
+
+    static Material PlotsMaterial(string name, Color color)
+    {
+        return new Material(Shader.Find("Sprites/Default")) { name = name, color = color };
+    }
+
+    // ------------------------------------------------------------------ plots
+
+    static GameObject PlotPointPrefab(Scene s)
+    {
+        var root = s.NewPrefab("PlotPoint", true, typeof(Image), typeof(Button), typeof(PlotPointScript));
+        root.tag = "PlotPoint";
+        ((RectTransform)root.transform).sizeDelta = new Vector2(2.5f, 2.5f);
+        var pps = root.GetComponent<PlotPointScript>();
+        var button = root.GetComponent<Button>();
+        button.targetGraphic = root.GetComponent<Image>();
+        pps.bttn = button;
+        pps.normalPointColours = ColorBlock.defaultColorBlock;
+        var curve = ColorBlock.defaultColorBlock;
+        curve.normalColor = new Color(1f, 0.6f, 0f, 1f);
+        pps.CurvePointColours = curve;
+        pps.Default = BlankSprite("PlotPoint");
+        pps.curvePoint = BlankSprite("PlotCurvePoint");
+        pps.lineRenderer = Obj("CurveGuide", root.transform, typeof(LineRenderer)).GetComponent<LineRenderer>();
+
+        // Pointer down fires for either button, so SelectPoint can read the right button for a curve.
+        PlotsTrigger(root, EventTriggerType.PointerDown, pps, "SelectPoint");
+        PlotsTrigger(root, EventTriggerType.BeginDrag, pps, "Drag");
+        PlotsTrigger(root, EventTriggerType.EndDrag, pps, "Drop");
+        PlotsTrigger(root, EventTriggerType.PointerEnter, pps, "Hover");
+        PlotsTrigger(root, EventTriggerType.PointerExit, pps, "Exit");
+        return root;
+    }
+
+    static GameObject PlotPrefab(Scene s)
+    {
+        var root = s.NewPrefab("Plot", true, typeof(LineRenderer), typeof(LineGenerator), typeof(MeshClickHandler));
+        root.tag = "Plot";
+        var lg = root.GetComponent<LineGenerator>();
+        var lr = root.GetComponent<LineRenderer>();
+        lr.positionCount = 0;
+        lr.startColor = Color.black;
+        lr.endColor = Color.black;
+        lg.LR = lr;
+        lg.Points = new List<GameObject>();
+        lg.material = PlotsMaterial("PlotInfill", new Color(0.85f, 0.92f, 0.8f, 1f));
+        lg.default_outline = PlotsMaterial("Default_Outline", Color.black);
+        lg.dashed_outline = PlotsMaterial("Dashed_Outline", Color.black);
+        lg.dotted_outline = PlotsMaterial("Dotted_Outline", Color.black);
+        lr.material = lg.default_outline;
+        lg.isDefaultOutline = true;
+
+        var rotate = PlotsButton("RotationButton", root.transform, lg, "StartRotate");
+        ((RectTransform)rotate.transform).sizeDelta = new Vector2(4f, 4f);
+        rotate.SetActive(false);
+        lg.RotationButton = rotate;
+        var orbit = PlotsImage("RotationOrbit", root.transform, new Vector2(40f, 40f), false);
+        orbit.SetActive(false);
+        lg.RotationOrbit = orbit.GetComponent<Image>();
+        return root;
+    }
+
+    /// <summary>PlotManager's lock/unlock prompt (with its delete button) and the delete confirmation.</summary>
+    static void PlotPrompts(Scene s)
+    {
+        var pm = s.Find<PlotManager>();
+        var lockOption = PlotsButton("LockPlotOption", pm.transform, pm, "LockPlot");
+        pm.lockprompt = Ui("LockPrompt", lockOption.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        pm.lockprompt.text = "Lock Plot";
+        pm.lockprompt.raycastTarget = false;
+        PlotsButton("DeletePlot", lockOption.transform, pm, "PlotDeletePrompt");
+        pm.LockPlotOption = lockOption;
+
+        var check = Ui("PlotDeleteCheck", pm.transform, typeof(Image));
+        ((RectTransform)check.transform).sizeDelta = new Vector2(300f, 120f);
+        PlotsButton("Confirm", check.transform, pm, "PlotConfirmDelete");
+        PlotsButton("Cancel", check.transform, check, "SetActive", PersistentListenerMode.Bool, false);
+        pm.PlotDeleteCheck = check;
+        pm.unlocked = BlankSprite("Unlocked");
+        pm.locked = BlankSprite("Locked");
+    }
+
+    // ------------------------------------------------------------------ bushes and trees
+
+    static GameObject AssetPrefab(Scene s)
+    {
+        var root = s.NewPrefab("Asset", true, typeof(Image), typeof(ShapeScript));
+        root.tag = "Asset";
+        ((RectTransform)root.transform).sizeDelta = new Vector2(50f, 50f);
+        var shape = root.GetComponent<ShapeScript>();
+        shape.Infil = root.GetComponent<Image>();
+        shape.code = "";
+        // As for the shapes: pointer down starts the move, pointer up ends it and selects.
+        PlotsTrigger(root, EventTriggerType.PointerDown, shape, "Drag");
+        PlotsTrigger(root, EventTriggerType.PointerUp, shape, "NoDrag");
+        PlotsTrigger(root, EventTriggerType.PointerEnter, shape, "Hover");
+        PlotsTrigger(root, EventTriggerType.PointerExit, shape, "HoverExit");
+        return root;
+    }
+
+    // ------------------------------------------------------------------ roads
+
+    enum RoadPiece { Straight, Bend90, Bend45, TJunction, Cross }
+
+    /// <summary>The ends of a piece (100 x 100, centred, so ends fall on the 25-unit grid), where its snap points sit.</summary>
+    static Vector2[] RoadEnds(RoadPiece piece)
+    {
+        switch (piece)
+        {
+            case RoadPiece.Straight: return new[] { new Vector2(0f, 50f), new Vector2(0f, -50f) };
+            case RoadPiece.Bend90: return new[] { new Vector2(0f, -50f), new Vector2(50f, 0f) };
+            case RoadPiece.Bend45: return new[] { new Vector2(0f, -50f), new Vector2(35.36f, 35.36f) };
+            case RoadPiece.TJunction: return new[] { new Vector2(-50f, 0f), new Vector2(50f, 0f), new Vector2(0f, -50f) };
+            default: return new[] { new Vector2(0f, 50f), new Vector2(0f, -50f), new Vector2(-50f, 0f), new Vector2(50f, 0f) };
+        }
+    }
+
+    static GameObject RoadPrefab(Scene s, string name, RoadPiece piece)
+    {
+        var root = s.NewPrefab(name, true, typeof(RoadScript), typeof(RotationScript), typeof(RoadSpriteClickHandler));
+        root.tag = "Road";
+        ((RectTransform)root.transform).sizeDelta = new Vector2(100f, 100f);
+        var road = root.GetComponent<RoadScript>();
+        road.code = "";
+
+        // The surface: the clickable picture and its hit box.
+        var graphic = PlotsImage("RoadGraphic", root.transform, new Vector2(100f, 100f), true, typeof(BoxCollider2D));
+        graphic.GetComponent<BoxCollider2D>().size = new Vector2(100f, 100f);
+        road.RoadGraphics = new List<GameObject> { graphic };
+        root.GetComponent<RoadSpriteClickHandler>().FindChildColliders();
+
+        var enclosure = PlotsImage("Enclosure", root.transform, new Vector2(104f, 104f), false);
+        enclosure.SetActive(false);
+        road.enclosureParent = enclosure.transform;
+        var outline = PlotsImage("Outline", root.transform, new Vector2(102f, 102f), false);
+        outline.SetActive(false);
+        road.Outline = outline;
+        var scalePoints = Ui("ScalePoints", root.transform);
+        road.ScalePoints = scalePoints;
+        road.Right = (RectTransform)PlotsImage("Right", scalePoints.transform, new Vector2(2.5f, 2.5f), false).transform;
+        road.Left = (RectTransform)PlotsImage("Left", scalePoints.transform, new Vector2(2.5f, 2.5f), false).transform;
+        road.Right.localPosition = new Vector3(50f, 0f, 0f);
+        road.Left.localPosition = new Vector3(-50f, 0f, 0f);
+        road.MovePrompt = Ui("MovePrompt", root.transform);
+        road.SnapPoints = new List<SnapPointScript>();
+
+        // Snap points are direct children (SnapPointScript takes its road from the parent).
+        int i = 0;
+        foreach (var end in RoadEnds(piece))
+        {
+            var sp = Ui("SnapPoint" + (i++), root.transform, typeof(SnapPointScript), typeof(CircleCollider2D));
+            sp.tag = "SnapPoint";
+            sp.transform.localPosition = new Vector3(end.x, end.y, 0f);
+            // A piece one grid step (25) from a fit still finds the other end.
+            sp.GetComponent<CircleCollider2D>().radius = 2f;
+            sp.GetComponent<SnapPointScript>().checkRadius = 30f;
+            if (road.SnapPoint == null) road.SnapPoint = sp.transform;
+        }
+
+        // The rotate handle (RotationScript), as on the shapes.
+        var rs = root.GetComponent<RotationScript>();
+        var prompt = PlotsImage("RotatePrompt", root.transform, new Vector2(120f, 120f), false);
+        rs.RotatePrompt = prompt;
+        rs.rotateArea = Ui("RotateArea", prompt.transform);
+        rs.centrePoint = Ui("CentrePoint", prompt.transform);
+        var rotateButton = PlotsImage("RotateButton", prompt.transform, new Vector2(8f, 8f), true);
+        rs.rotateButton = rotateButton;
+        PlotsTrigger(rotateButton, EventTriggerType.PointerDown, rs, "RotateDrag");
+        PlotsTrigger(rotateButton, EventTriggerType.PointerUp, rs, "RotateDrop");
+        PlotsTrigger(rotateButton, EventTriggerType.PointerEnter, rs, "RotateHover");
+        PlotsTrigger(rotateButton, EventTriggerType.PointerExit, rs, "RotateHoverExit");
+
+        // A drag of the surface moves the piece; selection and hover come from RoadSpriteClickHandler's own hit
+        // test, whose Select (in Update, after the press) resets the cursor, so the move starts with the drag.
+        PlotsTrigger(root, EventTriggerType.BeginDrag, road, "Drag");
+        PlotsTrigger(root, EventTriggerType.EndDrag, road, "NoDrag");
+        return root;
+    }
+
+    /// <summary>The road picker of the toolbar: five piece buttons, style arrows and the content button.</summary>
+    static void RoadSelector(Scene s)
+    {
+        var sel = Add<RoadToolSelector>(s.Canvas);
+        var t = sel.transform;
+        sel.previewImage = PlotsImage("PreviewImage", t, new Vector2(40f, 40f), false).GetComponent<Image>();
+        sel.contentButton = PlotsButton("ContentButton", t, null, null).GetComponent<Button>();
+        sel.prevButton = PlotsButton("PrevButton", t, null, null).GetComponent<Button>();
+        sel.nextButton = PlotsButton("NextButton", t, null, null).GetComponent<Button>();
+        var toggle = Ui("DropdownToggle", t, typeof(Image), typeof(CustomToggle));
+        toggle.GetComponent<CustomToggle>().targetGraphic = toggle.GetComponent<Image>();
+        sel.dropdownToggle = toggle.GetComponent<CustomToggle>();
+        var content = Ui("DropdownContent", t);
+        sel.dropdownContent = content;
+        // The toggle opens and closes the list of pieces.
+        toggle.GetComponent<CustomToggle>().onValueChanged.AddPersistentListener(content, "SetActive");
+        sel.straightButton = PlotsButton("Straight", content.transform, null, null).GetComponent<Button>();
+        sel.tJunctionButton = PlotsButton("T_Junction", content.transform, null, null).GetComponent<Button>();
+        sel.bend45Button = PlotsButton("Bend_45", content.transform, null, null).GetComponent<Button>();
+        sel.bend90Button = PlotsButton("Bend_90", content.transform, null, null).GetComponent<Button>();
+        sel.crossRoadButton = PlotsButton("Cross_Road", content.transform, null, null).GetComponent<Button>();
+        sel.straightIcon = PlotsImage("Icon", sel.straightButton.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
+        sel.tJunctionIcon = PlotsImage("Icon", sel.tJunctionButton.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
+        sel.bend45Icon = PlotsImage("Icon", sel.bend45Button.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
+        sel.bend90Icon = PlotsImage("Icon", sel.bend90Button.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
+        sel.crossRoadIcon = PlotsImage("Icon", sel.crossRoadButton.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
+    }
+
+    /// <summary>
+    /// The style panel: RoadStyleEditor reads its ShapeEditorScript from StyleEditor's own object, so StyleEditor
+    /// sits on the ShapeEditorScript object; its road preset carries RoadStyleEditor.
+    /// </summary>
+    static void RoadStylePanel(Scene s)
+    {
+        var shapeEditor = s.Find<ShapeEditorScript>();
+        var styleEditor = s.Find<StyleEditor>();
+        if (styleEditor == null || styleEditor.gameObject != shapeEditor.gameObject)
+        {
+            if (styleEditor != null) UnityEngine.Object.DestroyImmediate(styleEditor.gameObject);
+            styleEditor = shapeEditor.gameObject.AddComponent<StyleEditor>();
+        }
+
+        var ui = Ui("StyleEditorUI", styleEditor.transform);
+        ((RectTransform)ui.transform).sizeDelta = new Vector2(300f, 200f);
+        styleEditor.StyleEditorUI = ui;
+        var preset = Ui("RoadPreset", ui.transform, typeof(RoadStyleEditor));
+        styleEditor.RoadPreset = preset;
+        var rse = preset.GetComponent<RoadStyleEditor>();
+        rse.styleEditor = styleEditor;
+        rse.DefaultBttn = PlotsButton("DefaultBttn", preset.transform, rse, "SetStyleDefault", PersistentListenerMode.Bool, true).GetComponent<Button>();
+        rse.TarmacButton = PlotsButton("TarmacButton", preset.transform, rse, "SetStyleTarmac", PersistentListenerMode.Bool, true).GetComponent<Button>();
+        rse.BrickButton = PlotsButton("BrickButton", preset.transform, rse, "SetStyleBrick", PersistentListenerMode.Bool, true).GetComponent<Button>();
+        var toggle = Ui("EncloseToggle", preset.transform, typeof(Image), typeof(Toggle));
+        var tg = toggle.GetComponent<Toggle>();
+        tg.targetGraphic = toggle.GetComponent<Image>();
+        tg.onValueChanged.AddPersistentListener(rse, "ToggleEnclose", PersistentListenerMode.Void);
+        rse.EncloseToggle = tg;
+        rse.targetRoad = null;
+    }
+
+    // ------------------------------------------------------------------ inserted pictures
+
+    static GameObject InsertedImagePrefab(Scene s)
+    {
+        var root = s.NewPrefab("Inserted Image", true, typeof(RawImage), typeof(InsertedImageScript));
+        var img = root.GetComponent<InsertedImageScript>();
+        img.rawImage = root.GetComponent<RawImage>();
+        img.code = "";
+        // As for the shapes: pointer down starts the move, pointer up ends it and selects.
+        PlotsTrigger(root, EventTriggerType.PointerDown, img, "Drag");
+        PlotsTrigger(root, EventTriggerType.PointerUp, img, "NoDrag");
+        PlotsTrigger(root, EventTriggerType.PointerEnter, img, "Hover");
+        PlotsTrigger(root, EventTriggerType.PointerExit, img, "HoverExit");
+        return root;
+    }
+}

@@ -1,0 +1,344 @@
+using System;
+using System.IO;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The engine stand-in is static: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// The start (issue #3): the scene as the player builds it, driven by the player's commands.
+public class PlayerTests : IDisposable
+{
+    readonly Scene scene;
+    readonly Commands c;
+    readonly string data;
+
+    public void Dispose()
+    {
+        try { Directory.Delete(data, true); } catch (IOException) { }
+    }
+
+    public PlayerTests()
+    {
+        data = Path.Combine(Path.GetTempPath(), "player-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(data);
+        Environment.SetEnvironmentVariable("DRAINAGE_DATA_PATH", data);
+        EngineLoop.LogWriter = TextWriter.Null;
+        scene = Scene.Build();
+        EngineLoop.RunFrames(60);
+        c = new Commands(scene);
+    }
+
+    static GameObject Go(string path) => Commands.Find(path);
+
+    // ------------------------------------------------------------------ jobs
+
+    [Fact]
+    public void J1_Start_CreatesTheUntitledDrawingBindsTheHubAndSetsTheView()
+    {
+        Assert.Equal(0, QualitySettings.vSyncCount);
+        Assert.Equal(60, Application.targetFrameRate);
+        Assert.True(Application.runInBackground);
+        var drawing = Go("Main Camera/Untitled");
+        Assert.NotNull(drawing);
+        Assert.True(scene.Hub.HasContext);
+        Assert.True(GlobalRefs.IsReady);
+        Assert.Same(drawing.GetComponent<WorkspaceContext>().pan, GlobalRefs.PanScript);
+        Assert.Equal(300f, scene.Camera.orthographicSize);
+        Assert.False(scene.Hub.saveManager.hasUnsavedChanges);
+        Assert.True(Go("Canvas/MenuManager/ToolSelection").activeSelf);
+        Assert.Equal("Untitled", Go("Canvas/MenuManager/Drawingnametext").GetComponent<TMP_InputField>().text);
+        // With no licence stored the licence screen shows and the pill says so.
+        var licence = UnityEngine.Object.FindFirstObjectByType<LicenseManager>();
+        Assert.Contains(licence.GetComponentsInChildren<TMP_Text>(), t => t.text.Contains("Unlicensed"));
+    }
+
+    [Fact]
+    public void J2_NewDrawing_AsksWhenUnsaved_CancelKeepsTheOldAndDiscardReplacesIt()
+    {
+        var old = scene.Hub.drawingManager.GetComponentInParent<WorkspaceContext>();
+        scene.Hub.saveManager.hasUnsavedChanges = true;
+
+        c.Run("click Canvas/MenuManager/NewDrawingButton");
+        c.Run("click Canvas/MenuManager/NewDrawingUI/CreateButton");
+        Assert.True(Go("Canvas/SaveCheckScript/SaveCheckUI").activeSelf);
+        Assert.False(Go("Canvas/MenuManager/NewDrawingUI").activeSelf);
+        c.Run("click Canvas/SaveCheckScript/SaveCheckUI/CancelButton");
+        Assert.False(Go("Canvas/SaveCheckScript/SaveCheckUI").activeSelf);
+        Assert.True(old != null);
+        Assert.Same(old.save, scene.Hub.saveManager);
+
+        c.Run("click Canvas/MenuManager/NewDrawingButton");
+        c.Run("click Canvas/MenuManager/NewDrawingUI/CreateButton");
+        c.Run("click Canvas/SaveCheckScript/SaveCheckUI/DiscardButton");
+        Assert.True(old == null);
+        var now = scene.Hub.saveManager.GetComponent<WorkspaceContext>();
+        Assert.NotNull(now);
+        Assert.Equal("Untitled", now.name);
+        Assert.Single(scene.Camera.GetComponentsInChildren<WorkspaceContext>());
+    }
+
+    [Fact]
+    public void J3_View_DragPansWheelAndKeypadZoomWithinLimits()
+    {
+        var pan = scene.Hub.panScript;
+        c.Run("mouse 960 540");
+        c.Run("down 0");
+        c.Run("frames 10");
+        c.Run("mouse 1068 594");
+        c.Run("frames 2");
+        c.Run("up 0");
+        // 108 x 54 pixels at zoom 300 (300 units for 540 pixels).
+        Assert.Equal(60f, pan.transform.position.x, 1);
+        Assert.Equal(30f, pan.transform.position.y, 1);
+
+        c.Run("key RightArrow");
+        Assert.True(pan.transform.position.x < 60f);
+
+        c.Run("scroll -1");
+        Assert.True(pan.CurrentZoom > 300f);
+        float zoom = pan.CurrentZoom;
+        c.Run("key KeypadPlus");
+        Assert.Equal(zoom - pan.zoomspeed, pan.CurrentZoom, 2);
+
+        // The middle button pans too.
+        c.Run("call Main Camera/Untitled/Drawing PanScript.Center");
+        c.Run("mouse 960 540");
+        c.Run("down 2");
+        c.Run("frames 10");
+        c.Run("mouse 906 540");
+        c.Run("frames 2");
+        c.Run("up 2");
+        Assert.Equal(-30f * pan.CurrentZoom / 300f, pan.transform.position.x, 1);
+
+        c.Run("call Main Camera/Untitled/Drawing PanScript.SetZoom 5000");
+        c.Run("frames 1");
+        Assert.Equal(pan.maxZoom, scene.Camera.orthographicSize);
+        c.Run("call Main Camera/Untitled/Drawing PanScript.Center");
+        Assert.Equal(Vector3.zero, pan.transform.position);
+    }
+
+    [Fact]
+    public void J3_GridSettings_ChangeTheGridAndWhatItReports()
+    {
+        var grid = scene.Hub.gridManager;
+        Assert.Equal(50f, grid.SquareSize);   // fine grid at start
+        c.Run("click Canvas/TabsHandler/GridSettingsTab");
+        c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/NormalSize");
+        Assert.Equal(100f, grid.SquareSize);
+        Assert.False(Go("Canvas/TabsHandler/GridSettingsTab/GridOptions/NormalSize").GetComponent<Button>().interactable);
+        c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/UltraFineSize");
+        Assert.Equal(25f, grid.SquareSize);
+
+        c.Run("mouse 1000 560");
+        Assert.Equal(new Vector3(25f, 12.5f, 0f), grid.GetMouseWorldPos(false, true));
+        c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/GridsnapToggle");
+        Assert.Equal(22.22f, grid.GetMouseWorldPos(false, true).x, 2);
+
+        c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/DotType");
+        Assert.True(grid.isDot);
+        Assert.False(grid.GridLines.activeSelf);
+        Assert.Equal("Dot", scene.Hub.overlayManager.gridType);
+        Assert.Equal(0f, grid.mshrenderer.material.color.a);
+
+        c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/SquareType");
+        c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/GridShowToggle");
+        Assert.False(grid.mshrenderer.enabled);
+        Assert.False(grid.GridLines.activeSelf);
+        c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/GridShowToggle");
+        Assert.True(grid.mshrenderer.enabled);
+        Assert.True(grid.GridLines.activeSelf);
+    }
+
+    [Fact]
+    public void J3_CursorFollowsTheSnappedMouse()
+    {
+        c.Run("call Main Camera/Untitled/CursorManager CursorManager.SetGridCursor Add 100 true true Snapped");
+        c.Run("mouse 1000 560");
+        var cursor = scene.Hub.cursor.worldCursor;
+        Assert.True(cursor.gameObject.activeSelf);
+        Assert.Equal(25f, cursor.position.x, 2);   // 22.2 snapped to the fine grid's half squares
+        c.Run("frames 1");   // the coordinates text shows the cursor of the frame before
+        Assert.Equal("X [25.00] Y [0.00]", scene.Hub.tb.TextCoordinates.text);
+    }
+
+    [Fact]
+    public void J3_MessagePrompt_ShowsAToastAndHidesItAfterItsTime()
+    {
+        c.Run("call Canvas/MessagePromptScript MessagePromptScript.SendPrompt Saved");
+        var toast = Go("Canvas/MessagePromptScript/MessagePrompt");
+        Assert.True(toast.activeSelf);
+        Assert.Contains("Saved", Go("Canvas/MessagePromptScript/MessagePrompt/prompt").GetComponent<TMP_Text>().text);
+        c.Run("frames 200");   // 2.2 s at least
+        Assert.False(toast.activeSelf);
+    }
+
+    [Fact]
+    public void J27_Samples_SaveAndOpenThroughTheFileDialogAndValidateTyping()
+    {
+        string file = Path.Combine(Path.GetTempPath(), "player-sample-" + Guid.NewGuid().ToString("N") + ".txt");
+        c.Run("file " + file);
+        c.Run("click Canvas/Samples/CanvasSampleSaveFileText");
+        Assert.Equal("Example text created by StandaloneFileBrowser", File.ReadAllText(file));
+
+        File.WriteAllText(file, "read back");
+        c.Run("file " + file);
+        c.Run("click Canvas/Samples/CanvasSampleOpenFileText");
+        var output = Go("Canvas/Samples/CanvasSampleOpenFileText/Output").GetComponent<Text>();
+        for (int i = 0; i < 200 && output.text == ""; i++) { System.Threading.Thread.Sleep(5); c.Run("frames 1"); }
+        Assert.Equal("read back", output.text);
+        File.Delete(file);
+
+        c.Run("type Canvas/Samples/DigitInput a1b2c3");
+        Assert.Equal("123", Go("Canvas/Samples/DigitInput").GetComponent<TMP_InputField>().text);
+        c.Run("type Canvas/Samples/PhoneInput 5551234567");
+        Assert.Equal("(555) 123-4567", Go("Canvas/Samples/PhoneInput").GetComponent<TMP_InputField>().text);
+    }
+
+    [Fact]
+    public void J3_FocusDrawing_CentresAndFitsWhatIsDrawn()
+    {
+        var parent = scene.Hub.shapeTool.SquareParent;
+        new GameObject("A").transform.SetParent(parent, false);
+        new GameObject("B").transform.SetParent(parent, false);
+        parent.GetChild(0).position = new Vector3(400f, 0f, 0f);
+        parent.GetChild(1).position = new Vector3(1000f, 200f, 0f);
+        c.Run("call Main Camera/Untitled/Drawing PanScript.FocusDrawing");
+        Assert.Equal(350f, scene.Camera.orthographicSize);   // half of 600, plus 50
+        Assert.Equal(new Vector3(-700f, -100f, 0f), scene.Hub.panScript.transform.position);
+    }
+
+    [Fact]
+    public void J3_Tabs_OpenOneSidePanelAtATime()
+    {
+        c.Run("click Canvas/TabsHandler/GridSettingsTab");
+        Assert.True(Go("Canvas/TabsHandler/GridSettingsTab/GridOptions").activeSelf);
+        Assert.Equal(90f, Go("Canvas/TabsHandler/GridSettingsTab/Arrow").transform.eulerAngles.z, 1);   // CustomToggle's arrow
+        c.Run("click Canvas/TabsHandler/ViewLayersTab");
+        Assert.False(Go("Canvas/TabsHandler/GridSettingsTab/GridOptions").activeSelf);
+        Assert.True(Go("Canvas/TabsHandler/ViewLayersTab/ViewLayersContent").activeSelf);
+        c.Run("click Canvas/TabsHandler/ViewLayersTab");
+        Assert.False(Go("Canvas/TabsHandler/ViewLayersTab/ViewLayersContent").activeSelf);
+    }
+
+    [Fact]
+    public void Widgets_DoWhatTheirCodeSays()
+    {
+        // HoverPrompt: the prompt shows after 1.5 s over the widget and hides on leaving.
+        var prompt = Go("Canvas/Widgets/HoverPrompt/Prompt");
+        var at = UnityEngine.EventSystems.EventSystem.ScreenPointOf(Go("Canvas/Widgets/HoverPrompt"));
+        c.Run("mouse " + at.x + " " + at.y);
+        c.Run("frames 60");
+        Assert.False(prompt.activeSelf);
+        c.Run("frames 40");
+        Assert.True(prompt.activeSelf);
+        c.Run("mouse 900 500");
+        Assert.False(prompt.activeSelf);
+
+        // CustomSlider: typed values snap to its interval and show with its decimals.
+        c.Run("type Canvas/Widgets/CustomSlider/Value 0.37");
+        Assert.Equal(0.4f, Go("Canvas/Widgets/CustomSlider").GetComponent<Slider>().value, 3);
+        Assert.Equal("0.4", Go("Canvas/Widgets/CustomSlider/Value").GetComponent<TMP_InputField>().text);
+
+        // InputTabNavigation: Tab and Shift+Tab move between the fields, wrapping round.
+        var es = UnityEngine.EventSystems.EventSystem.current;
+        c.Run("click Canvas/Widgets/InputTabNavigation/Field1");
+        es.SetSelectedGameObject(Go("Canvas/Widgets/InputTabNavigation/Field1"));
+        c.Run("key Tab");
+        Assert.Equal("Field2", es.currentSelectedGameObject.name);
+        c.Run("key LeftShift Tab");
+        c.Run("key LeftShift Tab");
+        Assert.Equal("Field3", es.currentSelectedGameObject.name);
+
+        // StackSorter: the target is as tall as its active rows plus the buffer.
+        Go("Canvas/Widgets/StackSorter/Content/Row1").SetActive(false);
+        c.Run("call Canvas/Widgets/StackSorter StackSorter.SortStack 10");
+        Assert.Equal(70f, ((RectTransform)Go("Canvas/Widgets/StackSorter/Content").transform).sizeDelta.y);
+
+        // FullScreenScript switches the window mode through Screen (its user32 calls only run on Windows).
+        // The player starts borderless full screen, as Unity's standalone default.
+        c.Run("call Canvas/FullScreenScript FullScreenScript.ToggleFullScreenMode");
+        c.Run("frames 2");
+        Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+        Assert.True(Go("Canvas/FullScreenScript/Maximise").activeSelf);
+        c.Run("call Canvas/FullScreenScript FullScreenScript.ToggleFullScreenMode");
+        c.Run("frames 2");
+        Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
+        Assert.True(Go("Canvas/FullScreenScript/Minimise").activeSelf);
+
+        // MouseScaler scales the world cursor with the zoom (zoom / 2000).
+        c.Run("call Main Camera/Untitled/CursorManager CursorManager.SetGridCursor Add");
+        c.Run("call Main Camera/Untitled/Drawing PanScript.SetZoom 1000");
+        c.Run("frames 120");
+        Assert.Equal(0.5f, scene.Hub.cursor.worldCursor.localScale.x, 2);
+
+        // PerformanceOverlay shows the frame rate.
+        Assert.StartsWith("FPS", Go("Canvas/Widgets/PerformanceOverlay").GetComponent<TMP_Text>().text);
+    }
+
+    // ------------------------------------------------------------------ rules
+
+    [Fact]
+    public void GridManager_DefaultSnapStopsAtHalfSquaresSquareModeAtWholeOnes()
+    {
+        var grid = scene.Hub.gridManager;
+        var p = new Vector3(37f, 12f, 0f);
+        Assert.Equal(new Vector3(25f, 0f, 0f), grid.SnapToGrid(p, false));   // fine grid: 50, halves 25
+        grid.SnapToSquareMode();
+        Assert.Equal(new Vector3(50f, 0f, 0f), grid.SnapToGrid(p, false));
+        grid.DefaultSnapMode();
+        // The grid moves with the panned plan.
+        scene.Hub.panScript.transform.position = new Vector3(10f, 0f, 0f);
+        Assert.Equal(new Vector3(35f, 0f, 0f), grid.SnapToGrid(p, true));
+    }
+
+    [Fact]
+    public void SaveCheck_WithoutUnsavedChangesAnswersDiscardAtOnce()
+    {
+        bool? answer = null;
+        bool called = false;
+        scene.Hub.saveCheckScript.SetSaveChecker(choice => { called = true; answer = choice; });
+        Assert.True(called);
+        Assert.False(answer);
+        Assert.False(Go("Canvas/SaveCheckScript/SaveCheckUI").activeSelf);
+    }
+
+    [Fact]
+    public void InterfaceManager_EditModeShowsItsTitleAndButtons()
+    {
+        var im = scene.Hub.interfaceManager;
+        im.EnterEditMode("Placing Road", false, true, false);
+        Assert.True(im.editModeUI.activeSelf);
+        Assert.Equal("Placing Road", im.editModeTitle.text);
+        Assert.False(im.ConfirmButton.activeSelf);
+        Assert.True(im.CancelButton.activeSelf);
+        im.ExitEditMode();
+        Assert.False(im.editModeUI.activeSelf);
+    }
+
+    [Fact]
+    public void PenCanvas_LeftClickOnTheEmptyCanvasIsRaisedButADraggedPressIsNot()
+    {
+        int clicks = 0;
+        scene.Hub.penCanvas.OnPenCanvasLeftClickEvent += () => clicks++;
+        c.Run("mouse 900 500");
+        c.Run("down 0");
+        c.Run("up 0");
+        Assert.Equal(1, clicks);
+        Assert.True(scene.Hub.penCanvas.ishovering);
+        c.Run("down 0");
+        c.Run("mouse 1000 500");
+        c.Run("up 0");
+        Assert.Equal(1, clicks);
+    }
+
+    [Fact]
+    public void Commands_PathsMayHoldBlanksAndErrorsAreReported()
+    {
+        Assert.Contains("PenCanvas", c.Run("dump Main Camera/Untitled/Drawing/PenCanvas"));
+        Assert.StartsWith("error:", c.Run("click Nowhere/At/All"));
+        Assert.Equal("= (25,0)\n", c.Run("call Main Camera/Untitled/GridManager GridManager.SnapToGrid 37,12 false"));
+    }
+}
