@@ -53,6 +53,8 @@ public class Commands
                         var keys = parts.Skip(1).Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k, true)).ToList();
                         foreach (var k in keys) Input.PressKey(k);
                         foreach (var k in keys) Input.ReleaseKey(k);
+                        // The release takes effect in the frame after the press, so the keys are up when the next command runs.
+                        Frame();
                         return Frame();
                     }
                 case "click":

@@ -47,9 +47,12 @@ public partial class Scene
         if (menu.ExportModeMenu == null) menu.ExportModeMenu = Panel("ExportModeMenu", menu.transform, false);
         if (menu.DrawingOverlay == null) menu.DrawingOverlay = Panel("DrawingOverlay", menu.transform, false);
 
-        // The manager lives in the export menu, so it is active exactly while export mode is open (SmartLineRenderer
-        // and the legend keys read that).
-        emm.transform.SetParent(menu.ExportModeMenu.transform, false);
+        // The manager's own object is the export menu, so it is active exactly while export mode is open
+        // (SmartLineRenderer and the legend keys read its own active state).
+        Object.DestroyImmediate(menu.ExportModeMenu);
+        menu.ExportModeMenu = emm.gameObject;
+        emm.transform.SetParent(menu.transform, false);
+        emm.gameObject.SetActive(false);
 
         var render = new RenderTexture(1920, 1080, 24) { name = "ExportCameraRender" };
         menu.cameraViewTexture = render;

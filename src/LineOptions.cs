@@ -78,7 +78,7 @@ public class LineOptions : MonoBehaviour
     {
         // While a picker is open this runs every frame, so the chosen colour is applied live
         // rather than on close.
-        if (activePicker == LineType.None) return;
+        if (activePicker == LineType.None || !colorSelector.gameObject.activeSelf) return;
 
         Color current = colorSelector.selectedCol;
         switch (activePicker)

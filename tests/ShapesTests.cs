@@ -137,8 +137,6 @@ public class ShapesTests
     public void J12_SelectedLineTakesACurveAPointAndDelete()
     {
         var (_, c) = Start();
-        // SmartLineRenderer ignores lines while the ExportModeManager's own object is active (export mode).
-        Object.FindFirstObjectByType<ExportModeManager>(FindObjectsInactive.Include).gameObject.SetActive(false);
         Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Line",
             "mouse 870 540", "down", "up", "mouse 960 630", "down", "up", "mouse 1050 540", "down", "up",
             "mouse 1050 450", "key Return", "frames 2");

@@ -29,6 +29,12 @@ namespace SFB
             lock (Gate) { Answers.Enqueue(path ?? ""); }
         }
 
+        // Drops the answers no dialog took (a new scene starts with none).
+        public static void ClearAnswers()
+        {
+            lock (Gate) { Answers.Clear(); }
+        }
+
         // Number of answers not yet taken by a dialog.
         public static int QueuedAnswerCount
         {
