@@ -7,10 +7,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using SFB;
-using TMPro;
-using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 public class Commands
 {

@@ -3,7 +3,6 @@
 // dotnet run --project player -- [SCRIPT | FILE.drainage]
 using System;
 using System.IO;
-using UnityEngine;
 
 public static class Program
 {

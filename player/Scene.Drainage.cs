@@ -3,11 +3,6 @@
 // pipe of the preview, the style library (DrainPlan.DefaultStyleLibrary), the sewer colours, the run presets of
 // the drains toolbar and the legacy channel placer (DrainageFeature).
 using System;
-using TMPro;
-using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 public partial class Scene
 {
@@ -57,7 +52,7 @@ public partial class Scene
         feature.AcoPrefab = save.AcoPrefab;
         feature.DrainsParent = tool.dotparent;
 
-        if (toolbar != null) RunPresetCards(toolbar);
+        if (toolbar != null) RunPresets(toolbar);
     }
 
     /// <summary>The chamber label (Ref and IL lines, borders and highlight) and the symbol's parts, shared by a
@@ -231,9 +226,8 @@ public partial class Scene
         overlay.SelectedColor = new Color(1f, 0.8f, 0f, 0.35f);
         overlay.DisabledColor = new Color(1f, 1f, 1f, 0.01f);
         stripButton.onClick.AddPersistentListener(overlay, "Click", PersistentListenerMode.Void);
-        var trigger = strip.GetComponent<EventTrigger>();
-        trigger.triggers.Add(TriggerEntry(EventTriggerType.PointerEnter, overlay, "PipeHover"));
-        trigger.triggers.Add(TriggerEntry(EventTriggerType.PointerExit, overlay, "ExitPipeHover"));
+        Trigger(strip, EventTriggerType.PointerEnter, overlay, "PipeHover");
+        Trigger(strip, EventTriggerType.PointerExit, overlay, "ExitPipeHover");
 
         // ---- the pipe label ----
         var reference = Ui("Reference", strip.transform, typeof(ReferenceScript));
@@ -278,16 +272,9 @@ public partial class Scene
         return go;
     }
 
-    static EventTrigger.Entry TriggerEntry(EventTriggerType id, UnityEngine.Object target, string method)
-    {
-        var entry = new EventTrigger.Entry { eventID = id };
-        entry.callback.AddPersistentListener(target, method, PersistentListenerMode.Void);
-        return entry;
-    }
-
     /// <summary>The drains toolbar's run presets, as its Inspector list held them: a foul, a storm and a combined
     /// (two-pipe) run. The toolbar makes a card for each, whose start button calls StartRunFromPreset.</summary>
-    static void RunPresetCards(DrainsToolbar toolbar)
+    static void RunPresets(DrainsToolbar toolbar)
     {
         toolbar.runPresets.Clear();
         toolbar.runPresets.Add(new DrainPlan.RunPreset("Foul Run", DrainPlan.PlacementType.Chamber,

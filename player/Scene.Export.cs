@@ -1,10 +1,6 @@
 // Export's part of the scene (issue #10): export mode (the page with the camera view, the legend, title blocks and
 // logo placed on it, the progress prompt), the overlay viewer and the reference picture of the drawing, the map editor,
 // and the licence screen. What is not set here is filled by the automatic wiring.
-using TMPro;
-using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.UI;
 
 public partial class Scene
 {
@@ -18,14 +14,6 @@ public partial class Scene
         Ui("On", go.transform, typeof(Image));
         if (target != null) go.GetComponent<Button>().onClick.AddPersistentListener(target, method);
         return go;
-    }
-
-    static TextMeshProUGUI UiText(string name, Transform parent, string text = "")
-    {
-        var t = Ui(name, parent, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        t.text = text;
-        t.raycastTarget = false;
-        return t;
     }
 
     void Export()

@@ -3,12 +3,6 @@
 // preset editor, the drains toolbar's preset cards, feature buttons and library button, the run properties panel, the
 // run quick prompt and the sewer colour options (LineOptions). What is not set here is filled by the automatic wiring.
 using System;
-using System.Reflection;
-using TMPro;
-using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using DrainPlan;
 
 public partial class Scene
@@ -29,25 +23,6 @@ public partial class Scene
     }
 
     // ------------------------------------------------------------------ helpers
-
-    /// <summary>Sets a (private) serialized field, as the Inspector does.</summary>
-    static void PnSet(object target, string field, object value)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new ArgumentException("no field " + field + " on " + target.GetType().Name);
-    }
-
-    static TextMeshProUGUI PnText(string name, Transform parent, string text = "")
-    {
-        var t = Ui(name, parent, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        t.text = text;
-        t.raycastTarget = false;
-        return t;
-    }
 
     static Image PnImage(string name, Transform parent, Color color, bool raycast = false)
     {
@@ -71,29 +46,31 @@ public partial class Scene
         var field = UiInput(name, parent);
         if (placeholder != null)
         {
-            var ph = PnText("Placeholder", field.transform, placeholder);
+            var ph = UiText("Placeholder", field.transform, placeholder);
             field.placeholder = ph;
         }
         return field;
-    }
-
-    static EventTrigger.Entry PnTrigger(EventTriggerType id, UnityEngine.Object target, string method)
-    {
-        var entry = new EventTrigger.Entry { eventID = id };
-        entry.callback.AddPersistentListener(target, method, PersistentListenerMode.Void);
-        return entry;
     }
 
     static Toggle PnToggle(string name, Transform parent, string label, bool on)
     {
         var go = Ui(name, parent, typeof(Image), typeof(Toggle));
         var check = PnImage("Checkmark", go.transform, Color.black);
-        PnText("Label", go.transform, label);
+        UiText("Label", go.transform, label);
         var toggle = go.GetComponent<Toggle>();
         toggle.targetGraphic = go.GetComponent<Image>();
         toggle.graphic = check;
         toggle.isOn = on;
         return toggle;
+    }
+
+    /// <summary>A stepper: the "-" button NAMEDown, the field NAME and the "+" button NAMEUp.</summary>
+    static (Button down, TMP_InputField field, Button up) PnStepper(string name, Transform parent)
+    {
+        var down = UiButton(name + "Down", parent, "-");
+        var field = PnInput(name, parent);
+        var up = UiButton(name + "Up", parent, "+");
+        return (down, field, up);
     }
 
     // ------------------------------------------------------------------ colour picker
@@ -160,10 +137,10 @@ public partial class Scene
 
         var ui = Ui("ChamberPropertiesUI", cpm.transform, typeof(Image), typeof(EventTrigger));
         Place(ui, 0f, 0f, 300f, 200f);
-        ui.GetComponent<EventTrigger>().triggers.Add(PnTrigger(EventTriggerType.PointerDown, cpm, "onChamberPropertiesPanelClick"));
+        Trigger(ui, EventTriggerType.PointerDown, cpm, "onChamberPropertiesPanelClick");
         cpm.ChamberPropertiesUI = ui;
-        PnSet(cpm, "chamberPropertiesPanel", (RectTransform)ui.transform);
-        cpm.panelTitle = PnText("Title", ui.transform, "Chamber Properties");
+        SetField(cpm, "chamberPropertiesPanel", (RectTransform)ui.transform);
+        cpm.panelTitle = UiText("Title", ui.transform, "Chamber Properties");
         PnButton("Close", ui.transform, "Close", cpm, "CloseChamberProperties", PersistentListenerMode.Bool, true);
 
         var main = Ui("mainContent", ui.transform);
@@ -178,14 +155,14 @@ public partial class Scene
 
         // Style: preview (inside its container), name, change button.
         var style = Ui("Style", m);
-        PnSet(cpm, "styleContainer", style);
+        SetField(cpm, "styleContainer", style);
         var previewContainer = Ui("PreviewContainer", style.transform);
         var preview = Ui("StylePreview", previewContainer.transform, typeof(Image), typeof(Shadow));
         preview.GetComponent<Image>().raycastTarget = false;
         cpm.chamberStylePreview = preview.GetComponent<Image>();
         var textContainer = Ui("TextContainer", style.transform);
-        PnSet(cpm, "TextContainer", (RectTransform)textContainer.transform);
-        cpm.styleTextPreview = PnText("StyleName", textContainer.transform);
+        SetField(cpm, "TextContainer", (RectTransform)textContainer.transform);
+        cpm.styleTextPreview = UiText("StyleName", textContainer.transform);
         cpm.editStyleBttn = UiButton("EditStyle", style.transform, "Change", cpm, "ChangeNodeStyleClicked");
         cpm.editStyleText = cpm.editStyleBttn.GetComponentInChildren<TextMeshProUGUI>();
 
@@ -196,7 +173,7 @@ public partial class Scene
 
         // Size: the summary, the pencil that opens the entry panel, the size preview.
         var size = Ui("Size", m);
-        cpm.SizeField = PnText("SizeField", size.transform);
+        cpm.SizeField = UiText("SizeField", size.transform);
         var sizePanel = Panel("SizePanel", size.transform, false);
         cpm.sizeFieldPanel = sizePanel;
         var pencil = PnButton("EditSize", size.transform, "Edit", sizePanel, "SetActive", PersistentListenerMode.Bool, true);
@@ -211,32 +188,32 @@ public partial class Scene
         // Sewer type arrows.
         var sewer = Ui("SewerType", m, typeof(Image), typeof(Outline));
         cpm.sewerTypeDDOutline = sewer.GetComponent<Outline>();
-        cpm.sewerTypeLabel = PnText("Label", sewer.transform);
+        cpm.sewerTypeLabel = UiText("Label", sewer.transform);
         cpm.prevButton = UiButton("Previous", sewer.transform, "<", cpm, "SetPreviousSewerType");
         cpm.nextButton = UiButton("Next", sewer.transform, ">", cpm, "SetNextSewerType");
 
         // Actions.
         var actions = Ui("Actions", m);
-        PnSet(cpm, "actions", actions.transform);
+        SetField(cpm, "actions", actions.transform);
         UiButton("Branch", actions.transform, "Branch", cpm, "AddBranch");
         cpm.editConnectionsButton = UiButton("EditConnections", actions.transform, "Connections", cpm, "onEditConnections");
-        PnSet(cpm, "duplicateAction", UiButton("Duplicate", actions.transform, "Duplicate", cpm, "DuplicateChamber").gameObject);
+        SetField(cpm, "duplicateAction", UiButton("Duplicate", actions.transform, "Duplicate", cpm, "DuplicateChamber").gameObject);
         UiButton("Delete", actions.transform, "Delete", cpm, "DeleteChamber");
 
         // Connection editing: the list of points and Done; the delete prompt.
         var connections = Panel("Connections", ui.transform, true);
         cpm.connectionsPanel = connections;
         var list = Ui("List", connections.transform);
-        PnSet(cpm, "mainConnectionParent", list.transform);
+        SetField(cpm, "mainConnectionParent", list.transform);
         UiButton("Done", connections.transform, "Done", cpm, "exitEditConnectionMode");
 
         var deleteCheck = Panel("DeleteConnectionCheck", ui.transform, false);
         cpm.deleteConnectionCheckUI = deleteCheck;
-        cpm.connectionNameLabel = PnText("Name", deleteCheck.transform);
+        cpm.connectionNameLabel = UiText("Name", deleteCheck.transform);
         UiButton("Confirm", deleteCheck.transform, "Delete", cpm, "deleteConnectionPoint");
         UiButton("Cancel", deleteCheck.transform, "Cancel", cpm, "cancelDeleteConnection");
 
-        PnSet(cpm, "connectionLabelPrefab", PnConnectionLabelPrefab(cpm));
+        SetField(cpm, "connectionLabelPrefab", PnConnectionLabelPrefab(cpm));
 
         // A click on a chamber (or a channel's Point) opens this panel beside it.
         var save = DrawingPrefab.GetComponent<SaveManager>();
@@ -257,7 +234,7 @@ public partial class Scene
         Place(go, 0f, 0f, 220f, 24f);
         var label = go.GetComponent<ConnectionLabel>();
         label.colorIndicator = PnImage("Colour", go.transform, Color.white);
-        label.nameText = PnText("Name", go.transform);
+        label.nameText = UiText("Name", go.transform);
         var map = Ui("Map", go.transform);
         label.positionIndicator = (RectTransform)PnImage("Marker", map.transform, Color.black).transform;
         label.deleteButton = PnButton("Delete", go.transform, "Delete", cpm, "deleteConnectionCheck", PersistentListenerMode.Object, label);
@@ -295,7 +272,7 @@ public partial class Scene
         Place(win, 0f, 0f, 320f, 305f);
         dlm.libraryWindow = win;
         var w = win.transform;
-        dlm.windowTitleText = PnText("Title", w, "Drainage Library");
+        dlm.windowTitleText = UiText("Title", w, "Drainage Library");
         UiButton("Close", w, "Close", dlm, "CloseLibrary");
         dlm.searchField = PnInput("Search", w, "Search styles");
 
@@ -303,7 +280,7 @@ public partial class Scene
         var dropdown = Ui("CategoryDropdown", w, typeof(Image), typeof(CustomToggle));
         dlm.catagoryDropDownInput = dropdown.GetComponent<CustomToggle>();
         dlm.dropdownIcon = PnImage("Icon", dropdown.transform, Color.black);
-        dlm.dropdownLabel = PnText("Label", dropdown.transform);
+        dlm.dropdownLabel = UiText("Label", dropdown.transform);
         var categories = Ui("Categories", w);
         dlm.MH_CategoryButton = UiButton("MH", categories.transform, "Manholes");
         dlm.IC_CategoryButton = UiButton("IC", categories.transform, "Inspection Chambers");
@@ -340,7 +317,7 @@ public partial class Scene
         // Search results.
         var search = Panel("SearchPanel", w, false);
         dlm.searchPanel = search;
-        dlm.searchHeaderText = PnText("Header", search.transform, "Search Results (0)");
+        dlm.searchHeaderText = UiText("Header", search.transform, "Search Results (0)");
         var scroll = Ui("Scroll", search.transform, typeof(ScrollRect));
         dlm.searchScrollView = scroll.GetComponent<ScrollRect>();
         var results = Ui("Results", scroll.transform, typeof(GridLayoutGroup));
@@ -357,7 +334,7 @@ public partial class Scene
         dlm.footer = (RectTransform)footer.transform;
         var footerText = Ui("Display", footer.transform);
         dlm.footerDisplayTextContainer = footerText;
-        dlm.styleDisplayText = PnText("Text", footerText.transform);
+        dlm.styleDisplayText = UiText("Text", footerText.transform);
         var buttons = Panel("Buttons", footer.transform, false);
         dlm.footerButtonContainer = buttons;
         dlm.changeStyleButton = UiButton("Change", buttons.transform, "Change", dlm, "ConfirmStyleChange");
@@ -374,7 +351,7 @@ public partial class Scene
         var go = Ui(name, parent, typeof(Image), typeof(Button));
         var wrapper = Ui("Wrapper", go.transform);
         PnImage("Icon", wrapper.transform, Color.black);
-        PnText("Label", wrapper.transform, name);
+        UiText("Label", wrapper.transform, name);
         var b = go.GetComponent<Button>();
         b.targetGraphic = go.GetComponent<Image>();
         return b;
@@ -415,9 +392,9 @@ public partial class Scene
     RunPresetEditorPanel PnPresetEditor(ColorSelector picker)
     {
         var ed = Find<RunPresetEditorPanel>() ?? Ui("RunPresetEditorPanel", Canvas, typeof(RunPresetEditorPanel)).GetComponent<RunPresetEditorPanel>();
-        PnSet(ed, "colorSelector", picker);
-        PnSet(ed, "drainTb", Find<DrainsToolbar>());
-        PnSet(ed, "chamberStyleManager", Find<ChamberStyleManager>());
+        SetField(ed, "colorSelector", picker);
+        SetField(ed, "drainTb", Find<DrainsToolbar>());
+        SetField(ed, "chamberStyleManager", Find<ChamberStyleManager>());
 
         var panel = Ui("RunPresetPanel", ed.transform, typeof(Image), typeof(Button));
         Place(panel, 0f, 0f, 360f, 520f);
@@ -429,13 +406,13 @@ public partial class Scene
         ed.headerIcon = PnImage("HeaderIcon", p, Color.black);
         ed.runNameField = PnInput("Name", p, "Preset name");
         var sewer = Ui("SewerType", p, typeof(Image));
-        PnSet(ed, "sewerTypeContainer", (RectTransform)sewer.transform);
-        PnSet(ed, "sewerTypeText", PnText("Text", sewer.transform));
+        SetField(ed, "sewerTypeContainer", (RectTransform)sewer.transform);
+        SetField(ed, "sewerTypeText", UiText("Text", sewer.transform));
 
         // Chamber.
         var chamber = Ui("Chamber", p).transform;
         ed.chamberPreview = PnImage("Preview", chamber, Color.black);
-        ed.currentChamberText = PnText("StyleName", chamber);
+        ed.currentChamberText = UiText("StyleName", chamber);
         ed.changeStyleButton = UiButton("ChangeStyle", chamber, "Change");
         ed.lengthField = PnInput("Length", chamber);
         ed.widthField = PnInput("Width", chamber);
@@ -463,7 +440,7 @@ public partial class Scene
         // Line type dropdown (its first text is the selected type) and its options.
         var lineType = Ui("LineType", p, typeof(Image), typeof(CustomToggle));
         ed.lineTypeDropdown = lineType.GetComponent<CustomToggle>();
-        PnText("Label", lineType.transform, "Default");
+        UiText("Label", lineType.transform, "Default");
         var options = Ui("LineTypeOptions", p);
         ed.lineTypeOptionsParent = options.transform;
         ed.lineTypeDropdown.onValueChanged.AddPersistentListener(options, "SetActive", PersistentListenerMode.EventDefined);
@@ -477,12 +454,8 @@ public partial class Scene
 
         // Steppers, line colour.
         var line = Ui("Line", p).transform;
-        ed.thicknessDownButton = UiButton("ThicknessDown", line, "-");
-        ed.thicknessField = PnInput("Thickness", line);
-        ed.thicknessUpButton = UiButton("ThicknessUp", line, "+");
-        ed.pipeCountDownButton = UiButton("PipeCountDown", line, "-");
-        ed.pipeCountField = PnInput("PipeCount", line);
-        ed.pipeCountUpButton = UiButton("PipeCountUp", line, "+");
+        (ed.thicknessDownButton, ed.thicknessField, ed.thicknessUpButton) = PnStepper("Thickness", line);
+        (ed.pipeCountDownButton, ed.pipeCountField, ed.pipeCountUpButton) = PnStepper("PipeCount", line);
         ed.lineColorButton = UiButton("LineColour", line, "", ed, "EditLineColor");
 
         // Arrows.
@@ -490,12 +463,8 @@ public partial class Scene
         ed.arrowCycle_L = UiButton("ArrowStyleLeft", arrows, "<");
         ed.arrowStyleIcon = PnImage("ArrowStyle", arrows, Color.black);
         ed.arrowCycle_R = UiButton("ArrowStyleRight", arrows, ">");
-        ed.arrowCountDownButton = UiButton("ArrowCountDown", arrows, "-");
-        ed.arrowCountInput = PnInput("ArrowCount", arrows);
-        ed.arrowCountUpButton = UiButton("ArrowCountUp", arrows, "+");
-        ed.arrowSizeDownButton = UiButton("ArrowSizeDown", arrows, "-");
-        ed.arrowSizeInput = PnInput("ArrowSize", arrows);
-        ed.arrowSizeUpButton = UiButton("ArrowSizeUp", arrows, "+");
+        (ed.arrowCountDownButton, ed.arrowCountInput, ed.arrowCountUpButton) = PnStepper("ArrowCount", arrows);
+        (ed.arrowSizeDownButton, ed.arrowSizeInput, ed.arrowSizeUpButton) = PnStepper("ArrowSize", arrows);
 
         // Direction.
         var direction = Ui("Direction", p).transform;
@@ -537,16 +506,7 @@ public partial class Scene
         var tb = Find<DrainsToolbar>();
         tb.runPresetEditor = editor;
 
-        // Cards made elsewhere in the scene become the toolbar's Inspector list; the toolbar builds the cards.
-        var made = tb.transform.Find("RunPresets");
-        if (made != null)
-        {
-            foreach (var option in made.GetComponentsInChildren<RunPresetOption>(true))
-                if (option.presetData != null) tb.runPresets.Add(option.presetData);
-            made.gameObject.SetActive(false);
-            made.SetParent(PrefabRoot, false);
-        }
-
+        // The drainage part sets the toolbar's Inspector list of run presets; the toolbar builds a card for each.
         var tab = tb.defaultDrainTab != null ? tb.defaultDrainTab : Ui("defaultDrainTab", tb.transform);
         tb.defaultDrainTab = tab;
         tb.runPresetOptionParent = Ui("RunPresetOptions", tab.transform).transform;
@@ -561,7 +521,7 @@ public partial class Scene
             var feature = go.GetComponent<FeaturePresetOption>();
             feature.selectedStyle = style;
             feature.icon = go.GetComponent<Image>();
-            feature.nameLabel = PnText("Name", go.transform, style.ToString());
+            feature.nameLabel = UiText("Name", go.transform, style.ToString());
             feature.startButton = UiButton("Start", go.transform, "Place");
         }
 
@@ -575,13 +535,12 @@ public partial class Scene
         Place(go, 0f, 0f, 120f, 40f);
         var option = go.GetComponent<RunPresetOption>();
         option.icon = go.GetComponent<Image>();
-        option.nameLabel = PnText("Name", go.transform);
+        option.nameLabel = UiText("Name", go.transform);
         option.startButton = UiButton("Start", go.transform, "Start");
         option.editButton = UiButton("Edit", go.transform, "Edit");
         option.shadowEffect = go.GetComponent<Shadow>();
-        var trigger = go.GetComponent<EventTrigger>();
-        trigger.triggers.Add(PnTrigger(EventTriggerType.PointerEnter, option, "OnNewRunBttnHover"));
-        trigger.triggers.Add(PnTrigger(EventTriggerType.PointerExit, option, "OnNewRunBttnHoverExit"));
+        Trigger(go, EventTriggerType.PointerEnter, option, "OnNewRunBttnHover");
+        Trigger(go, EventTriggerType.PointerExit, option, "OnNewRunBttnHoverExit");
         return option;
     }
 
@@ -593,9 +552,9 @@ public partial class Scene
         var ui = Ui("LinePropertiesUI", lpm.transform, typeof(Image));
         Place(ui, 0f, 0f, 260f, 120f);
         lpm.LineProperiesUI = ui;
-        lpm.sewerTypeText = PnText("SewerType", ui.transform);
-        lpm.referenceText = PnText("Reference", ui.transform);
-        lpm.lineDetailsText = PnText("Details", ui.transform);
+        lpm.sewerTypeText = UiText("SewerType", ui.transform);
+        lpm.referenceText = UiText("Reference", ui.transform);
+        lpm.lineDetailsText = UiText("Details", ui.transform);
         lpm.sizeInput = PnInput("Size", ui.transform, "Size");
         lpm.materialInput = PnInput("Material", ui.transform, "Material");
         lpm.lengthInput = PnInput("Length", ui.transform, "Length");
@@ -610,7 +569,7 @@ public partial class Scene
         Place(prompt, 0f, 0f, 160f, 40f);
         prompt.GetComponent<Image>().raycastTarget = false;
         qp.linePrompt = prompt;
-        qp.linePromptText = PnText("Text", prompt.transform);
+        qp.linePromptText = UiText("Text", prompt.transform);
         prompt.SetActive(false);
     }
 

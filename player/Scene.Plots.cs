@@ -3,11 +3,6 @@
 // prompts, the road picker (RoadToolSelector) and the road style panel (StyleEditor + RoadStyleEditor).
 using System;
 using System.Collections.Generic;
-using TMPro;
-using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 public partial class Scene
 {
@@ -39,7 +34,8 @@ public partial class Scene
         PlotPrompts(s);
 
         // ---- bushes and trees ----
-        var foliage = save.FoliageParent != null ? save.FoliageParent : s.DrawingParent("FoliageParent");
+        // FoliageParent sits in the group "Foliage", which LayerScript's environment switch shows and hides.
+        var foliage = save.FoliageParent != null ? save.FoliageParent : s.GroupedParent("Foliage", "FoliageParent");
         save.FoliageParent = foliage;
         var asset = AssetPrefab(s);
         var assetTool = ctx.assetTool;
@@ -86,66 +82,22 @@ public partial class Scene
 
     // ------------------------------------------------------------------ helpers
 
-    /// <summary>An EventTrigger entry calling target.method (no argument unless mode says so).</summary>
-    static void PlotsTrigger(GameObject go, EventTriggerType type, UnityEngine.Object target, string method,
-        PersistentListenerMode mode = PersistentListenerMode.Void, object arg = null)
-    {
-        var et = go.GetComponent<EventTrigger>() ?? go.AddComponent<EventTrigger>();
-        var entry = new EventTrigger.Entry { eventID = type };
-        entry.callback.AddPersistentListener(target, method, mode, arg);
-        et.triggers.Add(entry);
-    }
-
-    static GameObject PlotsImage(string name, Transform parent, Vector2 size, bool raycast, params Type[] more)
-    {
-        var go = Ui(name, parent, typeof(Image));
-        foreach (var t in more) go.AddComponent(t);
-        ((RectTransform)go.transform).sizeDelta = size;
-        go.GetComponent<Image>().raycastTarget = raycast;
-        return go;
-    }
-
     static GameObject PlotsButton(string name, Transform parent, UnityEngine.Object target, string method,
         PersistentListenerMode mode = PersistentListenerMode.Void, object arg = null)
-    {
-        var go = PlotsImage(name, parent, new Vector2(120f, 30f), true, typeof(Button));
-        var b = go.GetComponent<Button>();
-        b.targetGraphic = go.GetComponent<Image>();
-        if (target != null) b.onClick.AddPersistentListener(target, method, mode, arg);
-        return go;
-    }
-
-    static Material PlotsMaterial(string name, Color color)
-    {
-        return new Material(Shader.Find("Sprites/Default")) { name = name, color = color };
-    }
+        => ImageButton(name, parent, new Vector2(120f, 30f), target, method, mode, arg);
 
     // ------------------------------------------------------------------ plots
 
     static GameObject PlotPointPrefab(Scene s)
     {
-        var root = s.NewPrefab("PlotPoint", true, typeof(Image), typeof(Button), typeof(PlotPointScript));
-        root.tag = "PlotPoint";
-        ((RectTransform)root.transform).sizeDelta = new Vector2(2.5f, 2.5f);
-        var pps = root.GetComponent<PlotPointScript>();
-        var button = root.GetComponent<Button>();
-        button.targetGraphic = root.GetComponent<Image>();
+        var pps = PointPrefab<PlotPointScript>(s, "PlotPoint", "PlotPoint", 2.5f, "SelectPoint", out var button, out var curveGuide);
         pps.bttn = button;
         pps.normalPointColours = ColorBlock.defaultColorBlock;
-        var curve = ColorBlock.defaultColorBlock;
-        curve.normalColor = new Color(1f, 0.6f, 0f, 1f);
-        pps.CurvePointColours = curve;
+        pps.CurvePointColours = PointColours(new Color(1f, 0.6f, 0f, 1f));
         pps.Default = BlankSprite("PlotPoint");
         pps.curvePoint = BlankSprite("PlotCurvePoint");
-        pps.lineRenderer = Obj("CurveGuide", root.transform, typeof(LineRenderer)).GetComponent<LineRenderer>();
-
-        // Pointer down fires for either button, so SelectPoint can read the right button for a curve.
-        PlotsTrigger(root, EventTriggerType.PointerDown, pps, "SelectPoint");
-        PlotsTrigger(root, EventTriggerType.BeginDrag, pps, "Drag");
-        PlotsTrigger(root, EventTriggerType.EndDrag, pps, "Drop");
-        PlotsTrigger(root, EventTriggerType.PointerEnter, pps, "Hover");
-        PlotsTrigger(root, EventTriggerType.PointerExit, pps, "Exit");
-        return root;
+        pps.lineRenderer = curveGuide;
+        return pps.gameObject;
     }
 
     static GameObject PlotPrefab(Scene s)
@@ -159,10 +111,10 @@ public partial class Scene
         lr.endColor = Color.black;
         lg.LR = lr;
         lg.Points = new List<GameObject>();
-        lg.material = PlotsMaterial("PlotInfill", new Color(0.85f, 0.92f, 0.8f, 1f));
-        lg.default_outline = PlotsMaterial("Default_Outline", Color.black);
-        lg.dashed_outline = PlotsMaterial("Dashed_Outline", Color.black);
-        lg.dotted_outline = PlotsMaterial("Dotted_Outline", Color.black);
+        lg.material = SpriteMaterial("PlotInfill", new Color(0.85f, 0.92f, 0.8f, 1f));
+        lg.default_outline = SpriteMaterial("Default_Outline", Color.black);
+        lg.dashed_outline = SpriteMaterial("Dashed_Outline", Color.black);
+        lg.dotted_outline = SpriteMaterial("Dotted_Outline", Color.black);
         lr.material = lg.default_outline;
         lg.isDefaultOutline = true;
 
@@ -170,7 +122,7 @@ public partial class Scene
         ((RectTransform)rotate.transform).sizeDelta = new Vector2(4f, 4f);
         rotate.SetActive(false);
         lg.RotationButton = rotate;
-        var orbit = PlotsImage("RotationOrbit", root.transform, new Vector2(40f, 40f), false);
+        var orbit = SizedImage("RotationOrbit", root.transform, new Vector2(40f, 40f), false);
         orbit.SetActive(false);
         lg.RotationOrbit = orbit.GetComponent<Image>();
         return root;
@@ -181,9 +133,7 @@ public partial class Scene
     {
         var pm = s.Find<PlotManager>();
         var lockOption = PlotsButton("LockPlotOption", pm.transform, pm, "LockPlot");
-        pm.lockprompt = Ui("LockPrompt", lockOption.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        pm.lockprompt.text = "Lock Plot";
-        pm.lockprompt.raycastTarget = false;
+        pm.lockprompt = UiText("LockPrompt", lockOption.transform, "Lock Plot");
         PlotsButton("DeletePlot", lockOption.transform, pm, "PlotDeletePrompt");
         pm.LockPlotOption = lockOption;
 
@@ -207,10 +157,7 @@ public partial class Scene
         shape.Infil = root.GetComponent<Image>();
         shape.code = "";
         // As for the shapes: pointer down starts the move, pointer up ends it and selects.
-        PlotsTrigger(root, EventTriggerType.PointerDown, shape, "Drag");
-        PlotsTrigger(root, EventTriggerType.PointerUp, shape, "NoDrag");
-        PlotsTrigger(root, EventTriggerType.PointerEnter, shape, "Hover");
-        PlotsTrigger(root, EventTriggerType.PointerExit, shape, "HoverExit");
+        DragTriggers(root, shape);
         return root;
     }
 
@@ -240,21 +187,21 @@ public partial class Scene
         road.code = "";
 
         // The surface: the clickable picture and its hit box.
-        var graphic = PlotsImage("RoadGraphic", root.transform, new Vector2(100f, 100f), true, typeof(BoxCollider2D));
+        var graphic = SizedImage("RoadGraphic", root.transform, new Vector2(100f, 100f), true, typeof(BoxCollider2D));
         graphic.GetComponent<BoxCollider2D>().size = new Vector2(100f, 100f);
         road.RoadGraphics = new List<GameObject> { graphic };
         root.GetComponent<RoadSpriteClickHandler>().FindChildColliders();
 
-        var enclosure = PlotsImage("Enclosure", root.transform, new Vector2(104f, 104f), false);
+        var enclosure = SizedImage("Enclosure", root.transform, new Vector2(104f, 104f), false);
         enclosure.SetActive(false);
         road.enclosureParent = enclosure.transform;
-        var outline = PlotsImage("Outline", root.transform, new Vector2(102f, 102f), false);
+        var outline = SizedImage("Outline", root.transform, new Vector2(102f, 102f), false);
         outline.SetActive(false);
         road.Outline = outline;
         var scalePoints = Ui("ScalePoints", root.transform);
         road.ScalePoints = scalePoints;
-        road.Right = (RectTransform)PlotsImage("Right", scalePoints.transform, new Vector2(2.5f, 2.5f), false).transform;
-        road.Left = (RectTransform)PlotsImage("Left", scalePoints.transform, new Vector2(2.5f, 2.5f), false).transform;
+        road.Right = (RectTransform)SizedImage("Right", scalePoints.transform, new Vector2(2.5f, 2.5f), false).transform;
+        road.Left = (RectTransform)SizedImage("Left", scalePoints.transform, new Vector2(2.5f, 2.5f), false).transform;
         road.Right.localPosition = new Vector3(50f, 0f, 0f);
         road.Left.localPosition = new Vector3(-50f, 0f, 0f);
         road.MovePrompt = Ui("MovePrompt", root.transform);
@@ -275,21 +222,18 @@ public partial class Scene
 
         // The rotate handle (RotationScript), as on the shapes.
         var rs = root.GetComponent<RotationScript>();
-        var prompt = PlotsImage("RotatePrompt", root.transform, new Vector2(120f, 120f), false);
+        var prompt = SizedImage("RotatePrompt", root.transform, new Vector2(120f, 120f), false);
         rs.RotatePrompt = prompt;
         rs.rotateArea = Ui("RotateArea", prompt.transform);
         rs.centrePoint = Ui("CentrePoint", prompt.transform);
-        var rotateButton = PlotsImage("RotateButton", prompt.transform, new Vector2(8f, 8f), true);
+        var rotateButton = SizedImage("RotateButton", prompt.transform, new Vector2(8f, 8f), true);
         rs.rotateButton = rotateButton;
-        PlotsTrigger(rotateButton, EventTriggerType.PointerDown, rs, "RotateDrag");
-        PlotsTrigger(rotateButton, EventTriggerType.PointerUp, rs, "RotateDrop");
-        PlotsTrigger(rotateButton, EventTriggerType.PointerEnter, rs, "RotateHover");
-        PlotsTrigger(rotateButton, EventTriggerType.PointerExit, rs, "RotateHoverExit");
+        RotateTriggers(rotateButton, rs);
 
         // A drag of the surface moves the piece; selection and hover come from RoadSpriteClickHandler's own hit
         // test, whose Select (in Update, after the press) resets the cursor, so the move starts with the drag.
-        PlotsTrigger(root, EventTriggerType.BeginDrag, road, "Drag");
-        PlotsTrigger(root, EventTriggerType.EndDrag, road, "NoDrag");
+        Trigger(root, EventTriggerType.BeginDrag, road, "Drag");
+        Trigger(root, EventTriggerType.EndDrag, road, "NoDrag");
         return root;
     }
 
@@ -298,7 +242,7 @@ public partial class Scene
     {
         var sel = Add<RoadToolSelector>(s.Canvas);
         var t = sel.transform;
-        sel.previewImage = PlotsImage("PreviewImage", t, new Vector2(40f, 40f), false).GetComponent<Image>();
+        sel.previewImage = SizedImage("PreviewImage", t, new Vector2(40f, 40f), false).GetComponent<Image>();
         sel.contentButton = PlotsButton("ContentButton", t, null, null).GetComponent<Button>();
         sel.prevButton = PlotsButton("PrevButton", t, null, null).GetComponent<Button>();
         sel.nextButton = PlotsButton("NextButton", t, null, null).GetComponent<Button>();
@@ -314,11 +258,11 @@ public partial class Scene
         sel.bend45Button = PlotsButton("Bend_45", content.transform, null, null).GetComponent<Button>();
         sel.bend90Button = PlotsButton("Bend_90", content.transform, null, null).GetComponent<Button>();
         sel.crossRoadButton = PlotsButton("Cross_Road", content.transform, null, null).GetComponent<Button>();
-        sel.straightIcon = PlotsImage("Icon", sel.straightButton.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
-        sel.tJunctionIcon = PlotsImage("Icon", sel.tJunctionButton.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
-        sel.bend45Icon = PlotsImage("Icon", sel.bend45Button.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
-        sel.bend90Icon = PlotsImage("Icon", sel.bend90Button.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
-        sel.crossRoadIcon = PlotsImage("Icon", sel.crossRoadButton.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
+        sel.straightIcon = SizedImage("Icon", sel.straightButton.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
+        sel.tJunctionIcon = SizedImage("Icon", sel.tJunctionButton.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
+        sel.bend45Icon = SizedImage("Icon", sel.bend45Button.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
+        sel.bend90Icon = SizedImage("Icon", sel.bend90Button.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
+        sel.crossRoadIcon = SizedImage("Icon", sel.crossRoadButton.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
     }
 
     /// <summary>
@@ -362,10 +306,7 @@ public partial class Scene
         img.rawImage = root.GetComponent<RawImage>();
         img.code = "";
         // As for the shapes: pointer down starts the move, pointer up ends it and selects.
-        PlotsTrigger(root, EventTriggerType.PointerDown, img, "Drag");
-        PlotsTrigger(root, EventTriggerType.PointerUp, img, "NoDrag");
-        PlotsTrigger(root, EventTriggerType.PointerEnter, img, "Hover");
-        PlotsTrigger(root, EventTriggerType.PointerExit, img, "HoverExit");
+        DragTriggers(root, img);
         return root;
     }
 }

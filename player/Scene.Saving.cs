@@ -2,10 +2,6 @@
 // objects) and the prefabs nobody else sets, the line label (defect) prefab, the layer switches, the legend (key
 // container, key prefab, resize handle), the title block prefab, the recent-drawing entry prefab and the saved prompt.
 using System;
-using TMPro;
-using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.UI;
 
 public partial class Scene
 {
@@ -23,9 +19,6 @@ public partial class Scene
         var road = ctx.roadTool;
         var dim = ctx.dimTool;
 
-        // Shapes and foliage sit one level down: LayerScript shows and hides their parents.
-        Func<Transform> shapesGroup = () => s.DrawingParent("Shapes");
-
         save.DotParent = Share(save.DotParent, drain != null ? drain.dotparent : null, () => s.DrawingParent("DotParent"));
         if (drain != null && drain.dotparent == null) drain.dotparent = save.DotParent;
         save.LineParent = Share(save.LineParent, drain != null ? drain.lineparent : null, () => s.DrawingParent("LineParent"));
@@ -36,16 +29,17 @@ public partial class Scene
         save.PlotParent = Share(save.PlotParent, plot != null ? plot.ParentPlots : null, () => s.DrawingParent("PlotParent"));
         if (plot != null && plot.ParentPlots == null) plot.ParentPlots = save.PlotParent;
 
-        save.SquareParent = Share(save.SquareParent, shape != null ? shape.SquareParent : null, () => Ui("SquareParent", shapesGroup()).transform);
+        // Shapes and foliage sit one level down: LayerScript shows and hides their groups.
+        save.SquareParent = Share(save.SquareParent, shape != null ? shape.SquareParent : null, () => s.GroupedParent("Shapes", "SquareParent"));
         if (shape != null && shape.SquareParent == null) shape.SquareParent = save.SquareParent;
-        save.CircleParent = Share(save.CircleParent, shape != null ? shape.CircleParent : null, () => Ui("CircleParent", shapesGroup()).transform);
+        save.CircleParent = Share(save.CircleParent, shape != null ? shape.CircleParent : null, () => s.GroupedParent("Shapes", "CircleParent"));
         if (shape != null && shape.CircleParent == null) shape.CircleParent = save.CircleParent;
         save.LineShapeParent = Share(save.LineShapeParent, shape != null ? shape.LineParent : null, () => s.DrawingParent("LineShapeParent"));
         if (shape != null && shape.LineParent == null) shape.LineParent = save.LineShapeParent;
         save.TextBoxParent = Share(save.TextBoxParent, shape != null ? shape.TextParent : null, () => s.DrawingParent("TextBoxParent"));
         if (shape != null && shape.TextParent == null) shape.TextParent = save.TextBoxParent;
 
-        save.FoliageParent = Share(save.FoliageParent, asset != null ? asset.foliageParent : null, () => Ui("FoliageParent", s.DrawingParent("Foliage")).transform);
+        save.FoliageParent = Share(save.FoliageParent, asset != null ? asset.foliageParent : null, () => s.GroupedParent("Foliage", "FoliageParent"));
         if (asset != null && asset.foliageParent == null) asset.foliageParent = save.FoliageParent;
         save.RoadParent = Share(save.RoadParent, road != null ? road.RoadParent : null, () => s.DrawingParent("RoadParent"));
         if (road != null && road.RoadParent == null) road.RoadParent = save.RoadParent;

@@ -1,10 +1,6 @@
 // The selection area of the scene: the selection tool bar (select, rotate, box select, zoom) that SelectionManager
 // highlights, the undo and redo buttons that UndoRedoButtonScript greys out, and the drawing's marquee (PanScript's
 // zoomSelect) that box select and zoom select draw.
-using TMPro;
-using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.UI;
 
 public partial class Scene
 {

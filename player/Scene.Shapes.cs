@@ -3,11 +3,6 @@
 // Shapes share their parents with SaveManager: one Transform each.
 using System;
 using System.Collections.Generic;
-using TMPro;
-using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 public partial class Scene
 {
@@ -18,9 +13,8 @@ public partial class Scene
         var tool = ctx.shape;
 
         // ---- parents: squares and circles share one group (LayerScript hides the group) ----
-        Transform shapesGroup = s.DrawingParent("Shapes");
-        var square = save.SquareParent != null ? save.SquareParent : (shapesGroup.Find("SquareParent") ?? Ui("SquareParent", shapesGroup).transform);
-        var circle = save.CircleParent != null ? save.CircleParent : (shapesGroup.Find("CircleParent") ?? Ui("CircleParent", shapesGroup).transform);
+        var square = save.SquareParent != null ? save.SquareParent : s.GroupedParent("Shapes", "SquareParent");
+        var circle = save.CircleParent != null ? save.CircleParent : s.GroupedParent("Shapes", "CircleParent");
         var lines = save.LineShapeParent != null ? save.LineShapeParent : s.DrawingParent("LineShapeParent");
         var texts = save.TextBoxParent != null ? save.TextBoxParent : s.DrawingParent("TextBoxParent");
         var dims = save.DimensionParent != null ? save.DimensionParent : s.DrawingParent("DimensionParent");
@@ -59,22 +53,10 @@ public partial class Scene
 
     // ------------------------------------------------------------------ helpers
 
-    static void ShapesTrigger(GameObject go, EventTriggerType type, UnityEngine.Object target, string method,
-        PersistentListenerMode mode = PersistentListenerMode.Void, object arg = null)
-    {
-        var et = go.GetComponent<EventTrigger>() ?? go.AddComponent<EventTrigger>();
-        var entry = new EventTrigger.Entry { eventID = type };
-        entry.callback.AddPersistentListener(target, method, mode, arg);
-        et.triggers.Add(entry);
-    }
-
     static GameObject ShapesImage(string name, Transform parent, Vector2 size, bool raycast, Color color)
     {
-        var go = Ui(name, parent, typeof(Image));
-        ((RectTransform)go.transform).sizeDelta = size;
-        var img = go.GetComponent<Image>();
-        img.raycastTarget = raycast;
-        img.color = color;
+        var go = SizedImage(name, parent, size, raycast);
+        go.GetComponent<Image>().color = color;
         return go;
     }
 
@@ -86,11 +68,6 @@ public partial class Scene
         rt.anchorMax = Vector2.one;
         rt.sizeDelta = Vector2.zero;
         rt.anchoredPosition = Vector2.zero;
-    }
-
-    static Material ShapesMaterial(string name)
-    {
-        return new Material(Shader.Find("Sprites/Default")) { name = name, color = Color.white };
     }
 
     /// <summary>Each scale point: its anchor on the box, its drag handler, and the direction of its resize cursor.</summary>
@@ -131,15 +108,15 @@ public partial class Scene
             prt.anchoredPosition = Vector2.zero;
             var b = p.AddComponent<Button>();
             b.targetGraphic = p.GetComponent<Image>();
-            ShapesTrigger(p, EventTriggerType.PointerDown, sps, drag);
-            ShapesTrigger(p, EventTriggerType.PointerUp, sps, "StopDrag");
-            ShapesTrigger(p, EventTriggerType.PointerEnter, sps, "Hover", PersistentListenerMode.Int, angle);
-            ShapesTrigger(p, EventTriggerType.PointerExit, sps, "ExitHover");
+            Trigger(p, EventTriggerType.PointerDown, sps, drag);
+            Trigger(p, EventTriggerType.PointerUp, sps, "StopDrag");
+            Trigger(p, EventTriggerType.PointerEnter, sps, "Hover", PersistentListenerMode.Int, angle);
+            Trigger(p, EventTriggerType.PointerExit, sps, "ExitHover");
             if (shape != null)
             {
-                ShapesTrigger(p, EventTriggerType.PointerClick, shape, "SelectPoint", PersistentListenerMode.Object, p);
-                ShapesTrigger(p, EventTriggerType.PointerEnter, shape, "pointHover", PersistentListenerMode.Object, p);
-                ShapesTrigger(p, EventTriggerType.PointerExit, shape, "pointHoverExit");
+                Trigger(p, EventTriggerType.PointerClick, shape, "SelectPoint", PersistentListenerMode.Object, p);
+                Trigger(p, EventTriggerType.PointerEnter, shape, "pointHover", PersistentListenerMode.Object, p);
+                Trigger(p, EventTriggerType.PointerExit, shape, "pointHoverExit");
             }
             switch (name)
             {
@@ -159,10 +136,7 @@ public partial class Scene
         var centre = ShapesImage("CentrePoint", prompt.transform, new Vector2(3f, 3f), false, Color.white);
         var button = ShapesImage("RotateButton", prompt.transform, new Vector2(8f, 8f), true, Color.white);
         ShapesImage("Icon", button.transform, new Vector2(6f, 6f), false, Color.black);
-        ShapesTrigger(button, EventTriggerType.PointerDown, rs, "RotateDrag");
-        ShapesTrigger(button, EventTriggerType.PointerUp, rs, "RotateDrop");
-        ShapesTrigger(button, EventTriggerType.PointerEnter, rs, "RotateHover");
-        ShapesTrigger(button, EventTriggerType.PointerExit, rs, "RotateHoverExit");
+        RotateTriggers(button, rs);
         rs.RotatePrompt = prompt;
         rs.rotateArea = area;
         rs.centrePoint = centre;
@@ -193,10 +167,7 @@ public partial class Scene
         so.raycastTarget = false;
         ss.outline = so;
 
-        ShapesTrigger(root, EventTriggerType.PointerDown, ss, "Drag");
-        ShapesTrigger(root, EventTriggerType.PointerUp, ss, "NoDrag");
-        ShapesTrigger(root, EventTriggerType.PointerEnter, ss, "Hover");
-        ShapesTrigger(root, EventTriggerType.PointerExit, ss, "HoverExit");
+        DragTriggers(root, ss);
 
         ss.TransformBox = TransformBox(root);
         return root;
@@ -206,34 +177,18 @@ public partial class Scene
 
     static GameObject LinePointPrefab(Scene s)
     {
-        var root = s.NewPrefab("LinePoint", true, typeof(Image), typeof(Button), typeof(LinePointScript));
-        root.tag = "LineShapePoint";
-        ((RectTransform)root.transform).sizeDelta = new Vector2(5f, 5f);
-        var lps = root.GetComponent<LinePointScript>();
-        var button = root.GetComponent<Button>();
-        button.targetGraphic = root.GetComponent<Image>();
+        var lps = PointPrefab<LinePointScript>(s, "LinePoint", "LineShapePoint", 5f, "OnPointSelect", out var button, out var curveGuide);
         lps.bttn = button;
         lps.normalPointColours = ColorBlock.defaultColorBlock;
-        var curve = ColorBlock.defaultColorBlock;
-        curve.normalColor = new Color(1f, 0.6f, 0f, 1f);
-        lps.CurvePointColours = curve;
-        var spline = ColorBlock.defaultColorBlock;
-        spline.normalColor = new Color(0.3f, 0.6f, 1f, 1f);
-        lps.splinePointColours = spline;
+        lps.CurvePointColours = PointColours(new Color(1f, 0.6f, 0f, 1f));
+        lps.splinePointColours = PointColours(new Color(0.3f, 0.6f, 1f, 1f));
         lps.Default = BlankSprite("LinePoint");
         lps.curvePoint = BlankSprite("LineCurvePoint");
         lps.splinePoint = BlankSprite("LineSplinePoint");
-        lps.lineRenderer = Obj("CurveGuide", root.transform, typeof(LineRenderer)).GetComponent<LineRenderer>();
+        lps.lineRenderer = curveGuide;
         // The controller is the point's parent, which Start reads; the prefab has none.
         lps.linedrawscript = null;
-
-        // Pointer down fires for either button, so Select can read the right button for a curve.
-        ShapesTrigger(root, EventTriggerType.PointerDown, lps, "OnPointSelect");
-        ShapesTrigger(root, EventTriggerType.BeginDrag, lps, "Drag");
-        ShapesTrigger(root, EventTriggerType.EndDrag, lps, "Drop");
-        ShapesTrigger(root, EventTriggerType.PointerEnter, lps, "Hover");
-        ShapesTrigger(root, EventTriggerType.PointerExit, lps, "Exit");
-        return root;
+        return lps.gameObject;
     }
 
     static GameObject LineBasePrefab(Scene s)
@@ -245,7 +200,7 @@ public partial class Scene
         lr.positionCount = 0;
         lr.startWidth = lr.endWidth = 1f;
         lr.startColor = lr.endColor = Color.black;
-        lr.material = ShapesMaterial("Default_Line");
+        lr.material = SpriteMaterial("Default_Line", Color.white);
         ldc.lr = lr;
         ldc.Points = new List<GameObject>();
         ldc.code = "";
@@ -303,11 +258,11 @@ public partial class Scene
         border.SetActive(false);
         tbs.border = border;
 
-        ShapesTrigger(root, EventTriggerType.PointerClick, tbs, "TextBoxClick");
-        ShapesTrigger(root, EventTriggerType.PointerDown, tbs, "TextBoxDrag");
-        ShapesTrigger(root, EventTriggerType.PointerUp, tbs, "TextBoxDrop");
-        ShapesTrigger(root, EventTriggerType.PointerEnter, tbs, "Hover");
-        ShapesTrigger(root, EventTriggerType.PointerExit, tbs, "HoverExit");
+        Trigger(root, EventTriggerType.PointerClick, tbs, "TextBoxClick");
+        Trigger(root, EventTriggerType.PointerDown, tbs, "TextBoxDrag");
+        Trigger(root, EventTriggerType.PointerUp, tbs, "TextBoxDrop");
+        Trigger(root, EventTriggerType.PointerEnter, tbs, "Hover");
+        Trigger(root, EventTriggerType.PointerExit, tbs, "HoverExit");
 
         tbs.transfromScript = TransformBox(root);
         return root;
@@ -324,10 +279,10 @@ public partial class Scene
         img.color = Color.black;
         img.raycastTarget = true;
         var dh = root.GetComponent<DimensionHandler>();
-        ShapesTrigger(root, EventTriggerType.PointerDown, dh, "Select");
-        ShapesTrigger(root, EventTriggerType.Deselect, dh, "Deselect");
-        ShapesTrigger(root, EventTriggerType.PointerEnter, dh, "Hover");
-        ShapesTrigger(root, EventTriggerType.PointerExit, dh, "HoverExit");
+        Trigger(root, EventTriggerType.PointerDown, dh, "Select");
+        Trigger(root, EventTriggerType.Deselect, dh, "Deselect");
+        Trigger(root, EventTriggerType.PointerEnter, dh, "Hover");
+        Trigger(root, EventTriggerType.PointerExit, dh, "HoverExit");
         return root;
     }
 
@@ -355,23 +310,12 @@ public partial class Scene
 
     // ------------------------------------------------------------------ text preset panel
 
-    static void ShapesSet(object target, string field, object value)
-    {
-        var f = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-        f.SetValue(target, value);
-    }
-
     /// <summary>An option of a panel: a Button with the option's text as its child (SetOption styles the Button).</summary>
     static TextMeshProUGUI ShapesOption(string name, Transform parent, UnityEngine.Object target, string method, string label)
     {
-        var go = ShapesImage(name, parent, new Vector2(30f, 30f), true, new Color(1f, 1f, 1f, 0f));
-        var b = go.AddComponent<Button>();
-        b.targetGraphic = go.GetComponent<Image>();
-        if (target != null) b.onClick.AddPersistentListener(target, method, PersistentListenerMode.Void);
-        var t = Ui("Text", go.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        t.text = label;
-        t.raycastTarget = false;
-        return t;
+        var go = ImageButton(name, parent, new Vector2(30f, 30f), target, method);
+        go.GetComponent<Image>().color = new Color(1f, 1f, 1f, 0f);
+        return UiText("Text", go.transform, label);
     }
 
     /// <summary>GlobalTextSettings' panel: size field, bold/italic/underline/highlight options, colour previews.</summary>
@@ -384,26 +328,36 @@ public partial class Scene
         var content = Ui("ContentPanel", panel.transform);
         ((RectTransform)content.transform).sizeDelta = new Vector2(300f, 200f);
         content.SetActive(false);
-        var sizeGo = ShapesImage("TextSize", content.transform, new Vector2(60f, 30f), true, Color.white);
-        var sizeField = ShapesInputField(sizeGo, 14f, "");
-        sizeField.onEndEdit.AddPersistentListener(gts, "SetTextSize", PersistentListenerMode.Void);
-        var colour = ShapesImage("TextColour", content.transform, new Vector2(30f, 30f), true, Color.black);
-        colour.AddComponent<Button>().onClick.AddPersistentListener(gts, "TextColorClick", PersistentListenerMode.Void);
-        var highlightPanel = Ui("HighlightColourPanel", content.transform);
-        var hlPreview = ShapesImage("Preview", highlightPanel.transform, new Vector2(30f, 30f), true, Color.yellow);
-        hlPreview.AddComponent<Button>().onClick.AddPersistentListener(gts, "HighlightColorClick", PersistentListenerMode.Void);
+        TextStyleControls(content.transform, gts, "SetTextSize", out _);
         var title = Ui("TabTitle", panel.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
 
-        ShapesSet(gts, "settingsPanel", panel);
-        ShapesSet(gts, "contentPanel", content);
-        ShapesSet(gts, "textSizeInput", sizeField);
-        ShapesSet(gts, "boldOption", ShapesOption("Bold", content.transform, gts, "BoldClick", "B"));
-        ShapesSet(gts, "italicOption", ShapesOption("Italic", content.transform, gts, "ItalicClick", "I"));
-        ShapesSet(gts, "underlineOption", ShapesOption("Underline", content.transform, gts, "UnderlineClick", "U"));
-        ShapesSet(gts, "highlightOption", ShapesOption("Highlight", content.transform, gts, "HighlightClick", "H"));
-        ShapesSet(gts, "textColorPreview", colour.GetComponent<Image>());
-        ShapesSet(gts, "highlightColorPanel", highlightPanel);
-        ShapesSet(gts, "tabTitle", title);
+        SetField(gts, "settingsPanel", panel);
+        SetField(gts, "contentPanel", content);
+        SetField(gts, "tabTitle", title);
+    }
+
+    /// <summary>The text style controls GlobalTextSettings and TextEditor share, under parent and set on target: the
+    /// size field (its end of edit calls sizeMethod), the colour preview, the highlight colour panel with its preview
+    /// (returned), and the bold, italic, underline and highlight options.</summary>
+    static void TextStyleControls(Transform parent, MonoBehaviour target, string sizeMethod, out Image highlightPreview)
+    {
+        var sizeGo = ShapesImage("TextSize", parent, new Vector2(60f, 30f), true, Color.white);
+        var sizeField = ShapesInputField(sizeGo, 14f, "");
+        sizeField.onEndEdit.AddPersistentListener(target, sizeMethod, PersistentListenerMode.Void);
+        var colour = ShapesImage("TextColour", parent, new Vector2(30f, 30f), true, Color.black);
+        colour.AddComponent<Button>().onClick.AddPersistentListener(target, "TextColorClick", PersistentListenerMode.Void);
+        var highlightPanel = Ui("HighlightColourPanel", parent);
+        var hlPreview = ShapesImage("Preview", highlightPanel.transform, new Vector2(30f, 30f), true, Color.yellow);
+        hlPreview.AddComponent<Button>().onClick.AddPersistentListener(target, "HighlightColorClick", PersistentListenerMode.Void);
+        highlightPreview = hlPreview.GetComponent<Image>();
+
+        SetField(target, "textSizeInput", sizeField);
+        SetField(target, "boldOption", ShapesOption("Bold", parent, target, "BoldClick", "B"));
+        SetField(target, "italicOption", ShapesOption("Italic", parent, target, "ItalicClick", "I"));
+        SetField(target, "underlineOption", ShapesOption("Underline", parent, target, "UnderlineClick", "U"));
+        SetField(target, "highlightOption", ShapesOption("Highlight", parent, target, "HighlightClick", "H"));
+        SetField(target, "textColorPreview", colour.GetComponent<Image>());
+        SetField(target, "highlightColorPanel", highlightPanel);
     }
 
     /// <summary>TextEditor's panel: size field, bold/italic/underline/highlight options, colour previews, arrows.</summary>
@@ -414,23 +368,8 @@ public partial class Scene
         var panel = Ui("EditorPanel", te.transform);
         ((RectTransform)panel.transform).sizeDelta = new Vector2(320f, 40f);
         te.editorPanel = panel;
-        var sizeGo = ShapesImage("TextSize", panel.transform, new Vector2(60f, 30f), true, Color.white);
-        var sizeField = ShapesInputField(sizeGo, 14f, "");
-        sizeField.onEndEdit.AddPersistentListener(te, "OnSizeTextInputDone", PersistentListenerMode.Void);
-        var colour = ShapesImage("TextColour", panel.transform, new Vector2(30f, 30f), true, Color.black);
-        colour.AddComponent<Button>().onClick.AddPersistentListener(te, "TextColorClick", PersistentListenerMode.Void);
-        var highlightPanel = Ui("HighlightColourPanel", panel.transform);
-        var hlPreview = ShapesImage("Preview", highlightPanel.transform, new Vector2(30f, 30f), true, Color.yellow);
-        hlPreview.AddComponent<Button>().onClick.AddPersistentListener(te, "HighlightColorClick", PersistentListenerMode.Void);
-
-        ShapesSet(te, "textSizeInput", sizeField);
-        ShapesSet(te, "boldOption", ShapesOption("Bold", panel.transform, te, "BoldClick", "B"));
-        ShapesSet(te, "italicOption", ShapesOption("Italic", panel.transform, te, "ItalicClick", "I"));
-        ShapesSet(te, "underlineOption", ShapesOption("Underline", panel.transform, te, "UnderlineClick", "U"));
-        ShapesSet(te, "highlightOption", ShapesOption("Highlight", panel.transform, te, "HighlightClick", "H"));
-        ShapesSet(te, "textColorPreview", colour.GetComponent<Image>());
-        ShapesSet(te, "highlightColorPanel", highlightPanel);
-        ShapesSet(te, "highlightColorPreview", hlPreview.GetComponent<Image>());
+        TextStyleControls(panel.transform, te, "OnSizeTextInputDone", out var highlightPreview);
+        SetField(te, "highlightColorPreview", highlightPreview);
         var top = Ui("TopArrowContainer", panel.transform);
         var bottom = Ui("BottomArrowContainer", panel.transform);
         te.topArrowContainer = (RectTransform)top.transform;
@@ -451,9 +390,9 @@ public partial class Scene
     {
         var editor = s.Find<ShapeEditorScript>();
         if (editor == null) return;
-        editor.DefaultLine = ShapesMaterial("Default_Line");
-        editor.DashedLine = ShapesMaterial("Dashed_Line");
-        editor.DottedLine = ShapesMaterial("Dotted_Line");
+        editor.DefaultLine = SpriteMaterial("Default_Line", Color.white);
+        editor.DashedLine = SpriteMaterial("Dashed_Line", Color.white);
+        editor.DottedLine = SpriteMaterial("Dotted_Line", Color.white);
 
         var panel = Ui("PropertiesEditor", editor.transform);
         ((RectTransform)panel.transform).sizeDelta = new Vector2(220f, 300f);
@@ -483,14 +422,8 @@ public partial class Scene
         var typeOptions = Ui("LineTypeOptions", editor.LineTypeField.transform);
         typeOptions.SetActive(false);
         editor.LineType_Options = typeOptions;
-        GameObject TypeOption(string name, string method)
-        {
-            var o = ShapesImage(name, typeOptions.transform, new Vector2(200f, 25f), true, Color.white);
-            var b = o.AddComponent<Button>();
-            b.targetGraphic = o.GetComponent<Image>();
-            b.onClick.AddPersistentListener(editor, method, PersistentListenerMode.Void);
-            return o;
-        }
+        GameObject TypeOption(string name, string method) =>
+            ImageButton(name, typeOptions.transform, new Vector2(200f, 25f), editor, method);
         editor.no_Line_type = TypeOption("NoLine", "SetNoLine");
         editor.NoLineText = Ui("Text", editor.no_Line_type.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         editor.NoLineText.text = "None";
@@ -508,23 +441,13 @@ public partial class Scene
         editor.LineWeight_Options = weights;
         editor.lineThicknessOptions = weights.transform;
         foreach (float w in new[] { 0.5f, 1f, 2f, 3f, 4f, 6f })
-        {
-            var o = ShapesImage(w.ToString(System.Globalization.CultureInfo.InvariantCulture), weights.transform, new Vector2(200f, 25f), true, Color.white);
-            var b = o.AddComponent<Button>();
-            b.targetGraphic = o.GetComponent<Image>();
-            b.onClick.AddPersistentListener(editor, "SetOutLineThickness", PersistentListenerMode.Float, w);
-        }
+            ImageButton(w.ToString(System.Globalization.CultureInfo.InvariantCulture), weights.transform, new Vector2(200f, 25f),
+                editor, "SetOutLineThickness", PersistentListenerMode.Float, w);
 
         var transformTab = Ui("TransformTab", panel.transform);
         editor.TransformTab = transformTab;
-        GameObject TabButton(string name, string method, PersistentListenerMode mode = PersistentListenerMode.Void, object arg = null)
-        {
-            var o = ShapesImage(name, transformTab.transform, new Vector2(200f, 25f), true, Color.white);
-            var b = o.AddComponent<Button>();
-            b.targetGraphic = o.GetComponent<Image>();
-            b.onClick.AddPersistentListener(editor, method, mode, arg);
-            return o;
-        }
+        GameObject TabButton(string name, string method, PersistentListenerMode mode = PersistentListenerMode.Void, object arg = null) =>
+            ImageButton(name, transformTab.transform, new Vector2(200f, 25f), editor, method, mode, arg);
         editor.AddPointBttn = TabButton("AddPoint", "AddPoint");
         editor.loopButton = TabButton("Loop", "SetLooped_LineShape");
         editor.LoopIcon = ShapesImage("Icon", editor.loopButton.transform, new Vector2(10f, 10f), false, Color.black).GetComponent<Image>();

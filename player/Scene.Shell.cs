@@ -2,10 +2,6 @@
 // GridSettings, the overlay grid slider, the help bar, the zoom slider and the toolbar use, and the drawing canvas's
 // grid and cursors. What is not set here is filled by the automatic wiring.
 using System;
-using TMPro;
-using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.UI;
 
 public partial class Scene
 {
@@ -17,13 +13,20 @@ public partial class Scene
     public static Button UiButton(string name, Transform parent, string label, MonoBehaviour target = null, string method = null)
     {
         var go = Ui(name, parent, typeof(Image), typeof(Button));
-        var text = Ui("Text", go.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        text.text = label;
-        text.raycastTarget = false;
+        UiText("Text", go.transform, label);
         var button = go.GetComponent<Button>();
         button.targetGraphic = go.GetComponent<Image>();
         if (target != null) button.onClick.AddPersistentListener(target, method);
         return button;
+    }
+
+    /// <summary>A text (TextMeshProUGUI) that takes no clicks.</summary>
+    public static TextMeshProUGUI UiText(string name, Transform parent, string text = "")
+    {
+        var t = Ui(name, parent, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        t.text = text;
+        t.raycastTarget = false;
+        return t;
     }
 
     /// <summary>A TMP input field with a text area and its text component.</summary>

@@ -203,24 +203,16 @@ public class ChamberProperties : MonoBehaviour
     {
         if (recordAction && ActionManager.Instance != null && SaveBuildManagerNamespace.SaveBuildManager.Instance != null)
         {
+            // The chamber and its runs are captured as for an edit, and recorded as a delete.
+            ActionManager.RunAwareEditPayload captured = CaptureRunAwareEditState();
             ActionManager.RunAwareDotPayload payload = new ActionManager.RunAwareDotPayload
             {
-                dotJson = SaveBuildManagerNamespace.SaveBuildManager.Instance.SaveDotToJson(gameObject, false)
+                dotJson = captured.oldDotJson,
+                runContainerLocalPosition = captured.runContainerLocalPosition,
+                lineJsons = captured.lineJsons,
+                lineRunNames = captured.lineRunNames,
+                lineRunTypes = captured.lineRunTypes
             };
-
-            foreach (lineController lc in LineControllers)
-            {
-                if (lc == null) continue;
-
-                string json = SaveBuildManagerNamespace.SaveBuildManager.Instance.SaveLineToJson(lc);
-                if (payload.lineJsons.Contains(json)) continue;
-
-                payload.lineJsons.Add(json);
-                Transform run = lc.transform.parent;
-                payload.lineRunNames.Add(run != null ? run.name : string.Empty);
-                payload.lineRunTypes.Add(sewerType);
-                if (payload.lineRunNames.Count == 1 && run != null) payload.runContainerLocalPosition = run.localPosition;
-            }
 
             bool isChannel = GetComponentInParent<AcoScript>() != null;
             ActionManager.Instance.AddAction(isChannel ? "[Aco] Deleted" : "[Chamber] Deleted", ActionManager.ActionType.Delete,

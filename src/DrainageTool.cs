@@ -160,7 +160,7 @@ public class DrainageTool : MonoBehaviour
         if (config != null) cp.sewerType = config.sewerType;
         cp.SetChamberStyle(config, false);
 
-        obj.name = GenerateObjectName(dotparent, cp.drainStyle);
+        obj.name = SaveBuildManagerNamespace.SaveBuildManager.GenerateObjectName(dotparent, cp.drainStyle);
 
         if (saveManager != null) saveManager.hasUnsavedChanges = true;
         return cp;
@@ -195,15 +195,7 @@ public class DrainageTool : MonoBehaviour
         wasConnectPipeBeforeBlind = false;
         pressStartedPlacing = false;
 
-        if (app == null) return;
-
-        app.cursor.SetGridCursor(CursorManager.Mode.None, modeFollow: CursorManager.FollowMode.Snapped);
-        if (app.drainagePreviewHandler != null)
-        {
-            app.drainagePreviewHandler.UpdatePreview(PreviewUpdateType.Full);
-            app.drainagePreviewHandler.ToggleChamberPreview(true);
-        }
-        if (app.drainToolbar != null) app.drainToolbar.DrainageHelpPrompts(true);
+        ShowPlacementState();
     }
 
     /// <summary>
@@ -289,6 +281,14 @@ public class DrainageTool : MonoBehaviour
         placementType = resume;
         lastConnectionFrame = Time.frameCount;
 
+        ShowPlacementState();
+    }
+
+    // ── Helpers ───────────────────────────────────────────────────────────
+
+    /// <summary>Snapped cursor, a full preview with the ghost chamber, and the drainage help prompts.</summary>
+    private void ShowPlacementState()
+    {
         if (app == null) return;
 
         app.cursor.SetGridCursor(CursorManager.Mode.None, modeFollow: CursorManager.FollowMode.Snapped);
@@ -299,8 +299,6 @@ public class DrainageTool : MonoBehaviour
         }
         if (app.drainToolbar != null) app.drainToolbar.DrainageHelpPrompts(true);
     }
-
-    // ── Helpers ───────────────────────────────────────────────────────────
 
     private bool IsPlacingNodes()
     {
@@ -356,6 +354,24 @@ public class DrainageTool : MonoBehaviour
         if (app.drainagePreviewHandler != null) app.drainagePreviewHandler.UpdatePreview(PreviewUpdateType.Full);
     }
 
+    /// <summary>A new config holding the same settings, which can be changed without changing the original.</summary>
+    public static DrainPlan.DrainConfig CopyConfig(DrainPlan.DrainConfig source)
+    {
+        return new DrainPlan.DrainConfig
+        {
+            drainStyle = source.drainStyle,
+            sewerType = source.sewerType,
+            placementType = source.placementType,
+            styleColor = source.styleColor,
+            styleSizeMM = source.styleSizeMM,
+            DisplaySizemm = source.DisplaySizemm,
+            scaleMode = source.scaleMode,
+            routingMode = source.routingMode,
+            useCustomNodePosition = source.useCustomNodePosition,
+            nodeLocalPosition = source.nodeLocalPosition
+        };
+    }
+
     /// <summary>
     /// The chamber config for a preset: the library entry of its style, with the preset's sewer
     /// type and, where set, its own colour and size.
@@ -365,25 +381,13 @@ public class DrainageTool : MonoBehaviour
         DrainPlan.DrainStyle style = preset != null ? preset.selectedStyle : DrainPlan.DrainStyle.MH_Square_Filled;
         DrainPlan.DrainConfig library = styleLibrary != null ? styleLibrary.GetStyle(style) : null;
 
-        DrainPlan.DrainConfig config = new DrainPlan.DrainConfig
+        // The library holds each entry under its own style, so a copy of it has this style.
+        DrainPlan.DrainConfig config = library != null ? CopyConfig(library) : new DrainPlan.DrainConfig
         {
             drainStyle = style,
             styleColor = Color.black,
             styleSizeMM = new Vector2(1200f, 1200f)
         };
-
-        if (library != null)
-        {
-            config.sewerType = library.sewerType;
-            config.placementType = library.placementType;
-            config.styleColor = library.styleColor;
-            config.styleSizeMM = library.styleSizeMM;
-            config.DisplaySizemm = library.DisplaySizemm;
-            config.scaleMode = library.scaleMode;
-            config.routingMode = library.routingMode;
-            config.useCustomNodePosition = library.useCustomNodePosition;
-            config.nodeLocalPosition = library.nodeLocalPosition;
-        }
 
         if (preset != null)
         {
@@ -434,18 +438,9 @@ public class DrainageTool : MonoBehaviour
             arrowSize = 7.5f
         };
 
-        if (lc.arrowlinerenderer != null) lc.arrowlinerenderer.suppressUpdates = true;
-
-        lc.SetLineThickness(cfg.lineThickness > 0f ? cfg.lineThickness : 2f);
-        lc.SetLineType(cfg.lineType, lc);
-        lc.SetColor(GetSewerColour(sewer, cfg));
-        lc.SetLineCount(Mathf.Max(1, cfg.numberOfPipes));
-        lc.SetLineDirection(cfg.direction);
-        lc.SetArrowType(cfg.arrowType);
-        lc.SetArrowCount(Mathf.Max(1, cfg.arrowCount));
-        lc.SetArrowSize(cfg.arrowSize > 0f ? cfg.arrowSize : 7.5f);
-
-        if (lc.arrowlinerenderer != null) lc.arrowlinerenderer.suppressUpdates = false;
+        lc.ApplyPipeStyle(cfg.lineThickness > 0f ? cfg.lineThickness : 2f, cfg.lineType, GetSewerColour(sewer, cfg),
+            Mathf.Max(1, cfg.numberOfPipes), cfg.direction, cfg.arrowType, Mathf.Max(1, cfg.arrowCount),
+            cfg.arrowSize > 0f ? cfg.arrowSize : 7.5f);
 
         foreach (ChamberProperties dot in lc.dots)
         {
@@ -496,36 +491,6 @@ public class DrainageTool : MonoBehaviour
         run.transform.SetParent(lineparent, false);
         run.transform.localPosition = Vector3.zero;
         return run.transform;
-    }
-
-    /// <summary>
-    /// Names a chamber by its style: MH or IC for manholes and inspection chambers, G for gullies,
-    /// the style name otherwise, numbered one past the siblings that share the prefix.
-    /// </summary>
-    private string GenerateObjectName(Transform parent, DrainPlan.DrainStyle style)
-    {
-        string prefix;
-
-        if (style.ToString().StartsWith("MH_"))
-            prefix = "MH";
-        else if (style.ToString().StartsWith("IC_"))
-            prefix = "IC";
-        else
-            prefix = style.ToString();
-
-        int index = 1;
-        foreach (Transform child in parent)
-        {
-            if (child.name.StartsWith(prefix))
-                index++;
-        }
-
-        if (style == DrainPlan.DrainStyle.Gully)
-        {
-            prefix = "G";
-        }
-
-        return $"{prefix}{index:00}";
     }
 
     /// <summary>Records the new chamber, with the run that reached it, as one undoable create.</summary>
@@ -590,25 +555,7 @@ public class DrainageTool : MonoBehaviour
             return logicalPosition;
 
         LineRenderer lane = lanes[laneIndex];
-        Vector3 best = logicalPosition;
-        float bestDist = float.MaxValue;
-
-        for (int i = 0; i < lane.positionCount - 1; i++)
-        {
-            Vector3 a = lane.GetPosition(i);
-            Vector3 b = lane.GetPosition(i + 1);
-            Vector3 ab = b - a;
-            float lenSq = ab.sqrMagnitude;
-            float t = lenSq <= Mathf.Epsilon ? 0f : Mathf.Clamp01(Vector3.Dot(logicalPosition - a, ab) / lenSq);
-            Vector3 candidate = a + ab * t;
-            float dist = Vector3.Distance(logicalPosition, candidate);
-            if (dist < bestDist)
-            {
-                bestDist = dist;
-                best = candidate;
-            }
-        }
-
+        lineController.ClosestPointOnLine(lane, logicalPosition, false, out _, out Vector3 best, out _);
         best.z = 0f;
         return best;
     }
@@ -619,24 +566,7 @@ public class DrainageTool : MonoBehaviour
         LineRenderer centre = core.lineRenderer;
         if (centre == null || centre.positionCount < 2) return Mathf.Max(0, core.dots.Count - 1);
 
-        int bestSegment = 0;
-        float bestDist = float.MaxValue;
-
-        for (int i = 0; i < centre.positionCount - 1; i++)
-        {
-            Vector3 a = centre.GetPosition(i);
-            Vector3 b = centre.GetPosition(i + 1);
-            Vector3 ab = b - a;
-            float lenSq = ab.sqrMagnitude;
-            float t = lenSq <= Mathf.Epsilon ? 0f : Mathf.Clamp01(Vector3.Dot(logicalPosition - a, ab) / lenSq);
-            float dist = Vector3.Distance(logicalPosition, a + ab * t);
-            if (dist < bestDist)
-            {
-                bestDist = dist;
-                bestSegment = i;
-            }
-        }
-
+        lineController.ClosestPointOnLine(centre, logicalPosition, false, out int bestSegment, out _, out _);
         return Mathf.Min(bestSegment + 1, core.dots.Count);
     }
 }

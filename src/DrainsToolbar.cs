@@ -125,19 +125,9 @@ public class DrainsToolbar : MonoBehaviour
         DrainPlan.DrainConfig library = styleLibrary.GetStyle(style);
         if (library == null) return null;
 
-        return new DrainPlan.DrainConfig
-        {
-            drainStyle = library.drainStyle,
-            sewerType = line.sewerType,
-            placementType = library.placementType,
-            styleColor = library.styleColor,
-            styleSizeMM = library.styleSizeMM,
-            DisplaySizemm = library.DisplaySizemm,
-            scaleMode = library.scaleMode,
-            routingMode = library.routingMode,
-            useCustomNodePosition = library.useCustomNodePosition,
-            nodeLocalPosition = library.nodeLocalPosition
-        };
+        DrainPlan.DrainConfig config = DrainageTool.CopyConfig(library);
+        config.sewerType = line.sewerType;
+        return config;
     }
 
     /// <summary>
@@ -156,7 +146,7 @@ public class DrainsToolbar : MonoBehaviour
         string originalJson = sbm != null ? sbm.SaveLineToJson(left) : null;
 
         point.z = 0f;
-        int segment = GetSegmentIndex(left.lineRenderer, point);
+        lineController.ClosestPointOnLine(left.lineRenderer, point, true, out int segment, out _, out _);
 
         ChamberProperties node = app.drainageTool.CreateNode(point, BuildInsertNodeConfigFromLine(left, point));
         node.sewerType = left.sewerType;
@@ -303,32 +293,6 @@ public class DrainsToolbar : MonoBehaviour
 
     // ── Helpers ───────────────────────────────────────────────────────────
 
-    /// <summary>The segment of the line nearest the point.</summary>
-    private int GetSegmentIndex(LineRenderer lr, Vector3 point)
-    {
-        int bestSegment = 0;
-        float best = float.MaxValue;
-
-        for (int i = 0; i < lr.positionCount - 1; i++)
-        {
-            Vector3 a = lr.GetPosition(i);
-            Vector3 b = lr.GetPosition(i + 1);
-            a.z = 0f;
-            b.z = 0f;
-            Vector3 ab = b - a;
-            float lenSq = ab.sqrMagnitude;
-            float t = lenSq <= Mathf.Epsilon ? 0f : Mathf.Clamp01(Vector3.Dot(point - a, ab) / lenSq);
-            float dist = Vector3.Distance(point, a + ab * t);
-            if (dist < best)
-            {
-                best = dist;
-                bestSegment = i;
-            }
-        }
-
-        return bestSegment;
-    }
-
     /// <summary>A new run beside the source, in the same container and pipe style, with no chambers yet.</summary>
     private lineController CreateLineLike(lineController source, string code)
     {
@@ -344,18 +308,8 @@ public class DrainsToolbar : MonoBehaviour
         lc.lineSpacing = source.lineSpacing;
         lc.dots.Clear();
 
-        if (lc.arrowlinerenderer != null) lc.arrowlinerenderer.suppressUpdates = true;
-
-        lc.SetLineThickness(source.lineThickness);
-        lc.SetLineType(source.lineType, lc);
-        lc.SetColor(source.LineColor);
-        lc.SetLineCount(source.lineCount);
-        lc.SetLineDirection(source.direction);
-        lc.SetArrowType(source.arrowType);
-        lc.SetArrowCount(source.arrowCount);
-        lc.SetArrowSize(source.ArrowSize);
-
-        if (lc.arrowlinerenderer != null) lc.arrowlinerenderer.suppressUpdates = false;
+        lc.ApplyPipeStyle(source.lineThickness, source.lineType, source.LineColor, source.lineCount, source.direction,
+            source.arrowType, source.arrowCount, source.ArrowSize);
         return lc;
     }
 

@@ -163,6 +163,27 @@ public class lineController : MonoBehaviour
     }
 
     /// <summary>
+    /// Sets the whole pipe style at once (thickness, type, colour, pipes, direction and arrows),
+    /// with the arrows redrawn only once the style is complete.
+    /// </summary>
+    public void ApplyPipeStyle(float thickness, DrainPlan.LineType type, Color colour, int pipes, DrainPlan.Direction flow,
+        DrainPlan.ArrowType arrows, int arrowsCount, float arrowsSize)
+    {
+        if (arrowlinerenderer != null) arrowlinerenderer.suppressUpdates = true;
+
+        SetLineThickness(thickness);
+        SetLineType(type, this);
+        SetColor(colour);
+        SetLineCount(pipes);
+        SetLineDirection(flow);
+        SetArrowType(arrows);
+        SetArrowCount(arrowsCount);
+        SetArrowSize(arrowsSize);
+
+        if (arrowlinerenderer != null) arrowlinerenderer.suppressUpdates = false;
+    }
+
+    /// <summary>
     /// The lines that are drawn: the centre line for a single pipe, or one lane per pipe.
     /// </summary>
     public List<LineRenderer> GetAllActiveLines()
@@ -299,27 +320,14 @@ public class lineController : MonoBehaviour
             LineRenderer lr = lanes[lane];
             if (lr == null || lr.positionCount < 2) continue;
 
-            for (int i = 0; i < lr.positionCount - 1; i++)
+            float dist = ClosestPointOnLine(lr, worldPoint, true, out int segment, out Vector3 candidate, out float t);
+            if (dist < best)
             {
-                Vector3 a = lr.GetPosition(i);
-                Vector3 b = lr.GetPosition(i + 1);
-                a.z = 0f;
-                b.z = 0f;
-
-                Vector3 ab = b - a;
-                float lenSq = ab.sqrMagnitude;
-                float t = lenSq <= Mathf.Epsilon ? 0f : Mathf.Clamp01(Vector3.Dot(worldPoint - a, ab) / lenSq);
-                Vector3 candidate = a + ab * t;
-                float dist = Vector3.Distance(worldPoint, candidate);
-
-                if (dist < best)
-                {
-                    best = dist;
-                    bestT = t;
-                    projection.laneIndex = lane;
-                    projection.laneSegmentIndex = i;
-                    projection.visualPosition = candidate;
-                }
+                best = dist;
+                bestT = t;
+                projection.laneIndex = lane;
+                projection.laneSegmentIndex = segment;
+                projection.visualPosition = candidate;
             }
         }
 
@@ -336,6 +344,46 @@ public class lineController : MonoBehaviour
         }
 
         return true;
+    }
+
+    /// <summary>
+    /// The segment of the line nearest the point, the nearest point on it and how far along that
+    /// segment it lies (0 at its start, 1 at its end). Returns the distance, or float.MaxValue
+    /// (closest is then the point itself) for a line of fewer than two points. With flat, the
+    /// line's points are taken at z = 0.
+    /// </summary>
+    public static float ClosestPointOnLine(LineRenderer lr, Vector3 point, bool flat, out int segment, out Vector3 closest, out float t)
+    {
+        segment = 0;
+        closest = point;
+        t = 0f;
+        float best = float.MaxValue;
+
+        for (int i = 0; i < lr.positionCount - 1; i++)
+        {
+            Vector3 a = lr.GetPosition(i);
+            Vector3 b = lr.GetPosition(i + 1);
+            if (flat)
+            {
+                a.z = 0f;
+                b.z = 0f;
+            }
+
+            Vector3 ab = b - a;
+            float lenSq = ab.sqrMagnitude;
+            float segmentT = lenSq <= Mathf.Epsilon ? 0f : Mathf.Clamp01(Vector3.Dot(point - a, ab) / lenSq);
+            Vector3 candidate = a + ab * segmentT;
+            float dist = Vector3.Distance(point, candidate);
+            if (dist < best)
+            {
+                best = dist;
+                segment = i;
+                closest = candidate;
+                t = segmentT;
+            }
+        }
+
+        return best;
     }
 
     // ── Helpers ───────────────────────────────────────────────────────────

@@ -4,43 +4,32 @@ using Xunit;
 
 // Drainage runs and chambers (issue #4): draw a run from a preset card, branch from a chamber, connect onto a run,
 // insert a node, then the rules these rest on. Screen (960,540) is world (0,0); a pixel is 0.56 world units.
-public class DrainageTests
+public class DrainageTests : SceneTest
 {
-    const string Tool = "Main Camera/Untitled/DrainageTool";
     const string Dots = "Main Camera/Untitled/Drawing/DotParent/";
-    const string Cards = "Canvas/DrainsToolbar/defaultDrainTab/RunPresetOptions/";
 
-    static (Scene, Commands) Start()
-    {
-        var scene = Scene.Build();
-        EngineLoop.RunFrames(60);
-        return (scene, new Commands(scene));
-    }
-
-    /// <summary>Clicks at a world point (the camera shows 1.8 pixels a unit; the grid snaps to 25).</summary>
-    static void ClickAt(Commands c, float x, float y)
-    {
-        MouseAt(c, x, y);
-        c.Run("down");
-        c.Run("up");
-    }
-
-    static void MouseAt(Commands c, float x, float y) => c.Run($"mouse {960f + x * 1.8f} {540f + y * 1.8f}");
-
-    static ChamberProperties[] Chambers(Scene scene) => scene.Hub.drainageTool.dotparent.GetComponentsInChildren<ChamberProperties>();
-    static lineController[] Runs(Scene scene) => scene.Hub.drainageTool.lineparent.GetComponentsInChildren<lineController>();
     static ChamberProperties Chamber(Scene scene, string name) => Chambers(scene).Single(cp => cp.name == name);
+
+    /// <summary>A Foul run from (-250,100) to (250,100), then a new run's first chamber at (-150,-100) and a click onto
+    /// the first run at (-125,100): the blind junction starts. Returns the first run.</summary>
+    static lineController StartBlindConnection(Scene scene, Commands c)
+    {
+        DrawRun(c, "Foul", (-250, 100), (250, 100));
+        Run(c, "down 1", "up 1");
+        var core = Runs(scene).Single();
+
+        ClickAt(c, -150, -100);                // MH03, the start of the new run
+        MouseAt(c, -125, 100);                  // onto the first run: its strip takes the hover
+        Run(c, "down", "up");                   // Click: the blind junction starts
+        return core;
+    }
 
     [Fact]
     public void DrawRun_FromThePresetCard_ChambersJoinedByRunsWithStripLabelAndArrows()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Foul/Start");
-        ClickAt(c, -150, -25);
-        ClickAt(c, 25, -25);
-        ClickAt(c, 200, 100);
-        c.Run("down 1");
-        c.Run("up 1");
+        DrawRun(c, "Foul", (-150, -25), (25, -25), (200, 100));
+        Run(c, "down 1", "up 1");
 
         Assert.Equal(new[] { "MH01", "MH02", "MH03" }, Chambers(scene).Select(cp => cp.name).ToArray());
         var runs = Runs(scene);
@@ -68,10 +57,7 @@ public class DrainageTests
     public void DrawRun_TwoPipePreset_GivesTwoLanesPerRun()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Combined/Start");
-        ClickAt(c, -200, -75);
-        ClickAt(c, -25, -75);
-        ClickAt(c, 150, -75);
+        DrawRun(c, "Combined", (-200, -75), (-25, -75), (150, -75));
 
         var runs = Runs(scene);
         Assert.Equal(3, Chambers(scene).Length);
@@ -93,9 +79,7 @@ public class DrainageTests
     public void Branch_FromAChamber_StartsANewRunJoinedToIt()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Foul/Start");
-        ClickAt(c, -150, -25);
-        ClickAt(c, 25, -25);
+        DrawRun(c, "Foul", (-150, -25), (25, -25));
         c.Run("key Return");
         Assert.Equal(DrainPlan.PlacementType.None, scene.Hub.drainageTool.placementType);
 
@@ -114,21 +98,10 @@ public class DrainageTests
     public void ConnectOntoARun_ClickOnTheRunThenConfirm_EndsThePipeOnABlindPoint()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Foul/Start");
-        ClickAt(c, -250, 100);
-        ClickAt(c, 250, 100);
-        c.Run("down 1");
-        c.Run("up 1");
-        var core = Runs(scene).Single();
-
-        ClickAt(c, -150, -100);                // MH03, the start of the new run
-        MouseAt(c, -125, 100);                  // onto the first run: its strip takes the hover
-        c.Run("down");
-        c.Run("up");                            // Click: the blind junction starts
+        var core = StartBlindConnection(scene, c);
         Assert.Equal(DrainPlan.PlacementType.Blind, scene.Hub.drainageTool.placementType);
         MouseAt(c, -110, 101);
-        c.Run("down");                          // confirm
-        c.Run("up");
+        Run(c, "down", "up");                   // confirm
 
         var blind = Chambers(scene).Single(cp => cp.ChamberBlind);
         Assert.Equal(3, core.dots.Count);
@@ -148,9 +121,7 @@ public class DrainageTests
     public void InsertNode_ClickOnARun_SplitsItIntoTwoRunsSharingTheNewChamber()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Storm/Start");
-        ClickAt(c, -250, 25);
-        ClickAt(c, 250, 25);
+        DrawRun(c, "Storm", (-250, 25), (250, 25));
         c.Run("key Return");
 
         c.Run("call Canvas/DrainsToolbar DrainsToolbar.StartInsertNode");
@@ -158,8 +129,7 @@ public class DrainageTests
         MouseAt(c, -140, 26);
         Assert.True(scene.Hub.drainageTool.hasInsertNodeLineConfig);
         Assert.True(scene.Hub.drainagePreviewHandler.chamberPreview.gameObject.activeSelf);
-        c.Run("down");
-        c.Run("up");
+        Run(c, "down", "up");
 
         var runs = Runs(scene);
         Assert.Equal(2, runs.Length);
@@ -222,11 +192,8 @@ public class DrainageTests
     public void RightClick_EndsTheRun_NextClickStartsANewRun()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Foul/Start");
-        ClickAt(c, -150, -25);
-        ClickAt(c, 25, -25);
-        c.Run("down 1");
-        c.Run("up 1");
+        DrawRun(c, "Foul", (-150, -25), (25, -25));
+        Run(c, "down 1", "up 1");
         ClickAt(c, -150, -125);
         ClickAt(c, 25, -125);
 
@@ -236,10 +203,7 @@ public class DrainageTests
         Assert.DoesNotContain(runs, lc => lc.dots.Any(d => d.name == "MH02") && lc.dots.Any(d => d.name == "MH03"));
 
         // A right click with no run under way ends placing.
-        c.Run("down 1");
-        c.Run("up 1");
-        c.Run("down 1");
-        c.Run("up 1");
+        Run(c, "down 1", "up 1", "down 1", "up 1");
         Assert.Equal(DrainPlan.PlacementType.None, scene.Hub.drainageTool.placementType);
         Assert.False(scene.Hub.drainagePreviewHandler.chamberPreview.gameObject.activeSelf);
     }
@@ -248,9 +212,7 @@ public class DrainageTests
     public void Undo_OfAPlacedChamber_RemovesItAndItsRun()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Foul/Start");
-        ClickAt(c, -150, -25);
-        ClickAt(c, 25, -25);
+        DrawRun(c, "Foul", (-150, -25), (25, -25));
         c.Run("key Return");
         scene.Hub.actionManager.Undo();
         EngineLoop.RunFrames(2);
@@ -271,10 +233,7 @@ public class DrainageTests
     public void DeleteChamber_InTheMiddle_RemovesBothRunsAndRecordsIt()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Foul/Start");
-        ClickAt(c, -150, -25);
-        ClickAt(c, 25, -25);
-        ClickAt(c, 200, -25);
+        DrawRun(c, "Foul", (-150, -25), (25, -25), (200, -25));
         c.Run("key Return");
         Chamber(scene, "MH02").DeleteChamber();
         EngineLoop.RunFrames(1);
@@ -296,15 +255,13 @@ public class DrainageTests
         c.Run("key Q");
         Assert.Equal(45f, feature.Obj.transform.eulerAngles.z, 2);
         MouseAt(c, -150, -100);
-        c.Run("down");
-        c.Run("up");
+        Run(c, "down", "up");
 
         var placed = scene.Hub.drainageTool.dotparent.Find("Aco");
         Assert.NotNull(placed);
         Assert.True(placed.GetComponent<AcoScript>().Point.gameObject.activeSelf);
         Assert.Equal(1f, placed.GetComponent<UnityEngine.UI.Image>().color.a);
-        c.Run("key Return");
-        c.Run("frames 1");
+        Run(c, "key Return", "frames 1");
         Assert.False(feature.isPlacingObject);
         Assert.Null(scene.Hub.drainageTool.dotparent.Find("Aco(ghost)"));
     }
@@ -313,9 +270,7 @@ public class DrainageTests
     public void RemoveLineSegment_FreesItsChambersDropsTheEmptyRunAndUndoRestoresIt()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Foul/Start");
-        ClickAt(c, -150, -25);
-        ClickAt(c, -300, -25);
+        DrawRun(c, "Foul", (-150, -25), (-300, -25));
         c.Run("key Return");
         var lc = Runs(scene).Single();
         string code = lc.code;
@@ -339,9 +294,7 @@ public class DrainageTests
     public void ApplySewerColoursToProject_RecoloursTheRunsInTheirRunContainers()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Foul/Start");
-        ClickAt(c, -150, -25);
-        ClickAt(c, -300, -25);
+        DrawRun(c, "Foul", (-150, -25), (-300, -25));
         c.Run("key Return");
         MouseAt(c, -150, -150);
         var options = scene.Find<LineOptions>();
@@ -360,20 +313,9 @@ public class DrainageTests
     public void ConnectOntoARun_TooCloseToAnEndChamber_TheJunctionStaysAtItsLastAllowedPoint()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Foul/Start");
-        ClickAt(c, -250, 100);
-        ClickAt(c, 250, 100);
-        c.Run("down 1");
-        c.Run("up 1");
-        var core = Runs(scene).Single();
-
-        ClickAt(c, -150, -100);
-        MouseAt(c, -125, 100);
-        c.Run("down");
-        c.Run("up");
+        var core = StartBlindConnection(scene, c);
         MouseAt(c, -246, 100);                 // 4 units from MH01: nearer than the 7.2 allowed
-        c.Run("down");
-        c.Run("up");
+        Run(c, "down", "up");
 
         var blind = Chambers(scene).Single(cp => cp.ChamberBlind);
         Assert.Equal(-125f, blind.transform.position.x, 0);

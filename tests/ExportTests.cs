@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using System.Threading;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,53 +9,28 @@ using Xunit;
 
 // Export (issue #10): export mode and PDF export, picture and PDF overlays, map drawings and the licence screen, with the
 // outside servers answered by the web stand-in (stubs/WebServices) on a free loopback port.
-public class ExportTests : IDisposable
+public class ExportTests : SceneTest
 {
-    readonly string dataDir;
-    readonly string oldDataPath, oldWebUrl;
+    readonly string oldWebUrl;
     readonly StandInServer web;
 
     public ExportTests()
     {
-        oldDataPath = Environment.GetEnvironmentVariable("DRAINAGE_DATA_PATH");
         oldWebUrl = Environment.GetEnvironmentVariable("WEB_STANDIN_URL");
-        dataDir = Path.Combine(Path.GetTempPath(), "export-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dataDir);
-        Environment.SetEnvironmentVariable("DRAINAGE_DATA_PATH", dataDir);
         web = StandInServer.Start(0);
         Environment.SetEnvironmentVariable("WEB_STANDIN_URL", web.BaseUrl.TrimEnd('/'));
         EngineLoop.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         web.Dispose();
         EngineLoop.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-        Environment.SetEnvironmentVariable("DRAINAGE_DATA_PATH", oldDataPath);
         Environment.SetEnvironmentVariable("WEB_STANDIN_URL", oldWebUrl);
-        try { Directory.Delete(dataDir, true); } catch (IOException) { }
+        base.Dispose();
     }
 
     // ------------------------------------------------------------------ helpers
-
-    (Scene scene, Commands c) Start()
-    {
-        var scene = Scene.Build();
-        EngineLoop.RunFrames(60);
-        return (scene, new Commands(scene));
-    }
-
-    /// <summary>Runs frames until done() holds (web answers come in on other threads), at most 60 s.</summary>
-    static void RunUntil(Func<bool> done)
-    {
-        var until = DateTime.UtcNow.AddSeconds(60);
-        while (!done())
-        {
-            Assert.True(DateTime.UtcNow < until, "timed out");
-            EngineLoop.RunFrame();
-            Thread.Sleep(2);
-        }
-    }
 
     /// <summary>A one-page PDF of the given page size (points) with a filled square.</summary>
     static string WritePdf(string path, int width, int height)
@@ -171,8 +145,8 @@ public class ExportTests : IDisposable
         Assert.True(patch.rectTransform.anchorMin.x > 0f && patch.rectTransform.anchorMax.x < 1f);
         Assert.True(patch.rectTransform.anchorMin.y > 0f && patch.rectTransform.anchorMax.y < 1f);
 
-        c.Run("click Canvas/OverlayManager/ReferenceMapTabButton");
-        c.Run("click Canvas/OverlayManager/ReferenceMapTab/OverlayViewerRemoveButton");
+        Run(c, "click Canvas/OverlayManager/ReferenceMapTabButton",
+            "click Canvas/OverlayManager/ReferenceMapTab/OverlayViewerRemoveButton");
         Assert.Null(picture.texture);
         Assert.False(picture.gameObject.activeSelf);
         Assert.False(overlays.isCustomMap);
@@ -190,10 +164,10 @@ public class ExportTests : IDisposable
         Assert.True(map.googleMapEditor.activeSelf);
         RunUntil(() => maps.Display.texture != null);
 
-        c.Run("type Canvas/GeoMapController/SearchPrompt/AddressTab/AddressField 10 Downing Street");
-        c.Run("type Canvas/GeoMapController/SearchPrompt/AddressTab/PostCodeField SW1A 2AA");
-        c.Run("type Canvas/GeoMapController/SearchPrompt/AddressTab/CountryField United Kingdom");
-        c.Run("call Canvas/GeoMapController GeoMapController.SearchAddress");
+        Run(c, "type Canvas/GeoMapController/SearchPrompt/AddressTab/AddressField 10 Downing Street",
+            "type Canvas/GeoMapController/SearchPrompt/AddressTab/PostCodeField SW1A 2AA",
+            "type Canvas/GeoMapController/SearchPrompt/AddressTab/CountryField United Kingdom",
+            "call Canvas/GeoMapController GeoMapController.SearchAddress");
         RunUntil(() => Math.Abs(maps.lat - 51.503396f) < 1e-4f && web.RequestCount >= 3);
         RunUntil(() => map.cachedMapDict.Count >= 2 && maps.Display.texture.width == 1280);
         Assert.Equal(-0.12764f, maps.lon, 4);
@@ -390,8 +364,7 @@ public class ExportTests : IDisposable
         Assert.True(logo.anchorMin.x > 0.5f && logo.anchorMax.y > 0.5f);
 
         // Cancelling the save dialog leaves export mode and turns the legend layout back on.
-        c.Run("file");
-        c.Run("call Canvas/PDFExporter PDFExporter.BeginPDFExport 16,9");
+        Run(c, "file", "call Canvas/PDFExporter PDFExporter.BeginPDFExport 16,9");
         RunUntil(() => !scene.Hub.menuManager.ExportModeMenu.activeSelf);
         Assert.True(emm.legendGLG.enabled);
     }
@@ -412,23 +385,20 @@ public class ExportTests : IDisposable
 
         // Edit: a left drag moves the picture while panning is off; reset puts it back; done ends editing.
         var hub = scene.Hub;
-        c.Run("click Canvas/OverlayManager/ReferenceMapTabButton");
-        c.Run("click Canvas/OverlayManager/ReferenceMapTab/OverlayViewerEditButton");
+        Run(c, "click Canvas/OverlayManager/ReferenceMapTabButton",
+            "click Canvas/OverlayManager/ReferenceMapTab/OverlayViewerEditButton");
         Assert.True(hub.rawImageHandler.isEditing);
         Assert.False(hub.panScript.enabled);
         Assert.False(hub.menuManager.Toolbar.activeSelf);
         Vector3 placed = picture.rectTransform.position;
-        c.Run("mouse 900 500");
-        c.Run("down");
-        c.Run("mouse 1008 500");
-        c.Run("up");
+        Run(c, "mouse 900 500", "down", "mouse 1008 500", "up");
         Assert.True(picture.rectTransform.position.x > placed.x + 1f);
         c.Run("click Canvas/OverlayManager/DoneButton");
         Assert.False(hub.rawImageHandler.isEditing);
         Assert.True(hub.panScript.enabled);
         Assert.True(hub.menuManager.Toolbar.activeSelf);
-        c.Run("click Canvas/OverlayManager/ReferenceMapTabButton");
-        c.Run("click Canvas/OverlayManager/ReferenceMapTab/OverlayViewerResetButton");
+        Run(c, "click Canvas/OverlayManager/ReferenceMapTabButton",
+            "click Canvas/OverlayManager/ReferenceMapTab/OverlayViewerResetButton");
         Assert.Equal(placed, picture.rectTransform.position);
 
         string bad = Path.Combine(dataDir, "bad.jpg");

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -7,50 +6,16 @@ using Xunit;
 
 // The chamber panel, the drainage library, run presets, labels and sewer colours (issue #5), through the scene as the
 // player builds it. Screen (960,540) is world (0,0); a pixel is 0.56 world units; the grid snaps to 25.
-public class PanelsTests : IDisposable
+public class PanelsTests : SceneTest
 {
     const string Panel = "Canvas/ChamberPropertiesManager/ChamberPropertiesUI/";
     const string Main = Panel + "mainContent/";
     const string Lib = "Canvas/DrainageLibraryManager/LibraryWindow/";
     const string Tab = "Canvas/DrainsToolbar/defaultDrainTab/";
-    const string Cards = Tab + "RunPresetOptions/";
     const string Editor = "Canvas/RunPresetEditorPanel/RunPresetPanel/";
     const string Picker = "Canvas/ColorSelector/";
     const string Options = "Canvas/LineOptions/LineOptionsPrompt/";
 
-    readonly string dataDir;
-    readonly string oldDataPath;
-
-    public PanelsTests()
-    {
-        oldDataPath = Environment.GetEnvironmentVariable("DRAINAGE_DATA_PATH");
-        dataDir = Path.Combine(Path.GetTempPath(), "panels-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dataDir);
-        Environment.SetEnvironmentVariable("DRAINAGE_DATA_PATH", dataDir);
-    }
-
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("DRAINAGE_DATA_PATH", oldDataPath);
-        try { Directory.Delete(dataDir, true); } catch (IOException) { }
-    }
-
-    static (Scene, Commands) Start()
-    {
-        var scene = Scene.Build();
-        EngineLoop.RunFrames(60);
-        return (scene, new Commands(scene));
-    }
-
-    static void ClickAt(Commands c, float x, float y)
-    {
-        c.Run($"mouse {960f + x * 1.8f} {540f + y * 1.8f}");
-        c.Run("down");
-        c.Run("up");
-    }
-
-    static ChamberProperties[] Chambers(Scene scene) => scene.Hub.drainageTool.dotparent.GetComponentsInChildren<ChamberProperties>();
-    static lineController[] Runs(Scene scene) => scene.Hub.drainageTool.lineparent.GetComponentsInChildren<lineController>();
     static T At<T>(string path) where T : Component => Commands.Find(path).GetComponent<T>();
     static bool Active(string path) => Commands.Find(path).activeSelf;
 
@@ -139,12 +104,8 @@ public class PanelsTests : IDisposable
     public void ChamberPanel_ChannelStyle_RebuildsTheChamberAndRepointsItsRuns()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Foul/Start");
-        ClickAt(c, -100, 0);
-        ClickAt(c, 100, 0);
-        c.Run("down 1");
-        c.Run("up 1");
-        c.Run("key Return");
+        DrawRun(c, "Foul", (-100, 0), (100, 0));
+        Run(c, "down 1", "up 1", "key Return");
         var second = Chambers(scene).Single(cp => cp.name == "MH02");
         OpenPanel(c, second);
 
@@ -280,12 +241,8 @@ public class PanelsTests : IDisposable
     public void Labels_HoverShowsTheQuickPrompt_ClickOpensRunProperties_DeleteRemovesTheSegment()
     {
         var (scene, c) = Start();
-        c.Run("click " + Cards + "RunPreset_Foul/Start");
-        ClickAt(c, -100, -25);
-        ClickAt(c, 25, -25);
-        c.Run("down 1");
-        c.Run("up 1");
-        c.Run("key Return");
+        DrawRun(c, "Foul", (-100, -25), (25, -25));
+        Run(c, "down 1", "up 1", "key Return");
         var overlay = Runs(scene).Single().GetComponentInChildren<OverlayLine>();
 
         var screen = Camera.main.WorldToScreenPoint(overlay.transform.position);
@@ -302,9 +259,9 @@ public class PanelsTests : IDisposable
         Assert.Equal("Foul run", At<TextMeshProUGUI>("Canvas/LinePropertiesManager/LinePropertiesUI/SewerType").text);
 
         // The pipe reference entered in the panel shows on the run's label, one undo step on close.
-        c.Run("type Canvas/LinePropertiesManager/LinePropertiesUI/Size 150");
-        c.Run("type Canvas/LinePropertiesManager/LinePropertiesUI/Material PVC");
-        c.Run("type Canvas/LinePropertiesManager/LinePropertiesUI/Length 12m");
+        Run(c, "type Canvas/LinePropertiesManager/LinePropertiesUI/Size 150",
+            "type Canvas/LinePropertiesManager/LinePropertiesUI/Material PVC",
+            "type Canvas/LinePropertiesManager/LinePropertiesUI/Length 12m");
         var reference = overlay.BindedRef.GetComponent<ReferenceScript>();
         Assert.Equal("150Ø  PVC  12m", reference.PipeReference.text);
         c.Run("click Canvas/LinePropertiesManager/LinePropertiesUI/Close");
@@ -312,8 +269,7 @@ public class PanelsTests : IDisposable
         Assert.Single(scene.Hub.actionManager.undoList, r => r.actionName == "[Line Reference] Value Change");
         Assert.Equal(("150", "PVC", "12m"), (reference.Size, reference.Material, reference.Length));
 
-        c.Run("key Delete");
-        c.Run("frames 2");
+        Run(c, "key Delete", "frames 2");
         Assert.Empty(Runs(scene));
     }
 

@@ -9,26 +9,15 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // The start (issue #3): the scene as the player builds it, driven by the player's commands.
-public class PlayerTests : IDisposable
+public class PlayerTests : SceneTest
 {
     readonly Scene scene;
     readonly Commands c;
-    readonly string data;
-
-    public void Dispose()
-    {
-        try { Directory.Delete(data, true); } catch (IOException) { }
-    }
 
     public PlayerTests()
     {
-        data = Path.Combine(Path.GetTempPath(), "player-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(data);
-        Environment.SetEnvironmentVariable("DRAINAGE_DATA_PATH", data);
         EngineLoop.LogWriter = TextWriter.Null;
-        scene = Scene.Build();
-        EngineLoop.RunFrames(60);
-        c = new Commands(scene);
+        (scene, c) = Start();
     }
 
     static GameObject Go(string path) => Commands.Find(path);
@@ -61,8 +50,7 @@ public class PlayerTests : IDisposable
         var old = scene.Hub.drawingManager.GetComponentInParent<WorkspaceContext>();
         scene.Hub.saveManager.hasUnsavedChanges = true;
 
-        c.Run("click Canvas/MenuManager/NewDrawingButton");
-        c.Run("click Canvas/MenuManager/NewDrawingUI/CreateButton");
+        Run(c, "click Canvas/MenuManager/NewDrawingButton", "click Canvas/MenuManager/NewDrawingUI/CreateButton");
         Assert.True(Go("Canvas/SaveCheckScript/SaveCheckUI").activeSelf);
         Assert.False(Go("Canvas/MenuManager/NewDrawingUI").activeSelf);
         c.Run("click Canvas/SaveCheckScript/SaveCheckUI/CancelButton");
@@ -70,9 +58,8 @@ public class PlayerTests : IDisposable
         Assert.True(old != null);
         Assert.Same(old.save, scene.Hub.saveManager);
 
-        c.Run("click Canvas/MenuManager/NewDrawingButton");
-        c.Run("click Canvas/MenuManager/NewDrawingUI/CreateButton");
-        c.Run("click Canvas/SaveCheckScript/SaveCheckUI/DiscardButton");
+        Run(c, "click Canvas/MenuManager/NewDrawingButton", "click Canvas/MenuManager/NewDrawingUI/CreateButton",
+            "click Canvas/SaveCheckScript/SaveCheckUI/DiscardButton");
         Assert.True(old == null);
         var now = scene.Hub.saveManager.GetComponent<WorkspaceContext>();
         Assert.NotNull(now);
@@ -84,12 +71,7 @@ public class PlayerTests : IDisposable
     public void J3_View_DragPansWheelAndKeypadZoomWithinLimits()
     {
         var pan = scene.Hub.panScript;
-        c.Run("mouse 960 540");
-        c.Run("down 0");
-        c.Run("frames 10");
-        c.Run("mouse 1068 594");
-        c.Run("frames 2");
-        c.Run("up 0");
+        Run(c, "mouse 960 540", "down 0", "frames 10", "mouse 1068 594", "frames 2", "up 0");
         // 108 x 54 pixels at zoom 300 (300 units for 540 pixels).
         Assert.Equal(60f, pan.transform.position.x, 1);
         Assert.Equal(30f, pan.transform.position.y, 1);
@@ -104,17 +86,11 @@ public class PlayerTests : IDisposable
         Assert.Equal(zoom - pan.zoomspeed, pan.CurrentZoom, 2);
 
         // The middle button pans too.
-        c.Run("call Main Camera/Untitled/Drawing PanScript.Center");
-        c.Run("mouse 960 540");
-        c.Run("down 2");
-        c.Run("frames 10");
-        c.Run("mouse 906 540");
-        c.Run("frames 2");
-        c.Run("up 2");
+        Run(c, "call Main Camera/Untitled/Drawing PanScript.Center", "mouse 960 540", "down 2", "frames 10",
+            "mouse 906 540", "frames 2", "up 2");
         Assert.Equal(-30f * pan.CurrentZoom / 300f, pan.transform.position.x, 1);
 
-        c.Run("call Main Camera/Untitled/Drawing PanScript.SetZoom 5000");
-        c.Run("frames 1");
+        Run(c, "call Main Camera/Untitled/Drawing PanScript.SetZoom 5000", "frames 1");
         Assert.Equal(pan.maxZoom, scene.Camera.orthographicSize);
         c.Run("call Main Camera/Untitled/Drawing PanScript.Center");
         Assert.Equal(Vector3.zero, pan.transform.position);
@@ -125,8 +101,8 @@ public class PlayerTests : IDisposable
     {
         var grid = scene.Hub.gridManager;
         Assert.Equal(50f, grid.SquareSize);   // fine grid at start
-        c.Run("click Canvas/TabsHandler/GridSettingsTab");
-        c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/NormalSize");
+        Run(c, "click Canvas/TabsHandler/GridSettingsTab",
+            "click Canvas/TabsHandler/GridSettingsTab/GridOptions/NormalSize");
         Assert.Equal(100f, grid.SquareSize);
         Assert.False(Go("Canvas/TabsHandler/GridSettingsTab/GridOptions/NormalSize").GetComponent<Button>().interactable);
         c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/UltraFineSize");
@@ -143,8 +119,8 @@ public class PlayerTests : IDisposable
         Assert.Equal("Dot", scene.Hub.overlayManager.gridType);
         Assert.Equal(0f, grid.mshrenderer.material.color.a);
 
-        c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/SquareType");
-        c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/GridShowToggle");
+        Run(c, "click Canvas/TabsHandler/GridSettingsTab/GridOptions/SquareType",
+            "click Canvas/TabsHandler/GridSettingsTab/GridOptions/GridShowToggle");
         Assert.False(grid.mshrenderer.enabled);
         Assert.False(grid.GridLines.activeSelf);
         c.Run("click Canvas/TabsHandler/GridSettingsTab/GridOptions/GridShowToggle");
@@ -155,8 +131,8 @@ public class PlayerTests : IDisposable
     [Fact]
     public void J3_CursorFollowsTheSnappedMouse()
     {
-        c.Run("call Main Camera/Untitled/CursorManager CursorManager.SetGridCursor Add 100 true true Snapped");
-        c.Run("mouse 1000 560");
+        Run(c, "call Main Camera/Untitled/CursorManager CursorManager.SetGridCursor Add 100 true true Snapped",
+            "mouse 1000 560");
         var cursor = scene.Hub.cursor.worldCursor;
         Assert.True(cursor.gameObject.activeSelf);
         Assert.Equal(25f, cursor.position.x, 2);   // 22.2 snapped to the fine grid's half squares
@@ -187,7 +163,7 @@ public class PlayerTests : IDisposable
         c.Run("file " + file);
         c.Run("click Canvas/Samples/CanvasSampleOpenFileText");
         var output = Go("Canvas/Samples/CanvasSampleOpenFileText/Output").GetComponent<Text>();
-        for (int i = 0; i < 200 && output.text == ""; i++) { System.Threading.Thread.Sleep(5); c.Run("frames 1"); }
+        RunUntil(() => output.text != "");
         Assert.Equal("read back", output.text);
         File.Delete(file);
 
@@ -248,8 +224,7 @@ public class PlayerTests : IDisposable
         es.SetSelectedGameObject(Go("Canvas/Widgets/InputTabNavigation/Field1"));
         c.Run("key Tab");
         Assert.Equal("Field2", es.currentSelectedGameObject.name);
-        c.Run("key LeftShift Tab");
-        c.Run("key LeftShift Tab");
+        Run(c, "key LeftShift Tab", "key LeftShift Tab");
         Assert.Equal("Field3", es.currentSelectedGameObject.name);
 
         // StackSorter: the target is as tall as its active rows plus the buffer.
@@ -259,19 +234,16 @@ public class PlayerTests : IDisposable
 
         // FullScreenScript switches the window mode through Screen (its user32 calls only run on Windows).
         // The player starts borderless full screen, as Unity's standalone default.
-        c.Run("call Canvas/FullScreenScript FullScreenScript.ToggleFullScreenMode");
-        c.Run("frames 2");
+        Run(c, "call Canvas/FullScreenScript FullScreenScript.ToggleFullScreenMode", "frames 2");
         Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
         Assert.True(Go("Canvas/FullScreenScript/Maximise").activeSelf);
-        c.Run("call Canvas/FullScreenScript FullScreenScript.ToggleFullScreenMode");
-        c.Run("frames 2");
+        Run(c, "call Canvas/FullScreenScript FullScreenScript.ToggleFullScreenMode", "frames 2");
         Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
         Assert.True(Go("Canvas/FullScreenScript/Minimise").activeSelf);
 
         // MouseScaler scales the world cursor with the zoom (zoom / 2000).
-        c.Run("call Main Camera/Untitled/CursorManager CursorManager.SetGridCursor Add");
-        c.Run("call Main Camera/Untitled/Drawing PanScript.SetZoom 1000");
-        c.Run("frames 120");
+        Run(c, "call Main Camera/Untitled/CursorManager CursorManager.SetGridCursor Add",
+            "call Main Camera/Untitled/Drawing PanScript.SetZoom 1000", "frames 120");
         Assert.Equal(0.5f, scene.Hub.cursor.worldCursor.localScale.x, 2);
 
         // PerformanceOverlay shows the frame rate.
@@ -323,14 +295,10 @@ public class PlayerTests : IDisposable
     {
         int clicks = 0;
         scene.Hub.penCanvas.OnPenCanvasLeftClickEvent += () => clicks++;
-        c.Run("mouse 900 500");
-        c.Run("down 0");
-        c.Run("up 0");
+        Run(c, "mouse 900 500", "down 0", "up 0");
         Assert.Equal(1, clicks);
         Assert.True(scene.Hub.penCanvas.ishovering);
-        c.Run("down 0");
-        c.Run("mouse 1000 500");
-        c.Run("up 0");
+        Run(c, "down 0", "mouse 1000 500", "up 0");
         Assert.Equal(1, clicks);
     }
 

@@ -7,28 +7,14 @@ using Xunit;
 // Plots, bushes and trees, roads and inserted pictures (issue #7), through the player's scene and commands.
 // Screen to plan: the camera shows 600 units over 1080 pixels, so world = (screen - (960, 540)) / 1.8, and the grid
 // cursor snaps to 25 units. The work stays in the lower middle of the screen, clear of the panels.
-public class PlotsTests
+public class PlotsTests : SceneTest
 {
     const string Drawing = "\"Main Camera/Untitled";
 
     Scene scene;
     Commands c;
 
-    void Start()
-    {
-        scene = Scene.Build();
-        EngineLoop.RunFrames(60);
-        c = new Commands(scene);
-    }
-
-    void Run(params string[] lines)
-    {
-        foreach (var line in lines)
-        {
-            string output = c.Run(line);
-            Assert.DoesNotContain("error:", output);
-        }
-    }
+    void Run(params string[] lines) => Run(c, lines);
 
     void Press(float x, float y, int button = 0) => Run("mouse " + x + " " + y, "frames 2", "down " + button, "up " + button, "frames 2");
 
@@ -41,15 +27,13 @@ public class PlotsTests
 
     string[] Records() => scene.Hub.actionManager.undoList.Select(r => r.actionName + "/" + r.actionType + "/" + r.objectTag).ToArray();
 
-    static Vector2 Screen(float x, float y) => new Vector2(960f + x * 1.8f, 540f + y * 1.8f);
-
     /// <summary>Draws a plot through the plot tool: one left press per corner (world units), then Return.</summary>
     LineGenerator DrawPlot(params Vector2[] corners)
     {
         Run("call " + Drawing + "/PlotTool\" PlotTool.BeginPlotTool");
         foreach (var p in corners)
         {
-            var s = Screen(p.x, p.y);
+            var s = ScreenAt(p.x, p.y);
             Press(s.x, s.y);
         }
         Run("key Return", "frames 3");
@@ -71,15 +55,15 @@ public class PlotsTests
     [Fact]
     public void J15_PlotTool_AddsCornersRemovesTheLastOnRightClick_ReturnFinishes_ClickSelects_DragMoves()
     {
-        Start();
+        (scene, c) = Start();
         Run("call " + Drawing + "/PlotTool\" PlotTool.BeginPlotTool");
         foreach (var p in new[] { new Vector2(-25, -125), new Vector2(75, -125), new Vector2(75, -25), new Vector2(25, -75), new Vector2(150, 50) })
         {
-            var s = Screen(p.x, p.y);
+            var s = ScreenAt(p.x, p.y);
             Press(s.x, s.y);
         }
         Press(900, 500, 1);                      // the right click takes the stray last corner away
-        var last = Screen(-25, -25);
+        var last = ScreenAt(-25, -25);
         Press(last.x, last.y);
         Run("key Return", "frames 3");
 
@@ -92,7 +76,7 @@ public class PlotsTests
         Assert.NotNull(plot.meshObject);
 
         // A click inside selects it (lock prompt, corner handles); a held drag moves it on the grid.
-        var inside = Screen(0, -110);
+        var inside = ScreenAt(0, -110);
         Press(inside.x, inside.y);
         Assert.True(plot.GetComponent<MeshClickHandler>().IsSelected);
         Assert.True(scene.Find<PlotManager>().LockPlotOption.activeSelf);
@@ -109,7 +93,7 @@ public class PlotsTests
     [Fact]
     public void Plot_ConcaveOutlineFillsItsOwnArea_SelfCrossingOneIsRefused()
     {
-        Start();
+        (scene, c) = Start();
         var concave = DrawPlot(new Vector2(-25, -125), new Vector2(75, -125), new Vector2(75, -25), new Vector2(25, -75), new Vector2(-25, -25));
         var mesh = concave.meshObject.GetComponent<MeshFilter>().mesh;
         Assert.Equal(9, mesh.triangles.Length);                 // 5 corners, 3 triangles, none across the notch
@@ -123,16 +107,16 @@ public class PlotsTests
     [Fact]
     public void Plot_CornerDragsCurvesAndDeletes()
     {
-        Start();
+        (scene, c) = Start();
         var plot = DrawPlot(new Vector2(-25, -125), new Vector2(75, -125), new Vector2(75, -25), new Vector2(-25, -25));
-        var inside = Screen(0, -100);
+        var inside = ScreenAt(0, -100);
         Press(inside.x, inside.y);
-        var corner = Screen(75, -125);
+        var corner = ScreenAt(75, -125);
         DragMouse(corner.x, corner.y, corner.x + 45, corner.y - 45);
         Assert.Equal(new Vector3(125, -25), plot.Points[1].transform.localPosition);
         Assert.Equal("[Plot] Move Point/Edit/Plot", Records().Last());
 
-        var top = Screen(75, -25);
+        var top = ScreenAt(75, -25);
         Press(top.x, top.y, 1);                                  // a right press makes a curve point
         Assert.True(plot.Points[2].GetComponent<PlotPointScript>().IsCurvePoint);
         Run("frames 12");
@@ -140,7 +124,7 @@ public class PlotsTests
 
         Press(300, 300);                                         // the empty canvas clears the corner selection
         Press(inside.x, inside.y);
-        var left = Screen(-25, -25);
+        var left = ScreenAt(-25, -25);
         Press(left.x, left.y);
         Run("key Delete", "frames 2");
         Assert.Equal(3, plot.Points.Count);
@@ -150,14 +134,14 @@ public class PlotsTests
     [Fact]
     public void Plot_RotatesIn15DegreeSteps_AddPointInserts_LockUnlock_DeleteAsksFirst()
     {
-        Start();
+        (scene, c) = Start();
         var plot = DrawPlot(new Vector2(-25, -125), new Vector2(75, -125), new Vector2(75, -25), new Vector2(-25, -25));
-        var inside = Screen(0, -100);
+        var inside = ScreenAt(0, -100);
         Press(inside.x, inside.y);
 
         Run("frames 2", "call Canvas/ShapeEditorScript ShapeEditorScript.AddPoint");
         Assert.True(plot.addMode);
-        var edge = Screen(75, -75);                              // the middle of the right edge
+        var edge = ScreenAt(75, -75);                              // the middle of the right edge
         Press(edge.x, edge.y);
         Assert.Equal(5, plot.Points.Count);
         Assert.Equal(new Vector3(100, 50), plot.Points[2].transform.localPosition);
@@ -194,7 +178,7 @@ public class PlotsTests
     [Fact]
     public void J16_BushesAndTrees_PreviewFollows_EachClickPlaces_ReturnEnds_SelectMoveDelete()
     {
-        Start();
+        (scene, c) = Start();
         var foliage = scene.Hub.saveManager.FoliageParent;
         Run("call " + Drawing + "/AssetTool\" AssetTool.AddBush", "mouse 800 300", "frames 2");
         var preview = foliage.GetChild(0);
@@ -225,7 +209,7 @@ public class PlotsTests
     [Fact]
     public void J17_Roads_PickPlaceSnapMoveUnsnapRotateRestyleEncloseDelete()
     {
-        Start();
+        (scene, c) = Start();
         var roads = scene.Hub.saveManager.RoadParent;
         Run("click Canvas/RoadToolSelector/DropdownContent/Straight");
         Assert.True(scene.Hub.roadTool.isPlacingRoad);
@@ -270,7 +254,7 @@ public class PlotsTests
     [Fact]
     public void Roads_PickerStylesAndPieces_RestyleKeepsTheCodeAndRecordsBothPieces()
     {
-        Start();
+        (scene, c) = Start();
         var roads = scene.Hub.saveManager.RoadParent;
         Run("click Canvas/RoadToolSelector/NextButton", "click Canvas/RoadToolSelector/DropdownToggle", "click Canvas/RoadToolSelector/DropdownContent/T_Junction");
         Press(780, 315);
@@ -307,7 +291,7 @@ public class PlotsTests
     [Fact]
     public void J18_Picture_DragSetsTheFrame_FileDialogGivesThePicture_SelectMoveOpacityDelete()
     {
-        Start();
+        (scene, c) = Start();
         var parent = scene.Hub.insertImageTool.insertedImageParent;
         Run("call " + Drawing + "/InsertImageTool\" InsertImageTool.BeginInsertImageTool", "file " + Png());
         Run("mouse 800 300", "down", "mouse 890 345", "mouse 980 390", "frames 1", "up", "frames 2");
@@ -334,7 +318,7 @@ public class PlotsTests
     [Fact]
     public void Picture_ShortDragTakesTheDefaultSize_CancelledDialogLeavesNothing_EscapeEndsTheTool()
     {
-        Start();
+        (scene, c) = Start();
         var parent = scene.Hub.insertImageTool.insertedImageParent;
         Run("call " + Drawing + "/InsertImageTool\" InsertImageTool.BeginInsertImageTool", "file " + Png());
         Press(800, 300);

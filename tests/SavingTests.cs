@@ -9,33 +9,9 @@ using UnityEngine.EventSystems;
 using Xunit;
 
 // Saving (issue #9): save and open drawings, autosave and the recent list, the quit guard, layers, legend, title blocks.
-public class SavingTests : IDisposable
+public class SavingTests : SceneTest
 {
-    readonly string dataDir;
-    readonly string oldDataPath;
-
-    public SavingTests()
-    {
-        oldDataPath = Environment.GetEnvironmentVariable("DRAINAGE_DATA_PATH");
-        dataDir = Path.Combine(Path.GetTempPath(), "saving-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dataDir);
-        Environment.SetEnvironmentVariable("DRAINAGE_DATA_PATH", dataDir);
-    }
-
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("DRAINAGE_DATA_PATH", oldDataPath);
-        try { Directory.Delete(dataDir, true); } catch (IOException) { }
-    }
-
     // ------------------------------------------------------------------ helpers
-
-    (Scene scene, Commands c) Start()
-    {
-        var scene = Scene.Build();
-        EngineLoop.RunFrames(60);
-        return (scene, new Commands(scene));
-    }
 
     static SaveManager Save(Scene scene) => scene.Hub.saveManager;
 
@@ -78,13 +54,8 @@ public class SavingTests : IDisposable
         var (scene, c) = Start();
         scene.Hub.panScript.InteractingObj = null;
         // A run drawn with the tool: three chambers, two pipes.
-        c.Run("click Canvas/DrainsToolbar/defaultDrainTab/RunPresetOptions/RunPreset_Foul/Start");
-        foreach (var (x, y) in new[] { (700, 540), (960, 540), (1200, 700) })
-        {
-            c.Run($"mouse {x} {y}");
-            c.Run("down");
-            c.Run("up");
-        }
+        Run(c, "click " + Cards + "RunPreset_Foul/Start");
+        foreach (var (x, y) in new[] { (700, 540), (960, 540), (1200, 700) }) Run(c, $"mouse {x} {y}", "down", "up");
         c.Run("key Escape");
         var run = Save(scene).LineParent.GetComponentsInChildren<lineController>()[0];
         AddAllEnvironmentKinds(run.code);
@@ -102,13 +73,11 @@ public class SavingTests : IDisposable
         // One key for the foul line style, one for the manhole style, one each for bush and tree.
         Assert.Equal(4, a.Legend.keys.Count);
 
-        c.Run("call Canvas/MenuManager MenuManager.CreateBlankDrawing");
-        c.Run("frames 40");
+        Run(c, "call Canvas/MenuManager MenuManager.CreateBlankDrawing", "frames 40");
         Assert.Empty(Save(scene).DotParent.GetComponentsInChildren<ChamberProperties>());
 
         c.Run("file " + first);
-        c.Run("call Canvas/MenuManager MenuManager.Load");
-        c.Run("frames 60");
+        Run(c, "call Canvas/MenuManager MenuManager.Load", "frames 60");
         Assert.Equal(first, Save(scene).currentFilePath);
         Assert.Equal(4, scene.Hub.legendScript.LegendList.Count);
         Assert.Equal("first", scene.Hub.menuManager.CurrentDrawing.name);
@@ -251,8 +220,7 @@ public class SavingTests : IDisposable
     {
         var (scene, c) = Start();
         Save(scene).hasUnsavedChanges = true;
-        c.Run("file");
-        c.Run("call Canvas/MenuManager MenuManager.Save");
+        Run(c, "file", "call Canvas/MenuManager MenuManager.Save");
         Assert.True(Save(scene).hasUnsavedChanges);
         Assert.Empty(Directory.GetFiles(dataDir, "*.drainage"));
 
@@ -273,13 +241,8 @@ public class SavingTests : IDisposable
     {
         var (scene, c) = Start();
         scene.Hub.panScript.InteractingObj = null;
-        c.Run("click Canvas/DrainsToolbar/defaultDrainTab/RunPresetOptions/RunPreset_Foul/Start");
-        foreach (var (x, y) in new[] { (700, 540), (960, 540) })
-        {
-            c.Run($"mouse {x} {y}");
-            c.Run("down");
-            c.Run("up");
-        }
+        Run(c, "click " + Cards + "RunPreset_Foul/Start");
+        foreach (var (x, y) in new[] { (700, 540), (960, 540) }) Run(c, $"mouse {x} {y}", "down", "up");
         c.Run("key Return");
         var run = Save(scene).LineParent.GetComponentsInChildren<lineController>().Single();
         var label = SaveBuildManager.Instance.InstantiateDefectFromInfo(new DefectInfo("Crack", Vector3.zero, new Vector3(0, 30, 0), false, false, false, true,
@@ -334,13 +297,8 @@ public class SavingTests : IDisposable
     {
         var (scene, c) = Start();
         scene.Hub.panScript.InteractingObj = null;
-        c.Run("click Canvas/DrainsToolbar/defaultDrainTab/RunPresetOptions/RunPreset_Foul/Start");
-        foreach (var (x, y) in new[] { (700, 540), (960, 540) })
-        {
-            c.Run($"mouse {x} {y}");
-            c.Run("down");
-            c.Run("up");
-        }
+        Run(c, "click " + Cards + "RunPreset_Foul/Start");
+        foreach (var (x, y) in new[] { (700, 540), (960, 540) }) Run(c, $"mouse {x} {y}", "down", "up");
         c.Run("key Escape");
         string path = Path.Combine(dataDir, "legacy.drainage");
         c.Run("file " + path);
@@ -355,8 +313,7 @@ public class SavingTests : IDisposable
         if (version == null) json = json.Replace("\"saveVersion\":\"\",", "");
         File.WriteAllText(path, json);
 
-        c.Run("call Canvas/MenuManager MenuManager.CreateBlankDrawing");
-        c.Run("frames 40");
+        Run(c, "call Canvas/MenuManager MenuManager.CreateBlankDrawing", "frames 40");
         Save(scene).LoadDrawing(path, false);
         c.Run("frames 5");
 

@@ -1,49 +1,21 @@
-using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 // Selection tools and undo/redo (issue #8), through the scene as the player builds it.
-public class SelectionTests : IDisposable
+public class SelectionTests : SceneTest
 {
-    readonly string dataDir;
-    readonly string oldDataPath;
-
-    public SelectionTests()
-    {
-        oldDataPath = Environment.GetEnvironmentVariable("DRAINAGE_DATA_PATH");
-        dataDir = Path.Combine(Path.GetTempPath(), "selection-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dataDir);
-        Environment.SetEnvironmentVariable("DRAINAGE_DATA_PATH", dataDir);
-    }
-
-    public void Dispose()
-    {
-        Environment.SetEnvironmentVariable("DRAINAGE_DATA_PATH", oldDataPath);
-        try { Directory.Delete(dataDir, true); } catch (IOException) { }
-    }
-
-    static (Scene scene, Commands commands) Start()
-    {
-        var scene = Scene.Build();
-        EngineLoop.RunFrames(60);
-        return (scene, new Commands(scene));
-    }
-
     /// <summary>Draws a square with the shape tool from screen (900,500) to (1100,700); it lands at world (25,37.5).</summary>
     static ShapeScript DrawSquare(Scene scene, Commands c)
     {
-        Run(c, "call \"Main Camera/Untitled/ShapeTool\" ShapeTool.BeginShapeTool Square",
+        RunSilent(c, "call \"Main Camera/Untitled/ShapeTool\" ShapeTool.BeginShapeTool Square",
             "mouse 900 500", "down", "mouse 1000 600", "mouse 1100 700", "up", "frames 2");
         var parent = scene.Hub.shapeTool.SquareParent;
         return parent.GetChild(parent.childCount - 1).GetComponent<ShapeScript>();
     }
 
-    static void Run(Commands c, params string[] lines)
-    {
-        foreach (var l in lines) Assert.Equal("", c.Run(l));
-    }
+    /// <summary>Runs the command lines, none of which may print anything.</summary>
+    static void RunSilent(Commands c, params string[] lines) => Assert.Equal("", Run(c, lines));
 
     static int Squares(Scene scene) => scene.Hub.shapeTool.SquareParent.childCount;
 
@@ -57,31 +29,31 @@ public class SelectionTests : IDisposable
         var square = DrawSquare(scene, c);
 
         // Box select: the drag covers the square's pivot, so it is selected and its transform box shows.
-        Run(c, "click Canvas/SelectionManager/selectionPanel/selectionModeBttn",
+        RunSilent(c, "click Canvas/SelectionManager/selectionPanel/selectionModeBttn",
             "mouse 800 400", "down", "mouse 1000 600", "mouse 1200 800", "up", "frames 1");
         Assert.Equal(new[] { square.gameObject }, sm.Selected);
         Assert.True(square.TransformBox.gameObject.activeSelf);
         Assert.True(scene.Hub.panScript.zoomSelect.activeSelf);
 
         // A click on the empty canvas deselects and returns to the select tool.
-        Run(c, "mouse 300 300", "down", "up", "frames 1");
+        RunSilent(c, "mouse 300 300", "down", "up", "frames 1");
         Assert.Empty(sm.Selected);
         Assert.False(square.TransformBox.gameObject.activeSelf);
         Assert.Equal(SelectionManager.Mode.Select, sm.currentMode);
 
         // Box select again and Delete: the square goes, with a Delete record.
-        Run(c, "click Canvas/SelectionManager/selectionPanel/selectionModeBttn",
+        RunSilent(c, "click Canvas/SelectionManager/selectionPanel/selectionModeBttn",
             "mouse 800 400", "down", "mouse 1200 800", "up", "frames 1", "key Delete", "frames 1");
         Assert.Equal(0, Squares(scene));
         var last = ActionManager.Instance.undoList[^1];
         Assert.Equal(ActionManager.ActionType.Delete, last.actionType);
         Assert.Equal("Shape", last.objectTag);
-        Run(c, "key LeftControl Z", "frames 1");
+        RunSilent(c, "key LeftControl Z", "frames 1");
         Assert.Equal(1, Squares(scene));
 
         // Ctrl+D duplicates the clicked square with a new code and a Create record.
         square = scene.Hub.shapeTool.SquareParent.GetChild(0).GetComponent<ShapeScript>();
-        Run(c, "mouse 1005 607", "down", "up", "frames 1", "key LeftControl D", "frames 1");
+        RunSilent(c, "mouse 1005 607", "down", "up", "frames 1", "key LeftControl D", "frames 1");
         Assert.Equal(2, Squares(scene));
         var copy = scene.Hub.shapeTool.SquareParent.GetChild(1).GetComponent<ShapeScript>();
         Assert.NotEqual(square.code, copy.code);
@@ -91,18 +63,18 @@ public class SelectionTests : IDisposable
         Assert.Contains(copy.code, last.jsonData);
 
         // A click on the empty canvas drops the single selection too: Ctrl+D then copies nothing.
-        Run(c, "mouse 300 300", "down", "up", "frames 10", "key LeftControl D", "frames 1");
+        RunSilent(c, "mouse 300 300", "down", "up", "frames 10", "key LeftControl D", "frames 1");
         Assert.Null(scene.Hub.objectSelectManager.Selected);
         Assert.False(copy.TransformBox.gameObject.activeSelf);
         Assert.Equal(2, Squares(scene));
 
         // Zoom tool: the dragged area fills the view (its width at 16:9), right click zooms out.
-        Run(c, "click Canvas/SelectionManager/selectionPanel/zoomModeBttn",
+        RunSilent(c, "click Canvas/SelectionManager/selectionPanel/zoomModeBttn",
             "mouse 900 500", "down", "mouse 1100 650", "up", "frames 1");
         float width = (1100 - 900) * 300f / 540f;
         Assert.Equal(width / (16f / 9f), Camera.main.orthographicSize, 2);
         Assert.Equal(-(1000 - 960) * 300f / 540f, scene.Hub.panScript.transform.position.x, 2);
-        Run(c, "mouse 300 300", "down 1", "up 1", "frames 1");
+        RunSilent(c, "mouse 300 300", "down 1", "up 1", "frames 1");
         Assert.Equal(1000f, Camera.main.orthographicSize, 2);
         Assert.Equal(0f, scene.Hub.panScript.transform.position.x, 2);
     }
@@ -115,11 +87,11 @@ public class SelectionTests : IDisposable
         Vector3 drawn = square.transform.position;
 
         // Select, drag (a Move edit), delete with the Delete key.
-        Run(c, "mouse 1005 607", "down", "up", "frames 1",
+        RunSilent(c, "mouse 1005 607", "down", "up", "frames 1",
             "mouse 1005 607", "down", "mouse 1050 650", "mouse 1100 700", "up", "frames 1");
         Vector3 moved = square.transform.position;
         Assert.NotEqual(drawn, moved);
-        Run(c, "key Delete", "frames 1");
+        RunSilent(c, "key Delete", "frames 1");
         Assert.Equal(0, Squares(scene));
         Assert.Equal(new[] { ActionManager.ActionType.Create, ActionManager.ActionType.Edit, ActionManager.ActionType.Delete },
             ActionManager.Instance.undoList.ConvertAll(r => r.actionType));
@@ -127,18 +99,18 @@ public class SelectionTests : IDisposable
         ShapeScript Only() => scene.Hub.shapeTool.SquareParent.GetChild(0).GetComponent<ShapeScript>();
 
         // Keys undo, the buttons redo.
-        Run(c, "key LeftControl Z", "frames 1");
+        RunSilent(c, "key LeftControl Z", "frames 1");
         Assert.Equal(moved, Only().transform.position);
-        Run(c, "key LeftControl Z", "frames 1");
+        RunSilent(c, "key LeftControl Z", "frames 1");
         Assert.Equal(drawn, Only().transform.position);
-        Run(c, "key LeftControl Z", "frames 1");
+        RunSilent(c, "key LeftControl Z", "frames 1");
         Assert.Equal(0, Squares(scene));
 
-        Run(c, "click Canvas/UndoRedoButtonScript/RedoButton");
+        RunSilent(c, "click Canvas/UndoRedoButtonScript/RedoButton");
         Assert.Equal(drawn, Only().transform.position);
-        Run(c, "click Canvas/UndoRedoButtonScript/RedoButton");
+        RunSilent(c, "click Canvas/UndoRedoButtonScript/RedoButton");
         Assert.Equal(moved, Only().transform.position);
-        Run(c, "click Canvas/UndoRedoButtonScript/RedoButton");
+        RunSilent(c, "click Canvas/UndoRedoButtonScript/RedoButton");
         Assert.Equal(0, Squares(scene));
         Assert.False(scene.Find<UndoRedoButtonScript>().redoButton.interactable);
     }
@@ -229,18 +201,19 @@ public class SelectionTests : IDisposable
     public void DeleteSelected_RecordsABushAsAnAssetDelete()
     {
         var (scene, c) = Start();
-        Run(c, "call \"Main Camera/Untitled/AssetTool\" AssetTool.AddBush", "mouse 1400 300", "frames 1", "down", "up", "key Return", "frames 10");
+        RunSilent(c, "call \"Main Camera/Untitled/AssetTool\" AssetTool.AddBush", "mouse 1400 300", "frames 1", "down",
+            "up", "key Return", "frames 10");
         var foliage = scene.Hub.assetTool.foliageParent;
         Assert.Equal(1, foliage.childCount);
 
-        Run(c, "click Canvas/SelectionManager/selectionPanel/selectionModeBttn",
+        RunSilent(c, "click Canvas/SelectionManager/selectionPanel/selectionModeBttn",
             "mouse 400 150", "down", "mouse 1600 950", "up", "frames 1", "key Delete", "frames 1");
         Assert.Equal(0, foliage.childCount);
         var last = ActionManager.Instance.undoList[^1];
         Assert.Equal(ActionManager.ActionType.Delete, last.actionType);
         Assert.Equal("Asset", last.objectTag);
 
-        Run(c, "key LeftControl Z", "frames 1");
+        RunSilent(c, "key LeftControl Z", "frames 1");
         Assert.Equal(1, foliage.childCount);
     }
 
@@ -248,18 +221,18 @@ public class SelectionTests : IDisposable
     public void DeleteSelected_BoxSelectedLineShape_RecordsOneDelete()
     {
         var (scene, c) = Start();
-        Run(c, "call \"Main Camera/Untitled/ShapeTool\" ShapeTool.BeginShapeTool Line",
+        RunSilent(c, "call \"Main Camera/Untitled/ShapeTool\" ShapeTool.BeginShapeTool Line",
             "mouse 600 300", "down", "up", "mouse 700 300", "down", "up", "mouse 700 400", "down", "up", "key Return", "frames 10");
         var lines = scene.Hub.shapeTool.LineParent;
         Assert.Single(lines.GetComponentsInChildren<LineDrawController>());
 
         // The marquee also selects the line's points; the Delete key must not delete the line once per point.
-        Run(c, "click Canvas/SelectionManager/selectionPanel/selectionModeBttn",
+        RunSilent(c, "click Canvas/SelectionManager/selectionPanel/selectionModeBttn",
             "mouse 500 200", "down", "mouse 800 500", "up", "frames 1", "key Delete", "frames 2");
         Assert.Empty(lines.GetComponentsInChildren<LineDrawController>());
         Assert.Single(ActionManager.Instance.undoList, r => r.objectTag == "LineShape" && r.actionType == ActionManager.ActionType.Delete);
 
-        Run(c, "key LeftControl Z", "frames 1");
+        RunSilent(c, "key LeftControl Z", "frames 1");
         var restored = Assert.Single(lines.GetComponentsInChildren<LineDrawController>());
         Assert.Equal(3, restored.Points.Count);
     }
@@ -268,7 +241,7 @@ public class SelectionTests : IDisposable
     public void Duplicate_OfARoad_GetsANewCodeAndACreateRecord()
     {
         var (scene, c) = Start();
-        Run(c, "call Canvas/Toolbar Toolbar.SetRoadStyle 0 Straight", "mouse 1300 300", "frames 2", "down", "up", "key Return", "frames 10",
+        RunSilent(c, "call Canvas/Toolbar Toolbar.SetRoadStyle 0 Straight", "mouse 1300 300", "frames 2", "down", "up", "key Return", "frames 10",
             "mouse 1320 315", "frames 1", "down", "up", "frames 2", "key LeftControl D", "frames 2");
         var roads = scene.Hub.roadTool.RoadParent.GetComponentsInChildren<RoadScript>();
         Assert.Equal(2, roads.Length);
@@ -277,7 +250,7 @@ public class SelectionTests : IDisposable
         Assert.Equal(("Road", ActionManager.ActionType.Create), (last.objectTag, last.actionType));
         Assert.Contains(roads[1].code, last.jsonData);
 
-        Run(c, "key LeftControl Z", "frames 1");
+        RunSilent(c, "key LeftControl Z", "frames 1");
         Assert.Single(scene.Hub.roadTool.RoadParent.GetComponentsInChildren<RoadScript>());
     }
 
@@ -290,15 +263,15 @@ public class SelectionTests : IDisposable
         old.AddAction("test", ActionManager.ActionType.Edit);
         Assert.True(buttons.undoButton.interactable);
 
-        Run(c, "click Canvas/MenuManager/NewDrawingButton", "click Canvas/MenuManager/NewDrawingUI/CreateButton");
-        if (scene.Find<SaveCheckScript>().SaveCheckUI.activeSelf) Run(c, "click Canvas/SaveCheckScript/SaveCheckUI/DiscardButton");
-        Run(c, "frames 2");
+        RunSilent(c, "click Canvas/MenuManager/NewDrawingButton", "click Canvas/MenuManager/NewDrawingUI/CreateButton");
+        if (scene.Find<SaveCheckScript>().SaveCheckUI.activeSelf) RunSilent(c, "click Canvas/SaveCheckScript/SaveCheckUI/DiscardButton");
+        RunSilent(c, "frames 2");
         Assert.NotSame(old, ActionManager.Instance);
         Assert.False(buttons.undoButton.interactable);
 
         ActionManager.Instance.AddAction("test", ActionManager.ActionType.Edit);
         Assert.True(buttons.undoButton.interactable);
-        Run(c, "click Canvas/UndoRedoButtonScript/UndoButton");
+        RunSilent(c, "click Canvas/UndoRedoButtonScript/UndoButton");
         Assert.Single(ActionManager.Instance.redoList);
     }
 }

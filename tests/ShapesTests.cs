@@ -6,25 +6,20 @@ using Xunit;
 
 // Shapes, line shapes, text boxes, the text editor and dimensions (issue #6): the scene as the player builds it,
 // driven by the player's commands; then the rules they rest on (curves, preview, arrange).
-public class ShapesTests
+public class ShapesTests : SceneTest
 {
     const string Drawing = "\"Main Camera/Untitled";
-
-    static (Scene scene, Commands c) Start()
-    {
-        var scene = Scene.Build();
-        EngineLoop.RunFrames(60);
-        return (scene, new Commands(scene));
-    }
 
     static SaveManager Save() => Object.FindFirstObjectByType<SaveManager>();
 
     static List<string> Actions() =>
         Object.FindFirstObjectByType<ActionManager>().undoList.Select(a => a.actionName).ToList();
 
-    static void Run(Commands c, params string[] lines)
+    /// <summary>Places a text box with the shape tool at screen (960,360), world (0,-100).</summary>
+    static TextBoxScript PlaceTextBox(Commands c)
     {
-        foreach (var l in lines) c.Run(l);
+        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Text", "mouse 960 360", "down", "up", "frames 2");
+        return Save().TextBoxParent.GetChild(0).GetComponent<TextBoxScript>();
     }
 
     [Fact]
@@ -171,9 +166,7 @@ public class ShapesTests
     public void J13_TextBoxIsPlacedWithTheGlobalDefaultsAndTypedTextResizesIt()
     {
         var (_, c) = Start();
-        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Text", "mouse 960 360", "down", "up", "frames 2");
-
-        var box = Save().TextBoxParent.GetChild(0).GetComponent<TextBoxScript>();
+        var box = PlaceTextBox(c);
         Assert.Equal(10f, box.TextBoxField.textComponent.fontSize);
         Assert.Contains("[TextBox] Create", Actions());
         float emptyWidth = ((RectTransform)box.transform).sizeDelta.x;
@@ -188,8 +181,7 @@ public class ShapesTests
     public void J13_TextBoxIsDraggedAndDeleteRemovesTheSelectedBox()
     {
         var (_, c) = Start();
-        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Text", "mouse 960 360", "down", "up", "frames 2");
-        var box = Save().TextBoxParent.GetChild(0).GetComponent<TextBoxScript>();
+        var box = PlaceTextBox(c);
         Assert.Equal(new Vector3(0f, -100f, 0f), box.transform.localPosition);
 
         Run(c, "down", "mouse 1000 360", "mouse 1050 360", "up", "frames 1");
@@ -204,22 +196,26 @@ public class ShapesTests
     }
 
     [Fact]
-    public void J14_FreeDimensionMeasuresBetweenTwoClicks()
+    public void J14_FreeDimensionMeasuresBetweenTwoClicks_TwoBackspacesOnAnEmptyLabelRemoveIt()
     {
         var (_, c) = Start();
-        // What the toolbar's dimension button does (see the report: the method belongs on Toolbar).
-        var dim = Object.FindFirstObjectByType<DimensionTool>();
-        dim.isDimensionTool = true;
-        dim.ShowAllPoints();
-        dim.cursorManager.Dimension(true);
-        Run(c, "frames 1", "mouse 870 540", "down", "up", "mouse 1050 540", "frames 1", "down", "up", "frames 2");
+        Run(c, "call Canvas/Toolbar Toolbar.SelectDimensionTool",
+            "mouse 870 540", "down", "up", "mouse 1050 540", "frames 1", "down", "up", "frames 2");
 
         var d = Save().DimensionParent.GetComponentsInChildren<DimensionScript>().Single();
         Assert.Equal("Dimension", d.name);
         // 100 units at 14.4 units a metre.
         Assert.Equal("6.94 m", d.Text.GetComponent<TMP_InputField>().text);
-        Assert.False(dim.isDimensionTool);
+        Assert.False(Object.FindFirstObjectByType<DimensionTool>().isDimensionTool);
         Assert.Contains("[Dimension] Create", Actions());
+
+        var field = d.Text.GetComponent<TMP_InputField>();
+        UnityEngine.EventSystems.EventSystem.current.Focus(d.Text);
+        field.text = "";
+        Run(c, "frames 1", "key Backspace");
+        Assert.NotNull(d.transform.parent);
+        Run(c, "key Backspace", "frames 1");
+        Assert.Empty(Save().DimensionParent.GetComponentsInChildren<DimensionScript>());
     }
 
     [Fact]
@@ -244,8 +240,7 @@ public class ShapesTests
     {
         var (_, c) = Start();
         Run(c, "call Canvas/GlobalTextSettings GlobalTextSettings.ItalicClick");
-        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Text", "mouse 960 360", "down", "up", "frames 2");
-        var box = Save().TextBoxParent.GetChild(0).GetComponent<TextBoxScript>();
+        var box = PlaceTextBox(c);
         Assert.True(box.HasItalic());
         Assert.False(box.HasBold());
 
@@ -278,23 +273,6 @@ public class ShapesTests
 
         d.Select();
         Run(c, "key Delete", "frames 1");
-        Assert.Empty(Save().DimensionParent.GetComponentsInChildren<DimensionScript>());
-    }
-
-    [Fact]
-    public void J14_TwoBackspacesOnAnEmptyLabelRemoveTheDimension()
-    {
-        var (_, c) = Start();
-        Run(c, "call Canvas/Toolbar Toolbar.SelectDimensionTool",
-            "mouse 870 540", "down", "up", "mouse 1050 540", "frames 1", "down", "up", "frames 2");
-        var d = Save().DimensionParent.GetComponentsInChildren<DimensionScript>().Single();
-        var field = d.Text.GetComponent<TMP_InputField>();
-
-        UnityEngine.EventSystems.EventSystem.current.Focus(d.Text);
-        field.text = "";
-        Run(c, "frames 1", "key Backspace");
-        Assert.NotNull(d.transform.parent);
-        Run(c, "key Backspace", "frames 1");
         Assert.Empty(Save().DimensionParent.GetComponentsInChildren<DimensionScript>());
     }
 

@@ -863,7 +863,7 @@ namespace SaveBuildManagerNamespace
 			return actualCatalogOverlays.Count > 0 ? actualCatalogOverlays : null;
 		}
 
-		private string GenerateObjectName(Transform parent, DrainPlan.DrainStyle style)
+		internal static string GenerateObjectName(Transform parent, DrainPlan.DrainStyle style)
 		{
 			string prefix;
 

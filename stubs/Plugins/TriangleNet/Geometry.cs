@@ -13,7 +13,6 @@ namespace TriangleNet.Geometry
         internal int label;
 
         public Point() : this(0.0, 0.0, 0) { }
-        public Point(double x, double y) : this(x, y, 0) { }
         public Point(double x, double y, int label) { this.x = x; this.y = y; this.label = label; }
 
         public int ID { get { return id; } set { id = value; } }
@@ -80,8 +79,6 @@ namespace TriangleNet.Geometry
     {
         public List<Vertex> Points { get; private set; }
         public int Marker { get; set; }
-
-        public Contour(IEnumerable<Vertex> points) : this(points, 0) { }
         public Contour(IEnumerable<Vertex> points, int marker)
         {
             Points = new List<Vertex>(points);
@@ -92,7 +89,6 @@ namespace TriangleNet.Geometry
     public interface IPolygon
     {
         List<Vertex> Points { get; }
-        List<ISegment> Segments { get; }
         void Add(Vertex vertex);
         void Add(ISegment segment, bool insert = false);
         void Add(Contour contour, bool hole = false);
@@ -112,7 +108,6 @@ namespace TriangleNet.Geometry
         }
 
         public List<Vertex> Points { get { return points; } }
-        public List<ISegment> Segments { get { return segments; } }
         public int Count { get { return points.Count; } }
 
         public void Add(Vertex vertex) { points.Add(vertex); }

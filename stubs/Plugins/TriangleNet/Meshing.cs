@@ -14,20 +14,15 @@ namespace TriangleNet.Meshing
     public class ConstraintOptions
     {
         public bool ConformingDelaunay { get; set; }
-        public bool Convex { get; set; }
-        public int SegmentSplitting { get; set; }
     }
 
     public class QualityOptions
     {
         public double MinimumAngle { get; set; }
-        public double MaximumAngle { get; set; }
-        public double MaximumArea { get; set; }
     }
 
     public interface IMesh
     {
-        ICollection<Vertex> Vertices { get; }
         ICollection<Triangle> Triangles { get; }
     }
 
@@ -35,17 +30,12 @@ namespace TriangleNet.Meshing
     {
         internal readonly List<Vertex> vertices = new List<Vertex>();
         internal readonly List<Triangle> triangles = new List<Triangle>();
-
-        public ICollection<Vertex> Vertices { get { return vertices; } }
         public ICollection<Triangle> Triangles { get { return triangles; } }
     }
 
     public class GenericMesher
     {
         public GenericMesher() { }
-
-        public IMesh Triangulate(IPolygon polygon) { return Triangulate(polygon, null, null); }
-        public IMesh Triangulate(IPolygon polygon, ConstraintOptions options) { return Triangulate(polygon, options, null); }
 
         public IMesh Triangulate(IPolygon polygon, ConstraintOptions options, QualityOptions quality)
         {

@@ -29,6 +29,5 @@ namespace TriangleNet.Topology
         }
 
         public Vertex GetVertex(int index) { return vertices[index]; }
-        public int GetVertexID(int index) { return vertices[index].ID; }
     }
 }

@@ -42,8 +42,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool isEditor => false;
-
         public static int targetFrameRate { get; set; } = -1;
 
         public static bool runInBackground { get; set; }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's coroutine types (engine not available here): YieldInstruction, Coroutine, WaitForSeconds,
-// WaitForSecondsRealtime, WaitForEndOfFrame, CustomYieldInstruction, WaitUntil, WaitWhile and AsyncOperation.
+// WaitForEndOfFrame, CustomYieldInstruction, WaitUntil and AsyncOperation.
 // EngineLoop resumes coroutines once a frame (after Update) or at the end of the frame.
 using System;
 using System.Collections;
@@ -25,36 +25,11 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        double m_WaitUntil = -1;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_WaitUntil < 0) m_WaitUntil = Time.s_UnscaledTime + waitTime;
-                bool wait = Time.s_UnscaledTime < m_WaitUntil - 1e-6;
-                if (!wait) m_WaitUntil = -1;
-                return wait;
-            }
-        }
-        public override void Reset() { m_WaitUntil = -1; }
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> m_Predicate;
         public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
         public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
     }
 
     /// <summary>
@@ -85,8 +60,6 @@ namespace UnityEngine
         }
 
         public int priority { get; set; }
-
-        public bool allowSceneActivation { get; set; } = true;
 
         public event Action<AsyncOperation> completed
         {

@@ -13,7 +13,6 @@ namespace UnityEngine
         public static void LogWarning(object message) => Write(LogType.Warning, message, null);
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message, context);
         public static void LogError(object message) => Write(LogType.Error, message, null);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message, context);
 
         public static void LogException(Exception exception) => LogException(exception, null);
 

@@ -157,13 +157,6 @@ namespace UnityEngine
         /// <summary>For the other stand-in areas: clear their static state (registries, current objects) on Reset.</summary>
         internal static event Action AfterReset;
 
-        /// <summary>Runs the [RuntimeInitializeOnLoadMethod] methods now (once per Reset; RunFrame/BeginLoad/EndLoad call it).</summary>
-        public static void RunRuntimeInitializers()
-        {
-            RunRuntimeInitializers(false);
-            RunRuntimeInitializers(true);
-        }
-
         // ---------------------------------------------------------------- registry
 
         static readonly Dictionary<Type, List<Object>> s_ByType = new Dictionary<Type, List<Object>>();

@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public UnityException() { }
         public UnityException(string message) : base(message) { }
-        public UnityException(string message, Exception innerException) : base(message, innerException) { }
     }
 
     /// <summary>Unity throws this when a destroyed object is used; the stand-in keeps destroyed objects usable, so it is
@@ -15,7 +14,5 @@ namespace UnityEngine
     public class MissingReferenceException : SystemException
     {
         public MissingReferenceException() { }
-        public MissingReferenceException(string message) : base(message) { }
-        public MissingReferenceException(string message, Exception innerException) : base(message, innerException) { }
     }
 }

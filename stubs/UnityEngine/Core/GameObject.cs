@@ -112,12 +112,6 @@ namespace UnityEngine
             return component != null && !(component is Object o && IsNullOrDestroyed(o));
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -132,14 +126,6 @@ namespace UnityEngine
                 if (!c.m_Destroyed && c is T t) results.Add(t);
         }
 
-        public Component[] GetComponents(Type type)
-        {
-            var list = new List<Component>();
-            foreach (var c in m_Components)
-                if (!c.m_Destroyed && type.IsInstanceOfType(c)) list.Add(c);
-            return list.ToArray();
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -147,10 +133,6 @@ namespace UnityEngine
             var found = FindInChildren(this, typeof(T), includeInactive);
             return found is T t ? t : default;
         }
-
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-
-        public Component GetComponentInChildren(Type type, bool includeInactive) => (Component)FindInChildren(this, type, includeInactive);
 
         static object FindInChildren(GameObject go, Type type, bool includeInactive)
         {
@@ -175,8 +157,6 @@ namespace UnityEngine
             GetComponentsInChildren(includeInactive, list);
             return list.ToArray();
         }
-
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
@@ -225,21 +205,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var list = new List<T>();
-            for (var t = m_Transform; !ReferenceEquals(t, null); t = t.m_Parent)
-            {
-                var g = t.m_GameObject;
-                if (!includeInactive && !g.activeInHierarchy) continue;
-                foreach (var c in g.m_Components)
-                    if (!c.m_Destroyed && c is T x) list.Add(x);
-            }
-            return list.ToArray();
-        }
-
         // ---------------------------------------------------------------- static finds
 
         /// <summary>Finds an active GameObject by name, or by path ("A/B/C"; a leading '/' anchors at a root).</summary>
@@ -268,23 +233,6 @@ namespace UnityEngine
                 if (ok) return go;
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in EngineLoop.LiveGameObjects())
-                if (go.m_Tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in EngineLoop.LiveGameObjects())
-                if (go.m_Tag == tag && go.activeInHierarchy) list.Add(go);
-            return list.ToArray();
         }
     }
 }

@@ -11,11 +11,9 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -67,8 +65,6 @@ namespace UnityEngine
 
         public static int touchCount => s_ResetThisFrame ? 0 : s_Touches.Length;
 
-        public static Touch[] touches => (Touch[])s_Touches.Clone();
-
         public static Touch GetTouch(int index)
         {
             if (index < 0 || index >= s_Touches.Length) throw new ArgumentException("Index out of bounds.");
@@ -84,8 +80,6 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- setters for the player and tests
 
-        public static void SetMousePosition(Vector3 position) => s_MousePosition = position;
-
         public static void SetMousePosition(float x, float y) => s_MousePosition = new Vector3(x, y, 0f);
 
         public static void PressMouseButton(int button) => PressKey(MouseKey(button));
@@ -98,15 +92,6 @@ namespace UnityEngine
 
         /// <summary>Scroll wheel movement (mouseScrollDelta.y) seen during the next frame.</summary>
         public static void SetScroll(float y) => s_PendingScroll += y;
-
-        /// <summary>Characters typed, seen in inputString during the next frame.</summary>
-        public static void AddInputString(string text) => s_PendingString.Append(text);
-
-        /// <summary>The touches seen from the next frame on (none by default).</summary>
-        public static void SetTouches(params Touch[] touches) => s_Touches = touches ?? new Touch[0];
-
-        /// <summary>Keys currently held (for dumps and tests).</summary>
-        public static bool IsHeld(KeyCode key) => s_Held.Contains(key);
 
         // ---------------------------------------------------------------- frame hooks
 

@@ -49,8 +49,6 @@ namespace UnityEngine
             }
         }
 
-        public static string operatingSystem => RuntimeInformation.OSDescription;
-
         /// <summary>Largest texture side, as a desktop GPU reports it.</summary>
         public static int maxTextureSize => 16384;
 
@@ -109,19 +107,6 @@ namespace UnityEngine
             for (int i = 0; i < s_Names.Length; i++)
                 if (s_Names[i] != null && s_Names[i] == layerName) return i;
             return -1;
-        }
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames)
-            {
-                int l = NameToLayer(n);
-                if (l >= 0) mask |= 1 << l;
-            }
-            return mask;
         }
     }
 

@@ -36,13 +36,6 @@ namespace UnityEngine
             m_Coroutines.Remove(routine);
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            if (routine == null) return;
-            foreach (var co in m_Coroutines.ToArray())
-                if (ReferenceEquals(co.m_Root, routine)) StopCoroutine(co);
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var co in m_Coroutines.ToArray()) co.Stop();

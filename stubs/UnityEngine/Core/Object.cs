@@ -82,21 +82,10 @@ namespace UnityEngine
             if (IsNullOrDestroyed(obj)) return;
             EngineLoop.DestroyNow(obj);
         }
-
-        public static void DontDestroyOnLoad(Object target) { /* one scene only: nothing to keep alive across loads */ }
-
         // ---------------------------------------------------------------- instantiate
 
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Clone(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Clone(original, null, false, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Cloner.Clone(original, parent, false, position, rotation);
-
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, false, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, position, rotation);
 
         // ---------------------------------------------------------------- find
@@ -104,24 +93,11 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>() where T : Object => (T)EngineLoop.FindFirst(typeof(T), false);
         public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
             => (T)EngineLoop.FindFirst(typeof(T), findObjectsInactive == FindObjectsInactive.Include);
-        public static Object FindFirstObjectByType(Type type) => EngineLoop.FindFirst(type, false);
-        public static Object FindFirstObjectByType(Type type, FindObjectsInactive findObjectsInactive)
-            => EngineLoop.FindFirst(type, findObjectsInactive == FindObjectsInactive.Include);
-
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)EngineLoop.FindFirst(typeof(T), includeInactive);
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
             => ToArray<T>(EngineLoop.FindAll(typeof(T), false, sortMode));
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
             => ToArray<T>(EngineLoop.FindAll(typeof(T), findObjectsInactive == FindObjectsInactive.Include, sortMode));
-        public static Object[] FindObjectsByType(Type type, FindObjectsSortMode sortMode)
-            => EngineLoop.FindAll(type, false, sortMode).ToArray();
-
-        public static T[] FindObjectsOfType<T>() where T : Object => ToArray<T>(EngineLoop.FindAll(typeof(T), false, FindObjectsSortMode.None));
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => ToArray<T>(EngineLoop.FindAll(typeof(T), includeInactive, FindObjectsSortMode.None));
 
         static T[] ToArray<T>(List<Object> list) where T : Object
         {

@@ -45,13 +45,8 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { var d = Data; Remove(d, key); d.ints[key] = value; Save(); }
-        public static void SetFloat(string key, float value) { var d = Data; Remove(d, key); d.floats[key] = value; Save(); }
         public static void SetString(string key, string value) { var d = Data; Remove(d, key); d.strings[key] = value ?? ""; Save(); }
-
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Data.ints.TryGetValue(key, out var v) ? v : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => Data.floats.TryGetValue(key, out var v) ? v : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Data.strings.TryGetValue(key, out var v) ? v : defaultValue;
 
@@ -62,15 +57,6 @@ namespace UnityEngine
         }
 
         public static void DeleteKey(string key) { Remove(Data, key); Save(); }
-
-        public static void DeleteAll()
-        {
-            var d = Data;
-            d.ints.Clear();
-            d.floats.Clear();
-            d.strings.Clear();
-            Save();
-        }
 
         public static void Save()
         {

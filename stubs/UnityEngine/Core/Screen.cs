@@ -43,12 +43,6 @@ namespace UnityEngine
             set => s_Mode = value;
         }
 
-        public static bool fullScreen
-        {
-            get => s_Mode != FullScreenMode.Windowed;
-            set => s_Mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
-
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
             s_Width = width;

@@ -52,10 +52,6 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
-        public static string GetContent(UnityWebRequest www)
-        {
-            return www != null && www.downloadHandler != null ? www.downloadHandler.text : null;
-        }
     }
 
     public sealed class DownloadHandlerTexture : DownloadHandler

@@ -27,11 +27,6 @@ namespace UnityEngine.Networking
         }
 
         public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbHEAD = "HEAD";
-        public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
-        public const string kHttpVerbCREATE = "CREATE";
-        public const string kHttpVerbDELETE = "DELETE";
 
         public const string StandInUrlVariable = "WEB_STANDIN_URL";
         public const string OriginalHostHeader = "X-Original-Host";
@@ -40,7 +35,6 @@ namespace UnityEngine.Networking
         static readonly HttpClient s_LocalClient = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = Timeout.InfiniteTimeSpan };
 
         readonly Dictionary<string, string> m_RequestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        Dictionary<string, string> m_ResponseHeaders;
         string m_Url;
         string m_Method = kHttpVerbGET;
         Result m_Result = Result.InProgress;
@@ -60,24 +54,14 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
-        public int redirectLimit { get; set; } = 32;
 
         public UnityWebRequest() { }
-
-        public UnityWebRequest(string url)
-        {
-            m_Url = url;
-        }
-
-        public UnityWebRequest(Uri uri) : this(uri != null ? uri.AbsoluteUri : null) { }
 
         public UnityWebRequest(string url, string method)
         {
             m_Url = url;
             this.method = method;
         }
-
-        public UnityWebRequest(Uri uri, string method) : this(uri != null ? uri.AbsoluteUri : null, method) { }
 
         public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, UploadHandler uploadHandler)
         {
@@ -92,26 +76,6 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Get(string uri)
         {
             return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
-        }
-
-        public static UnityWebRequest Get(Uri uri)
-        {
-            return Get(uri.AbsoluteUri);
-        }
-
-        /// <summary>POST of a raw string body with the given content type.</summary>
-        public static UnityWebRequest Post(string uri, string postData, string contentType)
-        {
-            var up = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(postData ?? string.Empty)) { contentType = contentType };
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), up);
-        }
-
-        /// <summary>POST of a form-encoded string (Unity URL-encodes it).</summary>
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            string encoded = Uri.EscapeDataString(postData ?? string.Empty);
-            var up = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(encoded)) { contentType = "application/x-www-form-urlencoded" };
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), up);
         }
 
         // ---- properties ----
@@ -138,11 +102,6 @@ namespace UnityEngine.Networking
         public long responseCode { get { return m_ResponseCode; } }
         public string error { get { return m_Error; } }
         public bool isDone { get { Poll(); return m_Done; } }
-        public bool isModifiable { get { return !m_Sent; } }
-        public float downloadProgress { get { Poll(); return m_Done ? 1f : (m_Sent ? 0f : -1f); } }
-        public float uploadProgress { get { Poll(); return m_Done ? 1f : (m_Sent ? 0f : -1f); } }
-        public ulong downloadedBytes { get { Poll(); byte[] d = downloadHandler != null ? downloadHandler.data : null; return d != null ? (ulong)d.Length : 0UL; } }
-        public ulong uploadedBytes { get { Poll(); return m_Done && uploadHandler != null && uploadHandler.data != null ? (ulong)uploadHandler.data.Length : 0UL; } }
 
         // ---- headers ----
 
@@ -151,23 +110,6 @@ namespace UnityEngine.Networking
             ThrowIfSent();
             if (string.IsNullOrEmpty(name)) throw new ArgumentException("Cannot set a request header with a null or empty name");
             m_RequestHeaders[name] = value ?? string.Empty;
-        }
-
-        public string GetRequestHeader(string name)
-        {
-            string v;
-            return name != null && m_RequestHeaders.TryGetValue(name, out v) ? v : null;
-        }
-
-        public string GetResponseHeader(string name)
-        {
-            string v;
-            return m_ResponseHeaders != null && name != null && m_ResponseHeaders.TryGetValue(name, out v) ? v : null;
-        }
-
-        public Dictionary<string, string> GetResponseHeaders()
-        {
-            return m_ResponseHeaders;
         }
 
         // ---- sending ----
@@ -232,7 +174,6 @@ namespace UnityEngine.Networking
                 : m_Task.Result;
 
             m_ResponseCode = o.ResponseCode;
-            m_ResponseHeaders = o.Headers;
             m_Error = o.Error;
             if (m_Aborted && o.Result == Result.ConnectionError) m_Error = "Request aborted";
             if (downloadHandler != null)

@@ -11,8 +11,6 @@ namespace UnityEngine.Networking
             m_Request = request;
         }
 
-        public UnityWebRequest webRequest { get { return m_Request; } }
-
         protected override bool PollDone()
         {
             return m_Request.Poll();

@@ -19,12 +19,6 @@ namespace UnityEngine.Pool
             return new TCollection();
         }
 
-        public static PooledObject<TCollection> Get(out TCollection value)
-        {
-            value = Get();
-            return new PooledObject<TCollection>(value, Release);
-        }
-
         public static void Release(TCollection toRelease)
         {
             if (toRelease == null) return;
@@ -36,24 +30,6 @@ namespace UnityEngine.Pool
                         throw new InvalidOperationException("Trying to release an object that has already been released to the pool.");
                 s_Free.Push(toRelease);
             }
-        }
-    }
-
-    /// <summary>Returns its object to the pool when disposed (using-block).</summary>
-    public struct PooledObject<T> : IDisposable where T : class
-    {
-        readonly T m_ToReturn;
-        readonly Action<T> m_Release;
-
-        internal PooledObject(T value, Action<T> release)
-        {
-            m_ToReturn = value;
-            m_Release = release;
-        }
-
-        void IDisposable.Dispose()
-        {
-            if (m_Release != null) m_Release(m_ToReturn);
         }
     }
 }

@@ -28,7 +28,6 @@ namespace UnityEngine
         public bool allowMSAA { get; set; } = true;
         public bool allowDynamicResolution { get; set; }
         public bool useOcclusionCulling { get; set; } = true;
-        public bool forceIntoRenderTexture { get; set; }
 
         public static Camera current => null;
 
@@ -41,17 +40,6 @@ namespace UnityEngine
                     if (cam.gameObject.CompareTag("MainCamera")) return cam;
                 return null;
             }
-        }
-
-        public static Camera[] allCameras => LiveCameras().ToArray();
-        public static int allCamerasCount => LiveCameras().Count;
-
-        public static int GetAllCameras(Camera[] cameras)
-        {
-            var live = LiveCameras();
-            int n = Math.Min(cameras.Length, live.Count);
-            for (int i = 0; i < n; i++) cameras[i] = live[i];
-            return n;
         }
 
         private static List<Camera> LiveCameras()
@@ -82,11 +70,6 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
-        public int scaledPixelWidth => pixelWidth;
-        public int scaledPixelHeight => pixelHeight;
-
         public float aspect
         {
             get
@@ -97,8 +80,6 @@ namespace UnityEngine
             }
             set => _aspect = value;
         }
-
-        public void ResetAspect() { _aspect = -1f; }
 
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {

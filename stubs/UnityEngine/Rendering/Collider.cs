@@ -6,7 +6,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
 
         internal virtual bool GetLocalBounds(out Bounds local) { local = default(Bounds); return false; }
 

@@ -10,9 +10,6 @@ namespace UnityEngine
     {
         public Vector2 offset { get; set; }
         public bool isTrigger { get; set; }
-        public bool usedByEffector { get; set; }
-        public bool usedByComposite { get; set; }
-        public float density { get; set; } = 1f;
 
         // World shape ---------------------------------------------------------------------------
 
@@ -119,8 +116,6 @@ namespace UnityEngine
     public sealed class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = new Vector2(1f, 1f);
-        public float edgeRadius { get; set; }
-        public bool autoTiling { get; set; }
 
         internal override List<Vector2[]> WorldPolygons()
         {
@@ -185,104 +180,6 @@ namespace UnityEngine
             WorldCircle(out Vector2 c, out float r);
             min = new Vector2(c.x - r, c.y - r);
             max = new Vector2(c.x + r, c.y + r);
-        }
-    }
-
-    public sealed class PolygonCollider2D : Collider2D
-    {
-        private readonly List<Vector2[]> paths = new List<Vector2[]>();
-
-        public PolygonCollider2D()
-        {
-            // Unity's default shape when there is no sprite: a pentagon.
-            var pentagon = new Vector2[5];
-            for (int i = 0; i < 5; i++)
-            {
-                float a = Mathf.PI * 0.5f + i * 2f * Mathf.PI / 5f;
-                pentagon[i] = new Vector2(0.5f * Mathf.Cos(a), 0.5f * Mathf.Sin(a));
-            }
-            paths.Add(pentagon);
-        }
-
-        public bool autoTiling { get; set; }
-
-        public Vector2[] points
-        {
-            get => paths.Count > 0 ? (Vector2[])paths[0].Clone() : new Vector2[0];
-            set => SetPath(0, value);
-        }
-
-        public int pathCount
-        {
-            get => paths.Count;
-            set
-            {
-                if (value < 0) value = 0;
-                while (paths.Count < value) paths.Add(new Vector2[0]);
-                while (paths.Count > value) paths.RemoveAt(paths.Count - 1);
-            }
-        }
-
-        public int GetTotalPointCount()
-        {
-            int n = 0;
-            foreach (var p in paths) n += p.Length;
-            return n;
-        }
-
-        public Vector2[] GetPath(int index)
-        {
-            if (index < 0 || index >= paths.Count) throw new ArgumentOutOfRangeException(nameof(index));
-            return (Vector2[])paths[index].Clone();
-        }
-
-        public int GetPath(int index, List<Vector2> points)
-        {
-            points.Clear();
-            points.AddRange(GetPath(index));
-            return points.Count;
-        }
-
-        public void SetPath(int index, Vector2[] points)
-        {
-            if (index < 0) throw new ArgumentOutOfRangeException(nameof(index));
-            if (index >= paths.Count) pathCount = index + 1;
-            paths[index] = points != null ? (Vector2[])points.Clone() : new Vector2[0];
-        }
-
-        public void SetPath(int index, List<Vector2> points)
-        {
-            SetPath(index, points?.ToArray());
-        }
-
-        public void CreatePrimitive(int sides) { CreatePrimitive(sides, new Vector2(1f, 1f), Vector2.zero); }
-        public void CreatePrimitive(int sides, Vector2 scale) { CreatePrimitive(sides, scale, Vector2.zero); }
-
-        public void CreatePrimitive(int sides, Vector2 scale, Vector2 offset)
-        {
-            if (sides < 3) throw new ArgumentException("CreatePrimitive needs at least 3 sides");
-            var p = new Vector2[sides];
-            for (int i = 0; i < sides; i++)
-            {
-                float a = Mathf.PI * 0.5f + i * 2f * Mathf.PI / sides;
-                p[i] = new Vector2(offset.x + 0.5f * scale.x * Mathf.Cos(a), offset.y + 0.5f * scale.y * Mathf.Sin(a));
-            }
-            paths.Clear();
-            paths.Add(p);
-        }
-
-        internal override List<Vector2[]> WorldPolygons()
-        {
-            var result = new List<Vector2[]>(paths.Count);
-            Vector2 o = offset;
-            foreach (var path in paths)
-            {
-                if (path.Length < 3) continue;
-                var w = new Vector2[path.Length];
-                for (int i = 0; i < path.Length; i++) w[i] = ToWorld(path[i] + o);
-                result.Add(w);
-            }
-            return result;
         }
     }
 

@@ -21,13 +21,6 @@ namespace UnityEngine
         R8 = 63,
     }
 
-    public enum FilterMode
-    {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2,
-    }
-
     public enum TextureWrapMode
     {
         Repeat = 0,
@@ -89,29 +82,9 @@ namespace UnityEngine
         Static = 4,
     }
 
-    public enum SpriteDrawMode
-    {
-        Simple = 0,
-        Sliced = 1,
-        Tiled = 2,
-    }
-
     public enum SpriteMeshType
     {
         FullRect = 0,
         Tight = 1,
-    }
-
-    public enum SpriteTileMode
-    {
-        Continuous = 0,
-        Adaptive = 1,
-    }
-
-    public enum SpriteMaskInteraction
-    {
-        None = 0,
-        VisibleInsideMask = 1,
-        VisibleOutsideMask = 2,
     }
 }

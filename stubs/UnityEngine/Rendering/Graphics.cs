@@ -7,10 +7,6 @@ namespace UnityEngine
     public static class Graphics
     {
         public static void Blit(Texture source, RenderTexture dest) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass) { }
-        public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { }
-        public static void Blit(Texture source, Material mat) { }
 
         public static void CopyTexture(Texture src, Texture dst)
         {
@@ -45,15 +41,7 @@ namespace UnityEngine
     public static class Gizmos
     {
         public static Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
-
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawRay(Vector3 from, Vector3 direction) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
         public static void DrawWireMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
-        public static void DrawIcon(Vector3 center, string name) { }
     }
 }

@@ -64,11 +64,6 @@ namespace UnityEngine
             return Encode(tex, SKEncodedImageFormat.Png, 100);
         }
 
-        public static byte[] EncodeToJPG(this Texture2D tex)
-        {
-            return EncodeToJPG(tex, 75);
-        }
-
         public static byte[] EncodeToJPG(this Texture2D tex, int quality)
         {
             return Encode(tex, SKEncodedImageFormat.Jpeg, Math.Max(1, Math.Min(100, quality)));

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         private Vector3[] _vertices = new Vector3[0];
         private Vector3[] _normals = new Vector3[0];
-        private Vector4[] _tangents = new Vector4[0];
         private Vector2[] _uv = new Vector2[0];
         private Vector2[] _uv2 = new Vector2[0];
         private Color[] _colors = new Color[0];
@@ -20,9 +19,6 @@ namespace UnityEngine
         {
             name = "";
         }
-
-        public bool isReadable => true;
-        public int vertexCount => _vertices.Length;
 
         public int subMeshCount
         {
@@ -57,12 +53,6 @@ namespace UnityEngine
             set => _normals = value != null ? (Vector3[])value.Clone() : new Vector3[0];
         }
 
-        public Vector4[] tangents
-        {
-            get => (Vector4[])_tangents.Clone();
-            set => _tangents = value != null ? (Vector4[])value.Clone() : new Vector4[0];
-        }
-
         public Vector2[] uv
         {
             get => (Vector2[])_uv.Clone();
@@ -79,22 +69,6 @@ namespace UnityEngine
         {
             get => (Color[])_colors.Clone();
             set => _colors = value != null ? (Color[])value.Clone() : new Color[0];
-        }
-
-        public Color32[] colors32
-        {
-            get
-            {
-                var r = new Color32[_colors.Length];
-                for (int i = 0; i < r.Length; i++) r[i] = _colors[i];
-                return r;
-            }
-            set
-            {
-                if (value == null) { _colors = new Color[0]; return; }
-                _colors = new Color[value.Length];
-                for (int i = 0; i < value.Length; i++) _colors[i] = value[i];
-            }
         }
 
         // All sub-meshes' indices, in order.
@@ -124,23 +98,6 @@ namespace UnityEngine
         }
 
         public void SetVertices(List<Vector3> inVertices) { vertices = inVertices?.ToArray(); }
-        public void SetVertices(Vector3[] inVertices) { vertices = inVertices; }
-        public void SetNormals(List<Vector3> inNormals) { normals = inNormals?.ToArray(); }
-        public void SetNormals(Vector3[] inNormals) { normals = inNormals; }
-        public void SetColors(List<Color> inColors) { colors = inColors?.ToArray(); }
-        public void SetColors(Color[] inColors) { colors = inColors; }
-        public void SetColors(List<Color32> inColors) { colors32 = inColors?.ToArray(); }
-        public void SetColors(Color32[] inColors) { colors32 = inColors; }
-
-        public void SetUVs(int channel, List<Vector2> uvs) { SetUVs(channel, uvs?.ToArray()); }
-        public void SetUVs(int channel, Vector2[] uvs)
-        {
-            if (channel == 0) uv = uvs;
-            else if (channel == 1) uv2 = uvs;
-        }
-
-        public void GetVertices(List<Vector3> result) { result.Clear(); result.AddRange(_vertices); }
-        public void GetUVs(int channel, List<Vector2> result) { result.Clear(); result.AddRange(channel == 0 ? _uv : channel == 1 ? _uv2 : new Vector2[0]); }
 
         public void SetTriangles(List<int> inTriangles, int submesh) { SetTriangles(inTriangles?.ToArray(), submesh, true); }
         public void SetTriangles(List<int> inTriangles, int submesh, bool calculateBounds) { SetTriangles(inTriangles?.ToArray(), submesh, calculateBounds); }
@@ -154,15 +111,11 @@ namespace UnityEngine
             if (calculateBounds) RecalculateBounds();
         }
 
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { SetTriangles(indices, submesh, true); }
-
         public int[] GetTriangles(int submesh)
         {
             if (submesh < 0 || submesh >= _subMeshes.Count) throw new IndexOutOfRangeException("Mesh.GetTriangles: sub-mesh index out of bounds.");
             return (int[])_subMeshes[submesh].Clone();
         }
-
-        public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
 
         public void Clear() { Clear(true); }
 
@@ -170,7 +123,6 @@ namespace UnityEngine
         {
             _vertices = new Vector3[0];
             _normals = new Vector3[0];
-            _tangents = new Vector4[0];
             _uv = new Vector2[0];
             _uv2 = new Vector2[0];
             _colors = new Color[0];
@@ -210,20 +162,6 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             _normals = n;
         }
-
-        public void RecalculateTangents() { }
-        public void MarkDynamic() { }
-        public void Optimize() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-    }
-
-    public enum MeshTopology
-    {
-        Triangles = 0,
-        Quads = 2,
-        Lines = 3,
-        LineStrip = 4,
-        Points = 5,
     }
 
     public sealed class MeshFilter : Component

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Physics2D queries (no physics engine here): point, circle and ray tests
+// Stand-in for Unity's Physics2D queries (no physics engine here): circle and ray tests
 // over the world shapes of the live 2D colliders (enabled, on active objects, in the layer mask).
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,6 @@ namespace UnityEngine
         private Collider2D m_Collider;
         private Vector2 m_Point;
         private Vector2 m_Normal;
-        private Vector2 m_Centroid;
         private float m_Distance;
         private float m_Fraction;
 
@@ -19,7 +18,6 @@ namespace UnityEngine
             m_Collider = collider;
             m_Point = point;
             m_Normal = normal;
-            m_Centroid = point;
             m_Distance = distance;
             m_Fraction = fraction;
         }
@@ -28,7 +26,6 @@ namespace UnityEngine
         public Transform transform => m_Collider != null ? m_Collider.transform : null;
         public Vector2 point { get => m_Point; set => m_Point = value; }
         public Vector2 normal { get => m_Normal; set => m_Normal = value; }
-        public Vector2 centroid { get => m_Centroid; set => m_Centroid = value; }
         public float distance { get => m_Distance; set => m_Distance = value; }
         public float fraction { get => m_Fraction; set => m_Fraction = value; }
 
@@ -39,11 +36,9 @@ namespace UnityEngine
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = -1;
 
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesStartInColliders { get; set; } = true;
-        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
 
         private static List<Collider2D> Live(int layerMask, float minDepth, float maxDepth)
         {
@@ -74,45 +69,9 @@ namespace UnityEngine
             return sorted;
         }
 
-        // Points -------------------------------------------------------------------------------------
-
-        public static Collider2D OverlapPoint(Vector2 point) { return OverlapPoint(point, DefaultRaycastLayers, float.NegativeInfinity, float.PositiveInfinity); }
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask) { return OverlapPoint(point, layerMask, float.NegativeInfinity, float.PositiveInfinity); }
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask, float minDepth) { return OverlapPoint(point, layerMask, minDepth, float.PositiveInfinity); }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask, float minDepth, float maxDepth)
-        {
-            var all = OverlapPointAll(point, layerMask, minDepth, maxDepth);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static Collider2D[] OverlapPointAll(Vector2 point) { return OverlapPointAll(point, DefaultRaycastLayers, float.NegativeInfinity, float.PositiveInfinity); }
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask) { return OverlapPointAll(point, layerMask, float.NegativeInfinity, float.PositiveInfinity); }
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask, float minDepth) { return OverlapPointAll(point, layerMask, minDepth, float.PositiveInfinity); }
-
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask, float minDepth, float maxDepth)
-        {
-            var hits = new List<Collider2D>();
-            foreach (var c in Live(layerMask, minDepth, maxDepth))
-                if (c.ContainsWorldPoint(point)) hits.Add(c);
-            return ByDepth(hits);
-        }
-
         // Circles ------------------------------------------------------------------------------------
 
-        public static Collider2D OverlapCircle(Vector2 point, float radius) { return OverlapCircle(point, radius, DefaultRaycastLayers, float.NegativeInfinity, float.PositiveInfinity); }
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask) { return OverlapCircle(point, radius, layerMask, float.NegativeInfinity, float.PositiveInfinity); }
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask, float minDepth) { return OverlapCircle(point, radius, layerMask, minDepth, float.PositiveInfinity); }
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask, float minDepth, float maxDepth)
-        {
-            var all = OverlapCircleAll(point, radius, layerMask, minDepth, maxDepth);
-            return all.Length > 0 ? all[0] : null;
-        }
-
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) { return OverlapCircleAll(point, radius, DefaultRaycastLayers, float.NegativeInfinity, float.PositiveInfinity); }
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask) { return OverlapCircleAll(point, radius, layerMask, float.NegativeInfinity, float.PositiveInfinity); }
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask, float minDepth) { return OverlapCircleAll(point, radius, layerMask, minDepth, float.PositiveInfinity); }
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask, float minDepth, float maxDepth)
         {
@@ -134,11 +93,6 @@ namespace UnityEngine
             var all = RaycastAll(origin, direction, distance, layerMask, minDepth, maxDepth);
             return all.Length > 0 ? all[0] : default(RaycastHit2D);
         }
-
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) { return RaycastAll(origin, direction, float.PositiveInfinity, DefaultRaycastLayers, float.NegativeInfinity, float.PositiveInfinity); }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance) { return RaycastAll(origin, direction, distance, DefaultRaycastLayers, float.NegativeInfinity, float.PositiveInfinity); }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask) { return RaycastAll(origin, direction, distance, layerMask, float.NegativeInfinity, float.PositiveInfinity); }
-        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask, float minDepth) { return RaycastAll(origin, direction, distance, layerMask, minDepth, float.PositiveInfinity); }
 
         // A zero direction tests the origin point only (distance 0), as Unity does.
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask, float minDepth, float maxDepth)
@@ -183,17 +137,7 @@ namespace UnityEngine
 
         // 3D rays against the 2D shapes, each in the plane z = its Transform's z ---------------------
 
-        public static RaycastHit2D GetRayIntersection(Ray ray) { return GetRayIntersection(ray, float.PositiveInfinity, DefaultRaycastLayers); }
-        public static RaycastHit2D GetRayIntersection(Ray ray, float distance) { return GetRayIntersection(ray, distance, DefaultRaycastLayers); }
-
-        public static RaycastHit2D GetRayIntersection(Ray ray, float distance, int layerMask)
-        {
-            var all = GetRayIntersectionAll(ray, distance, layerMask);
-            return all.Length > 0 ? all[0] : default(RaycastHit2D);
-        }
-
         public static RaycastHit2D[] GetRayIntersectionAll(Ray ray) { return GetRayIntersectionAll(ray, float.PositiveInfinity, DefaultRaycastLayers); }
-        public static RaycastHit2D[] GetRayIntersectionAll(Ray ray, float distance) { return GetRayIntersectionAll(ray, distance, DefaultRaycastLayers); }
 
         public static RaycastHit2D[] GetRayIntersectionAll(Ray ray, float distance, int layerMask)
         {

@@ -1,6 +1,6 @@
-// Stand-in for Unity's renderers (no renderer here: nothing is drawn): Renderer, MeshRenderer,
-// SpriteRenderer and LineRenderer keep their settings, materials and sorting, and compute their
-// world bounds from the mesh, sprite or line points and the Transform.
+// Stand-in for Unity's renderers (no renderer here: nothing is drawn): Renderer, MeshRenderer and
+// LineRenderer keep their settings, materials and sorting, and compute their world bounds from the
+// mesh or line points and the Transform.
 using System;
 using System.Collections.Generic;
 
@@ -9,26 +9,16 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material[] _sharedMaterials = new Material[0];
-        private int _sortingLayerID;
 
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
-        public uint renderingLayerMask { get; set; } = 1;
-        public int rendererPriority { get; set; }
-        public bool receiveShadows { get; set; } = true;
-        public bool forceRenderingOff { get; set; }
-        public bool allowOcclusionWhenDynamic { get; set; } = true;
 
-        public int sortingLayerID
-        {
-            get => _sortingLayerID;
-            set => _sortingLayerID = value;
-        }
+        public int sortingLayerID { get; set; }
 
         public string sortingLayerName
         {
-            get => SortingLayer.IDToName(_sortingLayerID);
-            set => _sortingLayerID = SortingLayer.NameToID(value);
+            get => SortingLayer.IDToName(sortingLayerID);
+            set => sortingLayerID = SortingLayer.NameToID(value);
         }
 
         public Material sharedMaterial
@@ -80,19 +70,11 @@ namespace UnityEngine
             _sharedMaterials[i] = copy;
         }
 
-        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(_sharedMaterials); }
-        public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(materials); }
-
         // The shape in the renderer's local space, or null when there is none (bounds then sit at the position).
         internal virtual bool GetLocalBounds(out Bounds local) { local = default(Bounds); return false; }
 
         // True when the shape's points are already world positions (LineRenderer.useWorldSpace).
         internal virtual bool BoundsInWorldSpace => false;
-
-        public Bounds localBounds
-        {
-            get { return GetLocalBounds(out Bounds b) ? b : new Bounds(Vector3.zero, Vector3.zero); }
-        }
 
         public Bounds bounds
         {
@@ -117,30 +99,10 @@ namespace UnityEngine
             }
             return new Bounds((wmin + wmax) * 0.5f, wmax - wmin);
         }
-
-        // Visible when enabled, active and inside the view of an enabled camera.
-        public bool isVisible
-        {
-            get
-            {
-                if (!enabled || !gameObject.activeInHierarchy) return false;
-                Bounds b = bounds;
-                foreach (var cam in Camera.allCameras)
-                {
-                    if (!cam.orthographic) return true;
-                    Vector3 c = cam.transform.position;
-                    float halfH = cam.orthographicSize, halfW = halfH * cam.aspect;
-                    if (b.max.x >= c.x - halfW && b.min.x <= c.x + halfW && b.max.y >= c.y - halfH && b.min.y <= c.y + halfH)
-                        return true;
-                }
-                return false;
-            }
-        }
     }
 
     public class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams { get; set; }
 
         internal override bool GetLocalBounds(out Bounds local)
         {
@@ -148,61 +110,6 @@ namespace UnityEngine
             Mesh m = filter != null ? filter.sharedMesh : null;
             if (m == null) { local = default(Bounds); return false; }
             local = m.bounds;
-            return true;
-        }
-    }
-
-    public sealed class SpriteRenderer : Renderer
-    {
-        private Sprite _sprite;
-        private Vector2 _size;
-
-        public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-        public SpriteDrawMode drawMode { get; set; } = SpriteDrawMode.Simple;
-        public SpriteTileMode tileMode { get; set; } = SpriteTileMode.Continuous;
-        public SpriteMaskInteraction maskInteraction { get; set; } = SpriteMaskInteraction.None;
-        public float adaptiveModeThreshold { get; set; } = 0.5f;
-
-        public Sprite sprite
-        {
-            get => _sprite;
-            set
-            {
-                _sprite = value;
-                if (value != null && drawMode == SpriteDrawMode.Simple) _size = SpriteSize(value);
-            }
-        }
-
-        private static Vector2 SpriteSize(Sprite s)
-        {
-            return new Vector2(s.rect.width / s.pixelsPerUnit, s.rect.height / s.pixelsPerUnit);
-        }
-
-        // Simple mode draws the sprite at its own size; sliced and tiled draw it at size.
-        public Vector2 size
-        {
-            get => drawMode == SpriteDrawMode.Simple && _sprite != null ? SpriteSize(_sprite) : _size;
-            set => _size = value;
-        }
-
-        internal override bool GetLocalBounds(out Bounds local)
-        {
-            if (_sprite == null) { local = default(Bounds); return false; }
-            Bounds sb = _sprite.bounds;
-            Vector3 center = sb.center;
-            Vector3 extentSize = sb.size;
-            if (drawMode != SpriteDrawMode.Simple)
-            {
-                Vector2 pivotNorm = new Vector2(_sprite.rect.width > 0 ? _sprite.pivot.x / _sprite.rect.width : 0.5f,
-                                                _sprite.rect.height > 0 ? _sprite.pivot.y / _sprite.rect.height : 0.5f);
-                center = new Vector3((0.5f - pivotNorm.x) * _size.x, (0.5f - pivotNorm.y) * _size.y, center.z);
-                extentSize = new Vector3(Mathf.Abs(_size.x), Mathf.Abs(_size.y), extentSize.z);
-            }
-            if (flipX) center.x = -center.x;
-            if (flipY) center.y = -center.y;
-            local = new Bounds(center, extentSize);
             return true;
         }
     }
@@ -223,8 +130,6 @@ namespace UnityEngine
         public LineAlignment alignment { get; set; } = LineAlignment.View;
         public LineTextureMode textureMode { get; set; } = LineTextureMode.Stretch;
         public Vector2 textureScale { get; set; } = new Vector2(1f, 1f);
-        public float shadowBias { get; set; } = 0.5f;
-        public bool generateLightingData { get; set; }
 
         public int positionCount
         {
@@ -265,39 +170,6 @@ namespace UnityEngine
             int n = Math.Min(positions.Length, _positions.Length);
             Array.Copy(_positions, positions, n);
             return n;
-        }
-
-        public void Simplify(float tolerance) { }
-
-        // A flat strip along the points, widths lerped from start to end.
-        public void BakeMesh(Mesh mesh, bool useTransform = false) { BakeMesh(mesh, null, useTransform); }
-
-        public void BakeMesh(Mesh mesh, Camera camera, bool useTransform = false)
-        {
-            if (mesh == null) return;
-            mesh.Clear();
-            int n = _positions.Length;
-            if (n < 2) return;
-            var verts = new Vector3[n * 2];
-            var tris = new List<int>();
-            for (int i = 0; i < n; i++)
-            {
-                Vector3 p = _positions[i];
-                Vector3 dir = i < n - 1 ? _positions[i + 1] - p : p - _positions[i - 1];
-                Vector3 side = new Vector3(-dir.y, dir.x, 0f).normalized;
-                float t = n > 1 ? i / (float)(n - 1) : 0f;
-                float half = Mathf.Lerp(startWidth, endWidth, t) * widthMultiplier * 0.5f;
-                verts[i * 2] = p + side * half;
-                verts[i * 2 + 1] = p - side * half;
-                if (i < n - 1)
-                {
-                    int a = i * 2;
-                    tris.Add(a); tris.Add(a + 2); tris.Add(a + 1);
-                    tris.Add(a + 1); tris.Add(a + 2); tris.Add(a + 3);
-                }
-            }
-            mesh.vertices = verts;
-            mesh.triangles = tris.ToArray();
         }
 
         internal override bool BoundsInWorldSpace => useWorldSpace;

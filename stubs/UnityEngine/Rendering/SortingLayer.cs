@@ -61,23 +61,15 @@ namespace UnityEngine.Rendering
 {
     public sealed class SortingGroup : Behaviour
     {
-        private int _sortingLayerID;
 
         public int sortingOrder { get; set; }
-        public bool sortAtRoot { get; set; }
 
-        public int sortingLayerID
-        {
-            get => _sortingLayerID;
-            set => _sortingLayerID = value;
-        }
+        public int sortingLayerID { get; set; }
 
         public string sortingLayerName
         {
-            get => SortingLayer.IDToName(_sortingLayerID);
-            set => _sortingLayerID = SortingLayer.NameToID(value);
+            get => SortingLayer.IDToName(sortingLayerID);
+            set => sortingLayerID = SortingLayer.NameToID(value);
         }
-
-        public static void UpdateAllSortingGroups() { }
     }
 }

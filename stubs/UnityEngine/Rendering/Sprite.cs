@@ -60,11 +60,9 @@ namespace UnityEngine
         public Texture2D texture => _texture;
         public Rect rect => _rect;
         public Rect textureRect => _rect;
-        public Vector2 textureRectOffset => Vector2.zero;
         public Vector2 pivot => _pivot;
         public float pixelsPerUnit => _pixelsPerUnit;
         public Vector4 border => _border;
-        public bool packed => false;
 
         public Bounds bounds
         {

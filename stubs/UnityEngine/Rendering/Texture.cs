@@ -13,15 +13,7 @@ namespace UnityEngine
 
         public virtual int width { get => m_Width; set => m_Width = value; }
         public virtual int height { get => m_Height; set => m_Height = value; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public TextureWrapMode wrapModeU { get => wrapMode; set => wrapMode = value; }
-        public TextureWrapMode wrapModeV { get => wrapMode; set => wrapMode = value; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public virtual int mipmapCount => 1;
-        public virtual bool isReadable => true;
-        public Vector2 texelSize => new Vector2(m_Width > 0 ? 1f / m_Width : 0f, m_Height > 0 ? 1f / m_Height : 0f);
 
         // Pixel copy used by ReadPixels, CopyTexture and Camera.Render.
         internal virtual Color32 ReadTexel(int x, int y) { return new Color32(0, 0, 0, 0); }
@@ -31,8 +23,6 @@ namespace UnityEngine
     {
         private Color32[] pixels;
         private TextureFormat _format;
-        private bool _mipChain;
-        private bool _readable = true;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
@@ -40,7 +30,6 @@ namespace UnityEngine
         {
             if (width < 0 || height < 0) throw new ArgumentException("Texture dimensions must not be negative");
             _format = textureFormat;
-            _mipChain = mipChain;
             name = "";
             Allocate(width, height);
         }
@@ -53,17 +42,11 @@ namespace UnityEngine
         }
 
         public TextureFormat format => _format;
-        public override int mipmapCount => _mipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_Width, m_Height)), 2)) : 1;
-        public override bool isReadable => _readable;
         public override int width { get => m_Width; set => throw new NotSupportedException("Texture2D width is set by Reinitialize"); }
         public override int height { get => m_Height; set => throw new NotSupportedException("Texture2D height is set by Reinitialize"); }
 
-        private static Texture2D _black, _white, _gray, _red, _normal;
-        public static Texture2D blackTexture => _black ??= Solid(new Color32(0, 0, 0, 0), "UnityBlack");
+        private static Texture2D _white;
         public static Texture2D whiteTexture => _white ??= Solid(new Color32(255, 255, 255, 255), "UnityWhite");
-        public static Texture2D grayTexture => _gray ??= Solid(new Color32(128, 128, 128, 255), "UnityGrey");
-        public static Texture2D redTexture => _red ??= Solid(new Color32(255, 0, 0, 255), "UnityRed");
-        public static Texture2D normalTexture => _normal ??= Solid(new Color32(128, 128, 255, 255), "UnityNormalMap");
 
         private static Texture2D Solid(Color32 c, string n)
         {
@@ -122,8 +105,6 @@ namespace UnityEngine
             return ToColor(pixels[WrapY(y) * m_Width + WrapX(x)]);
         }
 
-        public Color GetPixel(int x, int y, int mipLevel) { return GetPixel(x, y); }
-
         public Color GetPixelBilinear(float u, float v)
         {
             if (m_Width == 0 || m_Height == 0) return new Color(0f, 0f, 0f, 0f);
@@ -141,10 +122,7 @@ namespace UnityEngine
             pixels[y * m_Width + x] = ToColor32(color);
         }
 
-        public void SetPixel(int x, int y, Color color, int mipLevel) { SetPixel(x, y, color); }
-
         public Color[] GetPixels() { return GetPixels(0, 0, m_Width, m_Height); }
-        public Color[] GetPixels(int mipLevel) { return GetPixels(); }
 
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
@@ -156,11 +134,6 @@ namespace UnityEngine
             return result;
         }
 
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight, int mipLevel) { return GetPixels(x, y, blockWidth, blockHeight); }
-
-        public void SetPixels(Color[] colors) { SetPixels(0, 0, m_Width, m_Height, colors); }
-        public void SetPixels(Color[] colors, int mipLevel) { SetPixels(colors); }
-
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             CheckBlock(x, y, blockWidth, blockHeight);
@@ -171,13 +144,9 @@ namespace UnityEngine
                     pixels[(y + j) * m_Width + x + i] = ToColor32(colors[j * blockWidth + i]);
         }
 
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int mipLevel) { SetPixels(x, y, blockWidth, blockHeight, colors); }
-
         public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
-        public Color32[] GetPixels32(int mipLevel) { return GetPixels32(); }
 
         public void SetPixels32(Color32[] colors) { SetPixels32(0, 0, m_Width, m_Height, colors); }
-        public void SetPixels32(Color32[] colors, int mipLevel) { SetPixels32(colors); }
 
         public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
         {
@@ -201,10 +170,7 @@ namespace UnityEngine
 
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-            if (makeNoLongerReadable) _readable = false;
-        }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
         public bool Reinitialize(int width, int height)
         {
@@ -215,7 +181,6 @@ namespace UnityEngine
         public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
         {
             _format = format;
-            _mipChain = hasMipMap;
             Allocate(width, height);
             return true;
         }
@@ -256,27 +221,6 @@ namespace UnityEngine
             }
         }
 
-        public byte[] GetRawTextureData()
-        {
-            int bpp = BytesPerPixel();
-            var data = new byte[pixels.Length * bpp];
-            for (int i = 0; i < pixels.Length; i++)
-            {
-                var p = pixels[i];
-                int o = i * bpp;
-                switch (_format)
-                {
-                    case TextureFormat.Alpha8: data[o] = p.a; break;
-                    case TextureFormat.R8: data[o] = p.r; break;
-                    case TextureFormat.RGB24: data[o] = p.r; data[o + 1] = p.g; data[o + 2] = p.b; break;
-                    case TextureFormat.ARGB32: data[o] = p.a; data[o + 1] = p.r; data[o + 2] = p.g; data[o + 3] = p.b; break;
-                    case TextureFormat.BGRA32: data[o] = p.b; data[o + 1] = p.g; data[o + 2] = p.r; data[o + 3] = p.a; break;
-                    default: data[o] = p.r; data[o + 1] = p.g; data[o + 2] = p.b; data[o + 3] = p.a; break;
-                }
-            }
-            return data;
-        }
-
         // Copies pixels from the active RenderTexture (or the blank 1920x1080 screen when none is active).
         public void ReadPixels(Rect source, int destX, int destY)
         {
@@ -313,10 +257,8 @@ namespace UnityEngine
 
         private Color32[] pixels;
         private Color32 fill = new Color32(0, 0, 0, 0);
-        private bool created;
 
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default, RenderTextureReadWrite.Default) { }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth, format, RenderTextureReadWrite.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
         {
             m_Width = width;
@@ -325,8 +267,6 @@ namespace UnityEngine
             this.format = format == RenderTextureFormat.Default ? RenderTextureFormat.ARGB32 : format;
             name = "";
         }
-
-        public RenderTexture(RenderTexture other) : this(other.width, other.height, other.depth, other.format) { }
 
         public static RenderTexture active
         {
@@ -351,28 +291,21 @@ namespace UnityEngine
         public int antiAliasing { get; set; } = 1;
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; } = true;
-        public bool enableRandomWrite { get; set; }
         public bool sRGB { get; set; }
 
-        public bool Create() { created = true; return true; }
-        public bool IsCreated() { return created; }
+        public bool Create() { return true; }
 
         public void Release()
         {
-            created = false;
             pixels = null;
             fill = new Color32(0, 0, 0, 0);
         }
-
-        public void DiscardContents() { }
-        public void DiscardContents(bool discardColor, bool discardDepth) { }
 
         // Nothing renders: the whole texture takes one colour (blank, or a camera's clear colour).
         internal void Clear(Color32 c)
         {
             pixels = null;
             fill = c;
-            created = true;
         }
 
         internal void WriteTexel(int x, int y, Color32 c)
@@ -390,24 +323,9 @@ namespace UnityEngine
             return pixels != null ? pixels[y * m_Width + x] : fill;
         }
 
-        public static RenderTexture GetTemporary(int width, int height)
-        {
-            return GetTemporary(width, height, 0, RenderTextureFormat.Default, RenderTextureReadWrite.Default, 1);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
-        {
-            return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default, RenderTextureReadWrite.Default, 1);
-        }
-
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
         {
             return GetTemporary(width, height, depthBuffer, format, RenderTextureReadWrite.Default, 1);
-        }
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite)
-        {
-            return GetTemporary(width, height, depthBuffer, format, readWrite, 1);
         }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)

@@ -22,8 +22,6 @@ namespace TMPro
 
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
         }
 
         [Serializable]
@@ -41,8 +39,6 @@ namespace TMPro
         [SerializeField] protected int m_Value;
         [SerializeField] protected OptionDataList m_Options = new OptionDataList();
         [SerializeField] protected DropdownEvent m_OnValueChanged = new DropdownEvent();
-
-        public TMP_Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; RefreshShownValue(); } }
 
         public List<OptionData> options
@@ -59,11 +55,6 @@ namespace TMPro
             set { SetValue(value, true); }
         }
 
-        public void SetValueWithoutNotify(int input)
-        {
-            SetValue(input, false);
-        }
-
         void SetValue(int v, bool sendCallback)
         {
             if (v == m_Value || options.Count == 0) return;
@@ -77,25 +68,6 @@ namespace TMPro
             OptionData data = (m_Value >= 0 && m_Value < options.Count) ? options[m_Value] : null;
             if (m_CaptionText != null) m_CaptionText.text = data != null ? (data.text ?? string.Empty) : string.Empty;
             if (m_Placeholder != null) m_Placeholder.enabled = options.Count == 0 || m_Value == -1;
-        }
-
-        public void AddOptions(List<OptionData> newOptions)
-        {
-            options.AddRange(newOptions);
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<string> newOptions)
-        {
-            foreach (string s in newOptions) options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_Value = m_Placeholder != null ? -1 : 0;
-            RefreshShownValue();
         }
     }
 }

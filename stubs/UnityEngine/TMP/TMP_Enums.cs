@@ -20,19 +20,6 @@ namespace TMPro
         Highlight = 0x200,
     }
 
-    public enum FontWeight
-    {
-        Thin = 100,
-        ExtraLight = 200,
-        Light = 300,
-        Regular = 400,
-        Medium = 500,
-        SemiBold = 600,
-        Bold = 700,
-        Heavy = 800,
-        Black = 900,
-    }
-
     public enum HorizontalAlignmentOptions
     {
         Left = 0x1,
@@ -76,17 +63,6 @@ namespace TMPro
         CaplineLeft = HorizontalAlignmentOptions.Left | VerticalAlignmentOptions.Capline,
         Capline = HorizontalAlignmentOptions.Center | VerticalAlignmentOptions.Capline,
         CaplineRight = HorizontalAlignmentOptions.Right | VerticalAlignmentOptions.Capline,
-    }
-
-    public enum TextOverflowModes
-    {
-        Overflow = 0,
-        Ellipsis = 1,
-        Masking = 2,
-        Truncate = 3,
-        ScrollRect = 4,
-        Page = 5,
-        Linked = 6,
     }
 
     public enum TextWrappingModes

@@ -67,7 +67,6 @@ namespace TMPro
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
-        [Serializable] public class TextSelectionEvent : UnityEvent<string, int, int> { }
 
         [SerializeField] protected RectTransform m_TextViewport;
         [SerializeField] protected TMP_Text m_TextComponent;
@@ -85,8 +84,6 @@ namespace TMPro
         [SerializeField] protected bool m_OnFocusSelectAll = true;
         [SerializeField] protected bool m_ResetOnDeActivation = true;
         [SerializeField] protected bool m_RestoreOriginalTextOnEscape = true;
-        [SerializeField] protected TMP_FontAsset m_GlobalFontAsset;
-        [SerializeField] protected float m_GlobalPointSize = 14f;
 
         [SerializeField] protected SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] protected SubmitEvent m_OnSubmit = new SubmitEvent();
@@ -122,29 +119,7 @@ namespace TMPro
             set { m_Placeholder = value; UpdateLabel(); }
         }
 
-        public TMP_FontAsset fontAsset
-        {
-            get { return m_GlobalFontAsset; }
-            set { m_GlobalFontAsset = value; if (m_TextComponent != null) m_TextComponent.font = value; }
-        }
-
-        public float pointSize
-        {
-            get { return m_GlobalPointSize; }
-            set { m_GlobalPointSize = value; if (m_TextComponent != null) m_TextComponent.fontSize = value; }
-        }
-
         // ---- settings ----
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set
-            {
-                m_CharacterLimit = Math.Max(0, value);
-                if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) SetText(m_Text.Substring(0, m_CharacterLimit), true);
-            }
-        }
 
         public ContentType contentType
         {
@@ -169,8 +144,6 @@ namespace TMPro
             }
         }
 
-        public bool multiLine { get { return m_LineType != LineType.SingleLine; } }
-
         public CharacterValidation characterValidation
         {
             get { return m_CharacterValidation; }
@@ -182,18 +155,13 @@ namespace TMPro
             get { return m_InputValidator; }
             set { m_InputValidator = value; m_CharacterValidation = CharacterValidation.CustomValidator; m_ContentType = ContentType.Custom; }
         }
-
-        public char asteriskChar { get { return m_AsteriskChar; } set { m_AsteriskChar = value; UpdateLabel(); } }
         public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
         public bool richText { get { return m_RichText; } set { m_RichText = value; if (m_TextComponent != null) m_TextComponent.richText = value; } }
         public bool onFocusSelectAll { get { return m_OnFocusSelectAll; } set { m_OnFocusSelectAll = value; } }
-        public bool resetOnDeActivation { get { return m_ResetOnDeActivation; } set { m_ResetOnDeActivation = value; } }
-        public bool restoreOriginalTextOnEscape { get { return m_RestoreOriginalTextOnEscape; } set { m_RestoreOriginalTextOnEscape = value; } }
 
         // ---- events ----
 
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-        public SubmitEvent onSubmit { get { return m_OnSubmit; } set { m_OnSubmit = value; } }
         public SelectionEvent onSelect { get { return m_OnSelect; } set { m_OnSelect = value; } }
         public SelectionEvent onDeselect { get { return m_OnDeselect; } set { m_OnDeselect = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
@@ -268,18 +236,6 @@ namespace TMPro
         {
             get { return m_FocusPosition; }
             set { m_FocusPosition = ClampPos(value); }
-        }
-
-        public void MoveTextEnd(bool shift)
-        {
-            m_FocusPosition = m_Text.Length;
-            if (!shift) m_AnchorPosition = m_FocusPosition;
-        }
-
-        public void MoveTextStart(bool shift)
-        {
-            m_FocusPosition = 0;
-            if (!shift) m_AnchorPosition = 0;
         }
 
         // ---- focus ----
@@ -641,36 +597,22 @@ namespace TMPro
                     m_InputType = m_ContentType == ContentType.Standard ? InputType.Standard : InputType.AutoCorrect;
                     m_CharacterValidation = CharacterValidation.None;
                     break;
-                case ContentType.IntegerNumber:
-                    m_LineType = LineType.SingleLine; m_InputType = InputType.Standard;
-                    m_CharacterValidation = CharacterValidation.Integer;
-                    break;
-                case ContentType.DecimalNumber:
-                    m_LineType = LineType.SingleLine; m_InputType = InputType.Standard;
-                    m_CharacterValidation = CharacterValidation.Decimal;
-                    break;
-                case ContentType.Alphanumeric:
-                    m_LineType = LineType.SingleLine; m_InputType = InputType.Standard;
-                    m_CharacterValidation = CharacterValidation.Alphanumeric;
-                    break;
-                case ContentType.Name:
-                    m_LineType = LineType.SingleLine; m_InputType = InputType.Standard;
-                    m_CharacterValidation = CharacterValidation.Name;
-                    break;
-                case ContentType.EmailAddress:
-                    m_LineType = LineType.SingleLine; m_InputType = InputType.Standard;
-                    m_CharacterValidation = CharacterValidation.EmailAddress;
-                    break;
-                case ContentType.Password:
-                    m_LineType = LineType.SingleLine; m_InputType = InputType.Password;
-                    m_CharacterValidation = CharacterValidation.None;
-                    break;
-                case ContentType.Pin:
-                    m_LineType = LineType.SingleLine; m_InputType = InputType.Password;
-                    m_CharacterValidation = CharacterValidation.Digit;
-                    break;
+                case ContentType.IntegerNumber: SingleLine(InputType.Standard, CharacterValidation.Integer); break;
+                case ContentType.DecimalNumber: SingleLine(InputType.Standard, CharacterValidation.Decimal); break;
+                case ContentType.Alphanumeric: SingleLine(InputType.Standard, CharacterValidation.Alphanumeric); break;
+                case ContentType.Name: SingleLine(InputType.Standard, CharacterValidation.Name); break;
+                case ContentType.EmailAddress: SingleLine(InputType.Standard, CharacterValidation.EmailAddress); break;
+                case ContentType.Password: SingleLine(InputType.Password, CharacterValidation.None); break;
+                case ContentType.Pin: SingleLine(InputType.Password, CharacterValidation.Digit); break;
             }
             UpdateLabel();
+        }
+
+        void SingleLine(InputType inputType, CharacterValidation validation)
+        {
+            m_LineType = LineType.SingleLine;
+            m_InputType = inputType;
+            m_CharacterValidation = validation;
         }
 
         // ---- helpers ----

@@ -15,15 +15,12 @@ namespace TMPro
         [SerializeField] protected float m_fontSizeMax = 72f;
         [SerializeField] protected bool m_enableAutoSizing;
         [SerializeField] protected FontStyles m_fontStyle = FontStyles.Normal;
-        [SerializeField] protected FontWeight m_fontWeight = FontWeight.Regular;
         [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
         [SerializeField] protected bool m_isRichText = true;
         [SerializeField] protected TextWrappingModes m_TextWrappingMode = TextWrappingModes.Normal;
-        [SerializeField] protected TextOverflowModes m_overflowMode = TextOverflowModes.Overflow;
         [SerializeField] protected Vector4 m_margin = Vector4.zero;
         [SerializeField] protected float m_characterSpacing;
         [SerializeField] protected float m_lineSpacing;
-        [SerializeField] protected int m_maxVisibleCharacters = 99999;
 
         protected bool m_havePropertiesChanged = true;
         protected Vector2 m_renderedSize;
@@ -43,23 +40,9 @@ namespace TMPro
             }
         }
 
-        public void SetText(string sourceText)
-        {
-            text = sourceText;
-        }
-
-        public void SetText(string sourceText, bool syncTextInputBox)
-        {
-            text = sourceText;
-        }
-
         // ---- font ----
 
-        public TMP_FontAsset font
-        {
-            get { return m_fontAsset; }
-            set { m_fontAsset = value; SetDirtyText(); }
-        }
+        public TMP_FontAsset font { get => m_fontAsset; set => SetDirty(ref m_fontAsset, value); }
 
         public float fontSize
         {
@@ -67,35 +50,13 @@ namespace TMPro
             set { if (m_fontSize == value) return; m_fontSize = value; SetDirtyText(); }
         }
 
-        public float fontSizeMin
-        {
-            get { return m_fontSizeMin; }
-            set { m_fontSizeMin = value; SetDirtyText(); }
-        }
+        public float fontSizeMin { get => m_fontSizeMin; set => SetDirty(ref m_fontSizeMin, value); }
 
-        public float fontSizeMax
-        {
-            get { return m_fontSizeMax; }
-            set { m_fontSizeMax = value; SetDirtyText(); }
-        }
+        public float fontSizeMax { get => m_fontSizeMax; set => SetDirty(ref m_fontSizeMax, value); }
 
-        public bool enableAutoSizing
-        {
-            get { return m_enableAutoSizing; }
-            set { m_enableAutoSizing = value; SetDirtyText(); }
-        }
+        public bool enableAutoSizing { get => m_enableAutoSizing; set => SetDirty(ref m_enableAutoSizing, value); }
 
-        public FontStyles fontStyle
-        {
-            get { return m_fontStyle; }
-            set { m_fontStyle = value; SetDirtyText(); }
-        }
-
-        public FontWeight fontWeight
-        {
-            get { return m_fontWeight; }
-            set { m_fontWeight = value; SetDirtyText(); }
-        }
+        public FontStyles fontStyle { get => m_fontStyle; set => SetDirty(ref m_fontStyle, value); }
 
         public float alpha
         {
@@ -105,11 +66,7 @@ namespace TMPro
 
         // ---- layout ----
 
-        public TextAlignmentOptions alignment
-        {
-            get { return m_textAlignment; }
-            set { m_textAlignment = value; SetDirtyText(); }
-        }
+        public TextAlignmentOptions alignment { get => m_textAlignment; set => SetDirty(ref m_textAlignment, value); }
 
         public HorizontalAlignmentOptions horizontalAlignment
         {
@@ -117,23 +74,9 @@ namespace TMPro
             set { m_textAlignment = (TextAlignmentOptions)(((int)m_textAlignment & 0xFF00) | (int)value); SetDirtyText(); }
         }
 
-        public VerticalAlignmentOptions verticalAlignment
-        {
-            get { return (VerticalAlignmentOptions)((int)m_textAlignment & 0xFF00); }
-            set { m_textAlignment = (TextAlignmentOptions)(((int)m_textAlignment & 0xFF) | (int)value); SetDirtyText(); }
-        }
+        public bool richText { get => m_isRichText; set => SetDirty(ref m_isRichText, value); }
 
-        public bool richText
-        {
-            get { return m_isRichText; }
-            set { m_isRichText = value; SetDirtyText(); }
-        }
-
-        public TextWrappingModes textWrappingMode
-        {
-            get { return m_TextWrappingMode; }
-            set { m_TextWrappingMode = value; SetDirtyText(); }
-        }
+        public TextWrappingModes textWrappingMode { get => m_TextWrappingMode; set => SetDirty(ref m_TextWrappingMode, value); }
 
         public bool enableWordWrapping
         {
@@ -141,46 +84,17 @@ namespace TMPro
             set { m_TextWrappingMode = value ? TextWrappingModes.Normal : TextWrappingModes.NoWrap; SetDirtyText(); }
         }
 
-        public TextOverflowModes overflowMode
-        {
-            get { return m_overflowMode; }
-            set { m_overflowMode = value; SetDirtyText(); }
-        }
-
         /// <summary>Left, top, right, bottom insets inside the rect.</summary>
-        public Vector4 margin
-        {
-            get { return m_margin; }
-            set { m_margin = value; SetDirtyText(); }
-        }
+        public Vector4 margin { get => m_margin; set => SetDirty(ref m_margin, value); }
 
-        public float characterSpacing
-        {
-            get { return m_characterSpacing; }
-            set { m_characterSpacing = value; SetDirtyText(); }
-        }
+        public float characterSpacing { get => m_characterSpacing; set => SetDirty(ref m_characterSpacing, value); }
 
-        public float lineSpacing
-        {
-            get { return m_lineSpacing; }
-            set { m_lineSpacing = value; SetDirtyText(); }
-        }
-
-        public int maxVisibleCharacters
-        {
-            get { return m_maxVisibleCharacters; }
-            set { m_maxVisibleCharacters = value; }
-        }
+        public float lineSpacing { get => m_lineSpacing; set => SetDirty(ref m_lineSpacing, value); }
 
         public bool havePropertiesChanged
         {
             get { return m_havePropertiesChanged; }
             set { m_havePropertiesChanged = value; }
-        }
-
-        public bool isTextOverflowing
-        {
-            get { UpdateMeshIfDirty(); return m_isTextOverflowing; }
         }
 
         // ---- size estimates (also what a layout group reads) ----
@@ -218,27 +132,6 @@ namespace TMPro
             return PreferredValues(text, float.PositiveInfinity);
         }
 
-        public Vector2 GetPreferredValues(string text, float width, float height)
-        {
-            return PreferredValues(text, width);
-        }
-
-        public float renderedWidth
-        {
-            get { return GetRenderedValues().x; }
-        }
-
-        public float renderedHeight
-        {
-            get { return GetRenderedValues().y; }
-        }
-
-        public Vector2 GetRenderedValues()
-        {
-            UpdateMeshIfDirty();
-            return m_renderedSize;
-        }
-
         public Vector2 GetRenderedValues(bool onlyVisibleCharacters)
         {
             UpdateMeshIfDirty();
@@ -252,10 +145,6 @@ namespace TMPro
             UpdateMeshIfDirty();
         }
 
-        public void UpdateMeshPadding()
-        {
-        }
-
         protected virtual void LateUpdate()
         {
             // TMP rebuilds changed text before the canvas draws; the stand-in redoes its estimates then.
@@ -265,6 +154,12 @@ namespace TMPro
         protected void SetDirtyText()
         {
             m_havePropertiesChanged = true;
+        }
+
+        void SetDirty<T>(ref T field, T value)
+        {
+            field = value;
+            SetDirtyText();
         }
 
         protected void UpdateMeshIfDirty()

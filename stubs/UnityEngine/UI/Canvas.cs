@@ -16,17 +16,6 @@ namespace UnityEngine
         WorldSpace = 2,
     }
 
-    [Flags]
-    public enum AdditionalCanvasShaderChannels
-    {
-        None = 0,
-        TexCoord1 = 1,
-        TexCoord2 = 2,
-        TexCoord3 = 4,
-        Normal = 8,
-        Tangent = 16,
-    }
-
     /// <summary>A component that can veto a UI raycast hit at a screen point.</summary>
     public interface ICanvasRaycastFilter
     {
@@ -43,7 +32,6 @@ namespace UnityEngine
         [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         [SerializeField] private Camera m_Camera;
         [SerializeField] private float m_PlaneDistance = 100f;
-        [SerializeField] private bool m_PixelPerfect;
         [SerializeField] private bool m_OverrideSorting;
         [SerializeField] private int m_SortingOrder;
         [SerializeField] private string m_SortingLayerName = "Default";
@@ -51,7 +39,6 @@ namespace UnityEngine
         [SerializeField] private float m_ScaleFactor = 1f;
         [SerializeField] private float m_ReferencePixelsPerUnit = 100f;
         [SerializeField] private int m_TargetDisplay;
-        [SerializeField] private AdditionalCanvasShaderChannels m_AdditionalShaderChannels;
 
         public delegate void WillRenderCanvases();
         public static event WillRenderCanvases preWillRenderCanvases;
@@ -106,16 +93,9 @@ namespace UnityEngine
             get => m_ReferencePixelsPerUnit;
             set => m_ReferencePixelsPerUnit = value;
         }
-
-        public bool pixelPerfect { get => m_PixelPerfect; set => m_PixelPerfect = value; }
         public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
         public int targetDisplay { get => m_TargetDisplay; set => m_TargetDisplay = value; }
-        public AdditionalCanvasShaderChannels additionalShaderChannels
-        {
-            get => m_AdditionalShaderChannels;
-            set => m_AdditionalShaderChannels = value;
-        }
 
         public string sortingLayerName
         {
@@ -176,8 +156,6 @@ namespace UnityEngine
         }
 
         public int renderOrder => rootCanvas.m_SortingOrder;
-
-        public int cachedSortingLayerValue => SortingLayerValue(m_SortingLayerName);
 
         internal static int SortingLayerValue(string layerName)
         {
@@ -273,8 +251,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public static Material GetDefaultCanvasMaterial() => UI.Graphic.defaultGraphicMaterial;
     }
 
     /// <summary>Alpha, interactable and raycast blocking for a UI sub-tree.</summary>
@@ -302,41 +278,10 @@ namespace UnityEngine
         private readonly List<UI.UIVertex> m_Vertices = new List<UI.UIVertex>();
 
         public bool cull { get; set; }
-        public bool cullTransparentMesh { get; set; }
-        public bool hasMoved => false;
-        public int absoluteDepth => -1;
-        public bool hasRectClipping { get; private set; }
-        public Rect clippingRect { get; private set; }
 
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;
-        public void SetAlpha(float alpha) { Color c = m_Color; c.a = alpha; m_Color = c; }
-        public float GetAlpha() => m_Color.a;
-        public float GetInheritedAlpha()
-        {
-            float a = m_Color.a;
-            Transform t = transform;
-            while (t != null)
-            {
-                CanvasGroup g = t.GetComponent<CanvasGroup>();
-                if (g != null && g.enabled)
-                {
-                    a *= g.alpha;
-                    if (g.ignoreParentGroups) break;
-                }
-                t = t.parent;
-            }
-            return a;
-        }
-
-        public void EnableRectClipping(Rect rect) { hasRectClipping = true; clippingRect = rect; }
-        public void DisableRectClipping() { hasRectClipping = false; }
-        public void SetMaterial(Material material, int index) { }
-        public void SetTexture(Texture texture) { }
         public void Clear() { m_Vertices.Clear(); }
-
-        /// <summary>The vertices built at the last rebuild (stand-in: what would be drawn).</summary>
-        public List<UI.UIVertex> builtVertices => m_Vertices;
 
         internal void SetVertices(List<UI.UIVertex> verts)
         {
@@ -355,21 +300,6 @@ namespace UnityEngine.EventSystems
 
         public virtual int sortOrderPriority => int.MinValue;
         public virtual int renderOrderPriority => int.MinValue;
-        public BaseRaycaster rootRaycaster
-        {
-            get
-            {
-                BaseRaycaster root = this;
-                Transform t = transform.parent;
-                while (t != null)
-                {
-                    BaseRaycaster r = t.GetComponent<BaseRaycaster>();
-                    if (r != null) root = r;
-                    t = t.parent;
-                }
-                return root;
-            }
-        }
 
         public override string ToString() => "Name: " + gameObject + "\neventCamera: " + eventCamera;
     }
@@ -411,21 +341,12 @@ namespace UnityEngine.UI
         [SerializeField] protected Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
         [SerializeField] protected ScreenMatchMode m_ScreenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
         [SerializeField] protected float m_MatchWidthOrHeight;
-        [SerializeField] protected Unit m_PhysicalUnit = Unit.Points;
-        [SerializeField] protected float m_FallbackScreenDPI = 96f;
-        [SerializeField] protected float m_DefaultSpriteDPI = 96f;
-        [SerializeField] protected float m_DynamicPixelsPerUnit = 1f;
 
         public ScaleMode uiScaleMode { get => m_UiScaleMode; set { m_UiScaleMode = value; Handle(); } }
         public float referencePixelsPerUnit { get => m_ReferencePixelsPerUnit; set => m_ReferencePixelsPerUnit = value; }
         public float scaleFactor { get => m_ScaleFactor; set { m_ScaleFactor = Mathf.Max(0.01f, value); Handle(); } }
         public Vector2 referenceResolution { get => m_ReferenceResolution; set { m_ReferenceResolution = value; Handle(); } }
-        public ScreenMatchMode screenMatchMode { get => m_ScreenMatchMode; set { m_ScreenMatchMode = value; Handle(); } }
         public float matchWidthOrHeight { get => m_MatchWidthOrHeight; set { m_MatchWidthOrHeight = value; Handle(); } }
-        public Unit physicalUnit { get => m_PhysicalUnit; set => m_PhysicalUnit = value; }
-        public float fallbackScreenDPI { get => m_FallbackScreenDPI; set => m_FallbackScreenDPI = value; }
-        public float defaultSpriteDPI { get => m_DefaultSpriteDPI; set => m_DefaultSpriteDPI = value; }
-        public float dynamicPixelsPerUnit { get => m_DynamicPixelsPerUnit; set => m_DynamicPixelsPerUnit = value; }
 
         protected CanvasScaler() { }
 
@@ -477,34 +398,16 @@ namespace UnityEngine.UI
     [AddComponentMenu("Event/Graphic Raycaster")]
     public class GraphicRaycaster : UnityEngine.EventSystems.BaseRaycaster
     {
-        public enum BlockingObjects
-        {
-            None = 0,
-            TwoD = 1,
-            ThreeD = 2,
-            All = 3,
-        }
 
         [SerializeField] private bool m_IgnoreReversedGraphics = true;
-        [SerializeField] private BlockingObjects m_BlockingObjects = BlockingObjects.None;
 
         public bool ignoreReversedGraphics { get => m_IgnoreReversedGraphics; set => m_IgnoreReversedGraphics = value; }
-        public BlockingObjects blockingObjects { get => m_BlockingObjects; set => m_BlockingObjects = value; }
 
         private static readonly List<GraphicRaycaster> s_All = new List<GraphicRaycaster>();
 
         protected GraphicRaycaster()
         {
             lock (s_All) s_All.Add(this);
-        }
-
-        internal static List<GraphicRaycaster> AllRaycasters()
-        {
-            lock (s_All)
-            {
-                s_All.RemoveAll(r => (object)r == null || r == null);
-                return new List<GraphicRaycaster>(s_All);
-            }
         }
 
         [NonSerialized] private Canvas m_Canvas;

@@ -29,13 +29,9 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive() => isActiveAndEnabled;
 
         protected virtual void OnRectTransformDimensionsChange() { }
-        protected virtual void OnBeforeTransformParentChanged() { }
         protected virtual void OnTransformParentChanged() { }
         protected virtual void OnDidApplyAnimationProperties() { }
         protected virtual void OnCanvasGroupChanged() { }
-        protected virtual void OnCanvasHierarchyChanged() { }
-
-        public bool IsDestroyed() => this == null;
 
         internal void InternalRectTransformDimensionsChange() => OnRectTransformDimensionsChange();
     }
@@ -99,14 +95,6 @@ namespace UnityEngine.EventSystems
             Middle = 2,
         }
 
-        public enum FramePressState
-        {
-            Pressed = 0,
-            Released = 1,
-            PressedAndReleased = 2,
-            NotChanged = 3,
-        }
-
         private GameObject m_PointerPress;
 
         public GameObject pointerEnter { get; set; }
@@ -129,9 +117,6 @@ namespace UnityEngine.EventSystems
         public bool useDragThreshold { get; set; }
         public bool dragging { get; set; }
         public InputButton button { get; set; }
-        public float pressure { get; set; } = 1f;
-        public bool fullyExited { get; set; }
-        public bool reentered { get; set; }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
@@ -192,8 +177,6 @@ namespace UnityEngine.EventSystems
         public float distance;
         public float index;
         public int depth;
-        public int sortingGroupID;
-        public int sortingGroupOrder;
         public int sortingLayer;
         public int sortingOrder;
         public Vector3 worldPosition;
@@ -220,7 +203,6 @@ namespace UnityEngine.EventSystems
     // ------------------------------------------------------------------ handler interfaces
 
     public interface IEventSystemHandler { }
-    public interface IPointerMoveHandler : IEventSystemHandler { void OnPointerMove(PointerEventData eventData); }
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
@@ -236,8 +218,8 @@ namespace UnityEngine.EventSystems
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
     public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
-    public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
+    public interface ISubmitHandler : IEventSystemHandler { }
+    public interface ICancelHandler : IEventSystemHandler { }
 
     // ------------------------------------------------------------------ ExecuteEvents
 
@@ -251,9 +233,6 @@ namespace UnityEngine.EventSystems
                 throw new ArgumentException(string.Format("Invalid type: {0} passed to event expecting {1}", data?.GetType(), typeof(T)));
             return data as T;
         }
-
-        public static EventFunction<IPointerMoveHandler> pointerMoveHandler { get; } =
-            (h, d) => h.OnPointerMove(ValidateEventData<PointerEventData>(d));
         public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } =
             (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
         public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } =
@@ -282,12 +261,6 @@ namespace UnityEngine.EventSystems
             (h, d) => h.OnSelect(d);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } =
             (h, d) => h.OnDeselect(d);
-        public static EventFunction<IMoveHandler> moveHandler { get; } =
-            (h, d) => h.OnMove(ValidateEventData<AxisEventData>(d));
-        public static EventFunction<ISubmitHandler> submitHandler { get; } =
-            (h, d) => h.OnSubmit(d);
-        public static EventFunction<ICancelHandler> cancelHandler { get; } =
-            (h, d) => h.OnCancel(d);
 
         // The components of go that implement T and may receive events (enabled behaviours only).
         private static List<T> GetEventList<T>(GameObject go) where T : IEventSystemHandler
@@ -438,8 +411,6 @@ namespace UnityEngine.EventSystems
         public virtual void OnSelect(BaseEventData eventData) => Execute(EventTriggerType.Select, eventData);
         public virtual void OnDeselect(BaseEventData eventData) => Execute(EventTriggerType.Deselect, eventData);
         public virtual void OnMove(AxisEventData eventData) => Execute(EventTriggerType.Move, eventData);
-        public virtual void OnSubmit(BaseEventData eventData) => Execute(EventTriggerType.Submit, eventData);
-        public virtual void OnCancel(BaseEventData eventData) => Execute(EventTriggerType.Cancel, eventData);
     }
 
     // ------------------------------------------------------------------ raycasting
@@ -598,7 +569,6 @@ namespace UnityEngine.EventSystems
         private static readonly List<EventSystem> m_EventSystems = new List<EventSystem>();
 
         [SerializeField] private GameObject m_FirstSelected;
-        [SerializeField] private bool m_sendNavigationEvents = true;
         [SerializeField] private int m_DragThreshold = 10;
 
         [NonSerialized] private GameObject m_CurrentSelected;
@@ -631,16 +601,11 @@ namespace UnityEngine.EventSystems
                 }
             }
         }
-
-        public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
         public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
-        public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
 
         public bool isFocused => true;
         public bool alreadySelecting => m_SelectionGuard;
-
-        public void UpdateModules() { }
 
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
@@ -673,15 +638,6 @@ namespace UnityEngine.EventSystems
         {
             raycastResults.Clear();
             UIRaycasting.RaycastGraphics(eventData, raycastResults, null);
-        }
-
-        /// <summary>True when the mouse pointer was over a UI object at this frame's pointer pass.</summary>
-        public bool IsPointerOverGameObject() => IsPointerOverGameObject(kMouseLeftId);
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            if (pointerId >= 0) return false;
-            return m_PointerData.TryGetValue(kMouseLeftId, out PointerEventData d) && d.pointerEnter != null;
         }
 
         // ---------------------------------------------------------- lifecycle

@@ -25,9 +25,6 @@ namespace UnityEngine.UI
     {
         void Rebuild(CanvasUpdate executing);
         Transform transform { get; }
-        void LayoutComplete();
-        void GraphicUpdateComplete();
-        bool IsDestroyed();
     }
 
     public interface IMeshModifier
@@ -37,22 +34,16 @@ namespace UnityEngine.UI
 
     public interface IMaterialModifier
     {
-        Material GetModifiedMaterial(Material baseMaterial);
     }
 
     public interface IMaskable
     {
-        void RecalculateMasking();
     }
 
     public interface IClippable
     {
         GameObject gameObject { get; }
-        void RecalculateClipping();
         RectTransform rectTransform { get; }
-        void Cull(Rect clipRect, bool validRect);
-        void SetClipRect(Rect value, bool validRect);
-        void SetClipSoftness(Vector2 clipSoftness);
     }
 
     // ------------------------------------------------------------------ Graphic
@@ -176,27 +167,7 @@ namespace UnityEngine.UI
         public virtual Material material
         {
             get => m_Material != null ? m_Material : defaultMaterial;
-            set
-            {
-                if (m_Material == value) return;
-                m_Material = value;
-                SetMaterialDirty();
-            }
-        }
-
-        public virtual Material materialForRendering
-        {
-            get
-            {
-                Material m = material;
-                foreach (IMaterialModifier mod in GetComponents<IMaterialModifier>())
-                {
-                    Behaviour b = mod as Behaviour;
-                    if (b != null && !b.isActiveAndEnabled) continue;
-                    m = mod.GetModifiedMaterial(m);
-                }
-                return m;
-            }
+            set { if (SetPropertyUtility.SetClass(ref m_Material, value)) SetMaterialDirty(); }
         }
 
         public virtual Texture mainTexture => Texture2D.whiteTexture;
@@ -231,13 +202,6 @@ namespace UnityEngine.UI
             m_OnDirtyMaterialCallback?.Invoke();
         }
 
-        public void RegisterDirtyLayoutCallback(UnityAction action) => m_OnDirtyLayoutCallback += action;
-        public void UnregisterDirtyLayoutCallback(UnityAction action) => m_OnDirtyLayoutCallback -= action;
-        public void RegisterDirtyVerticesCallback(UnityAction action) => m_OnDirtyVertsCallback += action;
-        public void UnregisterDirtyVerticesCallback(UnityAction action) => m_OnDirtyVertsCallback -= action;
-        public void RegisterDirtyMaterialCallback(UnityAction action) => m_OnDirtyMaterialCallback += action;
-        public void UnregisterDirtyMaterialCallback(UnityAction action) => m_OnDirtyMaterialCallback -= action;
-
         /// <summary>Rebuilds the dirty graphics that are active (Canvas.ForceUpdateCanvases).</summary>
         internal static void RebuildDirtyGraphics()
         {
@@ -269,9 +233,6 @@ namespace UnityEngine.UI
                 m_MaterialDirty = false;
             }
         }
-
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
 
         protected virtual void UpdateMaterial() { }
 
@@ -312,8 +273,6 @@ namespace UnityEngine.UI
             vh.AddTriangle(2, 3, 0);
         }
 
-        public virtual void OnCullingChanged() { }
-
         // ---- lifecycle ----
 
         protected override void OnEnable()
@@ -343,8 +302,6 @@ namespace UnityEngine.UI
             SetAllDirty();
         }
 
-        protected override void OnCanvasHierarchyChanged() { }
-
         protected override void OnDidApplyAnimationProperties() => SetAllDirty();
 
         // ---- geometry helpers ----
@@ -354,10 +311,6 @@ namespace UnityEngine.UI
             RectTransform rt = rectTransform;
             return rt != null ? rt.rect : new Rect(0f, 0f, 0f, 0f);
         }
-
-        public Vector2 PixelAdjustPoint(Vector2 point) => point;
-
-        public virtual void SetNativeSize() { }
 
         // ---- raycast ----
 
@@ -442,59 +395,8 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic, IClippable, IMaskable, IMaterialModifier
     {
-        [Serializable]
-        public class CullStateChangedEvent : UnityEvent<bool> { }
-
-        [SerializeField] private bool m_Maskable = true;
-        [SerializeField] private CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
 
         [NonSerialized] protected bool m_ShouldRecalculateStencil = true;
-        [NonSerialized] protected Material m_MaskMaterial;
-        [NonSerialized] protected int m_StencilValue;
-        [NonSerialized] private bool m_IsMaskingGraphic;
-
-        public CullStateChangedEvent onCullStateChanged
-        {
-            get => m_OnCullStateChanged;
-            set => m_OnCullStateChanged = value;
-        }
-
-        public bool maskable
-        {
-            get => m_Maskable;
-            set
-            {
-                if (m_Maskable == value) return;
-                m_Maskable = value;
-                SetMaterialDirty();
-            }
-        }
-
-        public bool isMaskingGraphic
-        {
-            get => m_IsMaskingGraphic;
-            set => m_IsMaskingGraphic = value;
-        }
-
-        public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
-
-        public virtual void Cull(Rect clipRect, bool validRect) { }
-
-        public virtual void SetClipRect(Rect clipRect, bool validRect)
-        {
-            if (validRect) canvasRenderer.EnableRectClipping(clipRect);
-            else canvasRenderer.DisableRectClipping();
-        }
-
-        public virtual void SetClipSoftness(Vector2 clipSoftness) { }
-
-        public virtual void RecalculateClipping() { }
-
-        public virtual void RecalculateMasking()
-        {
-            m_ShouldRecalculateStencil = true;
-            SetMaterialDirty();
-        }
 
         protected override void OnEnable()
         {
@@ -531,12 +433,6 @@ namespace UnityEngine.UI
             Radial360 = 4,
         }
 
-        public enum OriginHorizontal { Left = 0, Right = 1 }
-        public enum OriginVertical { Bottom = 0, Top = 1 }
-        public enum Origin90 { BottomLeft = 0, TopLeft = 1, TopRight = 2, BottomRight = 3 }
-        public enum Origin180 { Bottom = 0, Left = 1, Top = 2, Right = 3 }
-        public enum Origin360 { Bottom = 0, Right = 1, Top = 2, Left = 3 }
-
         [SerializeField] private Sprite m_Sprite;
         [NonSerialized] private Sprite m_OverrideSprite;
         [SerializeField] private Type m_Type = Type.Simple;
@@ -544,9 +440,7 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_FillCenter = true;
         [SerializeField] private FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private bool m_FillClockwise = true;
         [SerializeField] private int m_FillOrigin;
-        [SerializeField] private bool m_UseSpriteMesh;
         [SerializeField] private float m_PixelsPerUnitMultiplier = 1f;
         private float m_AlphaHitTestMinimumThreshold;
 
@@ -558,41 +452,20 @@ namespace UnityEngine.UI
         public Sprite sprite
         {
             get => m_Sprite;
-            set
-            {
-                if (m_Sprite == value) return;
-                m_Sprite = value;
-                SetAllDirty();
-            }
+            set { if (SetPropertyUtility.SetClass(ref m_Sprite, value)) SetAllDirty(); }
         }
 
         public Sprite overrideSprite
         {
             get => activeSprite;
-            set
-            {
-                if (m_OverrideSprite == value) return;
-                m_OverrideSprite = value;
-                SetAllDirty();
-            }
+            set { if (SetPropertyUtility.SetClass(ref m_OverrideSprite, value)) SetAllDirty(); }
         }
 
         private Sprite activeSprite => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite;
 
-        public Type type { get => m_Type; set { if (m_Type == value) return; m_Type = value; SetVerticesDirty(); } }
+        public Type type { get => m_Type; set { if (SetPropertyUtility.SetStruct(ref m_Type, value)) SetVerticesDirty(); } }
         public bool preserveAspect { get => m_PreserveAspect; set { m_PreserveAspect = value; SetVerticesDirty(); } }
         public bool fillCenter { get => m_FillCenter; set { m_FillCenter = value; SetVerticesDirty(); } }
-        public FillMethod fillMethod
-        {
-            get => m_FillMethod;
-            set
-            {
-                if (m_FillMethod == value) return;
-                m_FillMethod = value;
-                m_FillOrigin = 0;
-                SetVerticesDirty();
-            }
-        }
         public float fillAmount
         {
             get => m_FillAmount;
@@ -604,9 +477,6 @@ namespace UnityEngine.UI
                 SetVerticesDirty();
             }
         }
-        public bool fillClockwise { get => m_FillClockwise; set { m_FillClockwise = value; SetVerticesDirty(); } }
-        public int fillOrigin { get => m_FillOrigin; set { m_FillOrigin = value; SetVerticesDirty(); } }
-        public bool useSpriteMesh { get => m_UseSpriteMesh; set { m_UseSpriteMesh = value; SetVerticesDirty(); } }
 
         public float alphaHitTestMinimumThreshold
         {
@@ -638,17 +508,6 @@ namespace UnityEngine.UI
 
         protected float multipliedPixelsPerUnit => pixelsPerUnit * m_PixelsPerUnitMultiplier;
 
-        public bool hasBorder
-        {
-            get
-            {
-                Sprite s = activeSprite;
-                if (s == null) return false;
-                Vector4 b = s.border;
-                return b.x > 0f || b.y > 0f || b.z > 0f || b.w > 0f;
-            }
-        }
-
         public override Texture mainTexture
         {
             get
@@ -664,20 +523,6 @@ namespace UnityEngine.UI
         {
             get => m_Material != null ? m_Material : defaultMaterial;
             set => base.material = value;
-        }
-
-        public override void SetNativeSize()
-        {
-            Sprite s = activeSprite;
-            if (s == null) return;
-            float ppu = pixelsPerUnit;
-            if (ppu == 0f) return;
-            float w = s.rect.width / ppu;
-            float h = s.rect.height / ppu;
-            RectTransform rt = rectTransform;
-            rt.anchorMax = rt.anchorMin;
-            rt.sizeDelta = new Vector2(w, h);
-            SetAllDirty();
         }
 
         // ---- ILayoutElement ----
@@ -789,13 +634,7 @@ namespace UnityEngine.UI
         public Texture texture
         {
             get => m_Texture;
-            set
-            {
-                if (m_Texture == value) return;
-                m_Texture = value;
-                SetVerticesDirty();
-                SetMaterialDirty();
-            }
+            set { if (SetPropertyUtility.SetClass(ref m_Texture, value)) { SetVerticesDirty(); SetMaterialDirty(); } }
         }
 
         public Rect uvRect
@@ -818,17 +657,6 @@ namespace UnityEngine.UI
                 return Texture2D.whiteTexture;
             }
         }
-
-        public override void SetNativeSize()
-        {
-            Texture tex = mainTexture;
-            if (tex == null) return;
-            int w = Mathf.RoundToInt(tex.width * m_UVRect.width);
-            int h = Mathf.RoundToInt(tex.height * m_UVRect.height);
-            RectTransform rt = rectTransform;
-            rt.anchorMax = rt.anchorMin;
-            rt.sizeDelta = new Vector2(w, h);
-        }
     }
 
     // ------------------------------------------------------------------ Text (legacy)
@@ -839,11 +667,7 @@ namespace UnityEngine.UI
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private int m_FontSize = 14;
         [SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
-        [SerializeField] private bool m_RichText = true;
         [SerializeField] private float m_LineSpacing = 1f;
-        [SerializeField] private bool m_BestFit;
-        [SerializeField] private int m_MinSize = 10;
-        [SerializeField] private int m_MaxSize = 40;
 
         protected Text()
         {
@@ -865,11 +689,7 @@ namespace UnityEngine.UI
 
         public int fontSize { get => m_FontSize; set { m_FontSize = value; SetVerticesDirty(); SetLayoutDirty(); } }
         public TextAnchor alignment { get => m_Alignment; set { m_Alignment = value; SetVerticesDirty(); } }
-        public bool supportRichText { get => m_RichText; set { m_RichText = value; SetVerticesDirty(); } }
         public float lineSpacing { get => m_LineSpacing; set { m_LineSpacing = value; SetVerticesDirty(); } }
-        public bool resizeTextForBestFit { get => m_BestFit; set { m_BestFit = value; SetVerticesDirty(); } }
-        public int resizeTextMinSize { get => m_MinSize; set => m_MinSize = value; }
-        public int resizeTextMaxSize { get => m_MaxSize; set => m_MaxSize = value; }
 
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
@@ -918,9 +738,6 @@ namespace UnityEngine.UI
         public Vector4 uv1;
         public Vector4 uv2;
         public Vector4 uv3;
-
-        public static Color32 simpleColor = new Color32(255, 255, 255, 255);
-        public static readonly Vector4 simpleTangent = new Vector4(1f, 0f, 0f, -1f);
 
         public static UIVertex simpleVert = new UIVertex
         {
@@ -989,7 +806,6 @@ namespace UnityEngine.UI
         }
 
         public int currentVertCount => m_Positions.Count;
-        public int currentIndexCount => m_Indices.Count;
 
         public void PopulateUIVertex(ref UIVertex vertex, int i)
         {
@@ -1001,18 +817,6 @@ namespace UnityEngine.UI
             vertex.uv3 = m_Uv3S[i];
             vertex.normal = m_Normals[i];
             vertex.tangent = m_Tangents[i];
-        }
-
-        public void SetUIVertex(UIVertex vertex, int i)
-        {
-            m_Positions[i] = vertex.position;
-            m_Colors[i] = vertex.color;
-            m_Uv0S[i] = vertex.uv0;
-            m_Uv1S[i] = vertex.uv1;
-            m_Uv2S[i] = vertex.uv2;
-            m_Uv3S[i] = vertex.uv3;
-            m_Normals[i] = vertex.normal;
-            m_Tangents[i] = vertex.tangent;
         }
 
         public void FillMesh(Mesh mesh)
@@ -1064,21 +868,6 @@ namespace UnityEngine.UI
             m_Indices.Add(idx0);
             m_Indices.Add(idx1);
             m_Indices.Add(idx2);
-        }
-
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int start = currentVertCount;
-            for (int i = 0; i < 4; i++) AddVert(verts[i]);
-            AddTriangle(start, start + 1, start + 2);
-            AddTriangle(start + 2, start + 3, start);
-        }
-
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
-        {
-            if (verts != null)
-                foreach (UIVertex v in verts) AddVert(v);
-            if (indices != null) m_Indices.AddRange(indices);
         }
 
         /// <summary>Adds a triangle list (every three vertices one triangle).</summary>

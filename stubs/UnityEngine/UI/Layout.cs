@@ -1,5 +1,5 @@
 // Stand-in for Unity's uGUI auto layout (engine not available here): LayoutElement, the
-// Horizontal/Vertical/Grid layout groups, ContentSizeFitter, LayoutRebuilder and LayoutUtility,
+// Horizontal/Vertical/Grid layout groups, LayoutRebuilder and LayoutUtility,
 // with RectOffset and TextAnchor. Layout works as in Unity: sizes are gathered bottom-up
 // (CalculateLayoutInput*), then set top-down (SetLayout*), horizontal before vertical.
 // ForceRebuildLayoutImmediate lays out at once; MarkLayoutForRebuild queues the layout root, and
@@ -33,14 +33,6 @@ namespace UnityEngine
         [SerializeField] private int m_Bottom;
 
         public RectOffset() { }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            m_Left = left;
-            m_Right = right;
-            m_Top = top;
-            m_Bottom = bottom;
-        }
 
         public int left { get => m_Left; set => m_Left = value; }
         public int right { get => m_Right; set => m_Right = value; }
@@ -123,7 +115,6 @@ namespace UnityEngine.UI
         protected override void OnTransformParentChanged() => SetDirty();
         protected override void OnDisable() { SetDirty(); base.OnDisable(); }
         protected override void OnDidApplyAnimationProperties() => SetDirty();
-        protected override void OnBeforeTransformParentChanged() => SetDirty();
 
         protected void SetDirty()
         {
@@ -227,8 +218,6 @@ namespace UnityEngine.UI
             m_TotalFlexibleSize = WithAxis(m_TotalFlexibleSize, axis, totalFlexible);
         }
 
-        protected void SetChildAlongAxis(RectTransform rect, int axis, float pos) => SetChildAlongAxisWithScale(rect, axis, pos, 1f);
-
         protected void SetChildAlongAxisWithScale(RectTransform rect, int axis, float pos, float scaleFactor)
         {
             if (rect == null) return;
@@ -288,8 +277,6 @@ namespace UnityEngine.UI
             if (isRootLayoutGroup) SetDirty();
         }
 
-        protected virtual void OnTransformChildrenChanged() => SetDirty();
-
         protected void SetProperty<T>(ref T currentValue, T newValue)
         {
             if ((currentValue == null && newValue == null) || (currentValue != null && currentValue.Equals(newValue))) return;
@@ -318,13 +305,6 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ReverseArrangement;
 
         public float spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
-        public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set => SetProperty(ref m_ChildForceExpandWidth, value); }
-        public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set => SetProperty(ref m_ChildForceExpandHeight, value); }
-        public bool childControlWidth { get => m_ChildControlWidth; set => SetProperty(ref m_ChildControlWidth, value); }
-        public bool childControlHeight { get => m_ChildControlHeight; set => SetProperty(ref m_ChildControlHeight, value); }
-        public bool childScaleWidth { get => m_ChildScaleWidth; set => SetProperty(ref m_ChildScaleWidth, value); }
-        public bool childScaleHeight { get => m_ChildScaleHeight; set => SetProperty(ref m_ChildScaleHeight, value); }
-        public bool reverseArrangement { get => m_ReverseArrangement; set => SetProperty(ref m_ReverseArrangement, value); }
 
         private void GetChildSizes(RectTransform child, int axis, bool controlSize, bool childForceExpand,
             out float min, out float preferred, out float flexible)
@@ -504,9 +484,6 @@ namespace UnityEngine.UI
         [SerializeField] protected int m_ConstraintCount = 2;
 
         protected GridLayoutGroup() { }
-
-        public Corner startCorner { get => m_StartCorner; set => SetProperty(ref m_StartCorner, value); }
-        public Axis startAxis { get => m_StartAxis; set => SetProperty(ref m_StartAxis, value); }
         public Vector2 cellSize { get => m_CellSize; set => SetProperty(ref m_CellSize, value); }
         public Vector2 spacing { get => m_Spacing; set => SetProperty(ref m_Spacing, value); }
         public Constraint constraint { get => m_Constraint; set => SetProperty(ref m_Constraint, value); }
@@ -639,60 +616,6 @@ namespace UnityEngine.UI
         }
     }
 
-    // ------------------------------------------------------------------ ContentSizeFitter
-
-    [AddComponentMenu("Layout/Content Size Fitter", 141)]
-    [ExecuteAlways]
-    [RequireComponent(typeof(RectTransform))]
-    public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
-    {
-        public enum FitMode
-        {
-            Unconstrained = 0,
-            MinSize = 1,
-            PreferredSize = 2,
-        }
-
-        [SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
-        [SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
-
-        protected ContentSizeFitter() { }
-
-        public FitMode horizontalFit { get => m_HorizontalFit; set { if (m_HorizontalFit == value) return; m_HorizontalFit = value; SetDirty(); } }
-        public FitMode verticalFit { get => m_VerticalFit; set { if (m_VerticalFit == value) return; m_VerticalFit = value; SetDirty(); } }
-
-        private RectTransform rectTransform => transform as RectTransform;
-
-        protected override void OnEnable() { base.OnEnable(); SetDirty(); }
-
-        protected override void OnDisable()
-        {
-            LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
-            base.OnDisable();
-        }
-
-        protected override void OnRectTransformDimensionsChange() => SetDirty();
-
-        private void HandleSelfFittingAlongAxis(int axis)
-        {
-            FitMode fitting = axis == 0 ? m_HorizontalFit : m_VerticalFit;
-            if (fitting == FitMode.Unconstrained) return;
-            float size = fitting == FitMode.MinSize
-                ? LayoutUtility.GetMinSize(rectTransform, axis)
-                : LayoutUtility.GetPreferredSize(rectTransform, axis);
-            rectTransform.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, size);
-        }
-
-        public virtual void SetLayoutHorizontal() => HandleSelfFittingAlongAxis(0);
-        public virtual void SetLayoutVertical() => HandleSelfFittingAlongAxis(1);
-
-        protected void SetDirty()
-        {
-            if (!IsActive()) return;
-            LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
-        }
-    }
-
     // ------------------------------------------------------------------ LayoutRebuilder / LayoutUtility
 
     public class LayoutRebuilder : ICanvasElement
@@ -705,9 +628,6 @@ namespace UnityEngine.UI
         private LayoutRebuilder(RectTransform root) { m_ToRebuild = root; }
 
         public Transform transform => m_ToRebuild;
-        public bool IsDestroyed() => m_ToRebuild == null;
-        public void LayoutComplete() { }
-        public void GraphicUpdateComplete() { }
 
         public void Rebuild(CanvasUpdate executing)
         {
@@ -905,15 +825,11 @@ namespace UnityEngine.UI
     [DisallowMultipleComponent]
     public class Mask : UIBehaviour, ICanvasRaycastFilter, IMaterialModifier
     {
-        [SerializeField] private bool m_ShowMaskGraphic = true;
 
         protected Mask() { }
 
         public RectTransform rectTransform => transform as RectTransform;
-        public bool showMaskGraphic { get => m_ShowMaskGraphic; set => m_ShowMaskGraphic = value; }
         public Graphic graphic => GetComponent<Graphic>();
-
-        public virtual bool MaskEnabled() => IsActive() && graphic != null;
 
         /// <summary>Children of a mask are only hit inside the mask's rect.</summary>
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
@@ -921,36 +837,6 @@ namespace UnityEngine.UI
             if (!isActiveAndEnabled) return true;
             return RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
         }
-
-        public virtual Material GetModifiedMaterial(Material baseMaterial) => baseMaterial;
-    }
-
-    [AddComponentMenu("UI/Rect Mask 2D", 14)]
-    [ExecuteAlways]
-    [DisallowMultipleComponent]
-    [RequireComponent(typeof(RectTransform))]
-    public class RectMask2D : UIBehaviour, ICanvasRaycastFilter
-    {
-        [SerializeField] private Vector4 m_Padding;
-        [SerializeField] private Vector2Int m_Softness;
-
-        protected RectMask2D() { }
-
-        public Vector4 padding { get => m_Padding; set => m_Padding = value; }
-        public Vector2Int softness { get => m_Softness; set => m_Softness = value; }
-        public RectTransform rectTransform => transform as RectTransform;
-
-        public Rect canvasRect => rectTransform != null ? rectTransform.rect : new Rect(0f, 0f, 0f, 0f);
-
-        public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
-        {
-            if (!isActiveAndEnabled) return true;
-            return RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera, m_Padding);
-        }
-
-        public void PerformClipping() { }
-        public void AddClippable(IClippable clippable) { }
-        public void RemoveClippable(IClippable clippable) { }
     }
 
     // ------------------------------------------------------------------ mesh effects
@@ -1030,16 +916,6 @@ namespace UnityEngine.UI
                     Mathf.Clamp(value.y, -kMaxEffectDistance, kMaxEffectDistance));
                 if (m_EffectDistance == v) return;
                 m_EffectDistance = v;
-                if (graphic != null) graphic.SetVerticesDirty();
-            }
-        }
-
-        public bool useGraphicAlpha
-        {
-            get => m_UseGraphicAlpha;
-            set
-            {
-                m_UseGraphicAlpha = value;
                 if (graphic != null) graphic.SetVerticesDirty();
             }
         }

@@ -31,9 +31,6 @@ namespace UnityEngine
         [SerializeField] private Vector2 m_SizeDelta = new Vector2(100f, 100f);
         [SerializeField] private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
-
         // ---- parent geometry ----
 
         private Rect ParentRect
@@ -184,8 +181,6 @@ namespace UnityEngine
             }
         }
 
-        public Object drivenByObject => null;
-
         // ---- methods ----
 
         public void GetLocalCorners(Vector3[] fourCornersArray)
@@ -224,29 +219,6 @@ namespace UnityEngine
             else sd.y = size - pr.height * (m_AnchorMax.y - m_AnchorMin.y);
             sizeDelta = sd;
         }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
-            bool fromEnd = edge == Edge.Top || edge == Edge.Right;
-            float anchor = fromEnd ? 1f : 0f;
-
-            Vector2 amin = m_AnchorMin, amax = m_AnchorMax, sd = m_SizeDelta, ap = anchoredPosition;
-            float p = axis == 0 ? m_Pivot.x : m_Pivot.y;
-            float pos = fromEnd ? -inset - size * (1f - p) : inset + size * p;
-            if (axis == 0) { amin.x = anchor; amax.x = anchor; sd.x = size; ap.x = pos; }
-            else { amin.y = anchor; amax.y = anchor; sd.y = size; ap.y = pos; }
-
-            ChangeRect(() =>
-            {
-                m_AnchorMin = amin;
-                m_AnchorMax = amax;
-                m_SizeDelta = sd;
-                anchoredPosition = ap;
-            });
-        }
-
-        public void ForceUpdateRectTransforms() { }
 
         // ---- rect change bookkeeping ----
 
@@ -350,11 +322,6 @@ namespace UnityEngine
             return false;
         }
 
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint)
-        {
-            return RectangleContainsScreenPoint(rect, screenPoint, null);
-        }
-
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
             return RectangleContainsScreenPoint(rect, screenPoint, cam, new Vector4(0f, 0f, 0f, 0f));
@@ -378,40 +345,6 @@ namespace UnityEngine
             if (cam == null) return new Vector2(worldPoint.x, worldPoint.y);
             Vector3 s = cam.WorldToScreenPoint(worldPoint);
             return new Vector2(s.x, s.y);
-        }
-
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) => point;
-
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) =>
-            rectTransform != null ? rectTransform.rect : new Rect(0f, 0f, 0f, 0f);
-
-        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
-        {
-            var corners = new Vector3[4];
-            bool any = false;
-            Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
-            Vector3 max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-            var list = new List<RectTransform>();
-            if (child != null) list.AddRange(child.GetComponentsInChildren<RectTransform>(false));
-            foreach (RectTransform rt in list)
-            {
-                rt.GetWorldCorners(corners);
-                for (int i = 0; i < 4; i++)
-                {
-                    Vector3 p = root != null ? root.InverseTransformPoint(corners[i]) : corners[i];
-                    min = new Vector3(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y), Mathf.Min(min.z, p.z));
-                    max = new Vector3(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y), Mathf.Max(max.z, p.z));
-                    any = true;
-                }
-            }
-            if (!any) return new Bounds(new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 0f));
-            Vector3 center = (min + max) * 0.5f;
-            return new Bounds(center, max - min);
-        }
-
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans)
-        {
-            return CalculateRelativeRectTransformBounds(trans, trans);
         }
     }
 }

@@ -12,6 +12,24 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    /// <summary>uGUI's property setter: stores the value and says whether it changed.</summary>
+    internal static class SetPropertyUtility
+    {
+        public static bool SetStruct<T>(ref T field, T value) where T : struct
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value)) return false;
+            field = value;
+            return true;
+        }
+
+        public static bool SetClass<T>(ref T field, T value) where T : Object
+        {
+            if (field == value) return false;
+            field = value;
+            return true;
+        }
+    }
+
     // ------------------------------------------------------------------ value types
 
     [Serializable]
@@ -80,20 +98,18 @@ namespace UnityEngine.UI
         }
 
         [SerializeField] private Mode m_Mode;
-        [SerializeField] private bool m_WrapAround;
         [SerializeField] private Selectable m_SelectOnUp;
         [SerializeField] private Selectable m_SelectOnDown;
         [SerializeField] private Selectable m_SelectOnLeft;
         [SerializeField] private Selectable m_SelectOnRight;
 
         public Mode mode { get => m_Mode; set => m_Mode = value; }
-        public bool wrapAround { get => m_WrapAround; set => m_WrapAround = value; }
         public Selectable selectOnUp { get => m_SelectOnUp; set => m_SelectOnUp = value; }
         public Selectable selectOnDown { get => m_SelectOnDown; set => m_SelectOnDown = value; }
         public Selectable selectOnLeft { get => m_SelectOnLeft; set => m_SelectOnLeft = value; }
         public Selectable selectOnRight { get => m_SelectOnRight; set => m_SelectOnRight = value; }
 
-        public static Navigation defaultNavigation => new Navigation { m_Mode = Mode.Automatic, m_WrapAround = false };
+        public static Navigation defaultNavigation => new Navigation { m_Mode = Mode.Automatic };
 
         public bool Equals(Navigation other)
         {
@@ -120,22 +136,6 @@ namespace UnityEngine.UI
             return highlightedSprite == other.highlightedSprite && pressedSprite == other.pressedSprite &&
                    selectedSprite == other.selectedSprite && disabledSprite == other.disabledSprite;
         }
-    }
-
-    [Serializable]
-    public class AnimationTriggers
-    {
-        [SerializeField] private string m_NormalTrigger = "Normal";
-        [SerializeField] private string m_HighlightedTrigger = "Highlighted";
-        [SerializeField] private string m_PressedTrigger = "Pressed";
-        [SerializeField] private string m_SelectedTrigger = "Selected";
-        [SerializeField] private string m_DisabledTrigger = "Disabled";
-
-        public string normalTrigger { get => m_NormalTrigger; set => m_NormalTrigger = value; }
-        public string highlightedTrigger { get => m_HighlightedTrigger; set => m_HighlightedTrigger = value; }
-        public string pressedTrigger { get => m_PressedTrigger; set => m_PressedTrigger = value; }
-        public string selectedTrigger { get => m_SelectedTrigger; set => m_SelectedTrigger = value; }
-        public string disabledTrigger { get => m_DisabledTrigger; set => m_DisabledTrigger = value; }
     }
 
     // ------------------------------------------------------------------ Selectable
@@ -169,7 +169,6 @@ namespace UnityEngine.UI
         [SerializeField] private Transition m_Transition = Transition.ColorTint;
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] private SpriteState m_SpriteState;
-        [SerializeField] private AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Graphic m_TargetGraphic;
 
@@ -186,16 +185,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public static int allSelectableCount => allSelectablesArray.Length;
-
-        public static int AllSelectablesNoAlloc(Selectable[] selectables)
-        {
-            Selectable[] all = allSelectablesArray;
-            int n = Math.Min(all.Length, selectables.Length);
-            Array.Copy(all, selectables, n);
-            return n;
-        }
-
         public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
 
         public Transition transition
@@ -210,18 +199,6 @@ namespace UnityEngine.UI
             set { m_Colors = value; OnSetProperty(); }
         }
 
-        public SpriteState spriteState
-        {
-            get => m_SpriteState;
-            set { m_SpriteState = value; OnSetProperty(); }
-        }
-
-        public AnimationTriggers animationTriggers
-        {
-            get => m_AnimationTriggers;
-            set { m_AnimationTriggers = value; OnSetProperty(); }
-        }
-
         public Graphic targetGraphic
         {
             get => m_TargetGraphic;
@@ -233,8 +210,7 @@ namespace UnityEngine.UI
             get => m_Interactable;
             set
             {
-                if (m_Interactable == value) return;
-                m_Interactable = value;
+                if (!SetPropertyUtility.SetStruct(ref m_Interactable, value)) return;
                 if (!m_Interactable && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
                     EventSystem.current.SetSelectedGameObject(null);
                 OnSetProperty();
@@ -247,9 +223,9 @@ namespace UnityEngine.UI
             set => m_TargetGraphic = value;
         }
 
-        [field: NonSerialized] private bool isPointerInside { get; set; }
-        [field: NonSerialized] private bool isPointerDown { get; set; }
-        [field: NonSerialized] private bool hasSelection { get; set; }
+        [NonSerialized] private bool isPointerInside;
+        [NonSerialized] private bool isPointerDown;
+        [NonSerialized] private bool hasSelection;
 
         /// <summary>Interactable, and every CanvasGroup above (up to one that ignores parent
         /// groups) allows interaction.</summary>
@@ -381,18 +357,6 @@ namespace UnityEngine.UI
             image.overrideSprite = newSprite;
         }
 
-        protected bool IsHighlighted()
-        {
-            if (!IsActive() || !IsInteractable()) return false;
-            return isPointerInside && !isPointerDown && !hasSelection;
-        }
-
-        protected bool IsPressed()
-        {
-            if (!IsActive() || !IsInteractable()) return false;
-            return isPointerDown;
-        }
-
         private void EvaluateAndTransitionToSelectionState()
         {
             if (!IsActive() || !IsInteractable()) return;
@@ -500,27 +464,17 @@ namespace UnityEngine.UI
             EvaluateAndTransitionToSelectionState();
         }
 
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-            isPointerInside = true;
-            EvaluateAndTransitionToSelectionState();
-        }
+        public virtual void OnPointerEnter(PointerEventData eventData) => SetFlag(ref isPointerInside, true);
 
-        public virtual void OnPointerExit(PointerEventData eventData)
-        {
-            isPointerInside = false;
-            EvaluateAndTransitionToSelectionState();
-        }
+        public virtual void OnPointerExit(PointerEventData eventData) => SetFlag(ref isPointerInside, false);
 
-        public virtual void OnSelect(BaseEventData eventData)
-        {
-            hasSelection = true;
-            EvaluateAndTransitionToSelectionState();
-        }
+        public virtual void OnSelect(BaseEventData eventData) => SetFlag(ref hasSelection, true);
 
-        public virtual void OnDeselect(BaseEventData eventData)
+        public virtual void OnDeselect(BaseEventData eventData) => SetFlag(ref hasSelection, false);
+
+        private void SetFlag(ref bool flag, bool value)
         {
-            hasSelection = false;
+            flag = value;
             EvaluateAndTransitionToSelectionState();
         }
 
@@ -560,14 +514,6 @@ namespace UnityEngine.UI
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
             Press();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            Press();
-            if (!IsActive() || !IsInteractable()) return;
-            DoStateTransition(SelectionState.Pressed, false);
-            DoStateTransition(currentSelectionState, false);
         }
     }
 
@@ -618,8 +564,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void Rebuild(CanvasUpdate executing) { }
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
 
         protected override void OnDestroy()
         {
@@ -699,11 +643,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
-            InternalToggle();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
             InternalToggle();
         }
     }
@@ -803,18 +742,6 @@ namespace UnityEngine.UI
             foreach (Toggle t in ActiveToggles()) return t;
             return null;
         }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (Toggle t in m_Toggles.ToArray())
-            {
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = oldAllowSwitchOff;
-        }
     }
 
     // ------------------------------------------------------------------ Slider
@@ -860,72 +787,37 @@ namespace UnityEngine.UI
         public RectTransform fillRect
         {
             get => m_FillRect;
-            set
-            {
-                if (m_FillRect == value) return;
-                m_FillRect = value;
-                UpdateCachedReferences();
-                UpdateVisuals();
-            }
+            set { if (SetPropertyUtility.SetClass(ref m_FillRect, value)) { UpdateCachedReferences(); UpdateVisuals(); } }
         }
 
         public RectTransform handleRect
         {
             get => m_HandleRect;
-            set
-            {
-                if (m_HandleRect == value) return;
-                m_HandleRect = value;
-                UpdateCachedReferences();
-                UpdateVisuals();
-            }
+            set { if (SetPropertyUtility.SetClass(ref m_HandleRect, value)) { UpdateCachedReferences(); UpdateVisuals(); } }
         }
 
         public Direction direction
         {
             get => m_Direction;
-            set
-            {
-                if (m_Direction == value) return;
-                m_Direction = value;
-                UpdateVisuals();
-            }
+            set { if (SetPropertyUtility.SetStruct(ref m_Direction, value)) UpdateVisuals(); }
         }
 
         public float minValue
         {
             get => m_MinValue;
-            set
-            {
-                if (m_MinValue == value) return;
-                m_MinValue = value;
-                Set(m_Value);
-                UpdateVisuals();
-            }
+            set { if (SetPropertyUtility.SetStruct(ref m_MinValue, value)) { Set(m_Value); UpdateVisuals(); } }
         }
 
         public float maxValue
         {
             get => m_MaxValue;
-            set
-            {
-                if (m_MaxValue == value) return;
-                m_MaxValue = value;
-                Set(m_Value);
-                UpdateVisuals();
-            }
+            set { if (SetPropertyUtility.SetStruct(ref m_MaxValue, value)) { Set(m_Value); UpdateVisuals(); } }
         }
 
         public bool wholeNumbers
         {
             get => m_WholeNumbers;
-            set
-            {
-                if (m_WholeNumbers == value) return;
-                m_WholeNumbers = value;
-                Set(m_Value);
-                UpdateVisuals();
-            }
+            set { if (SetPropertyUtility.SetStruct(ref m_WholeNumbers, value)) { Set(m_Value); UpdateVisuals(); } }
         }
 
         public virtual float value
@@ -958,8 +850,6 @@ namespace UnityEngine.UI
         protected virtual float stepSize => m_WholeNumbers ? 1f : (maxValue - minValue) * 0.1f;
 
         public virtual void Rebuild(CanvasUpdate executing) { }
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
 
         protected override void OnEnable()
         {
@@ -1126,11 +1016,6 @@ namespace UnityEngine.UI
         {
             eventData.useDragThreshold = false;
         }
-
-        public void SetDirection(Direction direction, bool includeRectLayouts)
-        {
-            this.direction = direction;
-        }
     }
 
     // ------------------------------------------------------------------ Scrollbar
@@ -1201,23 +1086,9 @@ namespace UnityEngine.UI
             }
         }
 
-        public int numberOfSteps
-        {
-            get => m_NumberOfSteps;
-            set
-            {
-                if (m_NumberOfSteps == value) return;
-                m_NumberOfSteps = value;
-                Set(m_Value);
-                UpdateVisuals();
-            }
-        }
-
         public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public virtual void Rebuild(CanvasUpdate executing) { }
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
 
         protected override void OnEnable()
         {
@@ -1297,11 +1168,6 @@ namespace UnityEngine.UI
         {
             eventData.useDragThreshold = false;
         }
-
-        public void SetDirection(Direction direction, bool includeRectLayouts)
-        {
-            this.direction = direction;
-        }
     }
 
     // ------------------------------------------------------------------ ScrollRect
@@ -1321,13 +1187,6 @@ namespace UnityEngine.UI
             Clamped = 2,
         }
 
-        public enum ScrollbarVisibility
-        {
-            Permanent = 0,
-            AutoHide = 1,
-            AutoHideAndExpandViewport = 2,
-        }
-
         [Serializable]
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
@@ -1335,24 +1194,16 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_Horizontal = true;
         [SerializeField] private bool m_Vertical = true;
         [SerializeField] private MovementType m_MovementType = MovementType.Elastic;
-        [SerializeField] private float m_Elasticity = 0.1f;
-        [SerializeField] private bool m_Inertia = true;
-        [SerializeField] private float m_DecelerationRate = 0.135f;
         [SerializeField] private float m_ScrollSensitivity = 1f;
         [SerializeField] private RectTransform m_Viewport;
         [SerializeField] private Scrollbar m_HorizontalScrollbar;
         [SerializeField] private Scrollbar m_VerticalScrollbar;
-        [SerializeField] private ScrollbarVisibility m_HorizontalScrollbarVisibility;
-        [SerializeField] private ScrollbarVisibility m_VerticalScrollbarVisibility;
-        [SerializeField] private float m_HorizontalScrollbarSpacing;
-        [SerializeField] private float m_VerticalScrollbarSpacing;
         [SerializeField] private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         private Vector2 m_PointerStartLocalCursor;
         protected Vector2 m_ContentStartPosition;
         private Vector2 m_Velocity;
         [NonSerialized] private bool m_Dragging;
-        [NonSerialized] private bool m_Scrolling;
 
         // Bounds in the view's local space: min and max corners.
         private Vector2 m_ViewMin, m_ViewMax, m_ContentMin, m_ContentMax;
@@ -1365,47 +1216,12 @@ namespace UnityEngine.UI
         public RectTransform content { get => m_Content; set => m_Content = value; }
         public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
         public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-        public MovementType movementType { get => m_MovementType; set => m_MovementType = value; }
-        public float elasticity { get => m_Elasticity; set => m_Elasticity = value; }
-        public bool inertia { get => m_Inertia; set => m_Inertia = value; }
-        public float decelerationRate { get => m_DecelerationRate; set => m_DecelerationRate = value; }
-        public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
         public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get => m_HorizontalScrollbarVisibility; set => m_HorizontalScrollbarVisibility = value; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get => m_VerticalScrollbarVisibility; set => m_VerticalScrollbarVisibility = value; }
-        public float horizontalScrollbarSpacing { get => m_HorizontalScrollbarSpacing; set => m_HorizontalScrollbarSpacing = value; }
-        public float verticalScrollbarSpacing { get => m_VerticalScrollbarSpacing; set => m_VerticalScrollbarSpacing = value; }
         public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
-        public Scrollbar horizontalScrollbar
-        {
-            get => m_HorizontalScrollbar;
-            set
-            {
-                if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition);
-                m_HorizontalScrollbar = value;
-                if (m_Horizontal && m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.AddListener(SetHorizontalNormalizedPosition);
-            }
-        }
-
-        public Scrollbar verticalScrollbar
-        {
-            get => m_VerticalScrollbar;
-            set
-            {
-                if (m_VerticalScrollbar != null) m_VerticalScrollbar.onValueChanged.RemoveListener(SetVerticalNormalizedPosition);
-                m_VerticalScrollbar = value;
-                if (m_Vertical && m_VerticalScrollbar != null) m_VerticalScrollbar.onValueChanged.AddListener(SetVerticalNormalizedPosition);
-            }
-        }
-
-        public Vector2 velocity { get => m_Velocity; set => m_Velocity = value; }
 
         protected RectTransform viewRect => m_Viewport != null ? m_Viewport : transform as RectTransform;
 
         public virtual void Rebuild(CanvasUpdate executing) { }
-        public virtual void LayoutComplete() { }
-        public virtual void GraphicUpdateComplete() { }
 
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
@@ -1439,18 +1255,12 @@ namespace UnityEngine.UI
             if (m_HorizontalScrollbar != null) m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition);
             if (m_VerticalScrollbar != null) m_VerticalScrollbar.onValueChanged.RemoveListener(SetVerticalNormalizedPosition);
             m_Dragging = false;
-            m_Scrolling = false;
             m_HasPrev = false;
             m_Velocity = new Vector2(0f, 0f);
             base.OnDisable();
         }
 
         public override bool IsActive() => base.IsActive() && m_Content != null;
-
-        public virtual void StopMovement()
-        {
-            m_Velocity = new Vector2(0f, 0f);
-        }
 
         // ---- bounds ----
 
@@ -1613,7 +1423,6 @@ namespace UnityEngine.UI
                 if (Mathf.Abs(delta.y) > Mathf.Abs(delta.x)) delta.x = delta.y;
                 delta.y = 0f;
             }
-            if (data.IsScrolling()) m_Scrolling = true;
 
             Vector2 position = m_Content.anchoredPosition;
             position += delta * m_ScrollSensitivity;
@@ -1622,7 +1431,6 @@ namespace UnityEngine.UI
 
             SetContentAnchoredPosition(position);
             UpdateBounds();
-            m_Scrolling = false;
         }
 
         public virtual void OnInitializePotentialDrag(PointerEventData eventData)
@@ -1716,7 +1524,6 @@ namespace UnityEngine.UI
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private int m_CharacterLimit;
         [SerializeField] private bool m_ReadOnly;
-        [SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] private EndEditEvent m_OnDidEndEdit = new EndEditEvent();
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
@@ -1726,10 +1533,8 @@ namespace UnityEngine.UI
 
         public Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
-        public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = Math.Max(0, value); }
         public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
         public bool isFocused => m_IsFocused;
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
         public EndEditEvent onEndEdit { get => m_OnDidEndEdit; set => m_OnDidEndEdit = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public OnValidateInput onValidateInput { get; set; }
@@ -1739,8 +1544,6 @@ namespace UnityEngine.UI
             get => m_Text;
             set => SetText(value, true);
         }
-
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         private void SetText(string value, bool sendCallback)
         {
@@ -1766,22 +1569,6 @@ namespace UnityEngine.UI
             m_OnDidEndEdit.Invoke(m_Text);
         }
 
-        /// <summary>Types characters as the keyboard would (stand-in helper for the player).</summary>
-        public void AppendText(string chars)
-        {
-            if (m_ReadOnly || chars == null) return;
-            string t = m_Text;
-            foreach (char c in chars)
-            {
-                char add = onValidateInput != null ? onValidateInput(t, t.Length, c) : c;
-                if (add == '\0') continue;
-                if (add == '\b') { if (t.Length > 0) t = t.Substring(0, t.Length - 1); continue; }
-                if (m_CharacterLimit > 0 && t.Length >= m_CharacterLimit) break;
-                t += add;
-            }
-            text = t;
-        }
-
         public override void OnSelect(BaseEventData eventData)
         {
             base.OnSelect(eventData);
@@ -1801,11 +1588,5 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnUpdateSelected(BaseEventData eventData) { }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            m_OnSubmit.Invoke(m_Text);
-        }
     }
 }

@@ -133,19 +133,6 @@ namespace UnityEngine.Events
             }
         }
 
-        public int GetPersistentEventCount() => Persistent.Count;
-
-        public Object GetPersistentTarget(int index) =>
-            index >= 0 && index < Persistent.Count ? Persistent[index].target : null;
-
-        public string GetPersistentMethodName(int index) =>
-            index >= 0 && index < Persistent.Count ? Persistent[index].methodName : "";
-
-        public void SetPersistentListenerState(int index, UnityEventCallState state)
-        {
-            if (index >= 0 && index < Persistent.Count) Persistent[index].callState = state;
-        }
-
         /// <summary>
         /// Wires a persistent call as the Inspector does (the scene builder uses this): the method is
         /// found by name on the target when the event fires. With mode EventDefined the method gets
@@ -197,9 +184,6 @@ namespace UnityEngine.Events
             }
         }
 
-        /// <summary>Number of listeners added at runtime (stand-in helper for tests and dumps).</summary>
-        public int GetRuntimeListenerCount() => m_RuntimeCalls == null ? 0 : m_RuntimeCalls.Count;
-
         public override string ToString() => base.ToString() + " " + GetType().FullName;
     }
 
@@ -236,9 +220,6 @@ namespace UnityEngine.Events
     {
         public UnityEvent() { }
 
-        public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
-
         public void Invoke(T0 arg0, T1 arg1)
         {
             InvokeAll(new object[] { arg0, arg1 }, d => ((UnityAction<T0, T1>)d)(arg0, arg1));
@@ -250,9 +231,6 @@ namespace UnityEngine.Events
     {
         public UnityEvent() { }
 
-        public void AddListener(UnityAction<T0, T1, T2> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveDelegate(call);
-
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {
             InvokeAll(new object[] { arg0, arg1, arg2 }, d => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2));
@@ -263,9 +241,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
     {
         public UnityEvent() { }
-
-        public void AddListener(UnityAction<T0, T1, T2, T3> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => RemoveDelegate(call);
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
         {
