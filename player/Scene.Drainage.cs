@@ -146,12 +146,15 @@ public partial class Scene
         return field;
     }
 
-    /// <summary>The chamber (DotPrefab): a symbol that takes clicks, tagged Chamber.</summary>
+    /// <summary>The chamber (DotPrefab): a symbol that takes clicks and drags, tagged Chamber.</summary>
     static GameObject ChamberPrefab(Scene s)
     {
         var go = s.NewPrefab("Chamber", true, typeof(Image), typeof(Button), typeof(EventTrigger), typeof(ChamberProperties));
         go.tag = "Chamber";
-        ChamberBody(go);
+        var cp = ChamberBody(go);
+        // Pointer down starts moving the chamber, pointer up drops it (and records the move).
+        Trigger(go, EventTriggerType.PointerDown, cp, "Drag");
+        Trigger(go, EventTriggerType.PointerUp, cp, "Drop");
         return go;
     }
 

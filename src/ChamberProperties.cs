@@ -257,6 +257,87 @@ public class ChamberProperties : MonoBehaviour
         app.chamberPropertiesManager.InitChamberProperties(this);
     }
 
+    // ── Moving ────────────────────────────────────────────────────────────
+
+    private UIServiceHub dragApp;
+    private Vector3 dragOffset;
+    private Vector3 dragStartLocal;
+
+    /// <summary>The transform a move shifts: a channel's wrapper for its Point, else the chamber.</summary>
+    private Transform MoveRoot()
+    {
+        AcoScript aco = GetComponentInParent<AcoScript>();
+        return aco != null ? aco.transform : transform;
+    }
+
+    /// <summary>
+    /// Pointer down: in select mode with no placement under way, starts moving the chamber with the
+    /// snapped cursor, keeping the grab offset.
+    /// </summary>
+    public void Drag()
+    {
+        UIServiceHub app = FindFirstObjectByType<UIServiceHub>();
+        if (app == null || app.gridManager == null) return;
+        if (!Input.GetMouseButton(0)) return;
+        if (app.drainageTool != null && app.drainageTool.placementType != DrainPlan.PlacementType.None) return;
+        if (app.selectionManager != null && app.selectionManager.currentMode != SelectionManager.Mode.Select) return;
+        if (app.panScript != null && app.panScript.InteractingObj != null && app.panScript.InteractingObj != gameObject) return;
+
+        dragApp = app;
+        Transform root = MoveRoot();
+        dragStartLocal = root.localPosition;
+        dragOffset = root.position - app.gridManager.GetMouseWorldPos(false, true);
+        dragOffset.z = 0f;
+        isdragging = true;
+
+        if (app.panScript != null) app.panScript.InteractingObj = gameObject;
+        if (app.cursor != null) app.cursor.SetGridCursor(CursorManager.Mode.Move, 100, true, false, CursorManager.FollowMode.Snapped);
+    }
+
+    private void Update()
+    {
+        if (!isdragging || dragApp == null || dragApp.gridManager == null) return;
+
+        Transform root = MoveRoot();
+        Vector3 target = dragApp.gridManager.GetMouseWorldPos(false, true) + dragOffset;
+        target.z = root.position.z;
+        if (target == root.position) return;
+
+        root.position = target;
+        foreach (lineController lc in LineControllers)
+        {
+            if (lc != null) lc.RebuildOverlays();
+        }
+    }
+
+    /// <summary>Pointer up: ends the move and records it for undo when the chamber really moved.</summary>
+    public void Drop()
+    {
+        if (!isdragging) return;
+        isdragging = false;
+
+        UIServiceHub app = dragApp != null ? dragApp : FindFirstObjectByType<UIServiceHub>();
+        dragApp = null;
+        if (app == null) return;
+
+        if (app.panScript != null && app.panScript.InteractingObj == gameObject) app.panScript.InteractingObj = null;
+        if (app.cursor != null) app.cursor.Default();
+
+        Vector3 newLocal = MoveRoot().localPosition;
+        if (newLocal == dragStartLocal) return;
+
+        ActionManager.MovePayload payload = new ActionManager.MovePayload
+        {
+            objectCode = code,
+            prevPosition = dragStartLocal,
+            newPosition = newLocal
+        };
+        ActionManager am = app.actionManager != null ? app.actionManager : ActionManager.Instance;
+        if (am != null) am.AddAction("[Chamber] Move", ActionManager.ActionType.Move, JsonUtility.ToJson(payload), "Chamber");
+
+        if (app.saveManager != null) app.saveManager.hasUnsavedChanges = true;
+    }
+
     /// <summary>Deselects without touching the properties panel, which is closing itself.</summary>
     public void SilentDeselectFromProperties()
     {

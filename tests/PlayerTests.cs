@@ -250,6 +250,50 @@ public class PlayerTests : SceneTest
         Assert.StartsWith("FPS", Go("Canvas/Widgets/PerformanceOverlay").GetComponent<TMP_Text>().text);
     }
 
+    [Fact]
+    public void MeshEffects_OutlineShadowAndDividerAddWhatTheirCodeSays()
+    {
+        // The Effects graphic: a 100x100 Image quad (6 stream vertices), then CustomOutline, ShadowEffect and
+        // DividerLine in turn, rebuilt on Canvas.ForceUpdateCanvases.
+        var go = Go("Canvas/Widgets/Effects");
+        Canvas.ForceUpdateCanvases();
+        var v = go.GetComponent<CanvasRenderer>().builtVertices;
+        void Is(UIVertex x, float px, float py, byte a, byte rgb = 0)
+        {
+            Assert.Equal(px, x.position.x, 3);
+            Assert.Equal(py, x.position.y, 3);
+            Assert.Equal((rgb, a), (x.color.r, x.color.a));
+        }
+        Assert.Equal(54 * 26 + 24, v.Count);
+
+        // CustomOutline: eight black half-alpha copies, each moved from the quad by effectDistance (1,-1) as its
+        // side or corner says (top, bottom, left, right, then the corners), the quad itself last: 6 -> 54.
+        var outline = v.GetRange(54 * 25, 54);
+        Is(outline[48], -50f, -50f, 255, 255);
+        var moves = new[] { (0, -1), (0, 1), (-1, 0), (1, 0), (-1, -1), (1, -1), (-1, 1), (1, 1) };
+        for (int k = 0; k < 8; k++) Is(outline[k * 6], -50f + moves[k].Item1, -50f + moves[k].Item2, 128);
+
+        // ShadowEffect: 25 copies of those 54 underneath: the primary at -45 degrees x 8, then 2 rings of 12
+        // (radius 6, 12) round it; alpha 0.35 x vertex alpha x weight, the weights (1, 12 x 0.45, 12 x 0.15) summing to 1.
+        float d = 8f * Mathf.Cos(45f * Mathf.Deg2Rad);
+        Is(v[48], -50f + d, -50f - d, 11);
+        Is(v[0], -50f + d, -51f - d, 5);
+        Is(v[54 + 48], -44f + d, -50f - d, 5);
+        Is(v[54 * 13 + 48], -38f + d, -50f - d, 2);
+
+        // DividerLine: four white 2-thick quads along the bounds of all that (outline 1 + shadow d + 12 out).
+        float x0 = -51f + d - 12f, x1 = 51f + d + 12f, y0 = -51f - d - 12f, y1 = 51f - d + 12f;
+        var lines = v.GetRange(54 * 26, 24);
+        Is(lines[0], x0, y1, 255, 255); Is(lines[2], x1, y1 + 2f, 255, 255);   // top
+        Is(lines[6], x0, y0 - 2f, 255, 255); Is(lines[8], x1, y0, 255, 255);   // bottom
+        Is(lines[12], x0 - 2f, y0, 255, 255); Is(lines[14], x0, y1, 255, 255); // left
+        Is(lines[18], x1, y0, 255, 255); Is(lines[20], x1 + 2f, y1, 255, 255); // right
+        // Its setters redraw: coverage 0.5 keeps the middle half of the top line.
+        go.GetComponent<DividerLine>().XCoverage = 0.5f;
+        Canvas.ForceUpdateCanvases();
+        Is(v[54 * 26], (3f * x0 + x1) / 4f, y1, 255, 255);
+    }
+
     // ------------------------------------------------------------------ rules
 
     [Fact]

@@ -255,6 +255,38 @@ public class SelectionTests : SceneTest
     }
 
     [Fact]
+    public void DragChamber_MovesItWithItsRun_UndoPutsItBack_RedoMovesItAgain()
+    {
+        var (scene, c) = Start();
+        DrawRun(c, "Foul", (-150, -25), (25, -25));
+        Run(c, "down 1", "up 1", "down 1", "up 1");           // the run ends, then placing ends
+        var chamber = Chambers(scene).Single(cp => cp.name == "MH02");
+        var run = Runs(scene).Single();
+        Vector3 before = chamber.transform.localPosition;
+
+        MouseAt(c, 25, -25);
+        Run(c, "down");
+        MouseAt(c, 75, 0);
+        MouseAt(c, 100, 50);
+        Run(c, "up", "frames 1");
+
+        Vector3 after = chamber.transform.localPosition;
+        Assert.True(Vector3.Distance(chamber.transform.position, new Vector3(100, 50, 0)) < 1f, chamber.transform.position.ToString());
+        Assert.Equal(chamber.transform.position, run.lineRenderer.GetPosition(1));
+        var last = ActionManager.Instance.undoList[^1];
+        Assert.Equal(("Chamber", ActionManager.ActionType.Move), (last.objectTag, last.actionType));
+        Assert.True(scene.Hub.saveManager.hasUnsavedChanges);
+
+        Run(c, "key LeftControl Z", "frames 1");
+        Assert.Equal(before, chamber.transform.localPosition);
+        Assert.Equal(chamber.transform.position, run.lineRenderer.GetPosition(1));
+
+        Run(c, "key LeftControl Y", "frames 1");
+        Assert.Equal(after, chamber.transform.localPosition);
+        Assert.Equal(chamber.transform.position, run.lineRenderer.GetPosition(1));
+    }
+
+    [Fact]
     public void UndoRedoButtons_RebindToTheNewDrawingsHistory()
     {
         var (scene, c) = Start();

@@ -282,6 +282,8 @@ namespace UnityEngine
         public void SetColor(Color color) => m_Color = color;
         public Color GetColor() => m_Color;
         public void Clear() { m_Vertices.Clear(); }
+        /// <summary>The triangle stream of the graphic's last rebuild (its mesh after its effects).</summary>
+        public List<UI.UIVertex> builtVertices => m_Vertices;
 
         internal void SetVertices(List<UI.UIVertex> verts)
         {
