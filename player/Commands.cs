@@ -57,7 +57,9 @@ public class Commands
                     {
                         var go = TakePath(parts, 1, out int next);
                         int button = parts.Count > next ? int.Parse(parts[next], Inv) : 0;
-                        EventSystem.current.SimulateClick(go, button);
+                        // The click comes in the frame's pointer events, where the EventSystem sends its clicks.
+                        void Click() { EngineLoop.PointerEvents -= Click; EventSystem.current.SimulateClick(go, button); }
+                        EngineLoop.PointerEvents += Click;
                         return Frame();
                     }
                 case "type":

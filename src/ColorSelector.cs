@@ -41,9 +41,19 @@ public class ColorSelector : MonoBehaviour
         openedCol = color;
     }
 
+    /// <summary>
+    /// Closes the picker. With the style panel open, the colour it gave the selected shape, line
+    /// shape or plot is one edit.
+    /// </summary>
     public void CloseColorPicker()
     {
         gameObject.SetActive(false);
+
+        StyleEditor styles = FindFirstObjectByType<StyleEditor>();
+        if (currentTarget == null || styles == null || !styles.StyleEditorUI.activeInHierarchy) return;
+        if (currentTarget.TryGetComponent(out ShapeScript shape)) shape.RecordShapeEditAction();
+        else if (currentTarget.TryGetComponent(out LineDrawController line)) line.RecordEditAction();
+        else if (currentTarget.TryGetComponent(out LineGenerator plot)) plot.RecordEditAction();
     }
 
     public void SetColor(Color color, bool notify)

@@ -244,12 +244,11 @@ public class DefectScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Removes the label from its run and destroys it; with recordAction the delete can be
-    /// undone.
+    /// Removes the label from its run and destroys it; unless silent, the delete can be undone.
     /// </summary>
-    public void DeleteDefect(bool recordAction)
+    public void DeleteDefect(bool silent)
     {
-        if (recordAction && ActionManager.Instance != null)
+        if (!silent && ActionManager.Instance != null)
         {
             ActionManager.Instance.AddAction("[LineLabel] Delete", ActionManager.ActionType.Delete, SaveLabelData(), "LineLabel");
         }

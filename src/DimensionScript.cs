@@ -288,7 +288,7 @@ public class DimensionScript : MonoBehaviour
     public void DeleteDimension(bool resetText = true)
     {
         TMP_InputField inputField = Text != null ? Text.GetComponent<TMP_InputField>() : null;
-        if (inputField != null & resetText)
+        if (inputField != null & resetText && !string.IsNullOrEmpty(previousText))
         {
             // The old label is restored before the snapshot below is taken, so the undo data holds
             // the text from before the edit that emptied the field.

@@ -85,6 +85,9 @@ public class DrainageTool : MonoBehaviour
             return;
         }
 
+        // An undo or redo resets the cursor (ActionManager.Reset); placing takes its cursor back.
+        if (app.cursor != null && !app.cursor.gridCursorActive) ShowPlacementState();
+
         if (Input.GetKeyDown(KeyCode.Return))
         {
             app.helpText.HighlightPrompt(app.helpText.EnterKey, true);

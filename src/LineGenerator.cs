@@ -954,7 +954,7 @@ public class LineGenerator : MonoBehaviour
     public void SetOutlineThickness(float thickness)
     {
         if (LR != null) {
-            LR.widthMultiplier = Mathf.Max(0f, thickness);
+            LR.startWidth = LR.endWidth = Mathf.Max(0f, thickness);
         }
     }
 

@@ -56,6 +56,9 @@ public class ObjectSelectManager : MonoBehaviour {
     }
 
     public void ClearSelectedReference() {
+        // A plot is selected by the same click that reaches the canvas; its MeshClickHandler
+        // decides whether that click deselects it, and then clears this reference itself.
+        if (selected != null && selected.TryGetComponent(out MeshClickHandler plot) && plot.IsSelected) return;
         selected = null;
     }
 

@@ -1128,7 +1128,7 @@ public class TextEditor : MonoBehaviour
                 }
                 break;
 
-            case "LineLabel":
+            case "DefectLabel":
                 var defect = input.GetComponentInParent<DefectScript>();
                 if (defect != null)
                 {

@@ -241,6 +241,21 @@ public class DrainageTests : SceneTest
         Assert.Equal(new[] { "MH01", "MH03" }, Chambers(scene).Select(cp => cp.name).ToArray());
         Assert.Empty(Runs(scene));
         Assert.Equal("[Chamber] Deleted", scene.Hub.actionManager.undoList.Last().actionName);
+
+        // Undone, it comes back under its own name, not one counted from the chambers left.
+        c.Run("key LeftControl Z");
+        Assert.Equal(new[] { "MH01", "MH02", "MH03" }, Chambers(scene).Select(cp => cp.name).OrderBy(n => n).ToArray());
+        Assert.Equal(2, Runs(scene).Length);
+    }
+
+    [Fact]
+    public void Undo_WhileDrawing_TheNextClickPlacesUnderTheMouse()
+    {
+        var (scene, c) = Start();
+        DrawRun(c, "Foul", (-150, -25), (25, -25));
+        c.Run("key LeftControl Z");
+        ClickAt(c, 200, -25);
+        Assert.Equal(new[] { -150f, 200f }, Chambers(scene).Select(cp => cp.transform.position.x).OrderBy(x => x).ToArray());
     }
 
     [Fact]
@@ -274,6 +289,11 @@ public class DrainageTests : SceneTest
         c.Run("key Return");
         var lc = Runs(scene).Single();
         string code = lc.code;
+        var label = lc.GetComponentInChildren<ReferenceScript>();
+        label.Size = "150";
+        label.UpdateReferences(false);
+        label.ReferenceBox.localPosition += new Vector3(20, 15, 0);   // the pipe label dragged aside
+        Vector3 moved = label.ReferenceBox.localPosition;
 
         lc.RemoveLineSegment(lc.GetComponentInChildren<OverlayLine>().gameObject, true);
         EngineLoop.RunFrames(1);
@@ -288,6 +308,7 @@ public class DrainageTests : SceneTest
         Assert.Equal(code, restored.code);
         Assert.Equal(new[] { "MH01", "MH02" }, restored.dots.Select(d => d.name).ToArray());
         Assert.Equal("Run01", restored.transform.parent.name);
+        Assert.Equal(moved, restored.GetComponentInChildren<ReferenceScript>().ReferenceBox.localPosition);
     }
 
     [Fact]

@@ -132,6 +132,28 @@ public class PlotsTests : SceneTest
     }
 
     [Fact]
+    public void Plot_WeightIsUndoneAndRedone_CtrlDCopiesTheClickedPlot()
+    {
+        (scene, c) = Start();
+        DrawPlot(new Vector2(-25, -125), new Vector2(75, -125), new Vector2(75, -25), new Vector2(-25, -25));
+        var inside = ScreenAt(0, -100);
+        Press(inside.x, inside.y);
+        Run("call Canvas/ShapeEditorScript ShapeEditorScript.SetOutLineThickness 3", "frames 2");
+        LineGenerator Plot() => scene.Hub.saveManager.PlotParent.GetComponentInChildren<LineGenerator>();
+        Run("key LeftControl Z", "frames 2");
+        Assert.Equal(1f, Plot().GetOutlineThickness());
+        Run("key LeftControl Y", "frames 2");
+        Assert.Equal(3f, Plot().GetOutlineThickness());
+
+        // The click that selects a plot reaches the canvas too; the plot stays the one Ctrl+D copies.
+        Press(300, 300);
+        Press(inside.x, inside.y);
+        Run("key LeftControl D", "frames 2");
+        Assert.Equal(2, scene.Hub.saveManager.PlotParent.GetComponentsInChildren<LineGenerator>().Length);
+        Assert.EndsWith("/Create/Plot", Records().Last());
+    }
+
+    [Fact]
     public void Plot_RotatesIn15DegreeSteps_AddPointInserts_LockUnlock_DeleteAsksFirst()
     {
         (scene, c) = Start();

@@ -264,7 +264,14 @@ public class SavingTests : SceneTest
         Assert.Equal(0.75f, label.GetTargetSegmentT(), 2);
         Assert.Equal(Vector3.Lerp(a, b, 0.75f).y, label.transform.position.y, 3);
 
-        label.DeleteDefect(true);
+        // Its first style edit in the text editor is recorded.
+        var field = label.GetComponentInChildren<TMPro.TMP_InputField>();
+        scene.Hub.textEditor.SendInputField(field, (RectTransform)field.transform);
+        scene.Hub.textEditor.BoldClick();
+        c.Run("frames 1");
+        Assert.Equal(("LineLabel", ActionManager.ActionType.Edit), (scene.Hub.actionManager.undoList.Last().objectTag, scene.Hub.actionManager.undoList.Last().actionType));
+
+        label.DeleteDefect(false);   // as box select and Delete call it
         c.Run("frames 1");
         Assert.Empty(run.defects);
         Assert.Equal("[LineLabel] Delete", scene.Hub.actionManager.undoList.Last().actionName);

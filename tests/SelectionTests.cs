@@ -118,6 +118,21 @@ public class SelectionTests : SceneTest
     // ------------------------------------------------------------------ rules
 
     [Fact]
+    public void ColourPicker_DoneRecordsTheColourOfTheSelectedShape()
+    {
+        var (scene, c) = Start();
+        var square = DrawSquare(scene, c);
+        string before = square.GetInfilColourAsHex();
+        RunSilent(c, "mouse 1005 607", "down", "up", "frames 1",
+            "click Canvas/ShapeEditorScript/PropertiesEditor/ShapeStyles/ShapeStylesTab/InfilColourField/InfilColour",
+            "click Canvas/ColorSelector/Swatches/Red", "click Canvas/ColorSelector/Done");
+        Assert.NotEqual(before, square.GetInfilColourAsHex());
+        Assert.Equal(ActionManager.ActionType.Edit, ActionManager.Instance.undoList[^1].actionType);
+        RunSilent(c, "key LeftControl Z", "frames 1");
+        Assert.Equal(before, scene.Hub.shapeTool.SquareParent.GetChild(0).GetComponent<ShapeScript>().GetInfilColourAsHex());
+    }
+
+    [Fact]
     public void UndoRedoButtons_GreyOutWhenTheirListIsEmpty()
     {
         var (scene, c) = Start();

@@ -271,9 +271,13 @@ public class ShapesTests : SceneTest
         Run(c, "frames 2");
         Assert.Equal(94f, d.B2.transform.position.x, 2);
 
+        string text = d.Text.GetComponent<TMP_InputField>().text;
         d.Select();
         Run(c, "key Delete", "frames 1");
         Assert.Empty(Save().DimensionParent.GetComponentsInChildren<DimensionScript>());
+        // Undone, it comes back with its label (never edited, so there is no earlier text to put back).
+        Run(c, "key LeftControl Z", "frames 2");
+        Assert.Equal(text, Save().DimensionParent.GetComponentInChildren<DimensionScript>().Text.GetComponent<TMP_InputField>().text);
     }
 
     // ------------------------------------------------------------------ rules

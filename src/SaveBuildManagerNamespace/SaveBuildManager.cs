@@ -449,11 +449,14 @@ namespace SaveBuildManagerNamespace
 				drainTool.MakeNodeConnectionPoint(cp);
 			}
 
-			// This replaces the saved objectName set earlier. That name is cleared first, so that
-			// GenerateObjectName counts only the chambers before this one, as DrainageTool numbers a
-			// new chamber (a file's MH01 loads as MH01).
-			dot.name = string.Empty;
-			dot.name = GenerateObjectName(dot.transform.parent, cp.drainStyle);
+			// On load this replaces the saved objectName set earlier (undo and redo keep it). That
+			// name is cleared first, so that GenerateObjectName counts only the chambers before this
+			// one, as DrainageTool numbers a new chamber (a file's MH01 loads as MH01).
+			if (!isUndoRedo)
+			{
+				dot.name = string.Empty;
+				dot.name = GenerateObjectName(dot.transform.parent, cp.drainStyle);
+			}
             
 			return dot;
 		}
@@ -800,8 +803,10 @@ namespace SaveBuildManagerNamespace
 			// Legacy files keep the prefab position and size of the reference label.
 			if (!isLegacyFile)
 			{
-				refRect.localPosition = overlayToApply.reftextpos;
-				refRect.sizeDelta = overlayToApply.reftextscale;
+				refRect.localPosition = overlayToApply.refobjposition;
+				refRect.sizeDelta = overlayToApply.refobjscale;
+				refScript.ReferenceBox.localPosition = overlayToApply.reftextpos;
+				refScript.ReferenceBox.sizeDelta = overlayToApply.reftextscale;
 			}
 
 			TMP_Text refText = refScript.PipeReference.textComponent;
