@@ -141,6 +141,15 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
+    public void J2_NewDrawing_SnapsToItsOwnGrid()
+    {
+        Run(c, "click Canvas/MenuManager/NewDrawingButton", "click Canvas/MenuManager/NewDrawingUI/BlankSelectButton",
+            "click Canvas/MenuManager/NewDrawingUI/CreateButton", "click " + Cards + "RunPreset_Foul/Start",
+            "mouse 1000 561", "mouse 1000 560", "frames 1");
+        Assert.Equal("X [25.00] Y [0.00]", scene.Hub.tb.TextCoordinates.text);
+    }
+
+    [Fact]
     public void J3_MessagePrompt_ShowsAToastAndHidesItAfterItsTime()
     {
         c.Run("call Canvas/MessagePromptScript MessagePromptScript.SendPrompt Saved");

@@ -198,18 +198,18 @@ namespace UnityEngine
             return includeInactive || go.activeInHierarchy;
         }
 
+        /// <summary>The lowest instance id as Unity numbers them: objects made while the program runs get negative,
+        /// falling ids, so the newest of them comes first, and the scene's objects after them in load order.</summary>
         internal static Object FindFirst(Type type, bool includeInactive)
         {
             Object best = null;
             foreach (var list in ListsFor(type))
                 foreach (var o in list)
-                    if (IsFindable(o, includeInactive))
-                    {
-                        if (best == null || o.GetInstanceID() < best.GetInstanceID()) best = o;
-                        break;
-                    }
+                    if (IsFindable(o, includeInactive) && (best == null || UnityId(o) < UnityId(best))) best = o;
             return best;
         }
+
+        static long UnityId(Object o) => o.m_Runtime ? -(long)o.GetInstanceID() : o.GetInstanceID();
 
         internal static List<Object> FindAll(Type type, bool includeInactive, FindObjectsSortMode sortMode)
         {

@@ -16,6 +16,7 @@ namespace UnityEngine
         string m_Name;
         internal bool m_Destroyed;
         internal bool m_DestroyPending;
+        internal bool m_Runtime = !EngineLoop.IsLoading;
 
         public Object()
         {
@@ -113,6 +114,7 @@ namespace UnityEngine
             copy.m_InstanceID = System.Threading.Interlocked.Increment(ref s_NextInstanceId);
             copy.m_Destroyed = false;
             copy.m_DestroyPending = false;
+            copy.m_Runtime = !EngineLoop.IsLoading;
             return copy;
         }
     }
