@@ -108,8 +108,8 @@ public partial class Scene
         ((RectTransform)label.transform).localPosition = new Vector3(10.64f, 10.64f, 0f);
         var ps = label.GetComponent<PropertiesScript>();
         ps.cmproperties = cp;
-        ps.RefInputField = LabelField("RefInputField", label.transform, new Vector3(0f, 4f, 0f));
-        ps.ILInputField = LabelField("ILInputField", label.transform, new Vector3(0f, -4f, 0f));
+        ps.RefInputField = LabelField("RefInputField", "Ref", label.transform, new Vector3(0f, 4f, 0f), ps);
+        ps.ILInputField = LabelField("ILInputField", "IL", label.transform, new Vector3(0f, -4f, 0f), ps);
         var borders = Ui("Borders", label.transform, typeof(Image));
         borders.GetComponent<Image>().raycastTarget = false;
         borders.SetActive(false);
@@ -128,9 +128,13 @@ public partial class Scene
         return cp;
     }
 
-    static TMP_InputField LabelField(string name, Transform parent, Vector3 position)
+    /// <summary>A line of the chamber label: its background (hidden while the other line is edited) takes the clicks
+    /// that focus it, and a drag begun on it moves the label; an empty label takes its size from the hint.</summary>
+    static TMP_InputField LabelField(string name, string hint, Transform parent, Vector3 position, PropertiesScript ps)
     {
-        var go = Ui(name, parent, typeof(TMP_InputField));
+        var go = Ui(name, parent, typeof(Image), typeof(TMP_InputField));
+        Trigger(go, EventTriggerType.BeginDrag, ps, "Drag");
+        Trigger(go, EventTriggerType.EndDrag, ps, "Drop");
         ((RectTransform)go.transform).sizeDelta = new Vector2(40f, 8f);
         ((RectTransform)go.transform).localPosition = position;
         var field = go.GetComponent<TMP_InputField>();
@@ -141,6 +145,7 @@ public partial class Scene
         var placeholder = Ui("Placeholder", go.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         placeholder.fontSize = 6f;
         placeholder.raycastTarget = false;
+        placeholder.text = hint;
         field.textComponent = text;
         field.placeholder = placeholder;
         return field;
@@ -235,6 +240,9 @@ public partial class Scene
         // ---- the pipe label ----
         var reference = Ui("Reference", strip.transform, typeof(ReferenceScript));
         var rs = reference.GetComponent<ReferenceScript>();
+        // A drag begun on it moves it (ReferenceScript drops it on release), a click opens it for editing.
+        Trigger(reference, EventTriggerType.BeginDrag, rs, "Drag");
+        Trigger(reference, EventTriggerType.PointerClick, rs, "OnClick");
         var refBox = Ui("Box", reference.transform, typeof(Image));
         refBox.GetComponent<Image>().color = Color.white;
         ((RectTransform)refBox.transform).sizeDelta = new Vector2(30f, 10f);

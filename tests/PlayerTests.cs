@@ -150,6 +150,48 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
+    public void ChamberLabel_ClickFocusesItsLine_TabMovesToTheNext()
+    {
+        DrawRun(c, "Foul", (25, 0), (125, 0));
+        Run(c, "down 1", "up 1", "key Return");
+        var label = Chambers(scene)[0].textProperties;   // its Ref line at (35.64, 14.64)
+        MouseAt(c, 38, 15);
+        Run(c, "down", "up");
+        Assert.True(label.RefInputField.isFocused);
+        Assert.False(Go("Canvas/ChamberPropertiesManager/ChamberPropertiesUI").activeSelf);
+        Run(c, "type " + Commands.PathOf(label.RefInputField.gameObject) + " MH1", "down", "up", "key Tab", "frames 2");
+        Assert.True(label.ILInputField.isFocused);
+        Assert.Equal(0, EngineLoop.ExceptionCount);
+    }
+
+    [Fact]
+    public void Labels_DragByMouse_ThePipeLabelOpensOnAClick()
+    {
+        DrawRun(c, "Foul", (25, 0), (125, 0));
+        Run(c, "down 1", "up 1", "key Return");
+        var label = Chambers(scene)[0].textProperties.transform;
+        var pipe = Runs(scene)[0].GetComponentInChildren<ReferenceScript>();
+        pipe.Size = "150";
+        pipe.UpdateReferences(false);
+        void DragBy(float x, float y, float dx, float dy)
+        {
+            MouseAt(c, x, y);
+            c.Run("down");
+            MouseAt(c, x + 6, y);   // past the drag threshold (10 pixels): the drag begins here
+            MouseAt(c, x + 6 + dx, y + dy);
+            c.Run("up");
+        }
+        DragBy(38, 15, 10, 10);
+        Assert.Equal(20.64f, label.position.y, 2);   // from 10.64
+        DragBy(75, 12, 10, 0);
+        Assert.Equal(85f, pipe.ReferenceBox.position.x, 2);
+        MouseAt(c, 85, 12);
+        Run(c, "down", "up");
+        Assert.True(pipe.PipeReference.isFocused);
+        Assert.False(Go("Canvas/LinePropertiesManager/LinePropertiesUI").activeSelf);
+    }
+
+    [Fact]
     public void J3_MessagePrompt_ShowsAToastAndHidesItAfterItsTime()
     {
         c.Run("call Canvas/MessagePromptScript MessagePromptScript.SendPrompt Saved");

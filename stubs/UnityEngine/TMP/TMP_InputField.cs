@@ -1,7 +1,8 @@
 // Stand-in for TextMeshPro's input field (TMPro.TMP_InputField). There is no keyboard or IME here: the
 // player types through SimulateTyping / SimulateSubmit / SimulateEndEdit, which follow TMP's rules:
 //  - focus: selecting the field (EventSystem) raises onSelect and activates it; ActivateInputField takes
-//    effect in the next LateUpdate (as in TMP); activation selects all text when onFocusSelectAll is set.
+//    effect in the next LateUpdate (as in TMP); activation selects all text when onFocusSelectAll is set;
+//    a left click activates it and goes no further up (TMP's OnPointerClick).
 //  - each typed character goes through onValidateInput (if set), else characterValidation (custom
 //    inputValidator included), then replaces the selection and is inserted at the caret unless
 //    characterLimit is reached; onValueChanged is raised per accepted character.
@@ -19,7 +20,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, IUpdateSelectedHandler
+    public class TMP_InputField : Selectable, IUpdateSelectedHandler, IPointerClickHandler
     {
         public enum ContentType
         {
@@ -304,6 +305,12 @@ namespace TMPro
                 int idx = TMP_TextUtilities.GetCursorIndexFromPosition(m_TextComponent, eventData.position, cam);
                 m_AnchorPosition = m_FocusPosition = ClampPos(idx);
             }
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left) return;
+            ActivateInputField();
         }
 
         /// <summary>
