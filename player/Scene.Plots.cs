@@ -31,6 +31,7 @@ public partial class Scene
         save.PlotBasePrefab = plot;
         save.PointPrefab = point;
 
+        s.DrawingToolButton("Plot", plotTool, nameof(PlotTool.BeginPlotTool));
         PlotPrompts(s);
 
         // ---- bushes and trees ----
@@ -47,6 +48,8 @@ public partial class Scene
         save.AssetPrefab = asset;
         save.BushSprite = assetTool.Bush;
         save.TreeSprite = assetTool.Tree;
+        s.DrawingToolButton("Bush", assetTool, nameof(AssetTool.AddBush));
+        s.DrawingToolButton("Tree", assetTool, nameof(AssetTool.AddTree));
 
         // ---- roads ----
         var roadParent = save.RoadParent != null ? save.RoadParent : s.DrawingParent("RoadParent");
@@ -78,6 +81,7 @@ public partial class Scene
         var imageTool = ctx.insertImageTool;
         imageTool.insertedImageParent = s.DrawingParent("InsertedImageParent");
         imageTool.insertedImagePrefab = InsertedImagePrefab(s);
+        s.DrawingToolButton("Picture", imageTool, nameof(InsertImageTool.BeginInsertImageTool));
     }
 
     // ------------------------------------------------------------------ helpers
@@ -279,6 +283,8 @@ public partial class Scene
             styleEditor = shapeEditor.gameObject.AddComponent<StyleEditor>();
         }
 
+        styleEditor.LinetypeToggle = shapeEditor.LineTypeField.GetComponent<Toggle>();
+        styleEditor.LineThicknessToggle = shapeEditor.LineWeightField.GetComponent<Toggle>();
         var ui = Ui("StyleEditorUI", styleEditor.transform);
         ((RectTransform)ui.transform).sizeDelta = new Vector2(300f, 200f);
         styleEditor.StyleEditorUI = ui;

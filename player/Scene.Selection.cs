@@ -1,6 +1,6 @@
 // The selection area of the scene: the selection tool bar (select, rotate, box select, zoom) that SelectionManager
-// highlights, the undo and redo buttons that UndoRedoButtonScript greys out, and the drawing's marquee (PanScript's
-// zoomSelect) that box select and zoom select draw.
+// highlights, with the button that duplicates the selection, the undo and redo buttons that UndoRedoButtonScript greys
+// out, and the drawing's marquee (PanScript's zoomSelect) that box select and zoom select draw.
 
 public partial class Scene
 {
@@ -21,6 +21,7 @@ public partial class Scene
         sm.rotateModeBttn = SelectionButton("rotateModeBttn", sm.selectionPanel.transform, "Rotate", sm, nameof(SelectionManager.RotateTool), out sm.rotateIcon);
         sm.selectionModeBttn = SelectionButton("selectionModeBttn", sm.selectionPanel.transform, "Box select", sm, nameof(SelectionManager.SelectionMode), out sm.SelectionModeIcon);
         sm.zoomModeBttn = SelectionButton("zoomModeBttn", sm.selectionPanel.transform, "Zoom", sm, nameof(SelectionManager.ZoomTool), out sm.ZoomIcon);
+        UiButton("DuplicateButton", sm.selectionPanel.transform, "Duplicate", sm, nameof(SelectionManager.DuplicateSelected));
 
         var undo = Find<UndoRedoButtonScript>();
         undo.undoButton = SelectionButton("UndoButton", undo.transform, "Undo", undo, nameof(UndoRedoButtonScript.Undo), out undo.undoIcon);

@@ -46,6 +46,9 @@ public partial class Scene
         ctx.dimTool.BracketPrefab = save.BracketPrefab = bracket;
         ctx.dimTool.TextInputPrefab = save.TextPrefab_Dim = label;
 
+        foreach (var kind in new[] { "Square", "Circle", "Line", "Text" })
+            s.DrawingToolButton(kind, tool, nameof(ShapeTool.BeginShapeTool), kind);
+
         ShapeEditorParts(s);
         TextPresetPanel(s);
         TextEditorPanel(s);
@@ -265,6 +268,8 @@ public partial class Scene
         Trigger(root, EventTriggerType.PointerExit, tbs, "HoverExit");
 
         tbs.transfromScript = TransformBox(root);
+        // Shown when the box is selected.
+        tbs.transfromScript.gameObject.SetActive(false);
         return root;
     }
 
@@ -330,6 +335,10 @@ public partial class Scene
         content.SetActive(false);
         TextStyleControls(content.transform, gts, "SetTextSize", out _);
         var title = Ui("TabTitle", panel.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        var toggle = Ui("ToggleButton", panel.transform, typeof(Image), typeof(CustomToggle)).GetComponent<CustomToggle>();
+        toggle.targetGraphic = toggle.GetComponent<Image>();
+        toggle.onValueChanged.AddPersistentListener(gts, nameof(GlobalTextSettings.ToggleSettingsPanel), PersistentListenerMode.Void);
+        SetField(gts, "toggleButton", toggle);
 
         SetField(gts, "settingsPanel", panel);
         SetField(gts, "contentPanel", content);
@@ -418,9 +427,20 @@ public partial class Scene
         outline.AddComponent<Button>().onClick.AddPersistentListener(editor, "SetOutLineColour", PersistentListenerMode.Void);
         editor.OutLineColour = outline.GetComponent<Image>();
 
-        editor.LineTypeField = Field("LineTypeField");
-        var typeOptions = Ui("LineTypeOptions", editor.LineTypeField.transform);
-        typeOptions.SetActive(false);
+        // Each of the line type and weight fields is the toggle that opens its list of options.
+        GameObject Opener(string name, string options, string method)
+        {
+            var field = Field(name);
+            var list = Ui(options, field.transform);
+            list.SetActive(false);
+            var toggle = field.AddComponent<CustomToggle>();
+            toggle.targetGraphic = field.AddComponent<Image>();
+            field.AddComponent<StackSorter>().ContentParent = list.transform;
+            toggle.onValueChanged.AddPersistentListener(editor, method, PersistentListenerMode.Object, toggle);
+            return list;
+        }
+        var typeOptions = Opener("LineTypeField", "LineTypeOptions", nameof(ShapeEditorScript.LineTypeToggle));
+        editor.LineTypeField = typeOptions.transform.parent.gameObject;
         editor.LineType_Options = typeOptions;
         GameObject TypeOption(string name, string method) =>
             ImageButton(name, typeOptions.transform, new Vector2(200f, 25f), editor, method);
@@ -434,10 +454,9 @@ public partial class Scene
         editor.dotted_line_type = TypeOption("DottedLine", "SetDottedLine");
         editor.DottedImage = ShapesImage("Icon", editor.dotted_line_type.transform, new Vector2(60f, 4f), false, Color.black).GetComponent<Image>();
 
-        editor.LineWeightField = Field("LineWeightField");
-        editor.line_thickness_Prev = Ui("Weight", editor.LineWeightField.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        var weights = Ui("LineWeightOptions", editor.LineWeightField.transform);
-        weights.SetActive(false);
+        var weights = Opener("LineWeightField", "LineWeightOptions", nameof(ShapeEditorScript.WeightOptionToggle));
+        editor.LineWeightField = weights.transform.parent.gameObject;
+        editor.line_thickness_Prev = UiText("Weight", editor.LineWeightField.transform);
         editor.LineWeight_Options = weights;
         editor.lineThicknessOptions = weights.transform;
         foreach (float w in new[] { 0.5f, 1f, 2f, 3f, 4f, 6f })

@@ -99,9 +99,15 @@ public partial class Scene
         menu.Toolbar = Panel("Toolbar", menu.transform, true);
         menu.DrawingOverlay = Panel("DrawingOverlay", menu.transform, false);
         menu.ExportModeMenu = Panel("ExportModeMenu", menu.transform, false);
+        UiButton("ExportModeButton", menu.Toolbar.transform, "Export", menu, nameof(MenuManager.InitExportMode));
 
         var im = Find<InterfaceManager>();
         im.FileMenus = Panel("FileMenus", im.transform, false);
+        UiButton("FileMenuButton", im.transform, "File").onClick
+            .AddPersistentListener(im, nameof(InterfaceManager.setFileMenus), PersistentListenerMode.Bool, true);
+        UiButton("SaveButton", im.FileMenus.transform, "Save", menu, nameof(MenuManager.Save));
+        UiButton("SaveAsButton", im.FileMenus.transform, "Save As", menu, nameof(MenuManager.SaveAs));
+        UiButton("OpenButton", im.FileMenus.transform, "Open", menu, nameof(MenuManager.Load));
         im.contextView = Panel("contextView", im.transform, false);
         im.contextTitle = Ui("contextTitle", im.contextView.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         im.editModeUI = Panel("editModeUI", im.transform, false);
@@ -119,6 +125,7 @@ public partial class Scene
         tb.EditPrompt = Panel("EditPrompt", tb.transform, false);
         tb.LinePropertiesToolTipPrompt = Panel("LinePropertiesToolTipPrompt", tb.transform, false);
         tb.TextCoordinates = Ui("TextCoordinates", tb.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        UiButton("DimensionButton", menu.ToolSelection.transform, "Dimension", tb, nameof(Toolbar.SelectDimensionTool));
 
         var overlay = Find<OverlayManager>();
         overlay.GridSlider = UiSlider("GridSlider", overlay.transform, 0f, 1f, 0.95f);

@@ -211,7 +211,7 @@ public class LineDrawController : MonoBehaviour
             if (ActionManager.Instance != null)
                 setupLineCreateAction();
 
-            shapetool.EndDraw();
+            shapetool.FinishTool();
         }
 
         if (Points.Count == 0)
@@ -822,7 +822,7 @@ public class LineDrawController : MonoBehaviour
         shapetool.LineTool = false;
 
         shapetool.lineCurrentLine = null;
-        shapetool.EndDraw();
+        shapetool.FinishTool();
     }
 
     /// <summary>

@@ -313,7 +313,7 @@ public class ShapeTool : MonoBehaviour
 
     // ------------------------------------------------------------------ common
 
-    void FinishTool()
+    public void FinishTool()
     {
         EndDraw();
         app.cursor.Default();

@@ -10,6 +10,7 @@ using Xunit;
 public class PlotsTests : SceneTest
 {
     const string Drawing = "\"Main Camera/Untitled";
+    const string Tools = "click " + Drawing + "/ToolButtons/";
 
     Scene scene;
     Commands c;
@@ -30,7 +31,7 @@ public class PlotsTests : SceneTest
     /// <summary>Draws a plot through the plot tool: one left press per corner (world units), then Return.</summary>
     LineGenerator DrawPlot(params Vector2[] corners)
     {
-        Run("call " + Drawing + "/PlotTool\" PlotTool.BeginPlotTool");
+        Run(Tools + "Plot\"");
         foreach (var p in corners)
         {
             var s = ScreenAt(p.x, p.y);
@@ -56,7 +57,7 @@ public class PlotsTests : SceneTest
     public void J15_PlotTool_AddsCornersRemovesTheLastOnRightClick_ReturnFinishes_ClickSelects_DragMoves()
     {
         (scene, c) = Start();
-        Run("call " + Drawing + "/PlotTool\" PlotTool.BeginPlotTool");
+        Run(Tools + "Plot\"");
         foreach (var p in new[] { new Vector2(-25, -125), new Vector2(75, -125), new Vector2(75, -25), new Vector2(25, -75), new Vector2(150, 50) })
         {
             var s = ScreenAt(p.x, p.y);
@@ -138,7 +139,8 @@ public class PlotsTests : SceneTest
         DrawPlot(new Vector2(-25, -125), new Vector2(75, -125), new Vector2(75, -25), new Vector2(-25, -25));
         var inside = ScreenAt(0, -100);
         Press(inside.x, inside.y);
-        Run("call Canvas/ShapeEditorScript ShapeEditorScript.SetOutLineThickness 3", "frames 2");
+        const string weight = "click Canvas/ShapeEditorScript/PropertiesEditor/ShapeStyles/ShapeStylesTab/LineWeightField";
+        Run(weight, weight + "/LineWeightOptions/3", "frames 2");
         LineGenerator Plot() => scene.Hub.saveManager.PlotParent.GetComponentInChildren<LineGenerator>();
         Run("key LeftControl Z", "frames 2");
         Assert.Equal(1f, Plot().GetOutlineThickness());
@@ -161,7 +163,7 @@ public class PlotsTests : SceneTest
         var inside = ScreenAt(0, -100);
         Press(inside.x, inside.y);
 
-        Run("frames 2", "call Canvas/ShapeEditorScript ShapeEditorScript.AddPoint");
+        Run("frames 2", "click Canvas/ShapeEditorScript/PropertiesEditor/TransformTab/AddPoint");
         Assert.True(plot.addMode);
         var edge = ScreenAt(75, -75);                              // the middle of the right edge
         Press(edge.x, edge.y);
@@ -202,12 +204,12 @@ public class PlotsTests : SceneTest
     {
         (scene, c) = Start();
         var foliage = scene.Hub.saveManager.FoliageParent;
-        Run("call " + Drawing + "/AssetTool\" AssetTool.AddBush", "mouse 800 300", "frames 2");
+        Run(Tools + "Bush\"", "mouse 800 300", "frames 2");
         var preview = foliage.GetChild(0);
         Assert.Equal(new Vector3(-100, -125), preview.localPosition);
         Assert.False(preview.GetComponent<Image>().raycastTarget);
         Run("down", "up", "mouse 900 300", "frames 2", "down", "up", "key Return", "frames 2");
-        Run("call " + Drawing + "/AssetTool\" AssetTool.AddTree", "mouse 1100 300", "frames 2", "down", "up", "key Return", "frames 2");
+        Run(Tools + "Tree\"", "mouse 1100 300", "frames 2", "down", "up", "key Return", "frames 2");
 
         Assert.Equal(new[] { "Bush", "Bush", "Tree" }, foliage.Cast<Transform>().Select(t => t.name).ToArray());
         Assert.Equal(new Vector3(75, -125), foliage.GetChild(2).localPosition);
@@ -315,7 +317,7 @@ public class PlotsTests : SceneTest
     {
         (scene, c) = Start();
         var parent = scene.Hub.insertImageTool.insertedImageParent;
-        Run("call " + Drawing + "/InsertImageTool\" InsertImageTool.BeginInsertImageTool", "file " + Png());
+        Run(Tools + "Picture\"", "file " + Png());
         Run("mouse 800 300", "down", "mouse 890 345", "mouse 980 390", "frames 1", "up", "frames 2");
         var picture = parent.GetComponentInChildren<InsertedImageScript>();
         Assert.Equal(8, picture.rawImage.texture.width);
@@ -342,17 +344,17 @@ public class PlotsTests : SceneTest
     {
         (scene, c) = Start();
         var parent = scene.Hub.insertImageTool.insertedImageParent;
-        Run("call " + Drawing + "/InsertImageTool\" InsertImageTool.BeginInsertImageTool", "file " + Png());
+        Run(Tools + "Picture\"", "file " + Png());
         Press(800, 300);
         Assert.Equal(new Vector2(240, 160), ((RectTransform)parent.GetChild(0)).sizeDelta);
 
-        Run("call " + Drawing + "/InsertImageTool\" InsertImageTool.BeginInsertImageTool", "file");
+        Run(Tools + "Picture\"", "file");
         Press(1300, 250);
         Run("frames 2");
         Assert.Equal(1, parent.childCount);
         Assert.Equal(0, SFB.StandaloneFileBrowser.QueuedAnswerCount);
 
-        Run("call " + Drawing + "/InsertImageTool\" InsertImageTool.BeginInsertImageTool", "mouse 1300 250", "frames 2");
+        Run(Tools + "Picture\"", "mouse 1300 250", "frames 2");
         Assert.True(scene.Hub.insertImageTool.imageToolActive);
         Run("key Escape", "frames 2");
         Assert.False(scene.Hub.insertImageTool.imageToolActive);

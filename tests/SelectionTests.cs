@@ -8,7 +8,7 @@ public class SelectionTests : SceneTest
     /// <summary>Draws a square with the shape tool from screen (900,500) to (1100,700); it lands at world (25,37.5).</summary>
     static ShapeScript DrawSquare(Scene scene, Commands c)
     {
-        RunSilent(c, "call \"Main Camera/Untitled/ShapeTool\" ShapeTool.BeginShapeTool Square",
+        RunSilent(c, "click \"Main Camera/Untitled/ToolButtons/Square\"",
             "mouse 900 500", "down", "mouse 1000 600", "mouse 1100 700", "up", "frames 2");
         var parent = scene.Hub.shapeTool.SquareParent;
         return parent.GetChild(parent.childCount - 1).GetComponent<ShapeScript>();
@@ -18,6 +18,10 @@ public class SelectionTests : SceneTest
     static void RunSilent(Commands c, params string[] lines) => Assert.Equal("", Run(c, lines));
 
     static int Squares(Scene scene) => scene.Hub.shapeTool.SquareParent.childCount;
+
+    /// <summary>Places a straight road from the road picker at screen (x, 300).</summary>
+    static void PlaceRoad(Commands c, int x) => RunSilent(c, "click Canvas/RoadToolSelector/DropdownToggle",
+        "click Canvas/RoadToolSelector/DropdownContent/Straight", "mouse " + x + " 300", "frames 2", "down", "up", "key Return", "frames 10");
 
     // ------------------------------------------------------------------ jobs
 
@@ -216,7 +220,7 @@ public class SelectionTests : SceneTest
     public void DeleteSelected_RecordsABushAsAnAssetDelete()
     {
         var (scene, c) = Start();
-        RunSilent(c, "call \"Main Camera/Untitled/AssetTool\" AssetTool.AddBush", "mouse 1400 300", "frames 1", "down",
+        RunSilent(c, "click \"Main Camera/Untitled/ToolButtons/Bush\"", "mouse 1400 300", "frames 1", "down",
             "up", "key Return", "frames 10");
         var foliage = scene.Hub.assetTool.foliageParent;
         Assert.Equal(1, foliage.childCount);
@@ -236,7 +240,7 @@ public class SelectionTests : SceneTest
     public void DeleteSelected_BoxSelectedLineShape_RecordsOneDelete()
     {
         var (scene, c) = Start();
-        RunSilent(c, "call \"Main Camera/Untitled/ShapeTool\" ShapeTool.BeginShapeTool Line",
+        RunSilent(c, "click \"Main Camera/Untitled/ToolButtons/Line\"",
             "mouse 600 300", "down", "up", "mouse 700 300", "down", "up", "mouse 700 400", "down", "up", "key Return", "frames 10");
         var lines = scene.Hub.shapeTool.LineParent;
         Assert.Single(lines.GetComponentsInChildren<LineDrawController>());
@@ -256,8 +260,8 @@ public class SelectionTests : SceneTest
     public void Duplicate_OfARoad_GetsANewCodeAndACreateRecord()
     {
         var (scene, c) = Start();
-        RunSilent(c, "call Canvas/Toolbar Toolbar.SetRoadStyle 0 Straight", "mouse 1300 300", "frames 2", "down", "up", "key Return", "frames 10",
-            "mouse 1320 315", "frames 1", "down", "up", "frames 2", "key LeftControl D", "frames 2");
+        PlaceRoad(c, 1300);
+        RunSilent(c, "mouse 1320 315", "frames 1", "down", "up", "frames 2", "key LeftControl D", "frames 2");
         var roads = scene.Hub.roadTool.RoadParent.GetComponentsInChildren<RoadScript>();
         Assert.Equal(2, roads.Length);
         Assert.NotEqual(roads[0].code, roads[1].code);
@@ -267,6 +271,27 @@ public class SelectionTests : SceneTest
 
         RunSilent(c, "key LeftControl Z", "frames 1");
         Assert.Single(scene.Hub.roadTool.RoadParent.GetComponentsInChildren<RoadScript>());
+    }
+
+    [Fact]
+    public void DuplicateButton_CopiesABoxSelectionOfTwoRoads()
+    {
+        var (scene, c) = Start();
+        PlaceRoad(c, 1200);
+        PlaceRoad(c, 1400);
+        RunSilent(c, "click Canvas/SelectionManager/selectionPanel/selectionModeBttn", "mouse 1100 150", "down", "mouse 1550 450", "up",
+            "frames 1", "click Canvas/SelectionManager/selectionPanel/DuplicateButton", "frames 2");
+        Assert.Equal(4, scene.Hub.roadTool.RoadParent.GetComponentsInChildren<RoadScript>().Length);
+        Assert.Equal(4, ActionManager.Instance.undoList.FindAll(r => r.objectTag == "Road" && r.actionType == ActionManager.ActionType.Create).Count);
+    }
+
+    [Fact]
+    public void OverlayDrawing_OpensAtTheDrawingsZoom()
+    {
+        var (_, c) = Start();
+        RunSilent(c, "click Canvas/MenuManager/NewDrawingButton", "click Canvas/MenuManager/NewDrawingUI/overlaySelectButton",
+            "file", "click Canvas/MenuManager/NewDrawingUI/CreateButton", "mouse 960 540", "frames 2");
+        Assert.Equal(300f, Camera.main.orthographicSize);
     }
 
     [Fact]

@@ -9,6 +9,8 @@ using Xunit;
 public class ShapesTests : SceneTest
 {
     const string Drawing = "\"Main Camera/Untitled";
+    const string Tools = "click " + Drawing + "/ToolButtons/";
+    const string Editor = "click Canvas/ShapeEditorScript/PropertiesEditor/";
 
     static SaveManager Save() => Object.FindFirstObjectByType<SaveManager>();
 
@@ -18,7 +20,7 @@ public class ShapesTests : SceneTest
     /// <summary>Places a text box with the shape tool at screen (960,360), world (0,-100).</summary>
     static TextBoxScript PlaceTextBox(Commands c)
     {
-        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Text", "mouse 960 360", "down", "up", "frames 2");
+        Run(c, Tools + "Text\"", "mouse 960 360", "down", "up", "frames 2");
         return Save().TextBoxParent.GetChild(0).GetComponent<TextBoxScript>();
     }
 
@@ -26,7 +28,7 @@ public class ShapesTests : SceneTest
     public void J11_SquareIsDrawnSnappedSelectedMovedAndDeleted()
     {
         var (_, c) = Start();
-        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Square",
+        Run(c, Tools + "Square\"",
             "mouse 900 500", "down", "mouse 950 550", "mouse 1000 600", "up", "frames 2");
 
         var square = Save().SquareParent.GetChild(0);
@@ -53,7 +55,7 @@ public class ShapesTests : SceneTest
     public void J11_HandlesResizeAndTheRotateHandleTurnsIn15DegreeSteps()
     {
         var (_, c) = Start();
-        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Square",
+        Run(c, Tools + "Square\"",
             "mouse 900 500", "down", "mouse 1000 600", "up", "frames 2", "mouse 960 540", "down", "up", "frames 2");
         var square = (RectTransform)Save().SquareParent.GetChild(0);
 
@@ -79,28 +81,27 @@ public class ShapesTests : SceneTest
     public void J11_StylePanelSetsWeightTypeColourLockDuplicateAndArrange()
     {
         var (_, c) = Start();
-        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Circle",
+        Run(c, Tools + "Circle\"",
             "mouse 900 500", "down", "mouse 1000 600", "up", "frames 2", "mouse 960 540", "down", "up", "frames 1");
         var shape = Save().CircleParent.GetChild(0).GetComponent<ShapeScript>();
         Assert.Same(shape.gameObject, Object.FindFirstObjectByType<ShapeEditorScript>().CurrentShape);
 
-        Run(c, "call Canvas/ShapeEditorScript ShapeEditorScript.SetOutLineThickness 2", "frames 1");
+        Run(c, Editor + "ShapeStyles/ShapeStylesTab/LineWeightField", Editor + "ShapeStyles/ShapeStylesTab/LineWeightField/LineWeightOptions/2");
         Assert.Equal(2f, shape.GetOutlineThickness());
         Assert.Contains("[Shape] Style Change", Actions());
 
-        Run(c, "call Canvas/ShapeEditorScript ShapeEditorScript.SetInfilColour");
-        Object.FindFirstObjectByType<ColorSelector>().SetColor(Color.red, true);
-        Run(c, "frames 1");
-        Assert.Equal(Color.red, shape.Infil.color);
+        Run(c, Editor + "ShapeStyles/ShapeStylesTab/InfilColourField/InfilColour", "click Canvas/ColorSelector/Swatches/Red",
+            "click Canvas/ColorSelector/Done");
+        Assert.Equal(new Color(0.9f, 0.1f, 0.1f, 1f), shape.Infil.color);
 
-        Run(c, "call Canvas/ShapeEditorScript ShapeEditorScript.ToggleLockPosition");
+        Run(c, Editor + "TransformTab/LockPosition");
         Assert.True(shape.isLocked);
-        Run(c, "call Canvas/ShapeEditorScript ShapeEditorScript.DuplicateShape", "frames 2");
+        Run(c, Editor + "TransformTab/Duplicate", "frames 2");
         Assert.Equal(2, Save().CircleParent.childCount);
         var copy = Save().CircleParent.GetChild(1).GetComponent<ShapeScript>();
         Assert.True(copy.sortingOrder > shape.sortingOrder);
 
-        Run(c, "call Canvas/ShapeEditorScript ShapeEditorScript.SetArrange 0");
+        Run(c, Editor + "TransformTab/BringToFront");
         Assert.True(shape.sortingOrder > copy.sortingOrder);
     }
 
@@ -108,7 +109,7 @@ public class ShapesTests : SceneTest
     public void J12_LineShapeGetsAPointPerClickAndReturnFinishesIt()
     {
         var (_, c) = Start();
-        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Line",
+        Run(c, Tools + "Line\"",
             "mouse 870 540", "down", "up", "mouse 960 630", "down", "up", "mouse 1050 540", "down", "up");
 
         var line = Save().LineShapeParent.GetComponentInChildren<LineDrawController>();
@@ -132,7 +133,7 @@ public class ShapesTests : SceneTest
     public void J12_SelectedLineTakesACurveAPointAndDelete()
     {
         var (_, c) = Start();
-        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Line",
+        Run(c, Tools + "Line\"",
             "mouse 870 540", "down", "up", "mouse 960 630", "down", "up", "mouse 1050 540", "down", "up",
             "mouse 1050 450", "key Return", "frames 2");
         var line = Save().LineShapeParent.GetComponentInChildren<LineDrawController>();
@@ -168,6 +169,7 @@ public class ShapesTests : SceneTest
         var (_, c) = Start();
         var box = PlaceTextBox(c);
         Assert.Equal(10f, box.TextBoxField.textComponent.fontSize);
+        Assert.False(box.transfromScript.gameObject.activeSelf);
         Assert.Contains("[TextBox] Create", Actions());
         float emptyWidth = ((RectTransform)box.transform).sizeDelta.x;
 
@@ -199,7 +201,7 @@ public class ShapesTests : SceneTest
     public void J14_FreeDimensionMeasuresBetweenTwoClicks_TwoBackspacesOnAnEmptyLabelRemoveIt()
     {
         var (_, c) = Start();
-        Run(c, "call Canvas/Toolbar Toolbar.SelectDimensionTool",
+        Run(c, "click Canvas/MenuManager/ToolSelection/DimensionButton",
             "mouse 870 540", "down", "up", "mouse 1050 540", "frames 1", "down", "up", "frames 2");
 
         var d = Save().DimensionParent.GetComponentsInChildren<DimensionScript>().Single();
@@ -219,10 +221,10 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J12_ClickingTheFirstPointClosesTheLoop()
+    public void J12_ClickingTheFirstPointClosesTheLoop_TheToolEndsAndTheLineCanBeSelected()
     {
-        var (_, c) = Start();
-        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Line",
+        var (scene, c) = Start();
+        Run(c, Tools + "Line\"",
             "mouse 870 540", "down", "up", "mouse 960 630", "down", "up", "mouse 1050 540", "down", "up",
             "mouse 900 500", "mouse 870 540", "down", "up", "frames 2");
 
@@ -233,19 +235,22 @@ public class ShapesTests : SceneTest
         Assert.True(line.GetComponent<SmartLineRenderer>().IsLooped);
         Assert.Contains("[Line Shape] LineShape Created", Actions());
         Assert.False(Object.FindFirstObjectByType<ShapeTool>().LineTool);
+        Assert.False(scene.Find<InterfaceManager>().editModeUI.activeSelf);
+        Run(c, "mouse 915 585", "down", "up", "frames 1");
+        Assert.True(line.isSelected);
     }
 
     [Fact]
     public void J13_TextEditorBoldIsRecordedAndTheGlobalPresetReachesNewBoxes()
     {
         var (_, c) = Start();
-        Run(c, "call Canvas/GlobalTextSettings GlobalTextSettings.ItalicClick");
+        Run(c, "click Canvas/GlobalTextSettings/SettingsPanel/ToggleButton", "click Canvas/GlobalTextSettings/SettingsPanel/ContentPanel/Italic");
         var box = PlaceTextBox(c);
         Assert.True(box.HasItalic());
         Assert.False(box.HasBold());
 
         Run(c, "type " + Drawing + "/Drawing/TextBoxParent/Text Box 1/InputField\" Note");
-        Run(c, "call Canvas/TextEditor TextEditor.BoldClick", "frames 1");
+        Run(c, "click Canvas/TextEditor/EditorPanel/Bold", "frames 1");
         Assert.True(box.HasBold());
         Assert.Contains("[TextBox] Style Change", Actions());
     }
@@ -254,11 +259,11 @@ public class ShapesTests : SceneTest
     public void J14_DimensionOnLinePointsFollowsThemAndDeleteRemovesIt()
     {
         var (_, c) = Start();
-        Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Line",
+        Run(c, Tools + "Line\"",
             "mouse 870 540", "down", "up", "mouse 1050 540", "down", "up", "mouse 1050 450", "key Return", "frames 2");
         var line = Save().LineShapeParent.GetComponentInChildren<LineDrawController>();
 
-        Run(c, "call Canvas/Toolbar Toolbar.SelectDimensionTool");
+        Run(c, "click Canvas/MenuManager/ToolSelection/DimensionButton");
         Assert.True(line.Points[0].GetComponent<UnityEngine.UI.Image>().enabled);
         Run(c, "mouse 870 540", "down", "up", "mouse 1050 540", "frames 1", "down", "up", "frames 2");
 
@@ -348,7 +353,7 @@ public class ShapesTests : SceneTest
     {
         var (_, c) = Start();
         for (int i = 0; i < 3; i++)
-            Run(c, "call " + Drawing + "/ShapeTool\" ShapeTool.BeginShapeTool Circle",
+            Run(c, Tools + "Circle\"",
                 "mouse " + (700 + 200 * i) + " 500", "down", "mouse " + (790 + 200 * i) + " 590", "up", "frames 1");
         var shapes = Save().CircleParent.Cast<Transform>().Select(t => t.GetComponent<ShapeScript>()).ToList();
         Assert.Equal(3, shapes.Count);
