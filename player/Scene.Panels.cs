@@ -1,7 +1,8 @@
 // The panels' part of the scene (issue #5): the shared colour picker, the chamber properties panel and its connection
 // label prefab, the drainage library (category panels with their tiles, search results), the style sprites, the run
-// preset editor, the drains toolbar's preset cards, feature buttons and library button, the run properties panel, the
-// run quick prompt and the sewer colour options (LineOptions). What is not set here is filled by the automatic wiring.
+// preset editor, the drains toolbar's preset cards, feature buttons, insert-node, connect-pipe and library buttons, the
+// run properties panel, the run quick prompt and the sewer colour options (LineOptions). What is not set here is filled
+// by the automatic wiring.
 using System;
 using DrainPlan;
 
@@ -525,6 +526,8 @@ public partial class Scene
             feature.startButton = UiButton("Start", go.transform, "Place");
         }
 
+        UiButton("InsertNodeButton", tab.transform, "Insert Node", tb, "StartInsertNode");
+        UiButton("ConnectPipeButton", tab.transform, "Connect Pipe", tb, "StartConnectPipe");
         UiButton("LibraryButton", tab.transform, "Library", library, "OpenLibrary");
         UiButton("SewerColoursButton", tab.transform, "Sewer Colours", lineOptions, "OpenLineColorOptions");
     }

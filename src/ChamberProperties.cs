@@ -243,12 +243,20 @@ public class ChamberProperties : MonoBehaviour
 
     /// <summary>
     /// The chamber's button: with no placement under way and the select tool on, a click selects
-    /// the chamber and opens the chamber panel beside it.
+    /// the chamber and opens the chamber panel beside it; in connect-pipe mode it picks the start.
     /// </summary>
     public void OnChamberClick()
     {
         UIServiceHub app = FindFirstObjectByType<UIServiceHub>();
         if (app == null || app.chamberPropertiesManager == null) return;
+        if (app.drainageTool != null && app.drainageTool.placementType == DrainPlan.PlacementType.ConnectPipe)
+        {
+            // In connect-pipe mode the click picks the chamber the pipe starts from.
+            app.drainageTool.connectFrom = this;
+            app.drainToolbar.ConnectPipeHelpPrompts(true, false);
+            app.interfaceManager?.UpdateConnectPipeBar(this, null);
+            return;
+        }
         if (app.drainageTool != null && app.drainageTool.placementType != DrainPlan.PlacementType.None) return;
         if (app.selectionManager != null && app.selectionManager.currentMode != SelectionManager.Mode.Select) return;
 

@@ -73,7 +73,7 @@ public class DrainageTool : MonoBehaviour
         if (app == null) app = FindFirstObjectByType<UIServiceHub>();
         if (app == null) return;
 
-        if (placementType == DrainPlan.PlacementType.InsertNode)
+        if (placementType == DrainPlan.PlacementType.InsertNode || placementType == DrainPlan.PlacementType.ConnectPipe)
         {
             if (Input.GetKeyDown(KeyCode.Return)) ExitPlacement();
             return;
@@ -539,6 +539,8 @@ public class DrainageTool : MonoBehaviour
         EndRun();
         placementType = DrainPlan.PlacementType.None;
         currentNode = null;
+        connectFrom = null;
+        if (app.interfaceManager != null && app.interfaceManager.connectPipeBar != null) app.interfaceManager.connectPipeBar.SetActive(false);
         hasInsertNodeLineConfig = false;
         insertNodeLineHovering = false;
         insertNodeHoveredOverlay = null;

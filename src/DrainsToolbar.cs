@@ -237,6 +237,22 @@ public class DrainsToolbar : MonoBehaviour
             new KeyValuePair<Sprite, string>(app.helpText.EnterKey, "Exit"));
     }
 
+    /// <summary>The connect-pipe button: a click on a chamber picks the start, a click on a run joins them.</summary>
+    public void StartConnectPipe()
+    {
+        if (app == null) app = FindFirstObjectByType<UIServiceHub>();
+
+        DrainageTool tool = app.drainageTool;
+        tool.placementType = DrainPlan.PlacementType.ConnectPipe;
+        tool.connectFrom = null;
+        tool.previousNode = null;
+        tool.CurrentLine = null;
+
+        app.cursor.SetGridCursor(CursorManager.Mode.Add, modeFollow: CursorManager.FollowMode.Snapped);
+        ConnectPipeHelpPrompts(false, false);
+        app.interfaceManager?.UpdateConnectPipeBar(null, null);
+    }
+
     /// <summary>Prompts for connect-pipe mode: pick a start chamber, then a chamber or a run.</summary>
     public void ConnectPipeHelpPrompts(bool hasStartNode, bool isHoveringLine)
     {

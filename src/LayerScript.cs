@@ -232,13 +232,9 @@ public class LayerScript : MonoBehaviour
             // Extra hook: when turning lines ON, rebuild overlays
             if (newState)
             {
-                foreach (Transform lineTf in app.drainageTool.lineparent)
+                foreach (lineController lc in app.drainageTool.lineparent.GetComponentsInChildren<lineController>(true))
                 {
-                    lineController lc = lineTf.GetComponent<lineController>();
-                    if (lc != null)
-                    {
-                        lc.RebuildOverlays();
-                    }
+                    lc.RebuildOverlays();
                 }
             }
         }
@@ -270,13 +266,9 @@ public class LayerScript : MonoBehaviour
             // Same idea: if we’re turning lines ON here, rebuild overlays
             if (!isOn)
             {
-                foreach (Transform lineTf in app.drainageTool.lineparent)
+                foreach (lineController lc in app.drainageTool.lineparent.GetComponentsInChildren<lineController>(true))
                 {
-                    lineController lc = lineTf.GetComponent<lineController>();
-                    if (lc != null)
-                    {
-                        lc.RebuildOverlays();
-                    }
+                    lc.RebuildOverlays();
                 }
             }
         }
@@ -450,12 +442,8 @@ public class LayerScript : MonoBehaviour
         bool refState = !GetSwitchState(LineReferencesSwitch);
         SetSwitchState(LineReferencesSwitch, refState);
 
-        foreach (Transform lineTf in app.drainageTool.lineparent)
+        foreach (lineController lc in app.drainageTool.lineparent.GetComponentsInChildren<lineController>(true))
         {
-            lineController lc = lineTf.GetComponent<lineController>();
-            if (lc == null)
-                continue;
-
             OverlayLine overlayLine = lc.GetComponentInChildren<OverlayLine>();
             if (overlayLine == null)
                 continue;

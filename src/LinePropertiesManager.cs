@@ -55,8 +55,9 @@ public class LinePropertiesManager : MonoBehaviour
             app.chamberPropertiesManager.CloseChamberProperties(true);
         }
 
-        // Opening on another segment first commits the pipe reference edited so far.
+        // Opening on another segment first commits the pipe reference edited so far and deselects it.
         CommitReference();
+        if (CurrentOverlay != null && CurrentOverlay != overlay) CurrentOverlay.Deselect();
 
         CurrentOverlay = overlay;
         CurrentLine = overlay.GetComponentInParent<lineController>();

@@ -118,13 +118,37 @@ public class DrainageTests : SceneTest
     }
 
     [Fact]
+    public void ConnectPipe_ChamberThenARunOfAnother_JoinsThemAtABlindPoint()
+    {
+        var (scene, c) = Start();
+        DrawRun(c, "Foul", (-250, 100), (250, 100));
+        c.Run("key Return");
+        DrawRun(c, "Storm", (-150, -100), (150, -100));
+        c.Run("key Return");
+
+        Run(c, "click Canvas/DrainsToolbar/defaultDrainTab/ConnectPipeButton");
+        ClickAt(c, -150, -100);                 // MH03: the start chamber
+        ClickAt(c, -125, 100);                  // onto the Foul run: the blind junction starts
+        MouseAt(c, -110, 101);
+        Run(c, "down", "up");                   // confirm
+
+        var blind = Chambers(scene).Single(cp => cp.ChamberBlind);
+        Assert.Same(blind, Runs(scene)[0].dots[1]);
+        var pipe = Runs(scene).Single(lc => lc.blindline);
+        Assert.Equal(new[] { "MH03", blind.name }, pipe.dots.Select(d => d.name).ToArray());
+        Assert.Equal(DrainPlan.PlacementType.ConnectPipe, scene.Hub.drainageTool.placementType);
+        c.Run("key Return");
+        Assert.Equal(DrainPlan.PlacementType.None, scene.Hub.drainageTool.placementType);
+    }
+
+    [Fact]
     public void InsertNode_ClickOnARun_SplitsItIntoTwoRunsSharingTheNewChamber()
     {
         var (scene, c) = Start();
         DrawRun(c, "Storm", (-250, 25), (250, 25));
         c.Run("key Return");
 
-        c.Run("call Canvas/DrainsToolbar DrainsToolbar.StartInsertNode");
+        Run(c, "click Canvas/DrainsToolbar/defaultDrainTab/InsertNodeButton");
         MouseAt(c, -140, -100);
         MouseAt(c, -140, 26);
         Assert.True(scene.Hub.drainageTool.hasInsertNodeLineConfig);

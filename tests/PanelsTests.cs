@@ -274,6 +274,19 @@ public class PanelsTests : SceneTest
     }
 
     [Fact]
+    public void RunProperties_ClickOnAnotherSegment_DeselectsTheFirst_DeleteRemovesOnlyTheSecond()
+    {
+        var (scene, c) = Start();
+        DrawRun(c, "Foul", (-200, -25), (0, -25), (200, -25));
+        Run(c, "down 1", "up 1", "key Return");
+
+        ClickAt(c, -100, -25);
+        ClickAt(c, 100, -25);
+        Run(c, "key Delete", "frames 2");
+        Assert.Equal(new[] { "MH01", "MH02" }, Runs(scene).Single().dots.Select(d => d.name).ToArray());
+    }
+
+    [Fact]
     public void SewerColours_PickSaveAsDefaultAndRevert()
     {
         var (scene, c) = Start();

@@ -350,6 +350,18 @@ public class SavingTests : SceneTest
     }
 
     [Fact]
+    public void Layers_LineReferencesSwitch_HidesThePipeLabelsOfEveryRun()
+    {
+        var (scene, c) = Start();
+        DrawRun(c, "Foul", (-200, -25), (0, -25), (200, -25));
+        Run(c, "down 1", "up 1", "key Return");
+
+        c.Run("click Canvas/TabsHandler/ViewLayersTab");
+        c.Run("click " + Commands.PathOf(scene.Hub.layerscript.LineReferencesSwitch));
+        Assert.All(Runs(scene), lc => Assert.False(lc.GetComponentInChildren<OverlayLine>().BindedRef.activeSelf));
+    }
+
+    [Fact]
     public void Legend_KeysMoveRemoveResizeAndLoadBack()
     {
         var (scene, c) = Start();
