@@ -82,6 +82,8 @@ public partial class Scene
         emm.logoToggleIcon.sprite = emm.logoIcon.sprite;
 
         UiButton("ExitExportButton", emm.transform, "Exit", menu, nameof(MenuManager.ExitExportMode));
+        UiButton("ExportButton", emm.transform, "Export", emm, nameof(ExportModeManager.ExportPDF));
+        UiButton("ChooseLogoButton", emm.transform, "Logo", emm, nameof(ExportModeManager.ChooseLogo));
         UiButton("SaveLogoButton", emm.transform, "Save logo", menu, nameof(MenuManager.SaveLogo));
 
         // The overlay canvas that the exporter renders over the capture.

@@ -199,8 +199,8 @@ public partial class Scene
         hrt.anchorMin = hrt.anchorMax = new Vector2(1f, 0f);
         hrt.sizeDelta = new Vector2(16f, 16f);
 
-        // The key: button root (LegendKeyScript reads its colours), icon, label field, prompts, action bar with the
-        // move and remove buttons.
+        // The key: button root (LegendKeyScript reads its colours) whose hover shows the action bar, icon, label field,
+        // prompts, action bar with the move and remove buttons.
         var key = s.NewPrefab("LegendKey", true, typeof(Image), typeof(Button), typeof(LegendKeyScript));
         ((RectTransform)key.transform).sizeDelta = new Vector2(280f, 24f);
         var ks = key.GetComponent<LegendKeyScript>();
@@ -225,6 +225,8 @@ public partial class Scene
         ks.MoveDownButton.GetComponent<Button>().onClick.AddPersistentListener(ks, nameof(LegendKeyScript.MoveKeyDown), PersistentListenerMode.Void, null);
         remove.GetComponent<Button>().onClick.AddPersistentListener(ks, nameof(LegendKeyScript.RemoveKey), PersistentListenerMode.Object, key);
         reset.GetComponent<Button>().onClick.AddPersistentListener(ks, nameof(LegendKeyScript.ResetLabel), PersistentListenerMode.Void, null);
+        Trigger(key, EventTriggerType.PointerEnter, ks, nameof(LegendKeyScript.Hover));
+        Trigger(key, EventTriggerType.PointerExit, ks, nameof(LegendKeyScript.HoverExit));
         legend.LegendKeyPrefab = key;
     }
 

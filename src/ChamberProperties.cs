@@ -70,7 +70,7 @@ public class ChamberProperties : MonoBehaviour
     private const float UnitsPerMM = 14.4f / 1000f;
 
     /// <summary>
-    /// Applies a style: the symbol, colour, scale mode, node position and, unless the current size
+    /// Applies a style: the symbol (the style's sprite), colour, scale mode, node position and, unless the current size
     /// is kept, the style's size. A missing config (a style the library does not hold, such as
     /// None) gives a plain black connection point. The sewer type is left as it is.
     /// </summary>
@@ -112,6 +112,9 @@ public class ChamberProperties : MonoBehaviour
             ChamberImage.raycastTarget = !plainPoint;
         }
         if (eventTrigger != null && plainPoint) eventTrigger.enabled = false;
+        UIServiceHub app = FindFirstObjectByType<UIServiceHub>();
+        if (ChamberImage != null && app != null && app.chamberStyleManager != null)
+            ChamberImage.sprite = app.chamberStyleManager.GetSpriteForStyle(drainStyle);
 
         if (!keepCurrentSize || chamberSize == Vector2.zero)
         {

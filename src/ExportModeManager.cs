@@ -66,6 +66,27 @@ public class ExportModeManager : MonoBehaviour, IPointerEnterHandler, IPointerEx
         lastMousePosition = Input.mousePosition;
     }
 
+    /// <summary>The export button: the PDF is made in the shape of the camera's render of the page.</summary>
+    public void ExportPDF()
+    {
+        app.PDFExporterScript.BeginPDFExport(new Vector2(cameraRender.width, cameraRender.height));
+    }
+
+    /// <summary>
+    /// The logo button: a picture picked in the file dialog (MenuManager's picture filter) becomes
+    /// the logo on the page and on its toggle. MenuManager.SaveLogo keeps it.
+    /// </summary>
+    public void ChooseLogo()
+    {
+        string[] paths = SFB.StandaloneFileBrowser.OpenFilePanel("Select Logo", "", app.menuManager.filters, false);
+        if (paths == null || paths.Length == 0 || string.IsNullOrEmpty(paths[0])) return;
+
+        Texture2D texture = new Texture2D(2, 2);
+        if (!texture.LoadImage(System.IO.File.ReadAllBytes(paths[0]))) return;
+        logoIcon.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
+        logoToggleIcon.sprite = logoIcon.sprite;
+    }
+
     public void OnPointerEnter(PointerEventData eventData)
     {
         isHovering = true;

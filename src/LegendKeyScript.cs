@@ -395,13 +395,17 @@ public class LegendKeyScript : MonoBehaviour
                 _ => LineType.Default
             };
 
+            // A removed key's entry stays, empty, so configuring the legend again leaves it out.
             string uniqueKey = legendscript.GetKeyForLineStyle(type, col);
-            legendscript.LineTypes.Remove(uniqueKey);
+            legendscript.LineTypes[uniqueKey] = null;
         }
-        else
+        else if (legendscript.Styles.ContainsKey(k))
         {
-            legendscript.Styles.Remove(k);
-            legendscript.Assets.Remove(k);
+            legendscript.Styles[k] = null;
+        }
+        else if (legendscript.Assets.ContainsKey(k))
+        {
+            legendscript.Assets[k] = null;
         }
 
         // The key leaves the list before layout runs and is destroyed last, so no layout pass sees

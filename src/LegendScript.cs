@@ -69,7 +69,7 @@ public class LegendScript : MonoBehaviour
 
     /// <summary>
     /// The key objects present, by unique key: line styles (GetKeyForLineStyle), chamber styles
-    /// and assets.
+    /// and assets. A key removed by hand keeps its entry, empty.
     /// </summary>
     public Dictionary<string, GameObject> LineTypes = new Dictionary<string, GameObject>();
     public Dictionary<string, GameObject> Styles = new Dictionary<string, GameObject>();

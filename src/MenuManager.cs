@@ -428,10 +428,8 @@ public class MenuManager : MonoBehaviour
                 OnFirstOpen = false;
             }
 
-            if (app.legendScript.LegendList.Count <= 0)
-            {
-                app.legendScript.ConfigureLegend(false);
-            }
+            // A legend already built keeps its keys and gains keys for what was drawn since.
+            app.legendScript.ConfigureLegend(app.legendScript.LegendList.Count > 0);
 
             app.legendScript.ScheduleLegendLayout();
             LoadLogo();

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using DataModels;
 using SaveBuildManagerNamespace;
 using SFB;
@@ -182,7 +183,9 @@ public class SaveManager : MonoBehaviour
 
         string json = BuildSaveJson();
         autoSavePending = false;
-        if (json == lastAutoSaveJson)
+        // The save time written alone is no change.
+        string content = Regex.Replace(json, "\"lastSaved\":\\s*\"[^\"]*\"", "");
+        if (content == lastAutoSaveJson)
         {
             return false;
         }
@@ -198,7 +201,7 @@ public class SaveManager : MonoBehaviour
             return false;
         }
 
-        lastAutoSaveJson = json;
+        lastAutoSaveJson = content;
         return true;
     }
 

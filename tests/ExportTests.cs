@@ -101,7 +101,7 @@ public class ExportTests : SceneTest
 
         string pdf = Path.Combine(dataDir, "plan.pdf");
         c.Run("file " + pdf);
-        c.Run("call Canvas/PDFExporter PDFExporter.BeginPDFExport 16,9");
+        c.Run("click Canvas/MenuManager/ExportModeManager/ExportButton");
         Assert.True(ProgressPrompt.Instance.promptWindow.activeSelf);
         RunUntil(() => !ProgressPrompt.Instance.promptWindow.activeSelf);
 
@@ -364,9 +364,25 @@ public class ExportTests : SceneTest
         Assert.True(logo.anchorMin.x > 0.5f && logo.anchorMax.y > 0.5f);
 
         // Cancelling the save dialog leaves export mode and turns the legend layout back on.
-        Run(c, "file", "call Canvas/PDFExporter PDFExporter.BeginPDFExport 16,9");
+        Run(c, "file", "click Canvas/MenuManager/ExportModeManager/ExportButton");
         RunUntil(() => !scene.Hub.menuManager.ExportModeMenu.activeSelf);
         Assert.True(emm.legendGLG.enabled);
+    }
+
+    [Fact]
+    public void Logo_ChosenAndSaved_IsTheLogoAfterARestart()
+    {
+        var (_, c) = Start();
+        string png = Path.Combine(dataDir, "logo.png");
+        File.WriteAllBytes(png, new Texture2D(64, 32).EncodeToPNG());
+        c.Run("call Canvas/MenuManager MenuManager.InitExportMode");
+        Run(c, "file " + png, "click Canvas/MenuManager/ExportModeManager/ChooseLogoButton",
+            "click Canvas/MenuManager/ExportModeManager/SaveLogoButton");
+
+        var (scene, c2) = Start();
+        c2.Run("call Canvas/MenuManager MenuManager.InitExportMode");
+        Assert.Equal(64, scene.Hub.exportManager.logoIcon.sprite.texture.width);
+        Assert.Same(scene.Hub.exportManager.logoIcon.sprite, scene.Hub.exportManager.logoToggleIcon.sprite);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using DataModels;
 using SaveBuildManagerNamespace;
 using TMPro;
@@ -123,6 +124,23 @@ public class SavingTests : SceneTest
         }, 8f, "", "D1"));
         sbm.InstantiateDefectFromInfo(new DefectInfo("Root ingress", new Vector3(-100, 0, 0), new Vector3(0, 30, 0), true, false, false, true,
             "#FFFF00", 1f, "#000000", 1f, 10f, runCode, "LBL-1", -1, 0, 0.5f));
+    }
+
+    [Fact]
+    public void AutoSave_OnItsTimer_WritesNothingWhileNothingChanges()
+    {
+        var (scene, c) = Start();
+        var auto = scene.Hub.autoSaveManager;
+        auto.autoSaveInterval = 2f;             // the Inspector's 120 s, shortened
+        DrawRun(c, "Foul", (-200, -25), (0, -25));
+        c.Run("key Return");
+        c.Run("frames 130");
+        Assert.True(File.Exists(auto.lastAutoSavePath));
+
+        File.Delete(auto.lastAutoSavePath);
+        Thread.Sleep(1000);                     // the save time written moves on
+        c.Run("frames 130");
+        Assert.False(File.Exists(auto.lastAutoSavePath));
     }
 
     [Fact]
@@ -405,6 +423,34 @@ public class SavingTests : SceneTest
         Assert.True(key.HasCustomLabel);
         key.ResetLabel();
         Assert.Equal("Foul", key.KeyText.text);
+    }
+
+    [Fact]
+    public void Legend_ChamberKeysHaveTheirIcon_ARunDrawnLaterGetsItsKey_ARemovedKeyStaysRemoved()
+    {
+        var (scene, c) = Start();
+        var legend = scene.Hub.legendScript;
+        DrawRun(c, "Foul", (-200, -25), (0, -25));
+        c.Run("key Return");
+        c.Run("call Canvas/MenuManager MenuManager.InitExportMode");
+        c.Run("frames 2");
+        var manhole = legend.LegendList.Single(k => k.name == "Manhole").GetComponent<LegendKeyScript>();
+        Assert.Equal("MH_Square_Filled", manhole.Icon.sprite.name);
+
+        // The key's action bar shows while the mouse is over it; its remove button removes it.
+        var at = EventSystem.ScreenPointOf(manhole.gameObject);
+        c.Run("mouse " + at.x + " " + at.y);
+        Assert.True(manhole.actionBar.activeSelf);
+        Run(c, "click \"" + Commands.PathOf(manhole.actionBar) + "/RemoveButton\"", "frames 2",
+            "click Canvas/MenuManager/ExportModeManager/ExitExportButton");
+
+        DrawRun(c, "Combined", (-200, 100), (0, 100));
+        c.Run("key Return");
+        c.Run("call Canvas/MenuManager MenuManager.InitExportMode");
+        c.Run("frames 2");
+        // The removed key (filled square manholes) stays out; the combined run's outlined manholes get theirs.
+        Assert.Equal(new[] { "Foul Drain", "Combined Drain", "Manhole" }, legend.LegendList.Select(k => k.name));
+        Assert.Equal("MH_Square_Outline", legend.LegendList[2].GetComponent<LegendKeyScript>().Icon.sprite.name);
     }
 
     [Fact]
