@@ -205,9 +205,12 @@ public partial class Scene
         ((RectTransform)key.transform).sizeDelta = new Vector2(280f, 24f);
         var ks = key.GetComponent<LegendKeyScript>();
         ks.Icon = Ui("Icon", key.transform, typeof(Image)).GetComponent<Image>();
+        Place(ks.Icon.gameObject, -125f, 0f, 20f, 20f);
         var text = Ui("KeyText", key.transform, typeof(TMP_InputField));
+        Place(text, 15f, 0f, 240f, 24f);
         var tf = text.GetComponent<TMP_InputField>();
         tf.textComponent = Ui("Text", text.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        Place(tf.textComponent.gameObject, 0f, 0f, 240f, 24f);
         ks.KeyText = tf;
         ks.AbovePrompt = Ui("AbovePrompt", key.transform, typeof(Image));
         ks.BelowPrompt = Ui("BelowPrompt", key.transform, typeof(Image));

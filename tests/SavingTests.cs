@@ -441,6 +441,9 @@ public class SavingTests : SceneTest
         var at = EventSystem.ScreenPointOf(manhole.gameObject);
         c.Run("mouse " + at.x + " " + at.y);
         Assert.True(manhole.actionBar.activeSelf);
+        c.Run("mouse 960 500");
+        Assert.False(manhole.actionBar.activeSelf);
+        c.Run("mouse " + at.x + " " + at.y);
         Run(c, "click \"" + Commands.PathOf(manhole.actionBar) + "/RemoveButton\"", "frames 2",
             "click Canvas/MenuManager/ExportModeManager/ExitExportButton");
 
