@@ -70,9 +70,10 @@ public class ChamberProperties : MonoBehaviour
     private const float UnitsPerMM = 14.4f / 1000f;
 
     /// <summary>
-    /// Applies a style: the symbol (the style's sprite), colour, scale mode, node position and, unless the current size
-    /// is kept, the style's size. A missing config (a style the library does not hold, such as
-    /// None) gives a plain black connection point. The sewer type is left as it is.
+    /// Applies a style: the symbol (the style's sprite), colour, scale mode, node position and,
+    /// unless the current size is kept, the style's size. A missing config (a style the library
+    /// does not hold, such as None) gives a plain black connection point. The sewer type is left
+    /// as it is.
     /// </summary>
     public void SetChamberStyle(DrainPlan.DrainConfig config, bool keepCurrentSize)
     {

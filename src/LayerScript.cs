@@ -391,13 +391,9 @@ public class LayerScript : MonoBehaviour
             }
 
             // Line overlays (ref + label)
-            foreach (Transform lineTf in app.drainageTool.lineparent)
+            foreach (AddOverlayToLineRenderer addOverlay in app.drainageTool.lineparent.GetComponentsInChildren<AddOverlayToLineRenderer>(true))
             {
-                AddOverlayToLineRenderer addOverlay = lineTf.GetComponentInChildren<AddOverlayToLineRenderer>();
-                if (addOverlay != null)
-                {
-                    addOverlay.SetOverlaysActive(newState);
-                }
+                addOverlay.SetOverlaysActive(newState);
             }
 
             // Drainage debris labels

@@ -368,7 +368,7 @@ public class SavingTests : SceneTest
     }
 
     [Fact]
-    public void Layers_LineReferencesSwitch_HidesThePipeLabelsOfEveryRun()
+    public void Layers_LineReferencesAndTextSwitches_ReachEveryRunOfARunContainer()
     {
         var (scene, c) = Start();
         DrawRun(c, "Foul", (-200, -25), (0, -25), (200, -25));
@@ -377,6 +377,8 @@ public class SavingTests : SceneTest
         c.Run("click Canvas/TabsHandler/ViewLayersTab");
         c.Run("click " + Commands.PathOf(scene.Hub.layerscript.LineReferencesSwitch));
         Assert.All(Runs(scene), lc => Assert.False(lc.GetComponentInChildren<OverlayLine>().BindedRef.activeSelf));
+        c.Run("click " + Commands.PathOf(scene.Hub.layerscript.TextSwitch));
+        Assert.All(Runs(scene), lc => Assert.False(lc.GetComponentInChildren<OverlayLine>(true).gameObject.activeSelf));
     }
 
     [Fact]
