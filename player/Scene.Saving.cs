@@ -199,15 +199,18 @@ public partial class Scene
         hrt.anchorMin = hrt.anchorMax = new Vector2(1f, 0f);
         hrt.sizeDelta = new Vector2(16f, 16f);
 
-        // The key: button root (LegendKeyScript reads its colours), icon, label field, prompts, action bar with the
-        // move and remove buttons.
+        // The key: button root (LegendKeyScript reads its colours) whose hover shows the action bar, icon, label field,
+        // prompts, action bar with the move and remove buttons.
         var key = s.NewPrefab("LegendKey", true, typeof(Image), typeof(Button), typeof(LegendKeyScript));
         ((RectTransform)key.transform).sizeDelta = new Vector2(280f, 24f);
         var ks = key.GetComponent<LegendKeyScript>();
         ks.Icon = Ui("Icon", key.transform, typeof(Image)).GetComponent<Image>();
+        Place(ks.Icon.gameObject, -125f, 0f, 20f, 20f);
         var text = Ui("KeyText", key.transform, typeof(TMP_InputField));
+        Place(text, 15f, 0f, 240f, 24f);
         var tf = text.GetComponent<TMP_InputField>();
         tf.textComponent = Ui("Text", text.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+        Place(tf.textComponent.gameObject, 0f, 0f, 240f, 24f);
         ks.KeyText = tf;
         ks.AbovePrompt = Ui("AbovePrompt", key.transform, typeof(Image));
         ks.BelowPrompt = Ui("BelowPrompt", key.transform, typeof(Image));
@@ -225,6 +228,8 @@ public partial class Scene
         ks.MoveDownButton.GetComponent<Button>().onClick.AddPersistentListener(ks, nameof(LegendKeyScript.MoveKeyDown), PersistentListenerMode.Void, null);
         remove.GetComponent<Button>().onClick.AddPersistentListener(ks, nameof(LegendKeyScript.RemoveKey), PersistentListenerMode.Object, key);
         reset.GetComponent<Button>().onClick.AddPersistentListener(ks, nameof(LegendKeyScript.ResetLabel), PersistentListenerMode.Void, null);
+        Trigger(key, EventTriggerType.PointerEnter, ks, nameof(LegendKeyScript.Hover));
+        Trigger(key, EventTriggerType.PointerExit, ks, nameof(LegendKeyScript.HoverExit));
         legend.LegendKeyPrefab = key;
     }
 

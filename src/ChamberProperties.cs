@@ -70,9 +70,10 @@ public class ChamberProperties : MonoBehaviour
     private const float UnitsPerMM = 14.4f / 1000f;
 
     /// <summary>
-    /// Applies a style: the symbol, colour, scale mode, node position and, unless the current size
-    /// is kept, the style's size. A missing config (a style the library does not hold, such as
-    /// None) gives a plain black connection point. The sewer type is left as it is.
+    /// Applies a style: the symbol (the style's sprite), colour, scale mode, node position and,
+    /// unless the current size is kept, the style's size. A missing config (a style the library
+    /// does not hold, such as None) gives a plain black connection point. The sewer type is left
+    /// as it is.
     /// </summary>
     public void SetChamberStyle(DrainPlan.DrainConfig config, bool keepCurrentSize)
     {
@@ -112,6 +113,9 @@ public class ChamberProperties : MonoBehaviour
             ChamberImage.raycastTarget = !plainPoint;
         }
         if (eventTrigger != null && plainPoint) eventTrigger.enabled = false;
+        UIServiceHub app = FindFirstObjectByType<UIServiceHub>();
+        if (ChamberImage != null && app != null && app.chamberStyleManager != null)
+            ChamberImage.sprite = app.chamberStyleManager.GetSpriteForStyle(drainStyle);
 
         if (!keepCurrentSize || chamberSize == Vector2.zero)
         {
@@ -243,12 +247,20 @@ public class ChamberProperties : MonoBehaviour
 
     /// <summary>
     /// The chamber's button: with no placement under way and the select tool on, a click selects
-    /// the chamber and opens the chamber panel beside it.
+    /// the chamber and opens the chamber panel beside it; in connect-pipe mode it picks the start.
     /// </summary>
     public void OnChamberClick()
     {
         UIServiceHub app = FindFirstObjectByType<UIServiceHub>();
         if (app == null || app.chamberPropertiesManager == null) return;
+        if (app.drainageTool != null && app.drainageTool.placementType == DrainPlan.PlacementType.ConnectPipe)
+        {
+            // In connect-pipe mode the click picks the chamber the pipe starts from.
+            app.drainageTool.connectFrom = this;
+            app.drainToolbar.ConnectPipeHelpPrompts(true, false);
+            app.interfaceManager?.UpdateConnectPipeBar(this, null);
+            return;
+        }
         if (app.drainageTool != null && app.drainageTool.placementType != DrainPlan.PlacementType.None) return;
         if (app.selectionManager != null && app.selectionManager.currentMode != SelectionManager.Mode.Select) return;
 
