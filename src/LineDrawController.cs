@@ -211,7 +211,7 @@ public class LineDrawController : MonoBehaviour
             if (ActionManager.Instance != null)
                 setupLineCreateAction();
 
-            shapetool.FinishTool();
+            shapetool.EndDraw();
         }
 
         if (Points.Count == 0)
@@ -822,7 +822,7 @@ public class LineDrawController : MonoBehaviour
         shapetool.LineTool = false;
 
         shapetool.lineCurrentLine = null;
-        shapetool.FinishTool();
+        shapetool.EndDraw();
     }
 
     /// <summary>

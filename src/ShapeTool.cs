@@ -67,7 +67,7 @@ public class ShapeTool : MonoBehaviour
         if (app == null) app = FindFirstObjectByType<UIServiceHub>();
 
         CancelCurrentDrawing();
-        EndDraw();
+        ClearTool();
 
         switch (tool)
         {
@@ -194,7 +194,7 @@ public class ShapeTool : MonoBehaviour
         }
 
         if (app.saveManager != null) app.saveManager.hasUnsavedChanges = true;
-        FinishTool();
+        EndDraw();
     }
 
     // ------------------------------------------------------------------ line shapes
@@ -262,7 +262,7 @@ public class ShapeTool : MonoBehaviour
             }
             if (app.saveManager != null) app.saveManager.hasUnsavedChanges = true;
         }
-        FinishTool();
+        EndDraw();
     }
 
     // ------------------------------------------------------------------ text boxes
@@ -302,7 +302,7 @@ public class ShapeTool : MonoBehaviour
         }
 
         if (app.saveManager != null) app.saveManager.hasUnsavedChanges = true;
-        FinishTool();
+        EndDraw();
 
         // Focused after the tool has ended, so the box takes the typing straight away.
         if (textBox != null)
@@ -313,9 +313,13 @@ public class ShapeTool : MonoBehaviour
 
     // ------------------------------------------------------------------ common
 
-    public void FinishTool()
+    /// <summary>
+    /// Ends the tool (a shape placed, a line shape finished): the cursor, the edit bar, the help
+    /// texts and the select tool come back.
+    /// </summary>
+    public void EndDraw()
     {
-        EndDraw();
+        ClearTool();
         app.cursor.Default();
         app.interfaceManager.ExitEditMode();
         if (app.helpText != null) app.helpText.ClearHelpTexts(true);
@@ -339,9 +343,9 @@ public class ShapeTool : MonoBehaviour
     }
 
     /// <summary>
-    /// Ends the current drawing: no tool is active any more and nothing is being drawn.
+    /// No tool is active any more and nothing is being drawn.
     /// </summary>
-    public void EndDraw()
+    void ClearTool()
     {
         SquareTool = false;
         CircleTool = false;

@@ -93,7 +93,7 @@ public class ExportTests : SceneTest
     {
         var (scene, c) = Start();
         var menu = scene.Hub.menuManager;
-        c.Run("call Canvas/MenuManager MenuManager.InitExportMode");
+        Run(c, ExportMode);
         Assert.True(menu.ExportModeMenu.activeSelf);
         Assert.Same(menu.cameraViewTexture, Camera.main.targetTexture);
         Assert.Same(scene.Hub.exportManager.cameraRender, scene.Hub.exportManager.cameraView.texture);
@@ -351,7 +351,7 @@ public class ExportTests : SceneTest
     public void Export_TransferOverlayCopiesThePageItemsAndFreezesTheLegend()
     {
         var (scene, c) = Start();
-        c.Run("call Canvas/MenuManager MenuManager.InitExportMode");
+        Run(c, ExportMode);
         var emm = scene.Hub.exportManager;
         emm.TransferOverlay();
         var overlay = scene.Hub.menuManager.DrawingOverlay.transform;
@@ -375,12 +375,12 @@ public class ExportTests : SceneTest
         var (_, c) = Start();
         string png = Path.Combine(dataDir, "logo.png");
         File.WriteAllBytes(png, new Texture2D(64, 32).EncodeToPNG());
-        c.Run("call Canvas/MenuManager MenuManager.InitExportMode");
+        Run(c, ExportMode);
         Run(c, "file " + png, "click Canvas/MenuManager/ExportModeManager/ChooseLogoButton",
             "click Canvas/MenuManager/ExportModeManager/SaveLogoButton");
 
         var (scene, c2) = Start();
-        c2.Run("call Canvas/MenuManager MenuManager.InitExportMode");
+        Run(c2, ExportMode);
         Assert.Equal(64, scene.Hub.exportManager.logoIcon.sprite.texture.width);
         Assert.Same(scene.Hub.exportManager.logoIcon.sprite, scene.Hub.exportManager.logoToggleIcon.sprite);
     }

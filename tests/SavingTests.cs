@@ -38,7 +38,7 @@ public class SavingTests : SceneTest
         string path = Path.Combine(dataDir, "plan.drainage");
 
         c.Run("file " + path);
-        c.Run("call Canvas/MenuManager MenuManager.Save");
+        Run(c, FileMenu("SaveButton"));
 
         var data = Read(path);
         Assert.Equal(SaveManager.CurrentSaveVersion, data.saveVersion);
@@ -66,7 +66,7 @@ public class SavingTests : SceneTest
 
         string first = Path.Combine(dataDir, "first.drainage");
         c.Run("file " + first);
-        c.Run("call Canvas/MenuManager MenuManager.SaveAs");
+        Run(c, FileMenu("SaveAsButton"));
         var a = Read(first);
         Assert.Equal(3, a.Dots.Count);
         Assert.Equal(2, a.Lines.Count);
@@ -78,7 +78,8 @@ public class SavingTests : SceneTest
         Assert.Empty(Save(scene).DotParent.GetComponentsInChildren<ChamberProperties>());
 
         c.Run("file " + first);
-        Run(c, "call Canvas/MenuManager MenuManager.Load", "frames 60");
+        Run(c, FileMenu("OpenButton"));
+        Run(c, "frames 60");
         Assert.Equal(first, Save(scene).currentFilePath);
         Assert.Equal(4, scene.Hub.legendScript.LegendList.Count);
         Assert.Equal("first", scene.Hub.menuManager.CurrentDrawing.name);
@@ -88,7 +89,7 @@ public class SavingTests : SceneTest
 
         string second = Path.Combine(dataDir, "second.drainage");
         c.Run("file " + second);
-        c.Run("call Canvas/MenuManager MenuManager.SaveAs");
+        Run(c, FileMenu("SaveAsButton"));
         Assert.Equal(Normalised(a), Normalised(Read(second)));
         Assert.Equal(0, EngineLoop.ExceptionCount);
     }
@@ -160,10 +161,10 @@ public class SavingTests : SceneTest
 
         string path = Path.Combine(dataDir, "recent.drainage");
         c.Run("file " + path);
-        c.Run("call Canvas/MenuManager MenuManager.Save");
+        Run(c, FileMenu("SaveButton"));
 
         (scene, c) = Start();
-        c.Run("call Canvas/InterfaceManager InterfaceManager.setFileMenus true");
+        Run(c, OpenFileMenu);
         var entry = scene.Hub.recentDrawingManager.GetComponentsInChildren<RDFieldBttn>().Single();
         Assert.Equal(Path.GetFullPath(path), entry.filePath);
         Assert.Equal("recent", entry.GetComponentInChildren<TMP_Text>().text);
@@ -238,18 +239,19 @@ public class SavingTests : SceneTest
     {
         var (scene, c) = Start();
         Save(scene).hasUnsavedChanges = true;
-        Run(c, "file", "call Canvas/MenuManager MenuManager.Save");
+        Run(c, "file");
+        Run(c, FileMenu("SaveButton"));
         Assert.True(Save(scene).hasUnsavedChanges);
         Assert.Empty(Directory.GetFiles(dataDir, "*.drainage"));
 
         string path = Path.Combine(dataDir, "named");
         c.Run("file " + path);
-        c.Run("call Canvas/MenuManager MenuManager.Save");
+        Run(c, FileMenu("SaveButton"));
         Assert.True(File.Exists(path + ".drainage"));
 
         File.Delete(path + ".drainage");
         Save(scene).hasUnsavedChanges = true;
-        c.Run("call Canvas/MenuManager MenuManager.Save");
+        Run(c, FileMenu("SaveButton"));
         Assert.True(File.Exists(path + ".drainage"));
         Assert.Equal(0, SFB.StandaloneFileBrowser.QueuedAnswerCount);
     }
@@ -327,7 +329,7 @@ public class SavingTests : SceneTest
         c.Run("key Escape");
         string path = Path.Combine(dataDir, "legacy.drainage");
         c.Run("file " + path);
-        c.Run("call Canvas/MenuManager MenuManager.Save");
+        Run(c, FileMenu("SaveButton"));
 
         // An old file: old chamber type names, direction in arrowflip.
         var data = Read(path);
@@ -387,7 +389,7 @@ public class SavingTests : SceneTest
         var (scene, c) = Start();
         var legend = scene.Hub.legendScript;
         // The legend lives on the export page.
-        c.Run("call Canvas/MenuManager MenuManager.InitExportMode");
+        Run(c, ExportMode);
         Assert.True(legend.gameObject.activeInHierarchy);
         var data = new LegendScript.LegendSaveData();
         foreach (var name in new[] { "Foul", "Storm", "Manhole" })
@@ -434,7 +436,7 @@ public class SavingTests : SceneTest
         var legend = scene.Hub.legendScript;
         DrawRun(c, "Foul", (-200, -25), (0, -25));
         c.Run("key Return");
-        c.Run("call Canvas/MenuManager MenuManager.InitExportMode");
+        Run(c, ExportMode);
         c.Run("frames 2");
         var manhole = legend.LegendList.Single(k => k.name == "Manhole").GetComponent<LegendKeyScript>();
         Assert.Equal("MH_Square_Filled", manhole.Icon.sprite.name);
@@ -451,7 +453,7 @@ public class SavingTests : SceneTest
 
         DrawRun(c, "Combined", (-200, 100), (0, 100));
         c.Run("key Return");
-        c.Run("call Canvas/MenuManager MenuManager.InitExportMode");
+        Run(c, ExportMode);
         c.Run("frames 2");
         // The removed key (filled square manholes) stays out; the combined run's outlined manholes get theirs.
         Assert.Equal(new[] { "Foul Drain", "Combined Drain", "Manhole" }, legend.LegendList.Select(k => k.name));

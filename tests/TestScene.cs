@@ -14,6 +14,11 @@ using Xunit;
 public abstract class SceneTest : IDisposable
 {
     protected const string Cards = "Canvas/DrainsToolbar/defaultDrainTab/RunPresetOptions/";
+    protected const string OpenFileMenu = "click Canvas/InterfaceManager/FileMenuButton";
+    protected const string ExportMode = "click Canvas/MenuManager/Toolbar/ExportModeButton";
+
+    /// <summary>The file menu opened, then its item clicked (SaveButton, SaveAsButton, OpenButton).</summary>
+    protected static string[] FileMenu(string item) => new[] { OpenFileMenu, "click Canvas/InterfaceManager/FileMenus/" + item };
 
     protected readonly string dataDir;
     readonly string oldDataPath;
