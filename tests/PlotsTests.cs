@@ -307,6 +307,7 @@ public class PlotsTests : SceneTest
     static string Png()
     {
         var tex = new Texture2D(8, 6);
+        tex.SetPixel(3, 2, Color.red);
         string path = Path.Combine(Path.GetTempPath(), "plots-test-picture.png");
         File.WriteAllBytes(path, tex.EncodeToPNG());
         return path;
@@ -337,6 +338,9 @@ public class PlotsTests : SceneTest
         Run("key Delete", "frames 2");
         Assert.True(picture == null);
         Assert.Equal("[Image] Delete/Delete/InsertedImage", Records().Last());
+        var back = new Texture2D(2, 2);                             // the delete's record holds the picture's pixels
+        back.LoadImage(System.Convert.FromBase64String(JsonUtility.FromJson<DataModels.InsertedImageInfo>(scene.Hub.actionManager.undoList.Last().jsonData).imageBase64));
+        Assert.Equal(new Color32(255, 0, 0, 255), back.GetPixels32()[2 * 8 + 3]);
     }
 
     [Fact]

@@ -1,12 +1,18 @@
-// Stand-in for Unity's Graphics and Gizmos (no renderer here): Blit and the Gizmos calls draw
-// nothing; CopyTexture copies pixels between textures of the same size.
+// Stand-in for Unity's Graphics and Gizmos (no renderer here): Blit copies the source's pixels into the render texture,
+// scaled to its size (Unity's plain copy); the Gizmos calls draw nothing; CopyTexture copies pixels between textures.
 using System;
 
 namespace UnityEngine
 {
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
+        public static void Blit(Texture source, RenderTexture dest)
+        {
+            if (source == null || dest == null) return;
+            for (int y = 0; y < dest.height; y++)
+                for (int x = 0; x < dest.width; x++)
+                    dest.WriteTexel(x, y, source.ReadTexel(x * source.width / dest.width, y * source.height / dest.height));
+        }
 
         public static void CopyTexture(Texture src, Texture dst)
         {
