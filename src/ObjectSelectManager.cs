@@ -42,17 +42,25 @@ public class ObjectSelectManager : MonoBehaviour {
         // selection is dropped with it; otherwise Ctrl+D would copy a deselected object and the
         // canvas would not pan.
         penCanvas = app != null && app.penCanvas != null ? app.penCanvas : FindFirstObjectByType<PenCanvas>();
-        if (penCanvas != null) penCanvas.OnPenCanvasLeftClickEvent += ClearSelectedReference;
+        if (penCanvas != null) penCanvas.OnPenCanvasLeftClickEvent += DeselectOnCanvasClick;
     }
 
     void OnDestroy() {
-        if (penCanvas != null) penCanvas.OnPenCanvasLeftClickEvent -= ClearSelectedReference;
+        if (penCanvas != null) penCanvas.OnPenCanvasLeftClickEvent -= DeselectOnCanvasClick;
     }
 
     public void SetTarget(GameObject target)
     {
         if (target != null) 
             Selected = target;
+    }
+
+    // The selection manager's single selection goes with the reference, so its Duplicate button
+    // copies nothing; a box selection is left to its own canvas-click Deselect.
+    private void DeselectOnCanvasClick() {
+        ClearSelectedReference();
+        if (selected == null && app.selectionManager.currentMode != SelectionManager.Mode.BoxSelect)
+            app.selectionManager.Selected.Clear();
     }
 
     public void ClearSelectedReference() {

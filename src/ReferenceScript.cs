@@ -194,6 +194,7 @@ public class ReferenceScript : MonoBehaviour
             return;
         isSelected = true;
         PipeReference.enabled = true;
+        PipeReference.readOnly = false;
         PipeReference.ActivateInputField();
 
         RectTransform itemRect = PipeReference.GetComponent<RectTransform>();
@@ -205,6 +206,7 @@ public class ReferenceScript : MonoBehaviour
         if (!isSelected) return;
 
         PipeReference.enabled = false;
+        PipeReference.readOnly = true;
         isSelected = false;
         Border.SetActive(false);
 

@@ -366,4 +366,19 @@ public class DrainageTests : SceneTest
         Assert.Equal(-125f, blind.transform.position.x, 0);
         Assert.True(Vector3.Distance(blind.transform.position, core.dots[0].transform.position) >= 7.2f);
     }
+
+    [Fact]
+    public void PipeLabel_ClickTypeThenCanvasClick_ParsesTheTextIntoSizeMaterialLength()
+    {
+        var (scene, c) = Start();
+        DrawRun(c, "Foul", (-100, -25), (25, -25));
+        Run(c, "down 1", "up 1", "key Return");
+        ClickAt(c, -37.5f, -25);                // the run: its panel gives the label a text
+        Run(c, "type Canvas/LinePropertiesManager/LinePropertiesUI/Size 150", "click Canvas/LinePropertiesManager/LinePropertiesUI/Close");
+        var pipe = Runs(scene)[0].GetComponentInChildren<ReferenceScript>();
+        ClickAt(c, -37.5f, -13);                // the label
+        Run(c, "type " + Commands.PathOf(pipe.PipeReference.gameObject) + " 300Ø Iron 7m");
+        ClickAt(c, 200, 150);                   // the empty canvas
+        Assert.Equal(("300", "Iron", "7m", true), (pipe.Size, pipe.Material, pipe.Length, pipe.PipeReference.readOnly));
+    }
 }

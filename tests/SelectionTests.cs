@@ -286,6 +286,16 @@ public class SelectionTests : SceneTest
     }
 
     [Fact]
+    public void DuplicateButton_AfterAClickOnTheEmptyCanvas_CopiesNothing()
+    {
+        var (scene, c) = Start();
+        PlaceRoad(c, 1300);
+        RunSilent(c, "mouse 1320 315", "frames 1", "down", "up", "frames 2", "mouse 600 800", "frames 1", "down", "up",
+            "frames 2", "click Canvas/SelectionManager/selectionPanel/DuplicateButton", "frames 2");
+        Assert.Single(scene.Hub.roadTool.RoadParent.GetComponentsInChildren<RoadScript>());
+    }
+
+    [Fact]
     public void OverlayDrawing_OpensAtTheDrawingsZoom()
     {
         var (_, c) = Start();
