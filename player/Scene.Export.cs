@@ -40,6 +40,8 @@ public partial class Scene
         Object.DestroyImmediate(menu.ExportModeMenu);
         menu.ExportModeMenu = emm.gameObject;
         emm.transform.SetParent(menu.transform, false);
+        // MenuManager is already moved to the top edge, so the page goes back by as much to the middle of the screen.
+        ((RectTransform)emm.transform).anchoredPosition = -((RectTransform)menu.transform).anchoredPosition;
         emm.gameObject.SetActive(false);
 
         var render = new RenderTexture(1920, 1080, 24) { name = "ExportCameraRender" };
@@ -85,6 +87,8 @@ public partial class Scene
         UiButton("ExportButton", emm.transform, "Export", emm, nameof(ExportModeManager.ExportPDF));
         UiButton("ChooseLogoButton", emm.transform, "Logo", emm, nameof(ExportModeManager.ChooseLogo));
         UiButton("SaveLogoButton", emm.transform, "Save logo", menu, nameof(MenuManager.SaveLogo));
+        // The logo toggle and the buttons in a row above the page.
+        for (int i = 1; i < emm.transform.childCount; i++) Place(emm.transform.GetChild(i).gameObject, -800f + 110f * i, 470f, 100f, 30f);
 
         // The overlay canvas that the exporter renders over the capture.
         var overlay = menu.DrawingOverlay;
@@ -202,6 +206,12 @@ public partial class Scene
         slider.value = 1f;
         slider.onValueChanged.AddPersistentListener(map, nameof(GeoMapController.SetMapOpacity), PersistentListenerMode.Object, slider);
         map.OpacitySlider = slider;
+        // The open editor's controls (all but the arrows, which sit at the map's edges) take a column of their own
+        // on the right, clear of the panels along the top edge.
+        Place(map.googleMapEditor, 640f, -500f, 160f, 300f);
+        for (int i = 4; i < ed.childCount; i++) Place(ed.GetChild(i).gameObject, 0f, 120f - 40f * (i - 4), 160f, 30f);
+        Place(slider.fillRect.gameObject, 0f, 0f, 0f, 0f);
+        Place(slider.handleRect.gameObject, 0f, 0f, 10f, 0f);
 
         map.LocationPrompt = Panel("LocationPrompt", t, false);
         map.AllowOnceButton = UiButton("AllowOnceButton", map.LocationPrompt.transform, "Allow once");
