@@ -128,8 +128,9 @@ public partial class Scene
         return cp;
     }
 
-    /// <summary>A line of the chamber label: its background (hidden while the other line is edited) takes the clicks
-    /// that focus it, and a drag begun on it moves the label; an empty label takes its size from the hint.</summary>
+    /// <summary>A line of the chamber label: its background (hidden while the other line is edited) and its text, which
+    /// fills it, take the clicks that focus it, and a drag begun on it moves the label; an empty label takes its size
+    /// from the hint.</summary>
     static TMP_InputField LabelField(string name, string hint, Transform parent, Vector3 position, PropertiesScript ps)
     {
         var go = Ui(name, parent, typeof(Image), typeof(TMP_InputField));
@@ -141,7 +142,7 @@ public partial class Scene
         var text = Ui("Text", go.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         text.fontSize = 6f;
         text.color = Color.black;
-        text.raycastTarget = false;
+        Stretch(text.gameObject);
         var placeholder = Ui("Placeholder", go.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         placeholder.fontSize = 6f;
         placeholder.raycastTarget = false;

@@ -113,6 +113,7 @@ public partial class Scene
         im.editModeUI = Panel("editModeUI", im.transform, false);
         im.editModeTitle = Ui("editModeTitle", im.editModeUI.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         im.connectPipeBar = Panel("connectPipeBar", im.transform, false);
+        im.connectPipeText = UiText("connectPipeText", im.connectPipeBar.transform);
         im.MainUI = new[] { menu.Toolbar };
 
         var check = Find<SaveCheckScript>();
@@ -248,14 +249,22 @@ public partial class Scene
             t.GetField("output").SetValue(comp, output);
         }
 
+        // The dropdowns and their button side by side, left of the other samples, with room below for the lists.
         var dropdowns = Ui("DropdownSample", samples.transform, typeof(DropdownSample));
+        float x = -500f;
         foreach (var name in new[] { "dropdownWithoutPlaceholder", "dropdownWithPlaceholder" })
         {
             var dd = Ui(name, dropdowns.transform, typeof(Image), typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
+            Place(dd.gameObject, x += 180f, 0f, 160f, 30f);
             dd.options.Add(new TMP_Dropdown.OptionData("A"));
             dd.options.Add(new TMP_Dropdown.OptionData("B"));
+            if (name != "dropdownWithPlaceholder") continue;
+            // The placeholder shows while nothing is chosen (value -1).
+            dd.placeholder = UiText("Placeholder", dd.transform, "Please select");
+            dd.value = -1;
         }
-        UiButton("Button", dropdowns.transform, "Check", dropdowns.GetComponent<DropdownSample>(), nameof(DropdownSample.OnButtonClick));
+        var checkButton = UiButton("Button", dropdowns.transform, "Check", dropdowns.GetComponent<DropdownSample>(), nameof(DropdownSample.OnButtonClick));
+        Place(checkButton.gameObject, -500f, 0f, 120f, 30f);
 
         UiInput("DigitInput", samples.transform).inputValidator = ScriptableObject.CreateInstance<TMPro.TMP_DigitValidator>();
         UiInput("PhoneInput", samples.transform).inputValidator = ScriptableObject.CreateInstance<TMPro.TMP_PhoneNumberValidator>();

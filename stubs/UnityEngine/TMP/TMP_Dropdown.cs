@@ -1,15 +1,18 @@
-// Stand-in for TextMeshPro's dropdown (TMPro.TMP_Dropdown): a list of options and a chosen index; no pop-up
-// list is built. Setting value (clamped; -1 allowed when there is a placeholder) shows the option in
-// captionText and raises onValueChanged.
+// Stand-in for TextMeshPro's dropdown (TMPro.TMP_Dropdown): a list of options and a chosen index. Setting value
+// (clamped; -1 allowed when there is a placeholder) shows the option in captionText and raises onValueChanged.
+// A left click opens the list ("Dropdown List", on a canvas sorted above the rest, below the dropdown): an item
+// (Image, Button, label) per option, built without a template; a click on an item chooses its option and closes
+// the list. There is no blocker: a click elsewhere leaves the list open.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_Dropdown : Selectable
+    public class TMP_Dropdown : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class OptionData
@@ -68,6 +71,45 @@ namespace TMPro
             OptionData data = (m_Value >= 0 && m_Value < options.Count) ? options[m_Value] : null;
             if (m_CaptionText != null) m_CaptionText.text = data != null ? (data.text ?? string.Empty) : string.Empty;
             if (m_Placeholder != null) m_Placeholder.enabled = options.Count == 0 || m_Value == -1;
+        }
+
+        GameObject m_Dropdown;
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button == PointerEventData.InputButton.Left) Show();
+        }
+
+        public void Show()
+        {
+            if (!IsActive() || !IsInteractable() || m_Dropdown != null) return;
+            m_Dropdown = new GameObject("Dropdown List", typeof(RectTransform));
+            m_Dropdown.transform.SetParent(transform, false);
+            var canvas = m_Dropdown.AddComponent<Canvas>();
+            canvas.overrideSorting = true;
+            canvas.sortingOrder = 30000;
+            m_Dropdown.AddComponent<GraphicRaycaster>();
+            Rect r = ((RectTransform)transform).rect;
+            for (int i = 0; i < options.Count; i++)
+            {
+                int index = i;
+                var item = new GameObject("Item " + i + ": " + options[i].text, typeof(RectTransform), typeof(Image), typeof(Button));
+                var rt = (RectTransform)item.transform;
+                rt.SetParent(m_Dropdown.transform, false);
+                rt.sizeDelta = r.size;
+                rt.anchoredPosition = new Vector2(0f, -r.height * (i + 1));
+                item.GetComponent<Button>().onClick.AddListener(() => { value = index; Hide(); });
+                var label = new GameObject("Item Label", typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+                label.transform.SetParent(rt, false);
+                label.text = options[i].text;
+                label.raycastTarget = false;
+            }
+        }
+
+        public void Hide()
+        {
+            if (m_Dropdown != null) Destroy(m_Dropdown);
+            m_Dropdown = null;
         }
     }
 }
