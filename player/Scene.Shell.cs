@@ -239,10 +239,13 @@ public partial class Scene
     {
         var samples = Ui("Samples", Canvas);
         ((RectTransform)samples.transform).anchoredPosition = new Vector2(0f, -450f);
+        // The file browser samples and the input fields in a row right of the map editor's down arrow.
+        float right = 20f;
         foreach (var t in new[] { typeof(CanvasSampleOpenFileText), typeof(CanvasSampleOpenFileTextMultiple),
                                   typeof(CanvasSampleSaveFileText), typeof(CanvasSampleSaveFileImage) })
         {
             var button = UiButton(t.Name, samples.transform, t.Name);
+            Place(button.gameObject, right += 130f, 0f, 120f, 30f);
             var comp = button.gameObject.AddComponent(t);
             var output = Ui("Output", button.transform, typeof(Text)).GetComponent<Text>();
             output.raycastTarget = false;
@@ -266,8 +269,12 @@ public partial class Scene
         var checkButton = UiButton("Button", dropdowns.transform, "Check", dropdowns.GetComponent<DropdownSample>(), nameof(DropdownSample.OnButtonClick));
         Place(checkButton.gameObject, -500f, 0f, 120f, 30f);
 
-        UiInput("DigitInput", samples.transform).inputValidator = ScriptableObject.CreateInstance<TMPro.TMP_DigitValidator>();
-        UiInput("PhoneInput", samples.transform).inputValidator = ScriptableObject.CreateInstance<TMPro.TMP_PhoneNumberValidator>();
+        var digits = UiInput("DigitInput", samples.transform);
+        digits.inputValidator = ScriptableObject.CreateInstance<TMPro.TMP_DigitValidator>();
+        Place(digits.gameObject, right += 130f, 0f, 120f, 30f);
+        var phone = UiInput("PhoneInput", samples.transform);
+        phone.inputValidator = ScriptableObject.CreateInstance<TMPro.TMP_PhoneNumberValidator>();
+        Place(phone.gameObject, right += 130f, 0f, 120f, 30f);
     }
 
     /// <summary>The drawing canvas's grid mesh, guide lines, cursors and overlay picture.</summary>
