@@ -180,6 +180,19 @@ public partial class Scene
         map.LongitudeInput = UiInput("LongitudeInput", map.CoordinatesTab.transform);
         foreach (var f in new[] { map.AddressField, map.PostCodeField, map.CountryField, map.LatitudeInput, map.LongitudeInput })
             f.gameObject.AddComponent<CustomOutline>();
+        // The address and coordinates tabs' buttons; the prompt in the middle of the screen, its parts in a column.
+        foreach (var (tab, other) in new[] { (map.AddressTab, map.CoordinatesTab), (map.CoordinatesTab, map.AddressTab) })
+        {
+            var tabButton = UiButton(tab.name + "Button", map.searchPrompt.transform, tab == map.AddressTab ? "Address" : "Coordinates");
+            tabButton.onClick.AddPersistentListener(tab, "SetActive", PersistentListenerMode.Bool, true);
+            tabButton.onClick.AddPersistentListener(other, "SetActive", PersistentListenerMode.Bool, false);
+            Place(tabButton.gameObject, tab == map.AddressTab ? -80f : 80f, 130f, 150f, 30f);
+        }
+        Place(map.searchPrompt, 0f, -500f, 320f, 320f);
+        foreach (var tab in new[] { map.AddressTab, map.CoordinatesTab })
+            for (int i = 0; i < tab.transform.childCount; i++) Place(tab.transform.GetChild(i).gameObject, 0f, 90f - 40f * i, 300f, 30f);
+        Place(map.searchPrompt.transform.Find("SearchButton").gameObject, -80f, -90f, 150f, 30f);
+        Place(map.searchPrompt.transform.Find("UseMyLocationButton").gameObject, 80f, -90f, 150f, 30f);
 
         map.googleMapEditor = Panel("GoogleMapEditor", t, false);
         var ed = map.googleMapEditor.transform;
@@ -216,6 +229,9 @@ public partial class Scene
         map.LocationPrompt = Panel("LocationPrompt", t, false);
         map.AllowOnceButton = UiButton("AllowOnceButton", map.LocationPrompt.transform, "Allow once");
         map.AlwaysAllowButton = UiButton("AlwaysAllowButton", map.LocationPrompt.transform, "Always allow");
+        Place(map.LocationPrompt, 0f, -500f, 320f, 100f);
+        Place(map.AllowOnceButton.gameObject, -80f, 0f, 150f, 30f);
+        Place(map.AlwaysAllowButton.gameObject, 80f, 0f, 150f, 30f);
         map.updatePrompt = Panel("UpdatePrompt", t, false);
         map.AddColor = ColorBlock.defaultColorBlock;
         map.AddColor.normalColor = new Color(0f, 0.66f, 1f);
