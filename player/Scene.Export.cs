@@ -174,25 +174,25 @@ public partial class Scene
         map.PostCodeField = UiInput("PostCodeField", map.AddressTab.transform);
         map.CityField = UiInput("CityField", map.AddressTab.transform);
         map.CountryField = UiInput("CountryField", map.AddressTab.transform);
-        UiButton("SearchButton", map.searchPrompt.transform, "Search", map, nameof(GeoMapController.SearchAddress));
-        UiButton("UseMyLocationButton", map.searchPrompt.transform, "Use my location", map, nameof(GeoMapController.TryPromptForLocation));
+        var search = UiButton("SearchButton", map.searchPrompt.transform, "Search", map, nameof(GeoMapController.SearchAddress));
+        var useMyLocation = UiButton("UseMyLocationButton", map.searchPrompt.transform, "Use my location", map, nameof(GeoMapController.TryPromptForLocation));
         map.LatitudeInput = UiInput("LatitudeInput", map.CoordinatesTab.transform);
         map.LongitudeInput = UiInput("LongitudeInput", map.CoordinatesTab.transform);
         foreach (var f in new[] { map.AddressField, map.PostCodeField, map.CountryField, map.LatitudeInput, map.LongitudeInput })
             f.gameObject.AddComponent<CustomOutline>();
         // The address and coordinates tabs' buttons; the prompt in the middle of the screen, its parts in a column.
-        foreach (var (tab, other) in new[] { (map.AddressTab, map.CoordinatesTab), (map.CoordinatesTab, map.AddressTab) })
+        foreach (var (tab, other, label, x) in new[] { (map.AddressTab, map.CoordinatesTab, "Address", -80f),
+                                                       (map.CoordinatesTab, map.AddressTab, "Coordinates", 80f) })
         {
-            var tabButton = UiButton(tab.name + "Button", map.searchPrompt.transform, tab == map.AddressTab ? "Address" : "Coordinates");
+            var tabButton = UiButton(tab.name + "Button", map.searchPrompt.transform, label);
             tabButton.onClick.AddPersistentListener(tab, "SetActive", PersistentListenerMode.Bool, true);
             tabButton.onClick.AddPersistentListener(other, "SetActive", PersistentListenerMode.Bool, false);
-            Place(tabButton.gameObject, tab == map.AddressTab ? -80f : 80f, 130f, 150f, 30f);
+            Place(tabButton.gameObject, x, 130f, 150f, 30f);
+            for (int i = 0; i < tab.transform.childCount; i++) Place(tab.transform.GetChild(i).gameObject, 0f, 90f - 40f * i, 300f, 30f);
         }
         Place(map.searchPrompt, 0f, -500f, 320f, 320f);
-        foreach (var tab in new[] { map.AddressTab, map.CoordinatesTab })
-            for (int i = 0; i < tab.transform.childCount; i++) Place(tab.transform.GetChild(i).gameObject, 0f, 90f - 40f * i, 300f, 30f);
-        Place(map.searchPrompt.transform.Find("SearchButton").gameObject, -80f, -90f, 150f, 30f);
-        Place(map.searchPrompt.transform.Find("UseMyLocationButton").gameObject, 80f, -90f, 150f, 30f);
+        Place(search.gameObject, -80f, -90f, 150f, 30f);
+        Place(useMyLocation.gameObject, 80f, -90f, 150f, 30f);
 
         map.googleMapEditor = Panel("GoogleMapEditor", t, false);
         var ed = map.googleMapEditor.transform;
