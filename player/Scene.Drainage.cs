@@ -102,14 +102,16 @@ public partial class Scene
             if (name == "AttachPointA") cp.AttachPointA = ap; else cp.AttachPointB = ap;
         }
 
-        // The label: the Ref line over the IL line, beside the symbol.
+        // The label: the Ref line over the IL line, beyond the symbol's top-right corner from its bottom-left one.
+        // PropertiesScript sizes it and sets the IL line under the Ref line; an empty IL line has no height.
         var label = Ui("ReferenceText", rt, typeof(PropertiesScript));
-        ((RectTransform)label.transform).sizeDelta = new Vector2(40f, 16f);
+        ((RectTransform)label.transform).pivot = Vector2.zero;
+        ((RectTransform)label.transform).sizeDelta = new Vector2(40f, 8f);
         ((RectTransform)label.transform).localPosition = new Vector3(10.64f, 10.64f, 0f);
         var ps = label.GetComponent<PropertiesScript>();
         ps.cmproperties = cp;
-        ps.RefInputField = LabelField("RefInputField", "Ref", label.transform, new Vector3(0f, 4f, 0f), ps);
-        ps.ILInputField = LabelField("ILInputField", "IL", label.transform, new Vector3(0f, -4f, 0f), ps);
+        ps.RefInputField = LabelField("RefInputField", "Ref", label.transform, 8f, ps);
+        ps.ILInputField = LabelField("ILInputField", "IL", label.transform, 0f, ps);
         var borders = Ui("Borders", label.transform, typeof(Image));
         borders.GetComponent<Image>().raycastTarget = false;
         borders.SetActive(false);
@@ -130,14 +132,18 @@ public partial class Scene
 
     /// <summary>A line of the chamber label: its background (hidden while the other line is edited) and its text, which
     /// fills it, take the clicks that focus it, and a drag begun on it moves the label; an empty label takes its size
-    /// from the hint.</summary>
-    static TMP_InputField LabelField(string name, string hint, Transform parent, Vector3 position, PropertiesScript ps)
+    /// from the hint. It spans the label's width from the label's top edge down.</summary>
+    static TMP_InputField LabelField(string name, string hint, Transform parent, float height, PropertiesScript ps)
     {
         var go = Ui(name, parent, typeof(Image), typeof(TMP_InputField));
         Trigger(go, EventTriggerType.BeginDrag, ps, "Drag");
         Trigger(go, EventTriggerType.EndDrag, ps, "Drop");
-        ((RectTransform)go.transform).sizeDelta = new Vector2(40f, 8f);
-        ((RectTransform)go.transform).localPosition = position;
+        var rt = (RectTransform)go.transform;
+        rt.anchorMin = new Vector2(0f, 1f);
+        rt.anchorMax = Vector2.one;
+        rt.pivot = new Vector2(0.5f, 1f);
+        rt.sizeDelta = new Vector2(0f, height);
+        rt.anchoredPosition = Vector2.zero;
         var field = go.GetComponent<TMP_InputField>();
         var text = Ui("Text", go.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         text.fontSize = 6f;

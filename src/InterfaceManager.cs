@@ -136,11 +136,11 @@ public class InterfaceManager : MonoBehaviour
 
     static string ChamberName(ChamberProperties chamber)
     {
-        return string.IsNullOrEmpty(chamber.code) ? chamber.name : chamber.code;
+        return chamber.name;
     }
 
     static string RunName(lineController line)
     {
-        return string.IsNullOrEmpty(line.code) ? line.name : line.code;
+        return line.name;
     }
 }

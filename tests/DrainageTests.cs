@@ -129,6 +129,7 @@ public class DrainageTests : SceneTest
         Run(c, "click Canvas/DrainsToolbar/defaultDrainTab/ConnectPipeButton");
         ClickAt(c, -150, -100);                 // MH03: the start chamber
         ClickAt(c, -125, 100);                  // onto the Foul run: the blind junction starts
+        Assert.Equal("From MH03 to MH01-MH02", scene.Find<InterfaceManager>().connectPipeText.text);
         MouseAt(c, -110, 101);
         Run(c, "down", "up");                   // confirm
 

@@ -150,7 +150,7 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
-    public void ChamberLabel_ClickFocusesItsLine_TabMovesToTheNext()
+    public void ChamberLabel_ClickFocusesItsLine_TabMovesToTheNext_TheSymbolStillOpensThePanel()
     {
         DrawRun(c, "Foul", (25, 0), (125, 0));
         Run(c, "down 1", "up 1", "key Return");
@@ -161,6 +161,11 @@ public class PlayerTests : SceneTest
         Assert.False(Go("Canvas/ChamberPropertiesManager/ChamberPropertiesUI").activeSelf);
         Run(c, "type " + Commands.PathOf(label.RefInputField.gameObject) + " MH1", "down", "up", "key Tab", "frames 2");
         Assert.True(label.ILInputField.isFocused);
+        // With both lines the label stays beyond the symbol: a click on the symbol's middle opens the chamber panel.
+        Run(c, "type " + Commands.PathOf(label.ILInputField.gameObject) + " 12.50");
+        ClickAt(c, 200, -150);
+        ClickAt(c, 25, 0);
+        Assert.True(Go("Canvas/ChamberPropertiesManager/ChamberPropertiesUI").activeSelf);
         Assert.Equal(0, EngineLoop.ExceptionCount);
     }
 
