@@ -223,6 +223,8 @@ public partial class Scene
         var reset = Ui("ResetButton", ks.actionBar.transform, typeof(Image), typeof(Button));
         ks.ChangeIconButton = Ui("ChangeIconButton", ks.actionBar.transform, typeof(Image), typeof(Button));
         ks.ChangeIconButton.SetActive(false);
+        // The action bar's buttons in a row at the key's right end, over the label, so each takes its own press.
+        for (int i = 0; i < ks.actionBar.transform.childCount; i++) Place(ks.actionBar.transform.GetChild(i).gameObject, 30f + 24f * i, 0f, 20f, 20f);
         ks.actionBar.SetActive(false);
         ks.MoveUpButton.GetComponent<Button>().onClick.AddPersistentListener(ks, nameof(LegendKeyScript.MoveKeyUp), PersistentListenerMode.Void, null);
         ks.MoveDownButton.GetComponent<Button>().onClick.AddPersistentListener(ks, nameof(LegendKeyScript.MoveKeyDown), PersistentListenerMode.Void, null);
@@ -239,6 +241,7 @@ public partial class Scene
         var blocks = s.Find<TitleBlockScript>();
         if (blocks == null) return;
         blocks.BlockParent = Ui("Blocks", blocks.transform, typeof(VerticalLayoutGroup)).transform;
+        Place(blocks.BlockParent.gameObject, 0f, 0f, 300f, 160f);
 
         var block = s.NewPrefab("TitleBlock", true, typeof(Image));
         ((RectTransform)block.transform).sizeDelta = new Vector2(200f, 40f);
@@ -246,6 +249,8 @@ public partial class Scene
         {
             var f = Ui(name, block.transform, typeof(TMP_InputField)).GetComponent<TMP_InputField>();
             f.textComponent = Ui("Text", f.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            Place(f.gameObject, 0f, name == "Header" ? 10f : -10f, 280f, 20f);
+            Place(f.textComponent.gameObject, 0f, 0f, 280f, 20f);
         }
         blocks.BlockPrefab = block;
     }
