@@ -12,6 +12,7 @@ public partial class Scene
         var go = Ui(name, parent, typeof(Image), typeof(Button));
         Ui("Off", go.transform, typeof(Image)).SetActive(false);
         Ui("On", go.transform, typeof(Image));
+        foreach (Transform visual in go.transform) Place(visual.gameObject, -65f, 0f, 30f, 30f);
         if (target != null) go.GetComponent<Button>().onClick.AddPersistentListener(target, method);
         return go;
     }
@@ -162,11 +163,6 @@ public partial class Scene
         var map = Find<GeoMapController>();
         var t = map.transform;
 
-        map.AllLabelsToggle = TwoStateToggle("AllLabelsToggle", t, map, nameof(GeoMapController.Toggle_AllLabels));
-        map.RoadLabelsToggle = TwoStateToggle("RoadLabelsToggle", t, map, nameof(GeoMapController.Toggle_RoadLabels));
-        map.POILabelsToggle = TwoStateToggle("POILabelsToggle", t, map, nameof(GeoMapController.Toggle_POILabels));
-        map.TransitLabelsToggle = TwoStateToggle("TransitLabelsToggle", t, map, nameof(GeoMapController.Toggle_TransitLabels));
-
         map.searchPrompt = Panel("SearchPrompt", t, false);
         map.AddressTab = Panel("AddressTab", map.searchPrompt.transform, true);
         map.CoordinatesTab = Panel("CoordinatesTab", map.searchPrompt.transform, false);
@@ -219,8 +215,12 @@ public partial class Scene
         slider.value = 1f;
         slider.onValueChanged.AddPersistentListener(map, nameof(GeoMapController.SetMapOpacity), PersistentListenerMode.Object, slider);
         map.OpacitySlider = slider;
-        // The open editor's controls (all but the arrows, which sit at the map's edges) take a column of their own
-        // on the right, clear of the panels along the top edge.
+        map.AllLabelsToggle = TwoStateToggle("AllLabelsToggle", ed, map, nameof(GeoMapController.Toggle_AllLabels));
+        map.RoadLabelsToggle = TwoStateToggle("RoadLabelsToggle", ed, map, nameof(GeoMapController.Toggle_RoadLabels));
+        map.POILabelsToggle = TwoStateToggle("POILabelsToggle", ed, map, nameof(GeoMapController.Toggle_POILabels));
+        map.TransitLabelsToggle = TwoStateToggle("TransitLabelsToggle", ed, map, nameof(GeoMapController.Toggle_TransitLabels));
+        // The open editor's controls (all but the arrows, which sit at the map's edges; the label toggles last) take a
+        // column of their own on the right, clear of the panels along the top edge.
         Place(map.googleMapEditor, 640f, -500f, 160f, 300f);
         for (int i = 4; i < ed.childCount; i++) Place(ed.GetChild(i).gameObject, 0f, 120f - 40f * (i - 4), 160f, 30f);
         Place(slider.fillRect.gameObject, 0f, 0f, 0f, 0f);

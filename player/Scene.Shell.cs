@@ -261,6 +261,7 @@ public partial class Scene
             Place(dd.gameObject, x += 180f, 0f, 160f, 30f);
             dd.options.Add(new TMP_Dropdown.OptionData("A"));
             dd.options.Add(new TMP_Dropdown.OptionData("B"));
+            dd.captionText = UiText("Label", dd.transform);
             if (name != "dropdownWithPlaceholder") continue;
             // The placeholder shows while nothing is chosen (value -1).
             dd.placeholder = UiText("Placeholder", dd.transform, "Please select");

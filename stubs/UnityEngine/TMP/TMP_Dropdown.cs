@@ -42,6 +42,7 @@ namespace TMPro
         [SerializeField] protected int m_Value;
         [SerializeField] protected OptionDataList m_Options = new OptionDataList();
         [SerializeField] protected DropdownEvent m_OnValueChanged = new DropdownEvent();
+        public TMP_Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; RefreshShownValue(); } }
 
         public List<OptionData> options
