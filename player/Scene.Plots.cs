@@ -246,14 +246,25 @@ public partial class Scene
     {
         var sel = Add<RoadToolSelector>(s.Canvas);
         var t = sel.transform;
+        // A column on the left of the screen (x 280..400, y 530..890), clear of the side widgets, the map editor's left
+        // arrow and its column on the right; the list of pieces opens below the toggle.
+        ((RectTransform)t).anchoredPosition = new Vector2(-620f, 220f);
         sel.previewImage = SizedImage("PreviewImage", t, new Vector2(40f, 40f), false).GetComponent<Image>();
+        ((RectTransform)sel.previewImage.transform).anchoredPosition = new Vector2(0f, 110f);
         sel.contentButton = PlotsButton("ContentButton", t, null, null).GetComponent<Button>();
         sel.prevButton = PlotsButton("PrevButton", t, null, null).GetComponent<Button>();
         sel.nextButton = PlotsButton("NextButton", t, null, null).GetComponent<Button>();
+        Place(sel.prevButton.gameObject, 0f, 65f, 120f, 30f);
+        Place(sel.contentButton.gameObject, 0f, 30f, 120f, 30f);
+        Place(sel.nextButton.gameObject, 0f, -5f, 120f, 30f);
         var toggle = Ui("DropdownToggle", t, typeof(Image), typeof(CustomToggle));
+        Place(toggle, 0f, -40f, 120f, 30f);
         toggle.GetComponent<CustomToggle>().targetGraphic = toggle.GetComponent<Image>();
         sel.dropdownToggle = toggle.GetComponent<CustomToggle>();
         var content = Ui("DropdownContent", t);
+        ((RectTransform)content.transform).anchoredPosition = new Vector2(0f, -75f);
+        // Closed until the toggle opens it.
+        content.SetActive(false);
         sel.dropdownContent = content;
         // The toggle opens and closes the list of pieces.
         toggle.GetComponent<CustomToggle>().onValueChanged.AddPersistentListener(content, "SetActive");
@@ -262,6 +273,7 @@ public partial class Scene
         sel.bend45Button = PlotsButton("Bend_45", content.transform, null, null).GetComponent<Button>();
         sel.bend90Button = PlotsButton("Bend_90", content.transform, null, null).GetComponent<Button>();
         sel.crossRoadButton = PlotsButton("Cross_Road", content.transform, null, null).GetComponent<Button>();
+        foreach (Transform piece in content.transform) ((RectTransform)piece).anchoredPosition = new Vector2(0f, -35f * piece.GetSiblingIndex());
         sel.straightIcon = SizedImage("Icon", sel.straightButton.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
         sel.tJunctionIcon = SizedImage("Icon", sel.tJunctionButton.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
         sel.bend45Icon = SizedImage("Icon", sel.bend45Button.transform, new Vector2(20f, 20f), false).GetComponent<Image>();
@@ -307,12 +319,19 @@ public partial class Scene
 
     static GameObject InsertedImagePrefab(Scene s)
     {
-        var root = s.NewPrefab("Inserted Image", true, typeof(RawImage), typeof(InsertedImageScript));
+        var root = s.NewPrefab("Inserted Image", true, typeof(RawImage), typeof(InsertedImageScript),
+            typeof(ScalePointScaler), typeof(RotationScript));
         var img = root.GetComponent<InsertedImageScript>();
         img.rawImage = root.GetComponent<RawImage>();
         img.code = "";
-        // As for the shapes: pointer down starts the move, pointer up ends it and selects.
+        // As for the shapes: pointer down starts the move, pointer up ends it and selects; and their transform box.
         DragTriggers(root, img);
+        img.TransformBox = TransformBox(root);
+        // The picture shows and hides its box itself (NoDrag, Drag, Deselect); its rotate prompt goes with the box, shown
+        // on the pointer up that selects it, as a shape's Select does.
+        var rs = root.GetComponent<RotationScript>();
+        rs.RotatePrompt.transform.SetParent(img.TransformBox.transform, false);
+        Trigger(root, EventTriggerType.PointerUp, rs, "EnableRotate");
         return root;
     }
 }

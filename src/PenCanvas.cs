@@ -9,7 +9,15 @@ using UnityEngine.EventSystems;
 /// </summary>
 public class PenCanvas : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler
 {
-    public bool ishovering;
+    /// <summary>
+    /// Whether the pointer is over the canvas or over an object drawn on it: the objects' parents sit beside the
+    /// canvas on the plan, so the pointer's exit from the canvas onto them does not end the hover.
+    /// </summary>
+    public bool ishovering => pointer != null && pointer.pointerCurrentRaycast.gameObject != null
+        && pointer.pointerCurrentRaycast.gameObject.transform.IsChildOf(transform.parent);
+
+    // The input module's data for the pointer, which it updates every frame.
+    private PointerEventData pointer;
 
     public event Action OnPenCanvasLeftClickEvent;
 
@@ -22,13 +30,13 @@ public class PenCanvas : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
 
     public void OnPointerEnter(PointerEventData eventData)
     {
-        ishovering = true;
+        pointer = eventData;
         SetHelpTexts();
     }
 
     public void OnPointerExit(PointerEventData eventData)
     {
-        ishovering = false;
+        pointer = eventData;
     }
 
     /// <summary>

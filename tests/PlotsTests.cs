@@ -235,7 +235,8 @@ public class PlotsTests : SceneTest
     {
         (scene, c) = Start();
         var roads = scene.Hub.saveManager.RoadParent;
-        Run("click Canvas/RoadToolSelector/DropdownContent/Straight");
+        Press(340, 720);                                          // the picker's toggle opens its list: Straight
+        Press(340, 685);
         Assert.True(scene.Hub.roadTool.isPlacingRoad);
         Press(780, 315);
         Run("mouse 780 450", "frames 3");                        // 25 off the first piece's end: snaps onto it
@@ -341,6 +342,39 @@ public class PlotsTests : SceneTest
         var back = new Texture2D(2, 2);                             // the delete's record holds the picture's pixels
         back.LoadImage(System.Convert.FromBase64String(JsonUtility.FromJson<DataModels.InsertedImageInfo>(scene.Hub.actionManager.undoList.Last().jsonData).imageBase64));
         Assert.Equal(new Color32(255, 0, 0, 255), back.GetPixels32()[2 * 8 + 3]);
+    }
+
+    [Fact]
+    public void Picture_DragEndingOverItsOwnFrame_OpensTheDialogAndTakesTheDraggedSize()
+    {
+        (scene, c) = Start();
+        Run(Tools + "Picture\"", "file " + Png());
+        Run("mouse 1200 400", "down", "mouse 1150 350", "mouse 1100 300", "frames 1", "up", "frames 2");
+        var picture = scene.Hub.insertImageTool.insertedImageParent.GetComponentInChildren<InsertedImageScript>();
+        Assert.Equal(8, picture.rawImage.texture.width);
+        Assert.Equal(100 / 1.8f, ((RectTransform)picture.transform).sizeDelta.x, 2);
+        Assert.Equal(100 / 1.8f, ((RectTransform)picture.transform).sizeDelta.y, 2);
+        Assert.False(scene.Hub.insertImageTool.imageToolActive);
+    }
+
+    [Fact]
+    public void Picture_SelectedShowsItsTransformBox_CornerResizes_RotateHandleTurns()
+    {
+        (scene, c) = Start();
+        Run(Tools + "Picture\"", "file " + Png());
+        Run("mouse 800 300", "down", "mouse 890 345", "mouse 980 390", "frames 1", "up", "frames 2");
+        var picture = scene.Hub.insertImageTool.insertedImageParent.GetComponentInChildren<InsertedImageScript>();
+        Press(890, 345);
+        Assert.True(picture.TransformBox.gameObject.activeInHierarchy);
+        DragMouse(980, 390, 1070, 435);                           // the top right corner: 50 and 25 further
+        Assert.Equal(150f, ((RectTransform)picture.transform).sizeDelta.x, 2);
+        Assert.Equal(75f, ((RectTransform)picture.transform).sizeDelta.y, 2);
+
+        Press(935, 368);
+        var handle = picture.GetComponent<RotationScript>().rotateButton.transform.position;
+        var from = ScreenAt(handle.x, handle.y);
+        DragMouse(from.x, from.y, 1200, 368);                     // to the right of the middle: top points right
+        Assert.Equal(270f, picture.transform.eulerAngles.z, 1);
     }
 
     [Fact]

@@ -337,7 +337,7 @@ namespace UnityEngine
             float xMax = r.x + r.width - offset.z, yMax = r.y + r.height - offset.w;
             // As Rect.Contains in Unity: a rect of no width or height contains no point.
             if (xMax <= xMin || yMax <= yMin) return false;
-            return local.x >= xMin && local.x <= xMax && local.y >= yMin && local.y <= yMax;
+            return local.x >= xMin && local.x < xMax && local.y >= yMin && local.y < yMax;
         }
 
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
