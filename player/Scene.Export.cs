@@ -162,6 +162,8 @@ public partial class Scene
     {
         var map = Find<GeoMapController>();
         var t = map.transform;
+        // The map editor and its prompts show over the other panels (its up arrow lies in the top edge's band).
+        t.SetSiblingIndex(t.parent.childCount - 1);
 
         map.searchPrompt = Panel("SearchPrompt", t, false);
         map.AddressTab = Panel("AddressTab", map.searchPrompt.transform, true);
