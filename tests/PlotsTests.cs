@@ -314,14 +314,20 @@ public class PlotsTests : SceneTest
         return path;
     }
 
+    /// <summary>A drag from (x0,y0) to (x1,y1) with the Picture tool, the dialog answering with Png(); the picture.</summary>
+    InsertedImageScript DragPicture(float x0, float y0, float x1, float y1)
+    {
+        Run(Tools + "Picture\"", "file " + Png());
+        Run("mouse " + x0 + " " + y0, "down", "mouse " + (x0 + x1) / 2 + " " + (y0 + y1) / 2, "mouse " + x1 + " " + y1,
+            "frames 1", "up", "frames 2");
+        return scene.Hub.insertImageTool.insertedImageParent.GetComponentInChildren<InsertedImageScript>();
+    }
+
     [Fact]
     public void J18_Picture_DragSetsTheFrame_FileDialogGivesThePicture_SelectMoveOpacityDelete()
     {
         (scene, c) = Start();
-        var parent = scene.Hub.insertImageTool.insertedImageParent;
-        Run(Tools + "Picture\"", "file " + Png());
-        Run("mouse 800 300", "down", "mouse 890 345", "mouse 980 390", "frames 1", "up", "frames 2");
-        var picture = parent.GetComponentInChildren<InsertedImageScript>();
+        var picture = DragPicture(800, 300, 980, 390);
         Assert.Equal(8, picture.rawImage.texture.width);
         Assert.Equal("plots-test-picture.png", picture.imageName);
         Assert.Equal(100f, ((RectTransform)picture.transform).sizeDelta.x, 2);
@@ -348,9 +354,7 @@ public class PlotsTests : SceneTest
     public void Picture_DragEndingOverItsOwnFrame_OpensTheDialogAndTakesTheDraggedSize()
     {
         (scene, c) = Start();
-        Run(Tools + "Picture\"", "file " + Png());
-        Run("mouse 1200 400", "down", "mouse 1150 350", "mouse 1100 300", "frames 1", "up", "frames 2");
-        var picture = scene.Hub.insertImageTool.insertedImageParent.GetComponentInChildren<InsertedImageScript>();
+        var picture = DragPicture(1200, 400, 1100, 300);
         Assert.Equal(8, picture.rawImage.texture.width);
         Assert.Equal(100 / 1.8f, ((RectTransform)picture.transform).sizeDelta.x, 2);
         Assert.Equal(100 / 1.8f, ((RectTransform)picture.transform).sizeDelta.y, 2);
@@ -361,9 +365,7 @@ public class PlotsTests : SceneTest
     public void Picture_SelectedShowsItsTransformBox_CornerResizes_RotateHandleTurns()
     {
         (scene, c) = Start();
-        Run(Tools + "Picture\"", "file " + Png());
-        Run("mouse 800 300", "down", "mouse 890 345", "mouse 980 390", "frames 1", "up", "frames 2");
-        var picture = scene.Hub.insertImageTool.insertedImageParent.GetComponentInChildren<InsertedImageScript>();
+        var picture = DragPicture(800, 300, 980, 390);
         Press(890, 345);
         Assert.True(picture.TransformBox.gameObject.activeInHierarchy);
         DragMouse(980, 390, 1070, 435);                           // the top right corner: 50 and 25 further
