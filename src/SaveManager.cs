@@ -730,7 +730,6 @@ public class SaveManager : MonoBehaviour
         if (menu == null) menu = FindFirstObjectByType<MenuManager>();
         if (menu == null) return;
 
-        if (menu.Filename != null) menu.Filename.text = drawingName;
         if (menu.Drawingnametext != null) menu.Drawingnametext.text = drawingName;
         if (menu.CurrentDrawing != null) menu.CurrentDrawing.name = drawingName;
     }

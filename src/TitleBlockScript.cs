@@ -67,7 +67,8 @@ public class TitleBlockScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Replaces the blocks with those of a loaded drawing.
+    /// Replaces the blocks with those of a loaded drawing. The program makes only the default
+    /// blocks, so a loaded block keeps its header as one.
     /// </summary>
     public void SetBlockData(List<BlockData> data)
     {
@@ -81,7 +82,7 @@ public class TitleBlockScript : MonoBehaviour
         foreach (BlockData block in data)
         {
             if (block == null) continue;
-            ImportBlock(block.headerText, block.contentText, false);
+            ImportBlock(block.headerText, block.contentText, true);
         }
     }
 }

@@ -65,6 +65,13 @@ public class PlayerTests : SceneTest
         Assert.NotNull(now);
         Assert.Equal("Untitled", now.name);
         Assert.Single(scene.Camera.GetComponentsInChildren<WorkspaceContext>());
+
+        // Save at the prompt writes the old drawing under its file's name; the new one keeps the typed name.
+        scene.Hub.saveManager.hasUnsavedChanges = true;
+        Run(c, "click Canvas/MenuManager/NewDrawingButton", "type Canvas/MenuManager/Filename Second Plan",
+            "file " + Path.Combine(dataDir, "first.drainage"), "click Canvas/MenuManager/NewDrawingUI/CreateButton",
+            "click Canvas/SaveCheckScript/SaveCheckUI/SaveButton");
+        Assert.Equal("Second Plan", scene.Hub.menuManager.CurrentDrawing.name);
     }
 
     [Fact]

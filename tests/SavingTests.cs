@@ -472,5 +472,6 @@ public class SavingTests : SceneTest
         blocks.SetBlockData(new System.Collections.Generic.List<BlockData> { new BlockData("Job", "42") });
         c.Run("frames 1");
         Assert.Equal("Job=42", string.Join(";", blocks.GetBlockData().Select(b => b.headerText + "=" + b.contentText)));
+        Assert.False(blocks.blocks[0].GetComponentInChildren<TMP_InputField>(true).interactable);
     }
 }
