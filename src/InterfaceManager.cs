@@ -121,26 +121,16 @@ public class InterfaceManager : MonoBehaviour
         }
         else if (line == null)
         {
-            connectPipeText.text = "From " + ChamberName(from) + ": pick the run to connect to";
+            connectPipeText.text = "From " + from.name + ": pick the run to connect to";
         }
         else
         {
-            connectPipeText.text = "From " + ChamberName(from) + " to " + RunName(line);
+            connectPipeText.text = "From " + from.name + " to " + line.name;
         }
     }
 
     public void UpdateConnectPipeBarWithLine(ChamberProperties from, lineController line)
     {
         UpdateConnectPipeBar(from, line);
-    }
-
-    static string ChamberName(ChamberProperties chamber)
-    {
-        return chamber.name;
-    }
-
-    static string RunName(lineController line)
-    {
-        return line.name;
     }
 }
