@@ -823,7 +823,7 @@ public class ActionManager : MonoBehaviour
             string lineSnapshot = SaveBuildManager.Instance.SaveLineToJson(lc);
             payload.restoredLineJson = lineSnapshot;
 
-            Destroy(lc.gameObject);
+            DestroyLineCleanly(lc);
 
             // Overwrite the redo record with the updated payload that carries the snapshot.
             if (redoList.Count > 0)
@@ -2450,27 +2450,25 @@ public class ActionManager : MonoBehaviour
             if (payload.fieldType == "Reference" && cp.ReferenceInputField != null)
             {
                 cp.ReferenceInputField.text = payload.prevText;
+                cp.textProperties.previousRef= payload.prevText;
 
                 // The placeholder is hidden and ReferenceText shown only when the restored text is
-                // empty. previousRef is updated only in that case.
-                if (payload.prevText == string.Empty)
+                // not empty. previousRef is always updated.
+                if (payload.prevText != string.Empty)
                 {
                     cp.ReferenceInputField.placeholder.gameObject.SetActive(false);
                     cp.ReferenceText.SetActive(true);
-
-                    cp.textProperties.previousRef= payload.prevText;
                 }
             }
             else if (payload.fieldType == "IL" && cp.ILInputField != null) 
             {
                 cp.ILInputField.text = payload.prevText;
+                cp.textProperties.previousIL = payload.prevText;
 
-                if (payload.prevText == string.Empty)
+                if (payload.prevText != string.Empty)
                 {
                     cp.ILInputField.placeholder.gameObject.SetActive(false);
                     cp.ReferenceText.SetActive(true);
-
-                    cp.textProperties.previousIL = payload.prevText;
                 }
             }
             else
@@ -2496,27 +2494,25 @@ public class ActionManager : MonoBehaviour
             if (payload.fieldType == "Reference" && cp.ReferenceInputField != null)
             {
                 cp.ReferenceInputField.text = payload.newText;
+                cp.textProperties.previousRef = payload.newText;
 
-                // This branch checks prevText, not newText, so the same condition as undo decides
-                // when the placeholder and previous value change.
+                // This branch checks prevText, not newText, to decide when the placeholder
+                // changes. The previous value is always updated.
                 if (payload.prevText == string.Empty)
                 {
                     cp.ReferenceInputField.placeholder.gameObject.SetActive(false);
                     cp.ReferenceText.SetActive(true);
-
-                    cp.textProperties.previousRef = payload.newText;
                 }
             }
             else if (payload.fieldType == "IL" && cp.ILInputField != null)
             {
                 cp.ILInputField.text = payload.newText;
+                cp.textProperties.previousIL = payload.newText;
 
                 if (payload.prevText == string.Empty)
                 {
                     cp.ILInputField.placeholder.gameObject.SetActive(false);
                     cp.ReferenceText.SetActive(true);
-
-                    cp.textProperties.previousIL = payload.newText;
                 }
             }
             else
