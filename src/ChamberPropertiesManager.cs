@@ -272,6 +272,8 @@ public class ChamberPropertiesManager : MonoBehaviour
 
             colorSelector.gameObject.SetActive(false);
         }
+        chamberColorMode = false;
+        colorSelector.gameObject.SetActive(false);
         // suppressEdit blocks the value-changed handlers while the chamber's stored text is
         // loaded, so opening the panel does not write the text back or restyle it.
         suppressEdit = true;
@@ -1068,7 +1070,11 @@ public class ChamberPropertiesManager : MonoBehaviour
         if (CurrentChamber == null) return;
         // Picking a style in the library only records it and updates the preview. SetChamberStyle
         // does the actual rebuild.
-        CurrentChamber.GetComponent<ChamberProperties>().drainStyle = style;
+        // A change into or out of Channel is not recorded here, because SetChamberStyle needs the
+        // current style to decide whether to build or remove the channel wrapper.
+        var selectedProps = CurrentChamber.GetComponent<ChamberProperties>();
+        if ((selectedProps.drainStyle == DrainPlan.DrainStyle.Channel) == (style == DrainPlan.DrainStyle.Channel))
+            selectedProps.drainStyle = style;
         UpdateStylePreview(style);
         app.saveManager.hasUnsavedChanges = true;
     }
@@ -1205,7 +1211,7 @@ public class ChamberPropertiesManager : MonoBehaviour
         {
             // Leaving Channel creates a node with the chosen style at the Point's position and
             // copies its rotation directly, since the new node has no wrapper.
-            DrainPlan.DrainConfig newStyle = app.drainToolbar.styleLibrary.GetStyle(style);
+            DrainPlan.DrainConfig newStyle = localConfig;
             ChamberProperties newchamber = app.drainageTool.CreateNode(CurrentChamber.transform.position, newStyle);
 
             // Copy rotation
