@@ -219,8 +219,10 @@ public class CursorManager : MonoBehaviour
 
         // Hide world cursor if no active grid cursor
         worldCursor.gameObject.SetActive(gridCursorActive); // only stays visible if grid mode is active
-        worldCursor.pivot = defaultPivot;
+        worldCursor.pivot = gridCursorActive && currentMode == Mode.Dimension ? new Vector2(0.5f, 0f) : defaultPivot;
         worldCursor.rotation = Quaternion.identity;
+        if (gridCursorActive)
+            worldCursor.sizeDelta = gridCursorSize;
 
         // Restore previous grid cursor sprite if active
         if (gridCursorActive && currentMode != Mode.None)
