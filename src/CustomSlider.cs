@@ -59,6 +59,11 @@ public class CustomSlider : Slider
         return Mathf.Round(Mathf.Round(input * Mathf.Pow(10, decimalPlaces)) / Mathf.Pow(10, decimalPlaces) / interval) * interval;
     }
 
+    protected override void Set(float input, bool sendCallback = true)
+    {
+        base.Set(SnapValue(input), sendCallback);
+    }
+
     private void UpdateText(float displayValue)
     {
         TMP_InputField inputField = GetComponentInChildren<TMP_InputField>();
@@ -103,6 +108,7 @@ public class CustomSlider : Slider
         float actualValue = direction == Direction.RightToLeft ? maxValue - parsedValue : parsedValue;
         float snappedValue = SnapValue(actualValue);
         value = snappedValue;
+        UpdateText(direction == Direction.RightToLeft ? maxValue - value : value);
     }
 
     public void SetValueAndUpdateText(float newValue, bool useInvertedValue = false)
