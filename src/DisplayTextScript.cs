@@ -13,6 +13,9 @@ public class DisplayTextScript : MonoBehaviour
 
     public void SetDisplayText(string text)
     {
+        if (display_text == null)
+            display_text = GetComponent<TextMeshProUGUI>();
+
         // Check if the Text component is found
         if (display_text != null)
         {
