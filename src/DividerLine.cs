@@ -51,9 +51,12 @@ public class DividerLine : BaseMeshEffect
         vh.GetUIVertexStream(verts);
         
         // The bounds come from the existing mesh only and are taken before any lines are added. An
-        // empty mesh leaves them at ±MaxValue.
+        // empty mesh gets no lines.
         Rect bounds = GetVertexBounds(verts);
+        int vertCount = verts.Count;
         CollectionPool<List<UIVertex>, UIVertex>.Release(verts);
+        if (vertCount == 0)
+            return;
 
         float minX = bounds.xMin;
         float maxX = bounds.xMax;
