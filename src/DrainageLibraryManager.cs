@@ -337,6 +337,7 @@ public class DrainageLibraryManager : MonoBehaviour
                 catagoryDropDownInput.isOn = false;
 
         UpdateSelectorVariants();
+        lastCategoryBeforeSearch = category;
         // Clearing the search text fires UpdateSearch, which calls back into SetCategory with the
         // saved category.
         searchField.text = "";
