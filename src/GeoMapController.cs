@@ -114,6 +114,7 @@ public class GeoMapController : MonoBehaviour
                 app.overlayManager.RemoveReferenceImage();
 
             app.googleMapScript.Display.gameObject.SetActive(true);
+            app.googleMapScript.enabled = true;
 
             app.overlayManager.IsGeoMap = true;
             app.overlayManager.isCustomMap = false;
@@ -459,15 +460,26 @@ public class GeoMapController : MonoBehaviour
             return;
         }
 
-        // Do not load if offline AND no cached entry
-        if (!CanLoadMap(showPrompt: true))
-            return;
+        var prevLat = app.googleMapScript.lat;
+        var prevLon = app.googleMapScript.lon;
+        var prevZoom = app.googleMapScript.zoom;
 
         app.googleMapScript.lat = lat;
         app.googleMapScript.lon = lon;
 
         // Every coordinate search starts at zoom 17, the lowest level ZoomOut allows.
         app.googleMapScript.zoom = 17;
+
+        // Do not load if offline AND no cached entry
+        if (!CanLoadMap(showPrompt: true))
+        {
+            app.googleMapScript.lat = prevLat;
+            app.googleMapScript.lon = prevLon;
+            app.googleMapScript.zoom = prevZoom;
+            return;
+        }
+
+        UpdateZoomButtons();
         UpdateZoomText();
 
         app.googleMapScript.StartCoroutine(app.googleMapScript.GetGoogleMap());
