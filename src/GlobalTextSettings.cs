@@ -194,9 +194,10 @@ public class GlobalTextSettings : MonoBehaviour
 
     public void IncreaseSize()
     {
-        // float.Parse throws if the field holds anything but a number plus "px", so this depends
-        // on SetTextSize having kept it clean.
-        float currentSize = float.Parse(textSizeInput.text.Replace("px", "").Trim());
+        // If the field holds anything but a number plus "px", the last stored size is used instead.
+        float currentSize;
+        if (!float.TryParse(textSizeInput.text.Replace("px", "").Trim(), out currentSize))
+            currentSize = GetGlobalFontSize();
         // Steps to the next even size, for example 11.4 rounds to 11, plus 2 gives 13, which
         // becomes 14.
         int newSize = RoundToEven(Mathf.Round(currentSize) + 2);
@@ -206,7 +207,9 @@ public class GlobalTextSettings : MonoBehaviour
 
     public void DecreaseSize()
     {
-        float currentSize = float.Parse(textSizeInput.text.Replace("px", "").Trim());
+        float currentSize;
+        if (!float.TryParse(textSizeInput.text.Replace("px", "").Trim(), out currentSize))
+            currentSize = GetGlobalFontSize();
         // Clamped at 0, so repeated decreases never give a negative size.
         int newSize = Mathf.Max(RoundToEven(Mathf.Round(currentSize) - 2), 0);
         textSizeInput.text = string.Format("{0}px", newSize);
