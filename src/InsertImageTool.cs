@@ -86,9 +86,9 @@ public class InsertImageTool : MonoBehaviour
     if (cursorManager == null || penCanvas == null)
       return;
 
-    // Leaving the canvas only pauses placement. The tool stays armed and resumes when the pointer
-    // comes back.
-    if (!penCanvas.ishovering)
+    // Leaving the canvas only pauses placement when no drag is in progress. The tool stays armed and
+    // resumes when the pointer comes back.
+    if (!penCanvas.ishovering && !isScaling)
     {
       drawMode = false;
       return;
