@@ -287,11 +287,14 @@ public class LayerScript : MonoBehaviour
         SetSwitchState(LinesShapeSwitch, newState);
         SetSwitchState(BackgroundRefSwitch, newState);
 
-        // All four tools must exist or no layer changes at all, while the switches above have
-        // already flipped.
+        if (app.roadTool != null)
+            app.roadTool.RoadParent.gameObject.SetActive(newState);
+
+        // All four tools must exist or none of the layers below changes, while the switches
+        // above have already flipped.
         if (app.shapeTool != null && app.plotTool != null && app.assetTool != null && app.drawingManager != null)
         {
-            // Roads are not included here, although RoadsSwitch is flipped above.
+            // Roads are handled above, outside this check.
             app.shapeTool.SquareParent.transform.parent.gameObject.SetActive(newState);
             app.shapeTool.LineParent.gameObject.SetActive(newState);
             app.plotTool.ParentPlots.gameObject.SetActive(newState);
