@@ -382,6 +382,8 @@ public class LineDrawController : MonoBehaviour
     /// </summary>
     private void ContinueDrag(Vector3 rawDelta)
     {
+        if (!isDragging) return;
+
         // Snap the current position to grid
         Vector3 world = GetMouseWorldPosition();
         if (grid != null) { world = grid.SnapToGrid(world, true); }
