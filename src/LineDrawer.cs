@@ -50,6 +50,7 @@ public class LineDrawer : MonoBehaviour
     void StartDrawing()
     {
         Vector3 pos = GetMousePosition(); 
+        linePositions.Clear();
         linePositions.Add(pos);
         lineRenderer.positionCount = linePositions.Count;
         lineRenderer.SetPositions(linePositions.ToArray()); 
