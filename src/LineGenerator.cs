@@ -270,7 +270,7 @@ public class LineGenerator : MonoBehaviour
         mesh.RecalculateBounds();
         mc.sharedMesh = null;
         mc.sharedMesh = mesh;
-        mc.convex = true;
+        mc.convex = false;
         meshObject.tag = "Plot";
         meshObject.layer = LayerMask.NameToLayer("Mesh");
         MeshClickHandler handler = GetComponent<MeshClickHandler>();
