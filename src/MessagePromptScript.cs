@@ -36,6 +36,7 @@ public class MessagePromptScript : MonoBehaviour
     #endregion
 
     private Coroutine currentCoroutine;
+    private Coroutine queueCoroutine;
 
     #region Functions
     void Start()
@@ -75,9 +76,9 @@ public class MessagePromptScript : MonoBehaviour
 
             // Only one DisplayNextMessage loop runs at a time; further messages just join the
             // queue it drains.
-            if (!isDisplayingMessage)
+            if (queueCoroutine == null)
             {
-                currentCoroutine = StartCoroutine(DisplayNextMessage());
+                queueCoroutine = StartCoroutine(DisplayNextMessage());
             }
         }
     }
@@ -86,7 +87,10 @@ public class MessagePromptScript : MonoBehaviour
     {
         messageQueue.Clear();
         if (currentCoroutine != null)
+        {
             StopCoroutine(currentCoroutine);
+            currentCoroutine = null;
+        }
         MessagePrompt.SetActive(false);
         prompt.text = "";
         isDisplayingMessage = false;
@@ -131,6 +135,7 @@ public class MessagePromptScript : MonoBehaviour
         }
 
         isDisplayingMessage = false;
+        queueCoroutine = null;
     }
 
     private IEnumerator HideMessageAfterDelay(float delay)
