@@ -162,6 +162,7 @@ public class ObjEditScript : MonoBehaviour
                 {
                 transform.parent.gameObject.GetComponent<LineGenerator>().GenerateMesh();
                 previousPosition = transform.localPosition;
+                initialCursorPos = cursorManager.worldCursor.transform.localPosition;
                 }
             }
         }
