@@ -103,7 +103,7 @@ public class ObjectSelectManager : MonoBehaviour {
 
         // Rotation and scale are copied in local space below because the copy is created with
         // identity rotation.
-        GameObject duplicate = Instantiate(original, original.transform.localPosition, Quaternion.identity, original.transform.parent);
+        GameObject duplicate = Instantiate(original, original.transform.position, Quaternion.identity, original.transform.parent);
 
         duplicate.name = original.name;
 
