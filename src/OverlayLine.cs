@@ -839,6 +839,11 @@ public class OverlayLine : MonoBehaviour
             target = baseColor * amount;
         }
 
+        // An idle segment leaves the shared lines to a sibling that is hovered, selected or
+        // flashing.
+        if (!ishovering && SiblingOwnsLineVisuals())
+            return;
+
         // Eases toward the target at 8 times deltaTime per frame, starting from this segment's
         // Line colour.
         Color blended = Color.Lerp(Line.startColor, target, Time.deltaTime * 8f);
@@ -847,6 +852,20 @@ public class OverlayLine : MonoBehaviour
             line.startColor = blended;
             line.endColor = blended;
         }
+    }
+
+    private bool SiblingOwnsLineVisuals()
+    {
+        if (lineController == null)
+            return false;
+
+        foreach (var other in lineController.GetComponentsInChildren<OverlayLine>())
+        {
+            if (other != this && (other.ishovering || other.isSelected || other.lineFlashActive))
+                return true;
+        }
+
+        return false;
     }
 
     private void PlayClickFlash()
@@ -1243,7 +1262,7 @@ public class OverlayLine : MonoBehaviour
     {
         if (BindedRef != null)
         {
-            var refScript = BindedRef.GetComponentInChildren<ReferenceScript>();
+            refScript = BindedRef.GetComponentInChildren<ReferenceScript>();
         }
     }
 
