@@ -475,8 +475,8 @@ public class PDFImporter
 
             // This is the whole page at that DPI. It is capped like the full render, keeping its
             // aspect, and the view is cut from it afterwards.
-            float fullWidthPx = pageWidth * neededDpi / 72f;
-            float fullHeightPx = pageHeight * neededDpi / 72f;
+            float fullWidthPx = ((rotation == 1 || rotation == 3) ? pageHeight : pageWidth) * neededDpi / 72f;
+            float fullHeightPx = ((rotation == 1 || rotation == 3) ? pageWidth : pageHeight) * neededDpi / 72f;
 
             if (fullWidthPx > safeMaxSize || fullHeightPx > safeMaxSize)
             {
@@ -732,8 +732,8 @@ public class PDFImporter
             int safeMaxSize = Mathf.Min(SystemInfo.maxTextureSize, PreferredMaxTextureSize);
 
             // Keep the aspect of the captured UV region so it does not stretch back.
-            float cropPointsW = actualUvWidth * pageWidth;
-            float cropPointsH = actualUvHeight * pageHeight;
+            float cropPointsW = actualUvWidth * ((rotation == 1 || rotation == 3) ? pageHeight : pageWidth);
+            float cropPointsH = actualUvHeight * ((rotation == 1 || rotation == 3) ? pageWidth : pageHeight);
             // Example: a quarter-by-quarter area of a 612 x 792 page is 153 x 198 points, an
             // aspect of about 0.773.
             float cropAspect = cropPointsW / Mathf.Max(1f, cropPointsH);
