@@ -100,8 +100,9 @@ public class PlotManager : MonoBehaviour
             app.objectSelectManager.Selected = null; // Reset the selected object in ObjectSelectManager.
 
         }
-        // Runs even when currentplot is null, which throws.
-        currentplot.GetComponent<MeshClickHandler>().shape_editor.SendShape(currentplot.gameObject);
+        // Runs only when a plot is current.
+        if (currentplot != null)
+            currentplot.GetComponent<MeshClickHandler>().shape_editor.SendShape(currentplot.gameObject);
     }
 
     public void UnlockPlot()
