@@ -32,6 +32,7 @@ public class ReferenceScript : MonoBehaviour
 
     private RectTransform overlayRect;
     private Vector3 offset;
+    private Camera dragCam;
     private Vector3 mousePos;
     private Vector3 prevRefPos;
     private bool isDragging = false;
@@ -136,7 +137,9 @@ public class ReferenceScript : MonoBehaviour
             else
             {
                 // 1) Compute raw world‐pos
-                Vector3 rawPos = mousePos + offset;
+                Vector3 dragPointer = dragCam != null ? dragCam.ScreenToWorldPoint(Input.mousePosition) : Input.mousePosition;
+                dragPointer.z = 0f;
+                Vector3 rawPos = dragPointer + offset;
                 rawPos.z = 0f;
                 // 2) Clamp & snap it inside the overlay
                 ReferenceBox.position = ClampAndSnapToOverlay(rawPos);
@@ -169,6 +172,7 @@ public class ReferenceScript : MonoBehaviour
         // Keeping the grab offset stops the box from jumping so its pivot sits under the cursor.
         offset = ReferenceBox.position - pointerWorld;
         offset.z = 0f;
+        dragCam = cam;
         isDragging = true;
         // This tells the drainage tool a node-like object is being handled while the drag lasts.
         draintool.NodeHovering = true;
@@ -531,6 +535,7 @@ public class ReferenceScript : MonoBehaviour
         prevFontStyles   = curStyles;
         prevFontSize     = curSize;
         prevFontColor    = curColor;
+        prevHighlightActive = curHLAct;
         prevHighlightColor = curHLCol;
     }
 
