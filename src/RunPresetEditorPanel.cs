@@ -123,6 +123,7 @@ public class RunPresetEditorPanel : MonoBehaviour
     private bool settingLineColor = false;
     private ArrowType currentArrowType; 
     private RunPreset initialRunPreset;
+    private string openedPresetJson;
 
     public void Start()
     {
@@ -259,6 +260,7 @@ public class RunPresetEditorPanel : MonoBehaviour
     {
         currentRunPresetOption = presetOption;
         currentRunPreset = preset;
+        openedPresetJson = preset != null ? JsonUtility.ToJson(preset) : null;
 
         if (runPresetPanel) runPresetPanel.SetActive(true);
 
@@ -331,6 +333,13 @@ public class RunPresetEditorPanel : MonoBehaviour
 
         if (colorSelector != null && colorSelector.gameObject.activeSelf)
             colorSelector.CloseColorPicker();
+
+        if (currentRunPreset != null && openedPresetJson != null)
+        {
+            JsonUtility.FromJsonOverwrite(openedPresetJson, currentRunPreset);
+            currentRunPresetOption?.RefreshUI();
+        }
+        openedPresetJson = null;
 
         // Clearing these makes BuildPresetFromUI return null until another preset is opened.
         currentRunPreset = null;
@@ -571,6 +580,8 @@ public class RunPresetEditorPanel : MonoBehaviour
             IC_Toggle.SetIsOnWithoutNotify(false);
             MH_Styles.SetActive(true);
             IC_Styles.SetActive(false);
+            MH_Toggle.interactable = false;
+            IC_Toggle.interactable = true;
         }
         else if (currentStyleName.StartsWith("IC"))
         {
@@ -578,6 +589,8 @@ public class RunPresetEditorPanel : MonoBehaviour
             MH_Toggle.SetIsOnWithoutNotify(false);
             IC_Styles.SetActive(true);
             MH_Styles.SetActive(false);
+            IC_Toggle.interactable = false;
+            MH_Toggle.interactable = true;
         }
 
         HighlightSelectedStyle(currentStyleName);
@@ -773,6 +786,7 @@ public class RunPresetEditorPanel : MonoBehaviour
         currentRunPreset.chamberSizeMM = builtin.chamberSizeMM;
         currentRunPreset.chamberColor = builtin.chamberColor;
         currentRunPreset.lineConfig = builtin.lineConfig;
+        openedPresetJson = JsonUtility.ToJson(currentRunPreset);
 
         ApplyChamberSettings(currentRunPreset.selectedStyle);
         ApplyPresetColoursToUI(currentRunPreset);
@@ -806,6 +820,7 @@ public class RunPresetEditorPanel : MonoBehaviour
         // currentRunPreset (such as by the preset option) see the new values.
         string json = JsonUtility.ToJson(updatedPreset);
         JsonUtility.FromJsonOverwrite(json, currentRunPreset);
+        openedPresetJson = null;
 
         currentRunPresetOption?.RefreshUI();
 
