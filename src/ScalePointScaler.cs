@@ -149,7 +149,7 @@ public class ScalePointScaler : MonoBehaviour
             {
                 // A starting height of zero would make this ratio divide by zero.
                 float aspectratio = lastrectx / lastrecty;
-                float basesidelength = Mathf.Abs(currentLocalPos.x) > Mathf.Abs(currentLocalPos.y) ? x : y;
+                float basesidelength = Mathf.Abs(currentLocalPos.x) > Mathf.Abs(currentLocalPos.y) ? x : y * aspectratio;
                 x = Mathf.Max(basesidelength, minScale);
                 y = Mathf.Max(basesidelength / aspectratio, minScale);
             }
