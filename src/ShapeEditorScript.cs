@@ -1128,7 +1128,12 @@ public class ShapeEditorScript : MonoBehaviour
             if (CurrentShape.gameObject.tag == "LineShape")
             {
                 linedrawcontrol = CurrentShape.GetComponent<LineDrawController>();
-                linedrawcontrol.lr.enabled = false;
+                if (linedrawcontrol != null)
+                {
+                    linedrawcontrol.prevLineShapeData = linedrawcontrol.SaveLineShapeData();
+                    linedrawcontrol.lr.enabled = false;
+                    linedrawcontrol.RecordEditAction();
+                }
             }
         }
     }
