@@ -917,15 +917,14 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
             // 1. circular ring/blob: find where a ray exits the ELLIPSE or circle
             case Shape.Circle_Open:
             case Shape.Circle_Closed:
-                // A zero component of d gives an infinite float here, so Mathf.Min picks the other
-                // axis. Example: d = (1,0) with outer halves 60 x 40 gives t = 60 and a hit at
-                // (60,0).
+                // A zero component of d gives an infinite float here, so that axis drops out of
+                // the sum below. Example: d = (1,0) with outer halves 60 x 40 gives t = 60 and a
+                // hit at (60,0).
                 var tx = outerRadiusX / Mathf.Abs(d.x);
                 var ty = outerRadiusY / Mathf.Abs(d.y);
-                // The ray length is the smaller of the two axis distances. This matches the
-                // ellipse exactly on the axes, and the hit point always stays inside the outer
-                // bounding box.
-                t = Mathf.Min(tx, ty);
+                // The ray length solves (x/a)² + (y/b)² = 1 along d, so the hit point lies on
+                // the outer ellipse in every direction.
+                t = 1f / Mathf.Sqrt(1f / (tx * tx) + 1f / (ty * ty));
                 finalOffset = d * t;
                 // This is the ellipse gradient (x/a², y/b²). It is perpendicular to an ellipse
                 // through the hit point, not simply the ray direction, so pipes meet a wide oval
