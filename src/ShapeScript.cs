@@ -747,6 +747,10 @@ public class ShapeScript : MonoBehaviour
         // Deselect on destroy releases InteractingObj and clears help texts so nothing keeps
         // pointing at the removed shape.
         Deselect();
+        if (app != null)
+        {
+            app.penCanvas.OnPenCanvasLeftClickEvent -= Deselect;
+        }
     }
 
 
