@@ -103,6 +103,8 @@ public class TabsHandler : MonoBehaviour
 		if (isCompact == compact) return;
 		isCompact = compact;
 		ApplyCurrentLayout();
+		RepositionTabsFromRight();
+		UpdateTabsContainerWidth();
 	}
 
 	void ApplyCurrentLayout()
