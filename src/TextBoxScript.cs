@@ -433,7 +433,10 @@ public class TextBoxScript : MonoBehaviour
     // ********************* ================================ INPUT LOGIC =================================== ************************
     public void Update()
     {
-        if (Input.GetKeyDown(KeyCode.Delete) && Selected)
+        // A click selects the box with its whole text selected, and then Delete removes the box.
+        // Once a caret is placed in the text, Delete removes the next character instead.
+        if (Input.GetKeyDown(KeyCode.Delete) && Selected && (!TextBoxField.isFocused
+            || Mathf.Abs(TextBoxField.selectionAnchorPosition - TextBoxField.selectionFocusPosition) == TextBoxField.text.Length))
             DeleteTextBox();
 
         // Update Textbox
