@@ -101,6 +101,21 @@ public class PanelsTests : SceneTest
     }
 
     [Fact]
+    public void ChamberPanel_PickerOpen_SelectingAnotherChamberKeepsItsColour()
+    {
+        var (scene, c) = Start();
+        var first = PlaceFromLibrary(scene, c, "MH", "MH_Circle", 0, 0);
+        var second = PlaceFromLibrary(scene, c, "MH", "MH_Square", 200, 0);
+        OpenPanel(c, first);
+        c.Run("click " + Main + "Colour");
+        c.Run("click " + Picker + "Swatches/Red");
+        OpenPanel(c, second);
+
+        Assert.Equal("E61A1A", first.GetChamberColorAsHexCode());
+        Assert.Equal("000000", second.GetChamberColorAsHexCode());
+    }
+
+    [Fact]
     public void ChamberPanel_ChannelStyle_RebuildsTheChamberAndRepointsItsRuns()
     {
         var (scene, c) = Start();
@@ -225,10 +240,16 @@ public class PanelsTests : SceneTest
         // Unsaved edits ask first; reset (after its prompt) brings the built-in preset back.
         c2.Run("click " + Cards + "RunPreset_Foul/Edit");
         c2.Run("type " + Editor + "Name Something Else");
+        c2.Run("click " + Editor + "Chamber/ChangeStyle");
+        c2.Run("click " + Editor + "ChamberStyleSelector/MH");
+        c2.Run("click " + Editor + "ChamberStyleSelector/MH_Styles/MH_Square_Filled");
+        c2.Run("click " + Editor + "ChamberStyleSelector/Apply");
         c2.Run("click " + Editor + "CloseButton");
         Assert.True(Active(Editor + "SavePrompt"));
         c2.Run("click " + Editor + "SavePrompt/Discard");
         Assert.Equal("Foul Main", preset.presetName);
+        Assert.Equal(DrainPlan.DrainStyle.IC_Circle_Filled, preset.selectedStyle);
+        Assert.NotEqual(Vector2.zero, preset.chamberSizeMM);
         c2.Run("click " + Cards + "RunPreset_Foul/Edit");
         c2.Run("click " + Editor + "Reset");
         Assert.True(Active(Editor + "ResetPrompt"));
