@@ -642,9 +642,9 @@ public class TextEditor : MonoBehaviour
         if (string.IsNullOrWhiteSpace(textSizeInput.text))
             return;
 
-        // float.Parse throws on text that is not a number once "px" is stripped. The
-        // IsNullOrWhiteSpace guard above only catches empty input.
-        float rawSize = float.Parse(textSizeInput.text.Replace("px", "").Trim());
+        // Text that is not a number once "px" is stripped changes nothing, as empty text does.
+        if (!float.TryParse(textSizeInput.text.Replace("px", "").Trim(), out float rawSize))
+            return;
         // The size is rounded first, then stepped by 2, then snapped to an even number. For
         // example, "11.3px" gives 11 + 2 = 13, which snaps to 14. The result is written back into
         // the field, and SetTextSize reads it from there.
@@ -663,7 +663,8 @@ public class TextEditor : MonoBehaviour
         if (string.IsNullOrWhiteSpace(textSizeInput.text))
             return;
 
-        float rawSize = float.Parse(textSizeInput.text.Replace("px", "").Trim());
+        if (!float.TryParse(textSizeInput.text.Replace("px", "").Trim(), out float rawSize))
+            return;
         int newSize = RoundToEven(Mathf.Round(rawSize) - 2);
         newSize = Mathf.Clamp(newSize, MinFontSize, MaxFontSize);
         textSizeInput.text = string.Format("{0}px", newSize);
