@@ -280,6 +280,9 @@ public class PlayerTests : SceneTest
         c.Run("type Canvas/Widgets/CustomSlider/Value 0.37");
         Assert.Equal(0.4f, Go("Canvas/Widgets/CustomSlider").GetComponent<Slider>().value, 3);
         Assert.Equal("0.4", Go("Canvas/Widgets/CustomSlider/Value").GetComponent<TMP_InputField>().text);
+        // A typed value that snaps to the current one still puts the snapped value back in the field.
+        c.Run("type Canvas/Widgets/CustomSlider/Value 0.42");
+        Assert.Equal("0.4", Go("Canvas/Widgets/CustomSlider/Value").GetComponent<TMP_InputField>().text);
 
         // InputTabNavigation: Tab and Shift+Tab move between the fields, wrapping round.
         var es = UnityEngine.EventSystems.EventSystem.current;
