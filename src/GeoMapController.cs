@@ -611,7 +611,7 @@ public class GeoMapController : MonoBehaviour
         UpdateZoomText();
     }
 
-    private void UpdateZoomButtons()
+    public void UpdateZoomButtons()
     {
         if (app.googleMapScript == null) return;
 

@@ -182,6 +182,7 @@ public class GoogleMapsScript : MonoBehaviour
                 if (map.LatitudeInput != null) map.LatitudeInput.text = lat.ToString("F6");
                 if (map.LongitudeInput != null) map.LongitudeInput.text = lon.ToString("F6");
                 if (map.searchPrompt != null) map.searchPrompt.SetActive(false);
+                map.UpdateZoomButtons();
                 map.UpdateZoomText();
             }
 
