@@ -194,6 +194,34 @@ public class ExportTests : SceneTest
     }
 
     [Fact]
+    public void MapDrawing_CoordinateSearchStartsAtZoom17FromTheCacheOfItsPlaceOffline()
+    {
+        var (scene, c) = Start();
+        c.Run("call Canvas/MenuManager MenuManager.CreateMapDrawing");
+        var maps = scene.Hub.googleMapScript;
+        var map = scene.Hub.mapManager;
+        Run(c, "click Canvas/GeoMapController/SearchPrompt/CoordinatesTabButton",
+            "type Canvas/GeoMapController/SearchPrompt/CoordinatesTab/LatitudeInput 51.5",
+            "type Canvas/GeoMapController/SearchPrompt/CoordinatesTab/LongitudeInput -0.1",
+            "click Canvas/GeoMapController/SearchPrompt/SearchButton");
+        RunUntil(() => System.Linq.Enumerable.Any(map.cachedMapDict.Values, v => v.Latitude == 51.5f && v.ZoomFactor == 17));
+
+        // Offline, a zoom with no cached picture, then the search again: the place's cached picture at zoom 17.
+        EngineLoop.InternetReachability = NetworkReachability.NotReachable;
+        Run(c, "click Canvas/GeoMapController/GoogleMapEditor/ZoomInBttn", "click Canvas/GeoMapController/SearchPrompt/SearchButton");
+        Assert.Equal(17, maps.zoom);
+
+        // Online, zoomed in to the end, the search starts at zoom 17 and zooming in works again.
+        EngineLoop.InternetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Run(c, "click Canvas/GeoMapController/GoogleMapEditor/ZoomInBttn", "click Canvas/GeoMapController/GoogleMapEditor/ZoomInBttn");
+        Assert.Equal(19, maps.zoom);
+        Assert.False(map.ZoomInBttn.interactable);
+        c.Run("click Canvas/GeoMapController/SearchPrompt/SearchButton");
+        Assert.Equal(17, maps.zoom);
+        Assert.True(map.ZoomInBttn.interactable);
+    }
+
+    [Fact]
     public void Licence_ActivationIsRefusedByTheLicenceServerAndTheScreenStaysLocked()
     {
         var (scene, c) = Start();

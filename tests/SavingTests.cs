@@ -370,6 +370,19 @@ public class SavingTests : SceneTest
     }
 
     [Fact]
+    public void Layers_EnvironmentSwitchHidesAndShowsTheRoadsWithItsRoadsSwitch()
+    {
+        var (scene, c) = Start();
+        var layers = scene.Hub.layerscript;
+        c.Run("click Canvas/TabsHandler/ViewLayersTab");
+        c.Run("click " + Commands.PathOf(layers.EnvironmentSwitch));
+        Assert.False(layers.RoadsSwitch.transform.GetChild(1).gameObject.activeSelf);
+        Assert.False(Save(scene).RoadParent.gameObject.activeSelf);
+        c.Run("click " + Commands.PathOf(layers.EnvironmentSwitch));
+        Assert.True(Save(scene).RoadParent.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void Layers_LineReferencesAndTextSwitches_ReachEveryRunOfARunContainer()
     {
         var (scene, c) = Start();
