@@ -139,6 +139,20 @@ public class PanelsTests : SceneTest
     }
 
     [Fact]
+    public void ChamberPanel_DuplicateOfAChannelAfterAPan_LandsOnIt()
+    {
+        var (scene, c) = Start();
+        var point = PlaceFromLibrary(scene, c, "Inlets", "Channel", 0, 0);
+        var channel = point.GetComponentInParent<AcoScript>().transform;
+        MouseAt(c, 100, -100);
+        Run(c, "key RightArrow", "frames 2");   // the plan moves with the pan
+        OpenPanel(c, point);
+        c.Run("click " + Main + "Actions/Duplicate");
+        var copy = scene.Hub.drainageTool.dotparent.GetComponentsInChildren<AcoScript>().Single(a => a.transform != channel);
+        Assert.Equal(channel.position, copy.transform.position);
+    }
+
+    [Fact]
     public void ChamberPanel_EditConnections_LabelsThePointsInside_AndDeletesOneAfterItsPrompt()
     {
         var (scene, c) = Start();

@@ -399,4 +399,17 @@ public class PlotsTests : SceneTest
         Run("key Escape", "frames 2");
         Assert.False(scene.Hub.insertImageTool.imageToolActive);
     }
+
+    [Fact]
+    public void Picture_DragReleasedOffTheCanvas_StillOpensTheDialogAndLeavesNoPlaceholder()
+    {
+        (scene, c) = Start();
+        var parent = scene.Hub.insertImageTool.insertedImageParent;
+        Run(Tools + "Picture\"", "file " + Png());
+        Run("mouse 800 300", "down", "mouse 1300 550", "mouse 1770 810", "frames 1", "up", "frames 2");   // released over the Square button
+        Press(800, 300);
+        Assert.Equal(1, parent.childCount);
+        Assert.Equal(8, parent.GetComponentInChildren<InsertedImageScript>().rawImage.texture.width);
+        Assert.False(scene.Hub.insertImageTool.imageToolActive);
+    }
 }
