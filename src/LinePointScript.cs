@@ -272,6 +272,13 @@ public class LinePointScript : MonoBehaviour
         }        
     }
 
+    private void OnDestroy()
+    {
+        // A removed point, or the line shape it belongs to, takes its handler off the pen canvas.
+        if (penCanvas != null)
+            penCanvas.OnPenCanvasLeftClickEvent -= Deselect;
+    }
+
     public void Hover()     // When the mouse hovers over the point
     {
         if (linedrawscript != null && linedrawscript.active)
