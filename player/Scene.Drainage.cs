@@ -1,4 +1,4 @@
-// The drainage part of the scene (issue #4): the chamber and channel (Aco) prefabs, the run prefab (lineController and
+// The drainage part of the scene: the chamber and channel (Aco) prefabs, the run prefab (lineController and
 // centre LineRenderer, with its overlay strip, pipe label and arrow templates), the blind point, the ghost chamber and
 // pipe of the preview, the style library (DrainPlan.DefaultStyleLibrary), the sewer colours, the run presets of
 // the drains toolbar and the legacy channel placer (DrainageFeature).

@@ -1,4 +1,4 @@
-// Export's part of the scene (issue #10): export mode (the page with the camera view, the legend, title blocks and
+// Export's part of the scene: export mode (the page with the camera view, the legend, title blocks and
 // logo placed on it, the progress prompt), the overlay viewer and the reference picture of the drawing, the map editor,
 // and the licence screen. What is not set here is filled by the automatic wiring.
 

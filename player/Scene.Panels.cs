@@ -1,4 +1,4 @@
-// The panels' part of the scene (issue #5): the shared colour picker, the chamber properties panel and its connection
+// The panels' part of the scene: the shared colour picker, the chamber properties panel and its connection
 // label prefab, the drainage library (category panels with their tiles, search results), the style sprites, the run
 // preset editor, the drains toolbar's preset cards, feature buttons, insert-node, connect-pipe and library buttons, the
 // run properties panel, the run quick prompt and the sewer colour options (LineOptions). What is not set here is filled

@@ -1,4 +1,4 @@
-// The plots, bushes and trees, roads and inserted pictures part of the scene (issue #7): the plot base and its corner
+// The plots, bushes and trees, roads and inserted pictures part of the scene: the plot base and its corner
 // points, the bush/tree asset, the 15 road pieces with their snap points, the inserted picture, the plot lock/delete
 // prompts, the road picker (RoadToolSelector) and the road style panel (StyleEditor + RoadStyleEditor).
 using System;

@@ -1,4 +1,4 @@
-// The saving area of the scene (issue #9): SaveManager's object parents (shared with the tools that create the
+// The saving area of the scene: SaveManager's object parents (shared with the tools that create the
 // objects) and the prefabs nobody else sets, the line label (defect) prefab, the layer switches, the legend (key
 // container, key prefab, resize handle), the title block prefab, the recent-drawing entry prefab and the saved prompt.
 using System;

@@ -1,4 +1,4 @@
-// The shapes part of the scene (issue #6): the square and circle shapes with their transform box (eight scale points
+// The shapes part of the scene: the square and circle shapes with their transform box (eight scale points
 // and the rotate handle), the line shape and its points, the text box, and the dimension parts (bracket and label).
 // Shapes share their parents with SaveManager: one Transform each.
 using System;

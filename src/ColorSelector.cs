@@ -63,7 +63,7 @@ public class ColorSelector : MonoBehaviour
         if (hexInput != null) hexInput.SetTextWithoutNotify(ColorUtility.ToHtmlStringRGB(color));
     }
 
-    // ── Picker panel (issue #5) ───────────────────────────────────────────
+    // ── Picker panel ──────────────────────────────────────────────────────
 
     private void Start()
     {

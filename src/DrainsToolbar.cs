@@ -329,7 +329,7 @@ public class DrainsToolbar : MonoBehaviour
         return lc;
     }
 
-    // ── Presets (issue #5) ────────────────────────────────────────────────
+    // ── Presets ───────────────────────────────────────────────────────────
 
     [Header("Run Presets")]
     public List<DrainPlan.RunPreset> runPresets = new List<DrainPlan.RunPreset>();

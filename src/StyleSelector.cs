@@ -60,7 +60,7 @@ public class StyleSelector : MonoBehaviour, IPointerClickHandler, IPointerEnterH
         }
     }
 
-    // ── Library tile behaviour (issue #5) ─────────────────────────────────
+    // ── Library tile behaviour ────────────────────────────────────────────
 
     /// <summary>
     /// MH and IC tiles place the filled or the outline form of their symbol, following the

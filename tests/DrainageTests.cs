@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Drainage runs and chambers (issue #4): draw a run from a preset card, branch from a chamber, connect onto a run,
+// Drainage runs and chambers: draw a run from a preset card, branch from a chamber, connect onto a run,
 // insert a node, then the rules these rest on. Screen (960,540) is world (0,0); a pixel is 0.56 world units.
 public class DrainageTests : SceneTest
 {

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using WebServices;
 using Xunit;
 
-// Export (issue #10): export mode and PDF export, picture and PDF overlays, map drawings and the licence screen, with the
+// Export: export mode and PDF export, picture and PDF overlays, map drawings and the licence screen, with the
 // outside servers answered by the web stand-in (stubs/WebServices) on a free loopback port.
 public class ExportTests : SceneTest
 {

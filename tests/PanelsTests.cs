@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// The chamber panel, the drainage library, run presets, labels and sewer colours (issue #5), through the scene as the
+// The chamber panel, the drainage library, run presets, labels and sewer colours, through the scene as the
 // player builds it. Screen (960,540) is world (0,0); a pixel is 0.56 world units; the grid snaps to 25.
 public class PanelsTests : SceneTest
 {

@@ -8,7 +8,7 @@ using Xunit;
 // The engine stand-in is static: tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The start (issue #3): the scene as the player builds it, driven by the player's commands.
+// The start: the scene as the player builds it, driven by the player's commands.
 public class PlayerTests : SceneTest
 {
     readonly Scene scene;
@@ -25,7 +25,7 @@ public class PlayerTests : SceneTest
     // ------------------------------------------------------------------ jobs
 
     [Fact]
-    public void J1_Start_CreatesTheUntitledDrawingBindsTheHubAndSetsTheView()
+    public void Start_CreatesTheUntitledDrawingBindsTheHubAndSetsTheView()
     {
         Assert.Equal(0, QualitySettings.vSyncCount);
         Assert.Equal(60, Application.targetFrameRate);
@@ -45,7 +45,7 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
-    public void J2_NewDrawing_AsksWhenUnsaved_CancelKeepsTheOldAndDiscardReplacesIt()
+    public void NewDrawing_AsksWhenUnsaved_CancelKeepsTheOldAndDiscardReplacesIt()
     {
         var old = scene.Hub.drawingManager.GetComponentInParent<WorkspaceContext>();
         scene.Hub.saveManager.hasUnsavedChanges = true;
@@ -75,7 +75,7 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
-    public void J3_View_DragPansWheelAndKeypadZoomWithinLimits()
+    public void View_DragPansWheelAndKeypadZoomWithinLimits()
     {
         var pan = scene.Hub.panScript;
         Run(c, "mouse 960 540", "down 0", "frames 10", "mouse 1068 594", "frames 2", "up 0");
@@ -104,7 +104,7 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
-    public void J3_GridSettings_ChangeTheGridAndWhatItReports()
+    public void GridSettings_ChangeTheGridAndWhatItReports()
     {
         var grid = scene.Hub.gridManager;
         Assert.Equal(50f, grid.SquareSize);   // fine grid at start
@@ -136,7 +136,7 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
-    public void J3_CursorFollowsTheSnappedMouse()
+    public void CursorFollowsTheSnappedMouse()
     {
         Run(c, "call Main Camera/Untitled/CursorManager CursorManager.SetGridCursor Add 100 true true Snapped",
             "mouse 1000 560");
@@ -148,7 +148,7 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
-    public void J2_NewDrawing_SnapsToItsOwnGrid()
+    public void NewDrawing_SnapsToItsOwnGrid()
     {
         Run(c, "click Canvas/MenuManager/NewDrawingButton", "click Canvas/MenuManager/NewDrawingUI/BlankSelectButton",
             "click Canvas/MenuManager/NewDrawingUI/CreateButton", "click " + Cards + "RunPreset_Foul/Start",
@@ -204,7 +204,7 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
-    public void J3_MessagePrompt_ShowsAToastAndHidesItAfterItsTime()
+    public void MessagePrompt_ShowsAToastAndHidesItAfterItsTime()
     {
         c.Run("call Canvas/MessagePromptScript MessagePromptScript.SendPrompt Saved");
         var toast = Go("Canvas/MessagePromptScript/MessagePrompt");
@@ -215,7 +215,7 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
-    public void J27_Samples_SaveAndOpenThroughTheFileDialogAndValidateTyping()
+    public void Samples_SaveAndOpenThroughTheFileDialogAndValidateTyping()
     {
         string file = Path.Combine(Path.GetTempPath(), "player-sample-" + Guid.NewGuid().ToString("N") + ".txt");
         c.Run("file " + file);
@@ -237,7 +237,7 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
-    public void J3_FocusDrawing_CentresAndFitsWhatIsDrawn()
+    public void FocusDrawing_CentresAndFitsWhatIsDrawn()
     {
         var parent = scene.Hub.shapeTool.SquareParent;
         new GameObject("A").transform.SetParent(parent, false);
@@ -250,7 +250,7 @@ public class PlayerTests : SceneTest
     }
 
     [Fact]
-    public void J3_Tabs_OpenOneSidePanelAtATime()
+    public void Tabs_OpenOneSidePanelAtATime()
     {
         c.Run("click Canvas/TabsHandler/GridSettingsTab");
         Assert.True(Go("Canvas/TabsHandler/GridSettingsTab/GridOptions").activeSelf);

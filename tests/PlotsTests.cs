@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Plots, bushes and trees, roads and inserted pictures (issue #7), through the player's scene and commands.
+// Plots, bushes and trees, roads and inserted pictures, through the player's scene and commands.
 // Screen to plan: the camera shows 600 units over 1080 pixels, so world = (screen - (960, 540)) / 1.8, and the grid
 // cursor snaps to 25 units. The work stays in the lower middle of the screen, clear of the panels.
 public class PlotsTests : SceneTest
@@ -54,7 +54,7 @@ public class PlotsTests : SceneTest
     // ------------------------------------------------------------------ J15 plots
 
     [Fact]
-    public void J15_PlotTool_AddsCornersRemovesTheLastOnRightClick_ReturnFinishes_ClickSelects_DragMoves()
+    public void PlotTool_AddsCornersRemovesTheLastOnRightClick_ReturnFinishes_ClickSelects_DragMoves()
     {
         (scene, c) = Start();
         Run(Tools + "Plot\"");
@@ -200,7 +200,7 @@ public class PlotsTests : SceneTest
     // ------------------------------------------------------------------ J16 bushes and trees
 
     [Fact]
-    public void J16_BushesAndTrees_PreviewFollows_EachClickPlaces_ReturnEnds_SelectMoveDelete()
+    public void BushesAndTrees_PreviewFollows_EachClickPlaces_ReturnEnds_SelectMoveDelete()
     {
         (scene, c) = Start();
         var foliage = scene.Hub.saveManager.FoliageParent;
@@ -231,7 +231,7 @@ public class PlotsTests : SceneTest
     // ------------------------------------------------------------------ J17 roads
 
     [Fact]
-    public void J17_Roads_PickPlaceSnapMoveUnsnapRotateRestyleEncloseDelete()
+    public void Roads_PickPlaceSnapMoveUnsnapRotateRestyleEncloseDelete()
     {
         (scene, c) = Start();
         var roads = scene.Hub.saveManager.RoadParent;
@@ -324,7 +324,7 @@ public class PlotsTests : SceneTest
     }
 
     [Fact]
-    public void J18_Picture_DragSetsTheFrame_FileDialogGivesThePicture_SelectMoveOpacityDelete()
+    public void Picture_DragSetsTheFrame_FileDialogGivesThePicture_SelectMoveOpacityDelete()
     {
         (scene, c) = Start();
         var picture = DragPicture(800, 300, 980, 390);

@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 
-// Saving (issue #9): save and open drawings, autosave and the recent list, the quit guard, layers, legend, title blocks.
+// Saving: save and open drawings, autosave and the recent list, the quit guard, layers, legend, title blocks.
 public class SavingTests : SceneTest
 {
     // ------------------------------------------------------------------ helpers

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Selection tools and undo/redo (issue #8), through the scene as the player builds it.
+// Selection tools and undo/redo, through the scene as the player builds it.
 public class SelectionTests : SceneTest
 {
     /// <summary>Draws a square with the shape tool from screen (900,500) to (1100,700); it lands at world (25,37.5).</summary>
@@ -26,7 +26,7 @@ public class SelectionTests : SceneTest
     // ------------------------------------------------------------------ jobs
 
     [Fact]
-    public void J19_BoxSelectDeleteDuplicateZoom()
+    public void BoxSelectDeleteDuplicateZoom()
     {
         var (scene, c) = Start();
         var sm = scene.Hub.selectionManager;
@@ -84,7 +84,7 @@ public class SelectionTests : SceneTest
     }
 
     [Fact]
-    public void J20_UndoRedoCreateMoveDelete()
+    public void UndoRedoCreateMoveDelete()
     {
         var (scene, c) = Start();
         var square = DrawSquare(scene, c);

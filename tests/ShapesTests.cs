@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// Shapes, line shapes, text boxes, the text editor and dimensions (issue #6): the scene as the player builds it,
+// Shapes, line shapes, text boxes, the text editor and dimensions: the scene as the player builds it,
 // driven by the player's commands; then the rules they rest on (curves, preview, arrange).
 public class ShapesTests : SceneTest
 {
@@ -25,7 +25,7 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J11_SquareIsDrawnSnappedSelectedMovedAndDeleted()
+    public void SquareIsDrawnSnappedSelectedMovedAndDeleted()
     {
         var (_, c) = Start();
         Run(c, Tools + "Square\"",
@@ -52,7 +52,7 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J11_HandlesResizeAndTheRotateHandleTurnsIn15DegreeSteps()
+    public void HandlesResizeAndTheRotateHandleTurnsIn15DegreeSteps()
     {
         var (_, c) = Start();
         Run(c, Tools + "Square\"",
@@ -78,7 +78,7 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J11_StylePanelSetsWeightTypeColourLockDuplicateAndArrange()
+    public void StylePanelSetsWeightTypeColourLockDuplicateAndArrange()
     {
         var (_, c) = Start();
         Run(c, Tools + "Circle\"",
@@ -106,7 +106,7 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J12_LineShapeGetsAPointPerClickAndReturnFinishesIt()
+    public void LineShapeGetsAPointPerClickAndReturnFinishesIt()
     {
         var (_, c) = Start();
         Run(c, Tools + "Line\"",
@@ -130,7 +130,7 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J12_SelectedLineTakesACurveAPointAndDelete()
+    public void SelectedLineTakesACurveAPointAndDelete()
     {
         var (_, c) = Start();
         Run(c, Tools + "Line\"",
@@ -164,7 +164,7 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J13_TextBoxIsPlacedWithTheGlobalDefaultsAndTypedTextResizesIt()
+    public void TextBoxIsPlacedWithTheGlobalDefaultsAndTypedTextResizesIt()
     {
         var (_, c) = Start();
         var box = PlaceTextBox(c);
@@ -180,7 +180,7 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J13_TextBoxIsDraggedAndDeleteRemovesTheSelectedBox()
+    public void TextBoxIsDraggedAndDeleteRemovesTheSelectedBox()
     {
         var (_, c) = Start();
         var box = PlaceTextBox(c);
@@ -198,7 +198,7 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J14_FreeDimensionMeasuresBetweenTwoClicks_TwoBackspacesOnAnEmptyLabelRemoveIt()
+    public void FreeDimensionMeasuresBetweenTwoClicks_TwoBackspacesOnAnEmptyLabelRemoveIt()
     {
         var (_, c) = Start();
         Run(c, "click Canvas/MenuManager/ToolSelection/DimensionButton",
@@ -221,7 +221,7 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J12_ClickingTheFirstPointClosesTheLoop_TheToolEndsAndTheLineCanBeSelected()
+    public void ClickingTheFirstPointClosesTheLoop_TheToolEndsAndTheLineCanBeSelected()
     {
         var (scene, c) = Start();
         Run(c, Tools + "Line\"",
@@ -241,7 +241,7 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J13_TextEditorBoldIsRecordedAndTheGlobalPresetReachesNewBoxes()
+    public void TextEditorBoldIsRecordedAndTheGlobalPresetReachesNewBoxes()
     {
         var (_, c) = Start();
         Run(c, "click Canvas/GlobalTextSettings/SettingsPanel/ToggleButton", "click Canvas/GlobalTextSettings/SettingsPanel/ContentPanel/Italic");
@@ -256,7 +256,7 @@ public class ShapesTests : SceneTest
     }
 
     [Fact]
-    public void J14_DimensionOnLinePointsFollowsThemAndDeleteRemovesIt()
+    public void DimensionOnLinePointsFollowsThemAndDeleteRemovesIt()
     {
         var (_, c) = Start();
         Run(c, Tools + "Line\"",
