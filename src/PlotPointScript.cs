@@ -205,7 +205,7 @@ public class PlotPointScript : MonoBehaviour
             return;
         }
 
-        //  SEAM ADD B034 - REMOVE POINT ROTATE WHILE ROTATING
+        //  SEAM ADD - REMOVE POINT ROTATE WHILE ROTATING
         if (linegen != null && linegen.isRotating)
         {
             // while rotating, ignore point drag
@@ -362,7 +362,7 @@ public class PlotPointScript : MonoBehaviour
         }
         else
         {
-            //  SEAM ADD B034 - REMOVE POINT ROTATE WHILE ROTATING
+            //  SEAM ADD - REMOVE POINT ROTATE WHILE ROTATING
             if (linegen != null && linegen.isRotating) 
                 return; // while rotating, ignore point hover
 
@@ -385,7 +385,7 @@ public class PlotPointScript : MonoBehaviour
         }
         else
         {
-            //  SEAM ADD B034 - REMOVE POINT ROTATE WHILE ROTATING
+            //  SEAM ADD - REMOVE POINT ROTATE WHILE ROTATING
             if (linegen != null && linegen.isRotating) return; // while rotating, ignore point hover
 
             if (!isDragging)
