@@ -439,28 +439,28 @@ public class PlotPointScript : MonoBehaviour
         int last = points.Count - 1;
 
         // Indexes 0, 1 and last−1 directly, so this needs at least two points in the list.
-        bool p0_Point = points[0].GetComponent<PlotPointScript>().IsCurvePoint;
-        bool p1_Point = points[1].GetComponent<PlotPointScript>().IsCurvePoint;
-        bool p2_Point = points[last - 1].GetComponent<PlotPointScript>().IsCurvePoint;
-        bool p3_Point = points[last].GetComponent<PlotPointScript>().IsCurvePoint;
+        bool firstIsCurve = points[0].GetComponent<PlotPointScript>().IsCurvePoint;
+        bool secondIsCurve = points[1].GetComponent<PlotPointScript>().IsCurvePoint;
+        bool nextToLastIsCurve = points[last - 1].GetComponent<PlotPointScript>().IsCurvePoint;
+        bool lastIsCurve = points[last].GetComponent<PlotPointScript>().IsCurvePoint;
         
         //Creating a Bezier Curve adjacent to another Bezier Curve at either end
 
         if (points.Count > 3)
         {
-            if (index == 0 & p1_Point) //Start
+            if (index == 0 & secondIsCurve) //Start
             {
                 return false;
             }
-            else if (index == 1 & p0_Point) 
+            else if (index == 1 & firstIsCurve) 
             {
                 return false;
             }
-            else if (index == last - 1 & p3_Point) //End
+            else if (index == last - 1 & lastIsCurve) //End
             {
                 return false;
             }
-            else if (index == last & p2_Point) 
+            else if (index == last & nextToLastIsCurve) 
             {
                 return false;
             }
