@@ -90,10 +90,10 @@ public class TextBoxScript : MonoBehaviour
 
         float minSize = 4f; // Minimum font size
         float maxSize = 150f; // --- MAX FONT SIZE
-        // fontYScale keeps the size from before auto-sizing. It is the fallback when the fitted
+        // originalSize keeps the size from before auto-sizing. It is the fallback when the fitted
         // size falls outside 4 to 150.
-        float fontXScale = textMesh.fontSize; // Starting point
-        float fontYScale = fontXScale;
+        float fittedSize = textMesh.fontSize; // Starting point
+        float originalSize = fittedSize;
 
         // Enable auto-sizing temporarily
         textMesh.enableAutoSizing = true;
@@ -103,16 +103,16 @@ public class TextBoxScript : MonoBehaviour
         // Force update to let TMP calculate best fit size
         textMesh.ForceMeshUpdate();
 
-        fontXScale = textMesh.fontSize; // Get the adjusted font size
+        fittedSize = textMesh.fontSize; // Get the adjusted font size
 
         // Disable auto-sizing to lock in the size
         textMesh.enableAutoSizing = false;
         // The size is rounded to a whole number, so a fitted 37.6 becomes 38.
-        textMesh.fontSize = Mathf.RoundToInt(fontXScale);
+        textMesh.fontSize = Mathf.RoundToInt(fittedSize);
 
         // Ensure it's at least min size & not exceed max size
         if (textMesh.fontSize < minSize || textMesh.fontSize > maxSize)
-            textMesh.fontSize = Mathf.RoundToInt(fontYScale);
+            textMesh.fontSize = Mathf.RoundToInt(originalSize);
     }
 
     public void UpdateSize()
