@@ -210,7 +210,7 @@ public class TextBoxScript : MonoBehaviour
 
         // This is captured before Selected is set. Clicking an already selected box places the
         // caret, while a first click selects all text.
-        var IndependentSelect = Selected;
+        var wasSelected = Selected;
 
         // This blocks panning while the box is interacted with. Deselect and FinishTextBoxDrag
         // clear it only if it still points here.
@@ -223,7 +223,7 @@ public class TextBoxScript : MonoBehaviour
         transfromScript.rotatePromptHandle.gameObject.SetActive(true);
         SendToEditor();
 
-        if (IndependentSelect && TextBoxField.textComponent != null && TextBoxField.text.Length > 0)
+        if (wasSelected && TextBoxField.textComponent != null && TextBoxField.text.Length > 0)
         {
             TextBoxField.onFocusSelectAll = false; //ActivateInputField() will by default select all text
 
