@@ -574,9 +574,7 @@ public class TextBoxScript : MonoBehaviour
             return null;
         }
 
-        var data = SaveBuildManagerNamespace.SaveBuildManager.Instance.SaveTextBoxToJson(this);
-
-        return data;
+        return SaveBuildManagerNamespace.SaveBuildManager.Instance.SaveTextBoxToJson(this);
     }
 
 
@@ -658,8 +656,7 @@ public class TextBoxScript : MonoBehaviour
         // 1. Font Size
         if (applyFontSize)
         {
-            float size = settings.GetGlobalFontSize();
-            field.textComponent.fontSize = size;
+            field.textComponent.fontSize = settings.GetGlobalFontSize();
         }
 
         // 2. Styles
