@@ -244,7 +244,7 @@ public class ShapeScript : MonoBehaviour
         }
         // DrawMode is checked again here although the first check already returned on it, so this
         // line only adds the dimension and drainage conditions.
-        if (app.dimTool.isDimensionTool || app.shapeTool.DrawMode || app.drainageTool.placementType != 0)
+        if (app.dimTool.isDimensionTool || app.shapeTool.DrawMode || app.drainageTool.placementType != DrainPlan.PlacementType.None)
         {
             return;
         }
