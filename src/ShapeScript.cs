@@ -551,9 +551,9 @@ public class ShapeScript : MonoBehaviour
             float opacity = 1f;
             // Empty or unparsable input resets opacity to fully opaque; parsed values are clamped
             // to 0..1, e.g. "1.7" becomes 1.
-            if (!string.IsNullOrWhiteSpace(opacityString) && float.TryParse(opacityString, out float _o))
+            if (!string.IsNullOrWhiteSpace(opacityString) && float.TryParse(opacityString, out float parsed))
             {
-                opacity = Mathf.Clamp01(_o);
+                opacity = Mathf.Clamp01(parsed);
             }
             Color col = Infil.color;
             col.a = opacity;
@@ -575,9 +575,9 @@ public class ShapeScript : MonoBehaviour
         if (outline != null)
         {
             float opacity = 1f;
-            if (!string.IsNullOrWhiteSpace(opacityString) && float.TryParse(opacityString, out float _o))
+            if (!string.IsNullOrWhiteSpace(opacityString) && float.TryParse(opacityString, out float parsed))
             {
-                opacity = Mathf.Clamp01(_o);
+                opacity = Mathf.Clamp01(parsed);
             }
             Color outCol = outline.OutlineColor;
             outCol.a = opacity;
