@@ -438,8 +438,7 @@ public class ShapeScript : MonoBehaviour
         {
             // ToHtmlStringRGB drops alpha and the leading '#', e.g. pure red gives "FF0000";
             // opacity is stored separately.
-            string hexString = ColorUtility.ToHtmlStringRGB(outline.OutlineColor);
-            return hexString;
+            return ColorUtility.ToHtmlStringRGB(outline.OutlineColor);
         }
         // Missing outline returns null, while a missing fill returns an empty string, so callers
         // must handle both.
