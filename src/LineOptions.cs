@@ -130,25 +130,25 @@ public class LineOptions : MonoBehaviour
     {
         ApplyColour(type);
 
-        // canReset drives the save buttons and canHitDefault drives the reset buttons, so save is
+        // canSave drives the save buttons and canRevert drives the reset buttons, so save is
         // enabled only when the colour differs from the saved one and reset only when it differs
         // from the hard default.
-        bool canReset = !runtime.Equals(saved);
-        bool canHitDefault = !runtime.Equals(hardDefault);
+        bool canSave = !runtime.Equals(saved);
+        bool canRevert = !runtime.Equals(hardDefault);
 
         switch (type)
         {
             case LineType.Foul:
-                FoulDefaultBttn.interactable = canReset;
-                ResetFoulButton.interactable = canHitDefault;
+                FoulDefaultBttn.interactable = canSave;
+                ResetFoulButton.interactable = canRevert;
                 break;
             case LineType.Combined:
-                CombinedDefaultBttn.interactable = canReset;
-                ResetCombinedButton.interactable = canHitDefault;
+                CombinedDefaultBttn.interactable = canSave;
+                ResetCombinedButton.interactable = canRevert;
                 break;
             case LineType.Storm:
-                StormDefaultBttn.interactable = canReset;
-                ResetStormButton.interactable = canHitDefault;
+                StormDefaultBttn.interactable = canSave;
+                ResetStormButton.interactable = canRevert;
                 break;
         }
     }
