@@ -214,14 +214,14 @@ public class DrainageLibraryManager : MonoBehaviour
 
         RectTransform libraryRect = libraryWindow.GetComponent<RectTransform>();
         RectTransform chamberPropertiesRect = app.chamberPropertiesManager.ChamberPropertiesUI.GetComponent<RectTransform>();
-        Vector3 characterPos = chamberPropertiesRect.localPosition;
+        Vector3 windowPos = chamberPropertiesRect.localPosition;
 
         if (libraryRect != null && chamberPropertiesRect != null)
         {
             float height = chamberPropertiesRect.rect.height * 0.4f;
-            characterPos.y = characterPos.y + height;
+            windowPos.y = windowPos.y + height;
         }
-        libraryWindow.transform.localPosition = characterPos;
+        libraryWindow.transform.localPosition = windowPos;
 
         app.chamberPropertiesManager.CloseChamberProperties(false);
 
