@@ -1083,21 +1083,21 @@ public class DrainageLibraryManager : MonoBehaviour
     /// </summary>
     public static void PlaceBeside(RectTransform target, RectTransform panel, RectTransform canvas, float spacing = 10f)
     {
-        float terrainPopupRightEdge = canvas.rect.width * 0.5f;
+        float canvasRightEdge = canvas.rect.width * 0.5f;
 
         float targetRightX = target.localPosition.x + (target.rect.width * 0.5f);
         float targetLeftX = target.localPosition.x - (target.rect.width * 0.5f);
-        float searchPanelWidth = panel.rect.width;
+        float panelWidth = panel.rect.width;
 
         float xPos;
 
-        if (targetRightX + spacing + searchPanelWidth <= terrainPopupRightEdge)
+        if (targetRightX + spacing + panelWidth <= canvasRightEdge)
         {
-            xPos = targetRightX + spacing + (searchPanelWidth * 0.5f);
+            xPos = targetRightX + spacing + (panelWidth * 0.5f);
         }
         else
         {
-            xPos = targetLeftX - spacing - (searchPanelWidth * 0.5f);
+            xPos = targetLeftX - spacing - (panelWidth * 0.5f);
         }
 
         float yPos = target.localPosition.y;
