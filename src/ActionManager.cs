@@ -1144,8 +1144,8 @@ public class ActionManager : MonoBehaviour
                 Destroy(existing.gameObject);
 
             // Create hidden first, repair, then unhide
-            GameObject t = SaveBuildManager.Instance.InstantiateLineFromInfo(info, true, false, true);
-            lineController lc = t.GetComponent<lineController>();
+            GameObject newLineGO = SaveBuildManager.Instance.InstantiateLineFromInfo(info, true, false, true);
+            lineController lc = newLineGO.GetComponent<lineController>();
             RepairLineDotBindings(lc, info);
             // lineRunNames and lineRunTypes must be index-aligned with lineJsons.
             string runName = payload.lineRunNames[i];
@@ -1155,8 +1155,8 @@ public class ActionManager : MonoBehaviour
             if (runGO == null)
                 runGO = CreateRunContainer(runName, runType, payload.runContainerLocalPosition);
 
-            t.transform.SetParent(runGO.transform, false);
-            t.transform.localPosition = info.lineobjpos;
+            newLineGO.transform.SetParent(runGO.transform, false);
+            newLineGO.transform.localPosition = info.lineobjpos;
         }
         // Primary lines are resolved one frame later, as after a chamber restore.
         StartCoroutine(ResolvePrimaryLinesNextFrame());
@@ -1170,21 +1170,21 @@ public class ActionManager : MonoBehaviour
         LineInfo info = JsonUtility.FromJson<LineInfo>(payload.lineJson);
 
         // Recreate the run container if it was removed when last line was deleted
-        GameObject t = null;
+        GameObject runGO = null;
         // With no run name stored, the line stays wherever InstantiateLineFromInfo puts it.
         if (!string.IsNullOrEmpty(payload.runContainerName))
         {
-            t = GameObject.Find(payload.runContainerName);
-            if (t == null)
-                t = CreateRunContainer(payload.runContainerName, payload.runType, payload.runContainerLocalPosition);
+            runGO = GameObject.Find(payload.runContainerName);
+            if (runGO == null)
+                runGO = CreateRunContainer(payload.runContainerName, payload.runType, payload.runContainerLocalPosition);
         }
 
         GameObject lineGO = SaveBuildManager.Instance.InstantiateLineFromInfo(info, false, true, true);
         lineController lc = lineGO.GetComponent<lineController>();
 
-        if (t != null)
+        if (runGO != null)
         {
-            lineGO.transform.SetParent(t.transform, false);
+            lineGO.transform.SetParent(runGO.transform, false);
             lineGO.transform.localPosition = info.lineobjpos;
         }
 
