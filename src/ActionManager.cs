@@ -820,8 +820,7 @@ public class ActionManager : MonoBehaviour
         if (lc.dots.Count < 2)
         {
             // Save the line BEFORE destroying it so redo can reconstruct it.
-            string lineSnapshot = SaveBuildManager.Instance.SaveLineToJson(lc);
-            payload.restoredLineJson = lineSnapshot;
+            payload.restoredLineJson = SaveBuildManager.Instance.SaveLineToJson(lc);
 
             DestroyLineCleanly(lc);
 
@@ -1113,8 +1112,7 @@ public class ActionManager : MonoBehaviour
             {
                 // Detached from LineParent and deactivated so that FindLineByCode, which does
                 // include inactive lines, no longer reaches them before Destroy completes.
-                Transform lt = existing.transform;
-                lt.SetParent(null, false);
+                existing.transform.SetParent(null, false);
                 existing.gameObject.SetActive(false);
                 Destroy(existing.gameObject);
             }
