@@ -213,7 +213,7 @@ public class ShadowEffect : BaseMeshEffect
 
             // The source vertex alpha is scaled by the shadow alpha, so transparent parts of the
             // graphic cast no shadow. Its RGB is replaced by shadowColor.
-            float originalAlpha =
+            float scaledAlpha =
                 (vertex.color.a / 255f) *
                 shadowAlpha;
 
@@ -222,7 +222,7 @@ public class ShadowEffect : BaseMeshEffect
                     shadowColor.r,
                     shadowColor.g,
                     shadowColor.b,
-                    originalAlpha
+                    scaledAlpha
                 );
 
             output.Add(vertex);
