@@ -262,7 +262,7 @@ public class RoadScript : MonoBehaviour
         {
             // CurrentZoom is read as a percentage: at 200 the handles become 2.5 × 2 = 5 units
             // square.
-            float zoom = ((float)app.panScript.CurrentZoom) / 100.0f;
+            float zoom = app.panScript.CurrentZoom / 100.0f;
             float pointsize = 2.5f;
             Right.sizeDelta = new Vector2(pointsize * zoom, pointsize * zoom);
             Left.sizeDelta = new Vector2(pointsize * zoom, pointsize * zoom);
