@@ -1196,10 +1196,10 @@ public class LineDrawController : MonoBehaviour
     Vector3 ProjectPointOnSegment(Vector3 pt, Vector3 a, Vector3 b)
     {
         Vector3 ab = b - a;
-        float ballss = ab.magnitude;
-        if (ballss < 0.0001f) return a;
+        float abLength = ab.magnitude;
+        if (abLength < 0.0001f) return a;
 
-        float t = Vector3.Dot(pt - a, ab) / (ballss * ballss);
+        float t = Vector3.Dot(pt - a, ab) / (abLength * abLength);
         t = Mathf.Clamp01(t);
         return a + ab * t;
     }
