@@ -806,20 +806,20 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
     void DrawBoxOutline(VertexHelper vh) {
         var r = GetPixelAdjustedRect();
         var pivot = r.center;
-        GetInnerOuterHalves(r, out float hx, out float hy, out float ox, out float oy);
-        var lx = pivot.x - ox;
-        var rx = pivot.x + ox;
-        var topY = pivot.y + oy;
-        var bottomY = pivot.y - oy;
-        var ix = pivot.x - hx;
-        var iix = pivot.x + hx;
-        var tiy = pivot.y + hy;
-        var by = pivot.y - hy;
+        GetInnerOuterHalves(r, out float innerX, out float innerY, out float outerX, out float outerY);
+        var leftOuter = pivot.x - outerX;
+        var rightOuter = pivot.x + outerX;
+        var topY = pivot.y + outerY;
+        var bottomY = pivot.y - outerY;
+        var leftInner = pivot.x - innerX;
+        var rightInner = pivot.x + innerX;
+        var topInner = pivot.y + innerY;
+        var bottomInner = pivot.y - innerY;
         var col = outlineColor;
-        AddQuad(vh, new Vector2(lx, topY), new Vector2(rx, tiy), col);
-        AddQuad(vh, new Vector2(lx, by), new Vector2(rx, bottomY), col);
-        AddQuad(vh, new Vector2(lx, tiy), new Vector2(ix, by), col);
-        AddQuad(vh, new Vector2(iix, tiy), new Vector2(rx, by), col);
+        AddQuad(vh, new Vector2(leftOuter, topY), new Vector2(rightOuter, topInner), col);
+        AddQuad(vh, new Vector2(leftOuter, bottomInner), new Vector2(rightOuter, bottomY), col);
+        AddQuad(vh, new Vector2(leftOuter, topInner), new Vector2(leftInner, bottomInner), col);
+        AddQuad(vh, new Vector2(rightInner, topInner), new Vector2(rightOuter, bottomInner), col);
     }
 
     /// <summary>
