@@ -142,11 +142,11 @@ public class ShapeOutline : MaskableGraphic, IPointerClickHandler, ICanvasRaycas
                 outerHalfH = origHalfH + thickness;
                 break;
             default: // Center
-                var h2 = thickness * 0.5f;
-                innerHalfW = Mathf.Max(origHalfW - h2, 0);
-                innerHalfH = Mathf.Max(origHalfH - h2, 0);
-                outerHalfW = origHalfW + h2;
-                outerHalfH = origHalfH + h2;
+                var halfThickness = thickness * 0.5f;
+                innerHalfW = Mathf.Max(origHalfW - halfThickness, 0);
+                innerHalfH = Mathf.Max(origHalfH - halfThickness, 0);
+                outerHalfW = origHalfW + halfThickness;
+                outerHalfH = origHalfH + halfThickness;
                 break;
         }
     }
