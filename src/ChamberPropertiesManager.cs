@@ -466,11 +466,11 @@ public class ChamberPropertiesManager : MonoBehaviour
         // Panel screen rect
         Rect panelRect = GetScreenRect(panelRT, uiCam);
 
-        float pickerW2 = pickerRT.rect.width;
-        float pickerH2 = pickerRT.rect.height;
+        float pickerW = pickerRT.rect.width;
+        float pickerH = pickerRT.rect.height;
 
-        float screenW2 = Screen.width;
-        float screenH2 = Screen.height;
+        float screenW = Screen.width;
+        float screenH = Screen.height;
 
         // ---- Proportional offset ----
         // 20% of panel width
@@ -482,12 +482,12 @@ public class ChamberPropertiesManager : MonoBehaviour
         if (currentPanelSide == PropertiesPanelSide.Right)
         {
             // Panel is on right → color picker goes RIGHT of panel
-            desiredX = panelRect.xMax + gap + (pickerW2 * 0.5f);
+            desiredX = panelRect.xMax + gap + (pickerW * 0.5f);
         }
         else
         {
             // Panel is on left → color picker goes LEFT of panel
-            desiredX = panelRect.xMin - gap - (pickerW2 * 0.5f);
+            desiredX = panelRect.xMin - gap - (pickerW * 0.5f);
         }
 
         // ---- Vertical alignment (centered on panel) ----
@@ -495,8 +495,8 @@ public class ChamberPropertiesManager : MonoBehaviour
         // Clamp to screen
         desiredY = Mathf.Clamp(
             desiredY,
-            pickerH2 * 0.5f,
-            screenH2 - pickerH2 * 0.5f
+            pickerH * 0.5f,
+            screenH - pickerH * 0.5f
         );
 
         Vector2 targetScreen = new Vector2(desiredX, desiredY);
