@@ -1191,7 +1191,7 @@ public class ChamberPropertiesManager : MonoBehaviour
             // against the chamber as it was before the swap.
             newchamber.prevRunAwareEdit = CurrentChamber.prevRunAwareEdit;
 
-            // New container isn't placed in the run yet. Suppress until step 4.
+            // New container isn't placed in the run yet. Suppress until applyStyleNextFrame.
             newchamber.suppressRunAwareEdit = true;
 
             CurrentChamber.LineControllers.Clear();
@@ -1229,7 +1229,7 @@ public class ChamberPropertiesManager : MonoBehaviour
             }
             newchamber.prevRunAwareEdit = CurrentChamber.prevRunAwareEdit;
 
-            // New container isn't placed in the run yet. Suppress until step 4.
+            // New container isn't placed in the run yet. Suppress until applyStyleNextFrame.
             newchamber.suppressRunAwareEdit = true;
 
             // Update all line endpoints
@@ -1309,7 +1309,7 @@ public class ChamberPropertiesManager : MonoBehaviour
 
         if (CurrentChamber == null) yield break;
 
-        // Step 4: the new container is in the run now. Resume edit recording
+        // The new container is in the run now. Resume edit recording
         // and record the structural change if there was anything beyond
         // placement.
         CurrentChamber.suppressRunAwareEdit = false;
