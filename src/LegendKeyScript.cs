@@ -369,11 +369,11 @@ public class LegendKeyScript : MonoBehaviour
         LegendKeyScript script = key.GetComponent<LegendKeyScript>();
         if (script == null) return;
 
-        Image ik = script.Icon;
+        Image icon = script.Icon;
         // A missing sprite yields an empty name, which falls through to the Styles and Assets
         // removal.
-        string k = ik.sprite != null ? ik.sprite.name : "";
-        Color col = ik.color;
+        string k = icon.sprite != null ? icon.sprite.name : "";
+        Color col = icon.color;
 
         // The sprite named "Icon" is stored under the key "AddBranchCircle", so removal maps it
         // back.
