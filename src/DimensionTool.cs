@@ -140,33 +140,33 @@ public class DimensionTool : MonoBehaviour
 		// brackets are pushed out along it so the dimension sits beside the measured edge.
 		Vector3 prp = new Vector3(-dir.y, dir.x, 0f).normalized;
 
-		Vector3 brb0 = a + prp * bracketOffset;
-		Vector3 brb1 = b + prp * bracketOffset;
+		Vector3 bracketPos1 = a + prp * bracketOffset;
+		Vector3 bracketPos2 = b + prp * bracketOffset;
 
 		//Lazy Spawn
 		if (previewDimensionScript.B1 == null)
-			previewDimensionScript.B1 = SpawnBracket(brb0, Vector3.zero, angleDeg, previewDimensionGO, "B1");
+			previewDimensionScript.B1 = SpawnBracket(bracketPos1, Vector3.zero, angleDeg, previewDimensionGO, "B1");
 		else
 		{
-			previewDimensionScript.B1.transform.position = brb0;
+			previewDimensionScript.B1.transform.position = bracketPos1;
 			previewDimensionScript.B1.transform.rotation = Quaternion.Euler(0, 0, angleDeg);
 		}
 		if (previewDimensionScript.B2 == null)
-			previewDimensionScript.B2 = SpawnBracket(brb1, Vector3.zero, angleDeg, previewDimensionGO, "B2");
+			previewDimensionScript.B2 = SpawnBracket(bracketPos2, Vector3.zero, angleDeg, previewDimensionGO, "B2");
 		else
 		{
-			previewDimensionScript.B2.transform.position = brb1;
+			previewDimensionScript.B2.transform.position = bracketPos2;
 			previewDimensionScript.B2.transform.rotation = Quaternion.Euler(0, 0, angleDeg);
 		}
 
 		// Both brackets get the same perpendicular offset, so this width equals the distance from
 		// a to b.
-		float w = Vector3.Distance(brb0, brb1);
-		Vector3 mid = (brb0 + brb1) * 0.5f;
+		float w = Vector3.Distance(bracketPos1, bracketPos2);
+		Vector3 mid = (bracketPos1 + bracketPos2) * 0.5f;
 
 		if (previewDimensionScript.Line == null)
 		{
-			previewDimensionScript.Line = SpawnLine(brb0, brb1, angleDeg, w, previewDimensionGO);
+			previewDimensionScript.Line = SpawnLine(bracketPos1, bracketPos2, angleDeg, w, previewDimensionGO);
 		}
 
 
@@ -180,7 +180,7 @@ public class DimensionTool : MonoBehaviour
 
 		if (previewDimensionScript.Text == null)
 		{
-			previewDimensionScript.Text = SpawnText(brb0, brb1, prp, w, previewDimensionGO);
+			previewDimensionScript.Text = SpawnText(bracketPos1, bracketPos2, prp, w, previewDimensionGO);
 		}
 		float perpOffset = 10f;
 		previewDimensionScript.Text.transform.position = mid + prp * perpOffset;
