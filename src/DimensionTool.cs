@@ -414,10 +414,9 @@ public class DimensionTool : MonoBehaviour
 
 	GameObject SpawnBracket(Vector3 pos, Vector3 perp, float ang, GameObject parent, string name)
 	{
-		float offset = 15f;
 		// Callers pass Vector3.zero for perp, so the bracket spawns exactly at pos; the
 		// perpendicular offset is applied by the caller.
-		GameObject b = Instantiate(BracketPrefab, pos + perp * offset, Quaternion.Euler(0, 0, ang), DimensionParent);
+		GameObject b = Instantiate(BracketPrefab, pos + perp * bracketOffset, Quaternion.Euler(0, 0, ang), DimensionParent);
 		b.name = name; b.transform.SetParent(parent.transform, true); SetAlpha(b, 0.5f); return b;
 	}
 	GameObject SpawnLine(Vector3 a, Vector3 b, float ang, float w, GameObject parent)
