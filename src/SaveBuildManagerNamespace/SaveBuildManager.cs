@@ -820,7 +820,7 @@ namespace SaveBuildManagerNamespace
 
 			if (!string.IsNullOrEmpty(overlayToApply.textcolor) && ColorUtility.TryParseHtmlString(overlayToApply.textcolor, out Color refTextCol))
 			{
-				refTextCol.a = (float)overlayToApply.textalpha;
+				refTextCol.a = overlayToApply.textalpha;
 				refText.color = refTextCol;
 			}
 
