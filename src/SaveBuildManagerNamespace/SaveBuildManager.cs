@@ -391,8 +391,7 @@ namespace SaveBuildManagerNamespace
 			}
 
 			// Only the z angle is applied, so any saved x or y tilt is dropped.
-			Quaternion finalChamberRotation = Quaternion.Euler(0f, 0f, dotInfo.rotation.z);
-			dot.transform.localRotation = finalChamberRotation;
+			dot.transform.localRotation = Quaternion.Euler(0f, 0f, dotInfo.rotation.z);
 
 			// The label's local rotation cancels the chamber's rotation, so the label keeps the
 			// orientation of the chamber's parent. Legacy files then force the label upright in
@@ -569,8 +568,7 @@ namespace SaveBuildManagerNamespace
 			}
 
 			// These suppressions are lifted only in FinaliseBatchLoad.
-			bool suppress = _isBatchLoading;
-			if (suppress)
+			if (_isBatchLoading)
 			{
 				lc.suppressOverlayRebuild = true;
 				if (lc.arrowlinerenderer != null)
