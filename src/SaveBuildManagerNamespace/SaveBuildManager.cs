@@ -1892,14 +1892,14 @@ namespace SaveBuildManagerNamespace
 
 			// A dimension is rebuilt from scratch rather than from a prefab, with its parts added
 			// one by one.
-			GameObject dam = new GameObject("Dimension");
-			dam.gameObject.tag = "Dimension";
-			RectTransform damRectTransform = dam.AddComponent<RectTransform>();
-			dam.transform.SetParent(saveManager.DimensionParent.transform, false);
-			damRectTransform.localPosition = info.Position;
-			damRectTransform.localRotation = Quaternion.identity;
+			GameObject dimension = new GameObject("Dimension");
+			dimension.gameObject.tag = "Dimension";
+			RectTransform dimensionRect = dimension.AddComponent<RectTransform>();
+			dimension.transform.SetParent(saveManager.DimensionParent.transform, false);
+			dimensionRect.localPosition = info.Position;
+			dimensionRect.localRotation = Quaternion.identity;
 
-			DimensionScript dimscript = dam.AddComponent<DimensionScript>();
+			DimensionScript dimscript = dimension.AddComponent<DimensionScript>();
 
 			if (dimscript != null)
 			{
@@ -1915,37 +1915,37 @@ namespace SaveBuildManagerNamespace
 			foreach (PosSizeinfo p in info.Dimdata)
 			{
 				GameObject go = null;
-				GameObject ge = saveManager.BracketPrefab;
-				GameObject tem = saveManager.TextPrefab_Dim;
+				GameObject bracketPrefab = saveManager.BracketPrefab;
+				GameObject textPrefab = saveManager.TextPrefab_Dim;
 
 				// Only B1, B2, Line, Area and Text are rebuilt. Every part except Text comes from
 				// the bracket prefab.
 				switch (p.name)
 				{
 					case "B1":
-						go = Instantiate(ge, dam.transform);
+						go = Instantiate(bracketPrefab, dimension.transform);
 						dimscript.B1 = go;
 						break;
 					case "B2":
-						go = Instantiate(ge, dam.transform);
+						go = Instantiate(bracketPrefab, dimension.transform);
 						dimscript.B2 = go;
 						break;
 					case "Line":
-						go = Instantiate(ge, dam.transform);
+						go = Instantiate(bracketPrefab, dimension.transform);
 						dimscript.Line = go;
 						break;
 					case "Area":
-						go = Instantiate(ge, dam.transform);
+						go = Instantiate(bracketPrefab, dimension.transform);
 						dimscript.Area = go;
 						Image areaImage = go.GetComponent<Image>();
 						if (areaImage != null) areaImage.enabled = false;
 						// The MoveObject is looked up among the root and the parts created so far,
 						// so the order of Dimdata decides whether it is found.
-						MoveObject md = dam.GetComponentInChildren<MoveObject>();
+						MoveObject md = dimension.GetComponentInChildren<MoveObject>();
 						if (md != null) md.Area = go;
 						break;
 					case "Text":
-						go = Instantiate(tem, dam.transform);
+						go = Instantiate(textPrefab, dimension.transform);
 						dimscript.Text = go;
 						var ti = go.GetComponentInChildren<TextInputScript>();
 						if (ti != null && !string.IsNullOrEmpty(p.textinput))
@@ -1978,7 +1978,7 @@ namespace SaveBuildManagerNamespace
 				dimscript.RestoreAnchorsFromData(info.anchorData);
 				dimscript.PostLoadInitialize();
 			}
-			return dam;
+			return dimension;
 		}
 
 		/// <summary>
