@@ -608,8 +608,7 @@ public class ReferenceScript : MonoBehaviour
         if (Mathf.Abs(clampY) < snapThreshold)
             clampY = 0f;
 
-        Vector3 snappedWorldPos = center + localXAxis * clampX + localYAxis * clampY;
-        return snappedWorldPos;
+        return center + localXAxis * clampX + localYAxis * clampY;
     }
 
     public void SnapshotPrevValuesOnce()
