@@ -94,8 +94,7 @@ public class LinePointScript : MonoBehaviour
         {
             // The point follows the world cursor every frame while dragged, so it takes whatever
             // position the cursor has, snapped or not.
-            Vector3 cursorPos = cursor.worldCursor.transform.position;
-            gameObject.transform.position = cursorPos;
+            gameObject.transform.position = cursor.worldCursor.transform.position;
 
             if (IsCurvePoint)
             {
