@@ -73,17 +73,17 @@ public class GridManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The mouse on the drawing plane (z 0). show_round_coords gives the raw position; otherwise
+    /// The mouse on the drawing plane (z 0). unsnapped gives the raw position; otherwise
     /// it is snapped to the grid while snapping is on. The result is kept in cursorPos.
     /// </summary>
-    public Vector3 GetMouseWorldPos(bool show_round_coords, bool account_worldspacegroup)
+    public Vector3 GetMouseWorldPos(bool unsnapped, bool account_worldspacegroup)
     {
         Camera cam = Camera.main;
         Vector3 mouse = Input.mousePosition;
         Vector3 world = cam != null ? cam.ScreenToWorldPoint(new Vector3(mouse.x, mouse.y, 0f)) : mouse;
         world.z = 0f;
 
-        if (!show_round_coords && snapEnabled)
+        if (!unsnapped && snapEnabled)
         {
             world = SnapToGrid(world, account_worldspacegroup);
         }

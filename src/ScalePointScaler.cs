@@ -119,7 +119,7 @@ public class ScalePointScaler : MonoBehaviour
         rect.position += offset;
         // The mouse movement since the drag began is converted into unscaled local axes so it can
         // be added directly to the starting size.
-        Vector3 currentLocalPos = grid.GetMouseWorldPos(show_round_coords: false, account_worldspacegroup: true) - initialLocalPosition;
+        Vector3 currentLocalPos = grid.GetMouseWorldPos(unsnapped: false, account_worldspacegroup: true) - initialLocalPosition;
         currentLocalPos.x /= rect.localScale.x;
         currentLocalPos.y /= rect.localScale.y;
         currentLocalPos = Quaternion.Euler(0, 0, -transform.eulerAngles.z) * currentLocalPos;
@@ -288,7 +288,7 @@ public class ScalePointScaler : MonoBehaviour
     /// </summary>
     private void pointDrag()
     {
-        initialLocalPosition = grid.GetMouseWorldPos(show_round_coords: false, account_worldspacegroup: true);
+        initialLocalPosition = grid.GetMouseWorldPos(unsnapped: false, account_worldspacegroup: true);
         lastrectx = rect.sizeDelta.x;
         lastrecty = rect.sizeDelta.y;
         panscript.InteractingObj = this.gameObject;
@@ -323,7 +323,7 @@ public class ScalePointScaler : MonoBehaviour
     {
 
         TopLeftDragging = TopDragging = TopRightDragging = RightDragging = BottomRightDragging = BottomDragging = BottomLeftDragging = LeftDragging = false;
-        initialLocalPosition = grid.GetMouseWorldPos(show_round_coords: false, account_worldspacegroup: true);
+        initialLocalPosition = grid.GetMouseWorldPos(unsnapped: false, account_worldspacegroup: true);
         isScaling = false;
         cursorManager.Default();
         // adjust for pivot change
