@@ -604,20 +604,20 @@ namespace SaveBuildManagerNamespace
 			}
 			lc.hasExplicitBranchEndPort = info.hasExplicitBranchEndPort;
 
-			DrainPlan.Direction d2;
+			DrainPlan.Direction direction;
 			if (isLegacyFile)
 			{
 				string flipStr = info.arrowflip ?? "";
 				// In legacy files, an arrowflip of "true" (any case) means Upstream. Anything
 				// else, including a missing value, means Downstream.
-				d2 = flipStr.ToLowerInvariant() == "true" ? DrainPlan.Direction.Upstream : DrainPlan.Direction.Downstream;
+				direction = flipStr.ToLowerInvariant() == "true" ? DrainPlan.Direction.Upstream : DrainPlan.Direction.Downstream;
 			}
 			else
 			{
-				d2 = info.isDownStream ? DrainPlan.Direction.Downstream : DrainPlan.Direction.Upstream;
+				direction = info.isDownStream ? DrainPlan.Direction.Downstream : DrainPlan.Direction.Upstream;
 			}
 
-			lc.SetLineDirection(d2);
+			lc.SetLineDirection(direction);
 			lc.arrowlinerenderer.isCreate = !string.IsNullOrEmpty(info.isCreate) && info.isCreate.ToLowerInvariant() == "true";
 
 			// Line colour is stored without "#", so one is prefixed before ColorUtility parses it.
