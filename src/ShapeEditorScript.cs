@@ -774,11 +774,9 @@ public class ShapeEditorScript : MonoBehaviour
             }
 
             shapeStylesTab.sizeDelta = new Vector2(x, y);
-            float tabY = -y;
-            var tabPos = new Vector3(0, tabY, 0);
             // The transform tab starts at the total height, so it must be recalculated after any
             // field is shown, hidden or expanded.
-            TransformTab.transform.localPosition = tabPos;
+            TransformTab.transform.localPosition = new Vector3(0, -y, 0);
         }
     }
 
