@@ -637,10 +637,10 @@ public class LineGenerator : MonoBehaviour
             plotManager.LockPlotOption.SetActive(false);
         }
 
-        Vector3 worldCentroid = ComputeCentroidLocal();
-        Vector3 pivotWorld = transform.TransformPoint(worldCentroid);
+        Vector3 localCentroid = ComputeCentroidLocal();
+        Vector3 pivotWorld = transform.TransformPoint(localCentroid);
         if (RotationOrbit != null) {
-            RotationOrbit.transform.localPosition = worldCentroid;
+            RotationOrbit.transform.localPosition = localCentroid;
         }
         pivotWorld.z = 0;
         rotationPivot = pivotWorld;
