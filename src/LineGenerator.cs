@@ -613,17 +613,17 @@ public class LineGenerator : MonoBehaviour
     {
         if (Points != null && Points.Count > 0)
         {
-            Vector3 highestPoint = Points[0].transform.position;
+            Vector3 rightmostPoint = Points[0].transform.position;
 
             foreach (GameObject point in Points)
             {
                 Vector3 pointPosition = point.transform.position;
-                if (pointPosition.x > highestPoint.x)
+                if (pointPosition.x > rightmostPoint.x)
                 {
-                    highestPoint = pointPosition;
+                    rightmostPoint = pointPosition;
                 }
             }
-            Vector3 rotationPosition = highestPoint + Vector3.right * 20;
+            Vector3 rotationPosition = rightmostPoint + Vector3.right * 20;
             RotationButton.transform.position = rotationPosition;
         }
     }
