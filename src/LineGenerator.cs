@@ -623,8 +623,7 @@ public class LineGenerator : MonoBehaviour
                     rightmostPoint = pointPosition;
                 }
             }
-            Vector3 rotationPosition = rightmostPoint + Vector3.right * 20;
-            RotationButton.transform.position = rotationPosition;
+            RotationButton.transform.position = rightmostPoint + Vector3.right * 20;
         }
     }
 
