@@ -605,8 +605,7 @@ public class LineGenerator : MonoBehaviour
         if (isOutline) {
             LR.enabled = true;
         }
-        Material[] mats = { default_outline, material };
-        LR.materials = mats;
+        LR.materials = new[] { default_outline, material };
     }
 
     private void PositionRotationButton()
