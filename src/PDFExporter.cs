@@ -482,8 +482,7 @@ public class PDFExporter : MonoBehaviour
             new ExtensionFilter("PDF Files", "pdf")
         };
 
-        string safeName = GetSafeDrawingName();
-        string defaultFileName = safeName + ".pdf";
+        string defaultFileName = GetSafeDrawingName() + ".pdf";
         
 
         return StandaloneFileBrowser.SaveFilePanel(
