@@ -1538,11 +1538,11 @@ public class SelectionManager : MonoBehaviour
             RectTransform rect = target.GetComponent<RectTransform>();
             if (rect != null)
             {
-                Vector3[] cameraWorldCorners = new Vector3[4];
-                rect.GetWorldCorners(cameraWorldCorners);
-                for (int i = 0; i < cameraWorldCorners.Length; i++)
+                Vector3[] worldCorners = new Vector3[4];
+                rect.GetWorldCorners(worldCorners);
+                for (int i = 0; i < worldCorners.Length; i++)
                 {
-                    EncapsulateSelectionPoint(cameraWorldCorners[i], ref hasBounds, ref minimum, ref maximum);
+                    EncapsulateSelectionPoint(worldCorners[i], ref hasBounds, ref minimum, ref maximum);
                 }
 
                 continue;
