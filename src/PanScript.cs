@@ -470,13 +470,13 @@ public class PanScript : MonoBehaviour
     // is about 0.94 × zoomspeed.
     float zoomMultiplier = Mathf.Lerp(0.25f, 1.5f, sublinearBoost);
 
-    float targetZoom = zoomspeed * zoomMultiplier * -scroll;
+    float zoomStep = zoomspeed * zoomMultiplier * -scroll;
 
     // The keypad overrides scroll with a fixed step of zoomspeed.
-    if (Input.GetKeyDown(KeyCode.KeypadPlus)) targetZoom = -zoomspeed;
-    if (Input.GetKeyDown(KeyCode.KeypadMinus)) targetZoom = zoomspeed;
+    if (Input.GetKeyDown(KeyCode.KeypadPlus)) zoomStep = -zoomspeed;
+    if (Input.GetKeyDown(KeyCode.KeypadMinus)) zoomStep = zoomspeed;
 
-    CurrentZoom += targetZoom;
+    CurrentZoom += zoomStep;
     CurrentZoom = Mathf.Clamp(CurrentZoom, minZoom, maxZoom);
     cam.orthographicSize = CurrentZoom;
 
