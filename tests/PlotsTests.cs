@@ -51,7 +51,7 @@ public class PlotsTests : SceneTest
         return area;
     }
 
-    // ------------------------------------------------------------------ J15 plots
+    // ------------------------------------------------------------------ plots
 
     [Fact]
     public void PlotTool_AddsCornersRemovesTheLastOnRightClick_ReturnFinishes_ClickSelects_DragMoves()
@@ -197,7 +197,7 @@ public class PlotsTests : SceneTest
         Assert.Equal("[Plot] Delete Plot/Delete/Plot", Records().Last());
     }
 
-    // ------------------------------------------------------------------ J16 bushes and trees
+    // ------------------------------------------------------------------ bushes and trees
 
     [Fact]
     public void BushesAndTrees_PreviewFollows_EachClickPlaces_ReturnEnds_SelectMoveDelete()
@@ -228,7 +228,7 @@ public class PlotsTests : SceneTest
         Assert.Equal("[Asset] Delete Shape/Delete/Asset", Records().Last());
     }
 
-    // ------------------------------------------------------------------ J17 roads
+    // ------------------------------------------------------------------ roads
 
     [Fact]
     public void Roads_PickPlaceSnapMoveUnsnapRotateRestyleEncloseDelete()
@@ -303,7 +303,7 @@ public class PlotsTests : SceneTest
         Assert.Equal(code, JsonUtility.FromJson<DataModels.AssetInfo>(edit.newData).code);
     }
 
-    // ------------------------------------------------------------------ J18 pictures
+    // ------------------------------------------------------------------ pictures
 
     static string Png()
     {
