@@ -463,6 +463,7 @@ public class PDFImporter
             }
 
             int rotation = FPDFPage_GetRotation(pdfPage);
+            bool rotated90 = rotation == 1 || rotation == 3;
             int safeMaxSize = Mathf.Min(SystemInfo.maxTextureSize, PreferredMaxTextureSize);
 
             // Scale the DPI by how little of the page is visible, clamped to 1 to 6 times baseDpi.
@@ -475,8 +476,8 @@ public class PDFImporter
 
             // This is the whole page at that DPI. It is capped like the full render, keeping its
             // aspect, and the view is cut from it afterwards.
-            float fullWidthPx = ((rotation == 1 || rotation == 3) ? pageHeight : pageWidth) * neededDpi / 72f;
-            float fullHeightPx = ((rotation == 1 || rotation == 3) ? pageWidth : pageHeight) * neededDpi / 72f;
+            float fullWidthPx = (rotated90 ? pageHeight : pageWidth) * neededDpi / 72f;
+            float fullHeightPx = (rotated90 ? pageWidth : pageHeight) * neededDpi / 72f;
 
             if (fullWidthPx > safeMaxSize || fullHeightPx > safeMaxSize)
             {
@@ -729,11 +730,12 @@ public class PDFImporter
             }
 
             int rotation = FPDFPage_GetRotation(pdfPage);
+            bool rotated90 = rotation == 1 || rotation == 3;
             int safeMaxSize = Mathf.Min(SystemInfo.maxTextureSize, PreferredMaxTextureSize);
 
             // Keep the aspect of the captured UV region so it does not stretch back.
-            float cropPointsW = actualUvWidth * ((rotation == 1 || rotation == 3) ? pageHeight : pageWidth);
-            float cropPointsH = actualUvHeight * ((rotation == 1 || rotation == 3) ? pageWidth : pageHeight);
+            float cropPointsW = actualUvWidth * (rotated90 ? pageHeight : pageWidth);
+            float cropPointsH = actualUvHeight * (rotated90 ? pageWidth : pageHeight);
             // Example: a quarter-by-quarter area of a 612 x 792 page is 153 x 198 points, an
             // aspect of about 0.773.
             float cropAspect = cropPointsW / Mathf.Max(1f, cropPointsH);
