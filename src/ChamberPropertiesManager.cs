@@ -269,8 +269,6 @@ public class ChamberPropertiesManager : MonoBehaviour
             // The panel is positioned only when it first opens. Selecting another chamber while it
             // is open keeps it in place.
             ChamberPropertiesUI.GetComponent<RectTransform>().position = targetPos;
-
-            colorSelector.gameObject.SetActive(false);
         }
         chamberColorMode = false;
         colorSelector.gameObject.SetActive(false);
