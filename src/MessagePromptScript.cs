@@ -16,7 +16,6 @@ public class MessagePromptScript : MonoBehaviour
     /// Queued messages wait while one is visible, so rapid calls do not overwrite each other.
     /// </summary>
     private Queue<PromptData> messageQueue = new Queue<PromptData>();
-    private bool isDisplayingMessage = false;
     /// <summary>
     /// Seconds shown per character; 50 characters gives 4 s, while anything under 28 characters
     /// gets the 2.2 s minimum.
@@ -62,7 +61,6 @@ public class MessagePromptScript : MonoBehaviour
             }
 
             // Show the message immediately
-            isDisplayingMessage = true;
             MessagePrompt.SetActive(true);
             prompt.text = isBold ? $"<b>{message}</b>" : message;
             UpdateSize();
@@ -93,7 +91,6 @@ public class MessagePromptScript : MonoBehaviour
         }
         MessagePrompt.SetActive(false);
         prompt.text = "";
-        isDisplayingMessage = false;
     }
 
     private void DisplayMessage(string message, bool isBold)
@@ -114,8 +111,6 @@ public class MessagePromptScript : MonoBehaviour
 
     private IEnumerator DisplayNextMessage()
     {
-        isDisplayingMessage = true;
-
         while (messageQueue.Count > 0)
         {
             // Waits for the prompt to be hidden, including one shown by an override, before taking
@@ -134,7 +129,6 @@ public class MessagePromptScript : MonoBehaviour
             }
         }
 
-        isDisplayingMessage = false;
         queueCoroutine = null;
     }
 
@@ -143,7 +137,6 @@ public class MessagePromptScript : MonoBehaviour
         yield return new WaitForSeconds(delay);
         MessagePrompt.SetActive(false);
         prompt.text = "";
-        isDisplayingMessage = false;
         currentCoroutine = null;
     }
 
