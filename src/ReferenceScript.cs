@@ -33,7 +33,6 @@ public class ReferenceScript : MonoBehaviour
     private RectTransform overlayRect;
     private Vector3 offset;
     private Camera dragCam;
-    private Vector3 mousePos;
     private Vector3 prevRefPos;
     private bool isDragging = false;
     private bool isSelected = false;
@@ -120,9 +119,6 @@ public class ReferenceScript : MonoBehaviour
 
     void Update()
     {
-        mousePos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-        mousePos.z = 0f;
-
         if (isDragging)
         {
             // While another selection mode is active the box stays where it is, and the button
@@ -137,14 +133,23 @@ public class ReferenceScript : MonoBehaviour
             else
             {
                 // 1) Compute raw world‐pos
-                Vector3 dragPointer = dragCam != null ? dragCam.ScreenToWorldPoint(Input.mousePosition) : Input.mousePosition;
-                dragPointer.z = 0f;
-                Vector3 rawPos = dragPointer + offset;
+                Vector3 rawPos = PointerPosition(dragCam) + offset;
                 rawPos.z = 0f;
                 // 2) Clamp & snap it inside the overlay
                 ReferenceBox.position = ClampAndSnapToOverlay(rawPos);
             }
         }
+    }
+
+    /// <summary>
+    /// The mouse in the canvas's space: through cam, or in screen pixels for an overlay canvas
+    /// (null cam).
+    /// </summary>
+    private static Vector3 PointerPosition(Camera cam)
+    {
+        Vector3 pointer = cam != null ? cam.ScreenToWorldPoint(Input.mousePosition) : Input.mousePosition;
+        pointer.z = 0f;
+        return pointer;
     }
 
     public void Drag()
@@ -167,8 +172,7 @@ public class ReferenceScript : MonoBehaviour
         if (!RectTransformUtility.RectangleContainsScreenPoint(ReferenceBox, Input.mousePosition, cam))
             return;
 
-        Vector3 pointerWorld = cam != null ? cam.ScreenToWorldPoint(Input.mousePosition) : Input.mousePosition;
-        pointerWorld.z = 0f;
+        Vector3 pointerWorld = PointerPosition(cam);
         // Keeping the grab offset stops the box from jumping so its pivot sits under the cursor.
         offset = ReferenceBox.position - pointerWorld;
         offset.z = 0f;
