@@ -227,8 +227,8 @@ public class PlotTool : MonoBehaviour
                 }
             }
 
-            // Destroy is deferred, so currentline still looks valid just below this, and the
-            // create action can still be recorded for a discarded plot.
+            // Destroy is deferred, so currentline still looks valid just below this; the point
+            // count keeps the create action from being recorded for a discarded plot.
             if (currentline.Points.Count <= 2)
             {
                 Destroy(currentline.gameObject);
@@ -237,7 +237,7 @@ public class PlotTool : MonoBehaviour
 
             MeshClickHandler handle = currentline.gameObject.GetComponent<MeshClickHandler>();
             SaveManager saveManager = FindFirstObjectByType<SaveManager>();
-            if (currentline != null && handle != null && saveManager != null &&
+            if (currentline != null && currentline.Points.Count > 2 && handle != null && saveManager != null &&
                 ActionManager.Instance != null && handle != null)
             {
                 //Default Command for Create Plot  

@@ -89,6 +89,11 @@ public class PlotsTests : SceneTest
         DragMouse(inside.x, inside.y, inside.x + 90, inside.y + 45, 10);
         Assert.Equal(new Vector3(25, -100), plot.transform.localPosition);
         Assert.Equal("[Plot] Move Plot/Edit/Plot", Records().Last());
+
+        // Return after two corners discards that plot and records nothing for it.
+        DrawPlot(new Vector2(-25, -175), new Vector2(75, -175));
+        Assert.Single(scene.Hub.saveManager.PlotParent.GetComponentsInChildren<LineGenerator>());
+        Assert.Equal("[Plot] Move Plot/Edit/Plot", Records().Last());
     }
 
     [Fact]
