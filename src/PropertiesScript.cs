@@ -856,8 +856,9 @@ public class PropertiesScript : MonoBehaviour
 
     /// <summary>
     /// Writes one undo step per finished edit, from the text at selection start to the current
-    /// text. Unchanged text and edits ending because of a line switch record nothing; the baseline
-    /// then moves forward so the next edit starts from here.
+    /// text; a line switch records the line it leaves before it starts. Unchanged text and
+    /// end-edits during a switch record nothing. The baseline then moves forward so the next edit
+    /// starts from here.
     /// </summary>
     public void recordReferenceValueAction(TMP_InputField input)
     {
@@ -1305,6 +1306,8 @@ public class PropertiesScript : MonoBehaviour
     /// </summary>
     private IEnumerator SwitchToField(TMP_InputField from, TMP_InputField to, bool resizeAfter = true)
     {
+        // The edit of the line being left ends here, so it is recorded before the switch starts.
+        recordReferenceValueAction(from);
         switchingInputField = true;
 
         if (from == null || to == null)

@@ -58,6 +58,14 @@ public class PanelsTests : SceneTest
         Assert.Contains(scene.Hub.actionManager.undoList, r => r.actionName == "Edit Chamber Reference");
         Assert.Contains(scene.Hub.actionManager.undoList, r => r.actionName == "Edit Chamber IL");
 
+        // On the label: the Ref line edited (focus, caret, Backspace) and left by Tab is one undo step.
+        string refLine = "click \"" + Commands.PathOf(cp.ReferenceInputField.gameObject) + "\"";
+        Run(c, refLine, refLine, "key Backspace", "key Tab", "frames 5", "mouse 300 300", "down", "up", "frames 10");
+        Assert.Equal("MH", cp.ReferenceInputField.text);
+        Run(c, "key LeftControl Z", "frames 3");
+        Assert.Equal(("MH7", "12.50"), (cp.ReferenceInputField.text, cp.ILInputField.text));
+        OpenPanel(c, cp);
+
         c.Run("click " + Main + "Size/EditSize");
         c.Run("type " + Main + "Size/SizePanel/Length 900mm");
         c.Run("type " + Main + "Size/SizePanel/Width 900");
